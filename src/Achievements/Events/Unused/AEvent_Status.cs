@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AEvent_Status : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,4 @@
+public abstract class LoadElementHookable : ModifyingBase
+{
+    public abstract void Fire(Element element, ElementLoadMode mode, Elements opposing);
+}

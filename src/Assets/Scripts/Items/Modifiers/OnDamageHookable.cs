@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class OnDamageHookable : ModifyingBase
+{
+	public abstract void Fire(IEntity attacker, HitData hitData);
+}

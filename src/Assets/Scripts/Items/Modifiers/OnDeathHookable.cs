@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class OnDeathHookable : ModifyingBase
+{
+	public abstract OnDeathModifierResult Fire(IEntity attacker, HitData hitData);
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[AddComponentMenu("iMagicka/Items/Modifiers/Time damage")]
+public class TimeDamageModifying : ModifyingBase
+{
+    [Serializable]
+    public class Data
+    {
+        [SerializeField]
+        private Elements _element;
+        [SerializeField]
+        private float _damage = 1f;
+        
+        public Elements Element
+        {
+            get
+            {
+                return this._element;
+            }
+        }
+
+        public float Damage
+        {
+            get
+            {
+                return this._damage;
+            }
+        }
+    }
+
+    [SerializeField]
+    private float _damagePerSecond = 1f;
+    [SerializeField]
+    private TimeDamageModifying.Data[] _data;
+    [SerializeField]
+    private bool _castRepeat = true;
+    [SerializeField]
+    private bool _canKill;
+    [SerializeField]
+    private StatusConditions[] _additionalStatus;
+    private float timer;
+    private HitData hitData;
+    private IEntity entity;
+
+    public override float Enable(IEntity entity, float multiplier)
+    {
+        if (entity.NetworkEntity.IsOwner)
+        {
+            this.timer = 1f / this._damagePerSecond;
+            this.entity = entity;
+            ElementOwner elements = Services.LogicData.Elements;
+            List<QuickElement> elements1;
+            if (this._data.Length > 0)
+            {
+                List<Element> list1 = new List<Element>(this._data.Length);
+                List<float> list2 = new List<float>(this._data.Length);
+                foreach (TimeDamageModifying.Data data in this._data)
+                {
+                    Element elementForType = elements.GetElementForType(data.Element);
+                    list1.Add(elementForType);
+                    list2.Add(multiplier * data.Damage / elementForType.BaseDamage);
+                }
+                elements1 = Element.Combine(list2, list1, (ILogicModifier)DefaultLogicModifier.Global);
+            }
+            else
+            {
+                Element elementForType = Services.LogicData.Elements.GetElementForType(Elements.Piercing);
+                elements1 = Element.Combine(0.0f, elementForType, (ILogicModifier)DefaultLogicModifier.Global);
+            }
+            HitData.HitOptions options = new HitData.HitOptions(false, 0, false);
+            options.noKill = !this._canKill;
+            StatusConditions statusConditions = StatusConditions.None;
+            foreach (StatusConditions additionalStatu in this._additionalStatus)
+                statusConditions |= additionalStatu;
+            options.additionalStatus = statusConditions;
+            this.hitData = new HitData(DefaultLogicModifier.Global, (Vector3)entity.Position, elements1, HitData.HitMode.Status, 0.0f, options);
+            base.enabled = true;
+        }
+        return 0.0f;
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        base.enabled = false;
+    }
+
+    protected override void DoFixedUpdate()
+    {
+        this.timer -= Time.deltaTime;
+        if ((double)this.timer > 0.0)
+            return;
+        this.hitData.Position = base.transform.position;
+        bool flag = this.entity.DoHit((IEntity)null, this.hitData).Mode != HitResult.HitMode.Ignored;
+        this.timer = 1f / this._damagePerSecond;
+        if (!flag || this._castRepeat)
+            return;
+        base.enabled = false;
+    }
+}

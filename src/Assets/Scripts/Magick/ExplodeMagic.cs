@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ExplodeMagic : IMagic
+{
+	[Serializable]
+	public class AttackData
+	{
+		[SerializeField]
+		private float _baseDamage = 10f;
+
+		[SerializeField]
+		private Elements _damageType = Elements.Physical;
+
+		public float BaseDamage
+		{
+			get
+			{
+				return _baseDamage;
+			}
+		}
+
+		public Elements DamageType
+		{
+			get
+			{
+				return _damageType;
+			}
+		}
+	}
+
+	[Serializable]
+	public class MagicInfo
+	{
+		[SerializeField]
+		private AttackData[] _attackData = null;
+
+		[SerializeField]
+		private float _castingTime = 1f;
+
+		[SerializeField]
+		private int _castMode = 0;
+
+		[SerializeField]
+		private InfoObject _nameInfo = null;
+
+		[SerializeField]
+		private float _maxEffectRadius = 8f;
+
+		[SerializeField]
+		private float _clickRadius = 0.75f;
+
+		[SerializeField]
+		private bool _useAlternateTargeting = false;
+
+		[SerializeField]
+		private Vector3 _gibDirScale = Vector3.one;
+
+		[SerializeField]
+		private MagicExplosion _explosionObject = null;
+
+		public AttackData[] GetAttackData()
+		{
+			return _attackData;
+		}
+
+		public float CastingTime
+		{
+			get
+			{
+				return _castingTime;
+			}
+		}
+
+		public int CastMode
+		{
+			get
+			{
+				return _castMode;
+			}
+		}
+
+		public float MaxEffectRadius
+		{
+			get
+			{
+				return _maxEffectRadius;
+			}
+		}
+
+		public float ClickRadius
+		{
+			get
+			{
+				return _clickRadius;
+			}
+		}
+
+		public Vector3 GibDirScale
+		{
+			get
+			{
+				return _gibDirScale;
+			}
+		}
+
+		public InfoObject NameInfo
+		{
+			get
+			{
+				return _nameInfo;
+			}
+		}
+
+		public bool UseAlternateTargeting
+		{
+			get
+			{
+				return _useAlternateTargeting;
+			}
+		}
+
+		public MagicExplosion ExplosionObject
+		{
+			get
+			{
+				return _explosionObject;
+			}
+		}
+	}
+
+	private struct State
+	{
+		public float timer;
+	}
+
+	private ExplodeMagic.MagicInfo info;
+
+	private Vector3 castPosition;
+
+	private List<QuickElement> damage;
+
+	private Dictionary<int, ExplodeMagic.State> currentStates = new Dictionary<int, ExplodeMagic.State>();
+
+	private HitData.HitOptions hitOptions = new HitData.HitOptions(false, 0);
+
+	private IEntity checkEntity;
+
+	private float targetingValue;
+
+	private IEntity closestEntity;
+
+	private bool onNetwork;
+
+	public override bool CanSwitchElements
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	public override InfoObject NameInfo
+	{
+		get
+		{
+			return info.NameInfo;
+		}
+	}
+
+	public ExplodeMagic(IMagicInfo magicInfo, ExplodeMagic.MagicInfo info) : base(magicInfo)
+	{
+		this.info = info;
+		this.hitOptions.knockdown = true;
+		this.hitOptions.gibDirScale = info.GibDirScale;
+		this.hitOptions.attackId = magicInfo.AttackId;
+		ExplodeMagic.AttackData[] attackData = info.GetAttackData();
+		List<Element> list = new List<Element>(attackData.Length);
+		List<float> list2 = new List<float>(attackData.Length);
+		ElementOwner elements = Services.LogicData.Elements;
+		ExplodeMagic.AttackData[] array = attackData;
+		for (int i = 0; i < array.Length; i++)
+		{
+			ExplodeMagic.AttackData attackData2 = array[i];
+			Element elementForType = elements.GetElementForType(attackData2.DamageType);
+			list.Add(elementForType);
+			list2.Add(attackData2.BaseDamage / elementForType.BaseDamage);
+		}
+		this.damage = Element.Combine(list2, list, DefaultLogicModifier.Global);
+	}
+
+	private bool HitOnlyCaster(IEntity entity, HitData hit)
+	{
+		return entity == this.checkEntity;
+	}
+
+	private bool HitNotCaster(IEntity entity, HitData hit)
+	{
+		if (entity != this.checkEntity && entity.Type != EntityType.None)
+		{
+			float num = entity.VariableForMagic(MagicVariables.Explode);
+			if (num >= this.targetingValue)
+			{
+				this.closestEntity = entity;
+				this.targetingValue = num;
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private Vector3 GetTargetPosition(IEntity caster, Vector3 castPos)
+	{
+		HitData hit = new HitData((caster == null) ? DefaultLogicModifier.Global : caster.LogicModifier, this.castPosition, this.damage, HitData.HitMode.Normal, 0f, this.hitOptions);
+		Vector3 result = castPos;
+		if (MagicUtility.TraceArea(this.info.ClickRadius, this.castPosition, hit, new MagicUtility.OnHitEntityFunc(this.HitOnlyCaster)))
+		{
+			result = (Vector3)caster.Position;
+		}
+		else
+		{
+			this.closestEntity = null;
+			Vector3 vector = (caster != null) ? ((Vector3)caster.Position) : this.castPosition;
+			if (!MagicUtility.TraceArea(this.info.MaxEffectRadius, vector, hit, new MagicUtility.OnHitEntityFunc(this.HitNotCaster)))
+			{
+				int num = 20;
+				do
+				{
+					result.x = UnityEngine.Random.Range(-1f, 1f);
+					result.y = UnityEngine.Random.Range(-1f, 1f);
+					result.z = 0f;
+					result.Normalize();
+					result.y *= 0.3f;
+					result *= UnityEngine.Random.Range(0f, this.info.MaxEffectRadius);
+					result += vector;
+					if (!LevelHole.IsInHole(result))
+					{
+						break;
+					}
+				}
+				while (num-- > 0);
+			}
+			else
+			{
+				result = (Vector3)this.closestEntity.Position;
+			}
+		}
+		return result;
+	}
+
+	private Vector3 GetAlternateTargetPosition(IEntity caster, Vector3 castPos)
+	{
+		float num = 0f;
+		IEntity entity = null;
+		foreach (BaseEntity current in BaseEntity.AllEntities())
+		{
+			IEntity entity2 = current.Entity;
+			if (entity2 != this.checkEntity)
+			{
+				float num2 = entity2.VariableForMagic(MagicVariables.Indignation);
+				if (num2 >= num)
+				{
+					entity = entity2;
+					num = num2;
+				}
+			}
+		}
+		if (entity != null)
+		{
+			return (Vector3)entity.Position;
+		}
+		return this.GetTargetPosition(caster, castPos);
+	}
+
+	private void CreateExplosion(ILogicModifier modifier, IEntity entity, Vector3 exploPos, bool doDamage)
+	{
+		MagicExplosion magicExplosion = UnityEngine.Object.Instantiate(this.info.ExplosionObject) as MagicExplosion;
+		HitData hitData = new HitData(modifier, exploPos, this.damage, HitData.HitMode.Normal, 0f, this.hitOptions);
+		magicExplosion.ArmExplosion(entity, exploPos, hitData, doDamage);
+	}
+
+	private void Fire(IEntity caster, bool getPos = true)
+	{
+		Vector3 vector = this.castPosition;
+		if (getPos)
+		{
+			this.checkEntity = caster;
+			this.targetingValue = 0f;
+			if (!this.info.UseAlternateTargeting)
+			{
+				vector = this.GetTargetPosition(caster, vector);
+			}
+			else
+			{
+				vector = this.GetAlternateTargetPosition(caster, vector);
+			}
+		}
+		byte[] array = new byte[8];
+		float[] src = new float[]
+		{
+			vector.x,
+			vector.y
+		};
+		Buffer.BlockCopy(src, 0, array, 0, 8);
+		this.SendEvent(0, 0, array);
+		this.CreateExplosion((caster == null) ? DefaultLogicModifier.Global : caster.LogicModifier, caster, vector, true);
+	}
+
+	public override IMagic.InvokationData DoInvoke(IEntity caster, Vector3 position, List<Element> elements, bool network, int magicId)
+	{
+		ExplodeMagic.State state = default(ExplodeMagic.State);
+		this.castPosition = position;
+		caster.Caster.StartCast(this.info.CastMode);
+		state.timer = this.info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(this.SpawnerObject, MagicModifierType.Chargetime, elements));
+		int num = magicId;
+		if (!network)
+		{
+			num = MagicUtility.GetFreeStateId<ExplodeMagic.State>(this.currentStates);
+		}
+		this.currentStates.Add(num, state);
+		return new IMagic.InvokationData
+		{
+			magicId = num,
+			network = network,
+			mode = MagicContinueMode.AlwaysContinue
+		};
+	}
+
+	public override void QuickInvoke(IMagic.QuickInvokationData data)
+	{
+		base.QuickInvoke(data);
+		this.castPosition = data.position;
+		this.hitOptions.attackIdVar = data.attackIdVar;
+		this.Fire(data.caster, true);
+		this.hitOptions.attackIdVar = 0;
+	}
+
+	public override bool DoUpdate(IEntity caster, Vector3 position, IMagic.InvokationData data)
+	{
+		ExplodeMagic.State value = this.currentStates[data.magicId];
+		value.timer -= data.dt;
+		if (value.timer <= 0f && !data.network)
+		{
+			this.Fire(caster, true);
+			return false;
+		}
+		this.currentStates[data.magicId] = value;
+		return true;
+	}
+
+	public override void ReceiveEvent(int magicId, int id, byte[] data)
+	{
+		if (id == 0)
+		{
+			float[] dst = new float[2];
+			Buffer.BlockCopy(data, 0, dst, 0, 8);
+			WorldPosition world = new WorldPosition(dst[0], dst[1]);
+			this.CreateExplosion(DefaultLogicModifier.Global, null, (Vector3)world, false);
+		}
+	}
+
+	public override void DoStop(IEntity caster, IMagic.InvokationData data)
+	{
+		caster.Caster.StopCast();
+		MagicUtility.ClearState<ExplodeMagic.State>(ref this.currentStates, data.magicId);
+	}
+
+	public override void DoCancel(IEntity caster, IMagic.InvokationData data)
+	{
+		caster.Caster.StopCast();
+		MagicUtility.ClearState<ExplodeMagic.State>(ref this.currentStates, data.magicId);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Stupid item that dosn't do anythin'!
+/// </summary>
+[PersistentScriptableObject]
+public class ItemIdNull : ItemId
+{
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate bool DebugInputCallback(KeyCode key, bool pressed);

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+class ParticleAutoDestroyer : MonoBehaviour
+{
+    void Update()
+    {
+        if (!particleSystem.IsAlive())
+        {
+            GameObject.Destroy(gameObject);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+public class LeaderboardEntry {
+    public string name;
+    public int value;
+}

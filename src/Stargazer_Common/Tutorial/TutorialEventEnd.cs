@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[PersistentScriptableObject]
+public class TutorialEventEnd : TutorialEvent {
+	public override void Fire(TutorialObject owner) {
+		owner.EndTutorial();
+	}
+}

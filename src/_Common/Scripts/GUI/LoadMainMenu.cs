@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class LoadMainMenu : MonoBehaviour
+{
+  [SerializeField]
+  private Transform _rotator;
+
+  // Use this for initialization
+  private System.Collections.IEnumerator Start()
+  {
+    AsyncOperation loader = Application.LoadLevelAsync("MainMenu");
+    float target = 0.0f;
+
+    while (!loader.isDone)
+    {
+      target += (loader.progress - target) * 0.25f * Time.deltaTime;
+
+      Quaternion r = _rotator.localRotation;
+      r.z = target * 360f;
+      _rotator.localRotation = r;
+
+      yield return null;
+    }
+  } // Start()
+}
