@@ -71,7 +71,7 @@ public static class LocalisationUtility
     /// </summary>
     /// <param name="language">Language</param>
     /// <returns>ISO string</returns>
-    public static string ToISO639_1(Language language)
+    public static string ToISO639_1(this Language language)
     {
         switch (language)
         {

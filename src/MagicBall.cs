@@ -309,13 +309,11 @@ public class MagicBall : MagicObject
 
 	private void SendEnable(Vector3 target, float speedFactor, List<QuickElement> elements, bool multi)
 	{
-		this.enableRPC.Call(RPCMode.Others, new object[]
-		{
+		this.enableRPC.Call(RPCMode.Others,
 			target,
 			speedFactor,
 			multi,
-			ElementOwner.SerializeElementTypeList(elements)
-		});
+			ElementOwner.SerializeElementTypeList(elements));
 	}
 
 	[RPC]
@@ -332,10 +330,8 @@ public class MagicBall : MagicObject
 	{
 		if (Services.NetworkManager.NetworkInUse)
 		{
-			this.destroyRPC.Call(RPCMode.Others, new object[]
-			{
-				withEffect
-			});
+			this.destroyRPC.Call(RPCMode.Others,
+				withEffect);
 		}
 		this.ReceiveDestroy(withEffect);
 	}

@@ -1,5 +1,4 @@
 using System;
-using JALVEDORUtil;
 using UnityEngine;
 
 /// <summary>
@@ -52,6 +51,7 @@ public class SceneId : ScriptableObject
     public enum EnableMode
     {
         All,
+        Any = All,
         Single,
         Multi,
     }

@@ -224,7 +224,7 @@ public class ThunderboltMagic : IMagic
         state.castPosition = position;
         caster.Caster.StartCast(info.CastMode);
 
-        state.timer = info.CastingTime * Mathf.Max(0, modifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.timer = info.CastingTime * Mathf.Max(0, (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
 
         int id = magicId;
         if (!network)

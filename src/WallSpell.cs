@@ -118,7 +118,7 @@ public class WallSpell : IMagic
         if (Services.NetworkManager.IsServerOrSingle)
         {
             ILogicModifier modifier = caster.LogicModifier;
-            List<QuickElement> finalElements = Element.Combine(spellInfo.BaseDamage * modifier.MagicModifier(SpawnerObject,
+            List<QuickElement> finalElements = Element.Combine(spellInfo.BaseDamage * (float)modifier.MagicModifier(SpawnerObject,
                 MagicModifierType.Damage, elements), elements, caster.LogicModifier);
 
             Vector3 start = caster.Position;

@@ -68,7 +68,7 @@ public class WeatherMagic : IMagic
 
     private void Fire(ILogicModifier modifier, Vector3 pos, byte attackIdVar)
     {
-        CreateAndSendExplosion(pos, info.LastingTime * modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration, null), attackIdVar);
+        CreateAndSendExplosion(pos, info.LastingTime * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration, null), attackIdVar);
     }
 
     public override bool CanSwitchElements { get { return false; } }
@@ -78,7 +78,7 @@ public class WeatherMagic : IMagic
     {
         State state = new State();
         caster.Caster.StartCast(info.CastMode);
-        state.timer = info.CastingTime * Mathf.Max(0, caster.LogicModifier.MagicModifier(SpawnerObject,
+        state.timer = info.CastingTime * Mathf.Max(0, (float)caster.LogicModifier.MagicModifier(SpawnerObject,
             MagicModifierType.Chargetime, null));
         int id = magicId;
         if (!network)

@@ -205,7 +205,7 @@ public class WizardPreview : MonoBehaviour
         }
     }
 
-    public void PlayAnimation(BaseGraphics.AnimationType type, int variation)
+    public void PlayAnimation(BaseGraphics.AnimationType type, int variation = 0)
     {
         this.graphics.PlayAnimation(type, variation, null);
     }

@@ -4,7 +4,8 @@ public enum DifficultySetting
 {
     Hard,
     Normal,
-    Count
+    Count,
+    Insane = Count
 }
 
 public enum ElementLoadMode
@@ -12,7 +13,8 @@ public enum ElementLoadMode
     Normal,
     Danger,
     Opposing,
-    Clear
+    Clear,
+    Add = Normal
 }
 
 [Flags]
@@ -49,7 +51,9 @@ public enum EntityType
     Player,
     Enemy,
     SpellObject,
-    Familiar
+    Familiar,
+    None,
+    Person = Player
 }
 
 public enum FacebookOption
@@ -74,7 +78,8 @@ public enum GraphicsQuality
     iPad1,
     iPad2,
     iPad3,
-    Count
+    Count,
+    HiEnd = Count
 }
 
 [Flags]
@@ -139,7 +144,9 @@ public enum MagicContinueMode
     None,
     Continue,
     AlwaysContinue,
-    Succeeded
+    Succeeded,
+    DoNotContinue = None,
+    SucceededNoContinue = None
 }
 
 public enum MagicModifierType
@@ -193,7 +200,10 @@ public enum NetworkCommunicationGroup
 public enum NetworkGroup
 {
     None,
-    Wizard
+    Wizard,
+    // The default group, which no network state switches off.
+    All = None,
+    WorldMap = (int)NetworkCommunicationGroup.WorldMap
 }
 
 public enum OnDeathModifierResultType
@@ -225,13 +235,15 @@ public enum ProfileOverwriteMode
 public enum ProfileSerializeMode : uint
 {
     All,
-    ItemsOnly
+    ItemsOnly,
+    Full = All
 }
 
 [Flags]
 public enum ResultPreventionMode
 {
     None = 0,
+    NoPrevention = None,
     PreventMoney = 1,
     PreventStars = 2,
     PreventItems = 4,
@@ -310,6 +322,7 @@ public enum UnityLayer
     IgnoreAvoid = 19,
     Flying = 20,
     LevelCollision = 21,
+    RagdollGrabPoint = 22,
     EndScreen = 31
 }
 
@@ -339,6 +352,7 @@ public enum UnityLayerMasks
     Flying = 1 << 20,
     LevelCollision = 1 << 21,
     EndScreen = 1 << 31,
+    None = 0,
     All = -1,
     DefaultRaycastLayers = ~IgnoreRaycast,
     IgnoreRaycastLayer = IgnoreRaycast

@@ -4,7 +4,8 @@ public struct HitResult
     {
         Normal,
         Cooldown,
-        Ignored
+        Ignored,
+        HitAlive = Normal
     }
 
     private HitResult.HitMode mode;

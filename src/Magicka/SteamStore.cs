@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using ManagedSteam;
 using ManagedSteam.SteamTypes;
+using CallbackStructures = ManagedSteam.CallbackStructures;
 
 using Coroutines;
+using Magicka.Network;
 using HttpRequestData = MagickaServer.Client.Utility.HttpRequestData;
 
 public class SteamStore : IStore
@@ -31,9 +33,10 @@ public class SteamStore : IStore
 
 	private MicroTxnResponseFunc onMicroTxnResponse;
 
-	private static readonly string ParadoxBaseUrl = "https://api.store.example/wallet/";
-	private static readonly string ParadoxBaseSandboxUrl = "https://api.store.example/sandbox/wallet/";
-	private static readonly string ParadoxOffersUrl = "http://services.store.example/offers/imagicka";
+	private static readonly string StoreServer = Environment.GetEnvironmentVariable("IMAGICKA_STORE_SERVER") ?? "http://127.0.0.1";
+	private static readonly string ParadoxBaseUrl = StoreServer + "/wallet/";
+	private static readonly string ParadoxBaseSandboxUrl = StoreServer + "/sandbox/wallet/";
+	private static readonly string ParadoxOffersUrl = StoreServer + "/offers/imagicka";
 
 	private static readonly string GameString = "imagicka";
 	private static readonly string UserAgent = "imagicka/1.3";

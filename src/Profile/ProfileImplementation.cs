@@ -2,6 +2,7 @@ namespace ProfileImplementation
 {
     public enum FileVersion
     {
+        _0 = 0,
         _1 = 0,
         _2 = 1,
         Current = _2
@@ -10,6 +11,7 @@ namespace ProfileImplementation
     public enum SerializationLevel
     {
         Peer,
+        Lite = Peer,
         Server
     }
 }

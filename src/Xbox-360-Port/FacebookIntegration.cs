@@ -50,7 +50,7 @@ public class FacebookIntegration : MonoBehaviour
     }
     private List<FacebookFriend> facebookFriends = new List<FacebookFriend>();
 
-    private const string _url = "http://203.0.113.10:80";
+    private static readonly string _url = System.Environment.GetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER") ?? "http://127.0.0.1:80";
 
     private string myFacebookId;
 
@@ -149,7 +149,7 @@ public class FacebookIntegration : MonoBehaviour
     {
         if (facebookFriends.Count > 0)
         {
-            HttpWebRequest webRequest = (HttpWebRequest)(HttpWebRequest.Create("http://203.0.113.10:80/access/"));
+            HttpWebRequest webRequest = (HttpWebRequest)(HttpWebRequest.Create(_url + "/access/"));
             webRequest.Method = "POST";
             webRequest.ContentType = "application/x-www-form-urlencoded";
 
@@ -278,7 +278,7 @@ public class FacebookIntegration : MonoBehaviour
 
     private void sendFacebookId()
     {
-        HttpWebRequest webRequest = (HttpWebRequest)(HttpWebRequest.Create("http://203.0.113.10:80/register/"));
+        HttpWebRequest webRequest = (HttpWebRequest)(HttpWebRequest.Create(_url + "/register/"));
         webRequest.Method = "POST";
         webRequest.ContentType = "application/x-www-form-urlencoded";
 

@@ -2,8 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Defs = SharedReferences.Defs;
-
 public abstract class KillableBase : MonoBehaviour
 {
     public enum GibMode

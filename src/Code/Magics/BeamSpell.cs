@@ -177,7 +177,7 @@ public class BeamSpell : IMagic
         var combined =
             Element.Combine(
                 spellInfo.BaseDamage*
-                modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements),
+                (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements),
                 elements, caster.LogicModifier);
         data.hit = GetStreamHitData(caster, position, combined);
 
@@ -186,10 +186,10 @@ public class BeamSpell : IMagic
 
         data.spellTimer = spellInfo.BaseTime*
                           Mathf.Sqrt(elements.Count)*
-                          modifier.MagicModifier(SpawnerObject,
+                          (float)modifier.MagicModifier(SpawnerObject,
                                                  MagicModifierType.Duration, elements);
         data.turnSpeedMod =
-            Mathf.Max(0, modifier.MagicModifier(
+            Mathf.Max(0, (float)modifier.MagicModifier(
                             SpawnerObject, MagicModifierType.Turnspeed, elements));
 
         ignoreEntity = null;

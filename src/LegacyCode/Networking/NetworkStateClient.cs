@@ -1,4 +1,3 @@
-using Magicka.GameLogic.Entities;
 using MagickaServer.Client.Interfaces;
 using MagickaServerUtil;
 using MagickaServerUtil.Data;

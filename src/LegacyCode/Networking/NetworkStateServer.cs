@@ -1,6 +1,3 @@
-using Magicka.GameLogic.Entities;
-using Magicka.GameLogic.GameStates;
-using Magicka.GameLogic.GameStates.Network;
 using MagickaServer.Client.Interfaces;
 using MagickaServerUtil;
 using MagickaServerUtil.Data;

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using MagickaServer.Client;
 using MagickaServer.Client.Interfaces;
 using MagickaServerUtil;
+using Magicka.Network;
 using UnityEngine;
 
 public class TavernLogin : TavernScreen

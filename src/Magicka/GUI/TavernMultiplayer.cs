@@ -262,7 +262,7 @@ public class TavernMultiplayer : TavernScreen
 				{
 					yield break;
 				}
-				if (client.Error == NetworkResult.AccountLoggedOut || client.Error == NetworkResult.AccountDeactivated)
+				if (client.Error == Error.AccountLoggedOut || client.Error == Error.AccountDeactivated)
 				{
 					Services.PlayerAccount.Logout();
 					Tavern.ChangeTo(TavernState.Login);

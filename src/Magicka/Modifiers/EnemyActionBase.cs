@@ -83,7 +83,7 @@ public abstract class EnemyActionBase : MonoBehaviour
         DoStartAction();
     }
 
-    public void Stop(bool forced)
+    public void Stop(bool forced = false)
     {
         if (_onEnd != null)
         {

@@ -5,14 +5,11 @@ using System.IO;
 using System.Text;
 using Coroutines;
 using ManagedSteam;
-using MagickaGUI;
-using MagickaLeaderboards;
 using MagickaServer.Client;
 using MagickaServer.Client.Interfaces;
 using MagickaServer.Client.Requests;
 using MagickaServerUtil;
 using MagickaServerUtil.Data;
-using Plugin;
 using UnityEngine;
 
 #region Utilities
@@ -783,7 +780,7 @@ public class Services : MonoBehaviour
 		if (steamworksInterface != null)
 		{
 			steamAchievements = new SteamAchievements(steamworksInterface, achievementsListener);
-			steamAchievements.ReuploadAchievements(localProfile.GetUnlockedItemsOfType<ItemIdAchievement>());
+			steamAchievements.ReuploadAchievements(Profile.GetUnlockedItemsOfType<ItemIdAchievement>(localProfile));
 			leaderBoards = new SteamLeaderboards(steamworksInterface, CoroutineManager);
 		}
 		else if (steamworks != null)
@@ -857,7 +854,7 @@ public class Services : MonoBehaviour
 		TextAsset buildInfoTextAsset = Resources.Load("VersionInfo", typeof (TextAsset)) as TextAsset;
 		if (buildInfoTextAsset != null)
 		{
-			string[] buildInfo = buildInfoTextAsset.text.Split(null, StringSplitOptions.RemoveEmptyEntries);
+			string[] buildInfo = buildInfoTextAsset.text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 			buildVersionString = buildInfo[0];
 			releaseBuild = StringComparer.OrdinalIgnoreCase.Compare(buildInfo[1], "Release") == 0;
 			buildId = buildInfo[2];
@@ -1081,7 +1078,7 @@ public class Services : MonoBehaviour
 		hudGui.Deactivate();
 		var sceneHasUI = currentScene != null && currentScene.IsLevelScene;
 		if (sceneHasUI)
-			magicButtons.HideAndDisable();
+			magicButtons.HideAndDisable(false);
 		else
 			magicButtons.HideAndDisable(true);
 

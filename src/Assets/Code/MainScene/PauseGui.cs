@@ -1,5 +1,4 @@
 using UnityEngine;
-using MagickaGameLogic;
 
 public class PauseGui : MonoBehaviour
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Defs = SharedReferences.Defs;
-
 public class LogicDataOwner : MonoBehaviour
 {
     [SerializeField]

@@ -31,7 +31,7 @@ public class ItemColor : EquipableItem
         startingColor = graphics.BaseColor;
 		graphics.BaseColor = _color;
 
-        Utility.SetLayer(gameObject, graphics.gameObject.layer);
+        Utility.SetLayer(gameObject, (UnityLayer)graphics.gameObject.layer);
 		AttachEquipObjects(graphics);
     }
 

@@ -24,7 +24,7 @@ public class ItemFamiliar : EquipableItem
         familiar = (FamiliarBase) Instantiate(_familiarPrefab);
         familiar.Attach(graphics.transform);
 
-        Utility.SetLayer(familiar.gameObject, graphics.gameObject.layer);
+        Utility.SetLayer(familiar.gameObject, (UnityLayer)graphics.gameObject.layer);
         enabled = false;
     }
 

@@ -27,7 +27,7 @@ public class ItemRobe : EquipableItem
 
         graphics.MainMaterial = _robeMaterial;
 
-        Utility.SetLayer(gameObject, graphics.gameObject.layer);
+        Utility.SetLayer(gameObject, (UnityLayer)graphics.gameObject.layer);
 		AttachEquipObjects(graphics);
     }
 

@@ -80,7 +80,7 @@ public class ItemStaff : EquipableItem
 		saveAngles = transform.localEulerAngles;
         saveScale = transform.localScale;
 
-        Utility.SetLayer(gameObject, graphics.gameObject.layer);
+        Utility.SetLayer(gameObject, (UnityLayer)graphics.gameObject.layer);
         enabled = false;
     }
 

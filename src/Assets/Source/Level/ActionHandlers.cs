@@ -570,7 +570,7 @@ public class KillEntityAction : MonoBehaviour
     private void Awake()
     {
         Element deathElement = Services.LogicData.Elements.GetElementForType(Elements.Piercing);
-        var elements = Element.Combine(0.0f, deathElement);
+        var elements = Element.Combine(0.0f, deathElement, DefaultLogicModifier.Global);
         HitData.HitOptions options = new HitData.HitOptions(false, 0, false);
         if (this._gibMode == KillableBase.GibMode.ForceGib)
         {

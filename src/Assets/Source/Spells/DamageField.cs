@@ -131,7 +131,7 @@ public class DamageField : PauseableUpdateBehaviour
             strengths.Add(this._attackData[i].BaseDamage / element.BaseDamage);
         }
 
-        List<QuickElement> combinedAttackData = Element.Combine(strengths, elements);
+        List<QuickElement> combinedAttackData = Element.Combine(strengths, elements, DefaultLogicModifier.Global);
 
         HitData.HitOptions hitOptions = new HitData.HitOptions(this._knockdown, 0, false);
         if (this._gibMode == GibMode.ForceGib)

@@ -143,7 +143,7 @@ public class TavernJoinCreateGame : TavernScreen
         }
         else if (client.Result == Result.Abort)
         {
-            if (client.Error == ErrorCode.SerwerAbort || client.Error == ErrorCode.SerwerTimeout)
+            if (client.Error == MagickaServerUtil.Error.SerwerAbort || client.Error == MagickaServerUtil.Error.SerwerTimeout)
             {
                 Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Network_Error_MasterServerAborted"));
                 if (host != null && host.MasterServerFailCallback != null)
@@ -159,12 +159,12 @@ public class TavernJoinCreateGame : TavernScreen
         else
         {
             Services.MessageHandler.ShowMessage(client.GetErrorMessage(), Services.TextFetcher.Fetch(_linkSupportString), Services.NetworkManager.NetworkSupportUrl);
-            if (client.Error == ErrorCode.SerwerAbort)
+            if (client.Error == MagickaServerUtil.Error.SerwerAbort)
             {
                 //Trying again, will clean server up this time
                 isSuccess = true;
             }
-            else if (client.Error == ErrorCode.BadAccountLogin || client.Error == ErrorCode.NotLogged)
+            else if (client.Error == MagickaServerUtil.Error.BadAccountLogin || client.Error == MagickaServerUtil.Error.NotLogged)
             {
                 Services.PlayerAccount.Logout();
                 this.Tavern.ChangeTo(TavernState.Login);
@@ -238,7 +238,7 @@ public class TavernJoinCreateGame : TavernScreen
         }
         else if (host.Result == Result.Abort)
         {
-            if (host.Error == ErrorCode.SerwerAbort)
+            if (host.Error == MagickaServerUtil.Error.SerwerAbort)
             {
                 Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Network_Error_MasterServerAborted"));
                 if (host.MasterServerFailCallback != null)
@@ -250,7 +250,7 @@ public class TavernJoinCreateGame : TavernScreen
                     Debug.Log("No MasterServerFailCallback");
                 }
             }
-            else if (host.Error == ErrorCode.SerwerTimeout)
+            else if (host.Error == MagickaServerUtil.Error.SerwerTimeout)
             {
                 Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Network_Error_MasterServerTimeout"));
                 if (host.MasterServerFailCallback != null)
@@ -266,12 +266,12 @@ public class TavernJoinCreateGame : TavernScreen
         else
         {
             Services.MessageHandler.ShowMessage(host.GetErrorMessage(), Services.TextFetcher.Fetch(_linkSupportString), Services.NetworkManager.NetworkSupportUrl);
-            if (host.Error == ErrorCode.SerwerAbort)
+            if (host.Error == MagickaServerUtil.Error.SerwerAbort)
             {
                 //Trying again, will clean server up this time
                 isSuccess = true;
             }
-            else if (host.Error == ErrorCode.BadAccountLogin || host.Error == ErrorCode.NotLogged)
+            else if (host.Error == MagickaServerUtil.Error.BadAccountLogin || host.Error == MagickaServerUtil.Error.NotLogged)
             {
                 Services.PlayerAccount.Logout();
                 this.Tavern.ChangeTo(TavernState.Login);

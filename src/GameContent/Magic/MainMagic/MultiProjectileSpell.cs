@@ -137,7 +137,7 @@ public class MultiProjectileSpell : IMagic
         caster.Caster.StartCast(spellInfo.CastMode);
         state.elements = elements;
         state.lastPos = position;
-        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
 
         List<QuickElement> qckElements = Element.Combine(1f, elements, DefaultLogicModifier.Global);
         state.chargeEffect = CreateChargeEffect(qckElements, caster);
@@ -175,7 +175,7 @@ public class MultiProjectileSpell : IMagic
         ILogicModifier logicModifier = caster.LogicModifier;
         float mu = chargeMu;
         float power = spellInfo.StartPower + (spellInfo.EndPower - spellInfo.StartPower) * mu;
-        float damage = logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements) * spellInfo.BaseDamage * power / spellInfo.NumProjectiles;
+        float damage = (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements) * spellInfo.BaseDamage * power / spellInfo.NumProjectiles;
         List<QuickElement> qckElements = Element.Combine(damage, elements, caster.LogicModifier);
         float angle = spellInfo.MaxSpread + (spellInfo.MinSpread - spellInfo.MaxSpread) * mu;
 

@@ -102,7 +102,7 @@ public class NullifyMagic : IMagic
 
         caster.Caster.StartCast(info.CastMode);
 
-        state.timer = info.CastingTime * Mathf.Max(0f, caster.LogicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.timer = info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
 
         int id = magicId;
         if (!network)

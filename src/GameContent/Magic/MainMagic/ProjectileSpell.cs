@@ -114,7 +114,7 @@ public class ProjectileSpell : IMagic
         caster.Caster.StartCast(spellInfo.CastMode);
         state.elements = elements;
         state.lastPos = position;
-        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
 
         List<QuickElement> qckElements = Element.Combine(1f, elements, DefaultLogicModifier.Global);
         state.chargeEffect = CreateChargeEffect(qckElements, caster);
@@ -163,12 +163,12 @@ public class ProjectileSpell : IMagic
             float power = Mathf.Clamp(spellInfo.StartPower + (spellInfo.MaxPower - spellInfo.StartPower) * mu,
                 spellInfo.StartPower, spellInfo.MaxPower);
 
-            power *= logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements);
+            power *= (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements);
 
-            List<QuickElement> qckElements = Element.Combine(spellInfo.BaseDamage * power * logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements), state.elements, caster.LogicModifier);
+            List<QuickElement> qckElements = Element.Combine(spellInfo.BaseDamage * power * (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements), state.elements, caster.LogicModifier);
             MagicBall magicBall = MagicBall.MakeBall(spellInfo.BallObject, logicModifier, caster.Caster.CastPosition, qckElements, state.lastPos, mu, false);
             magicBall.SetHitData(logicModifier, qckElements, SpawnerObject.AttackId, (StatusConditions)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.AddStatus, state.elements));
-            mu *= logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Radius, state.elements);
+            mu *= (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Radius, state.elements);
             GameObject saveGameobject = caster.GameObject;
             magicBall.OnExplode = delegate(MagicBall ball)
             {

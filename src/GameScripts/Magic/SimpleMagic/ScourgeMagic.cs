@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Magicka.Levels;
 
-using PolygonHead;
 
 [Serializable]
 public class ScourgeMagic : IMagic
@@ -93,7 +91,7 @@ public class ScourgeMagic : IMagic
 
         caster.Caster.StartCast(info.CastMode);
 
-        state.timer = info.CastingTime * Mathf.Max(0f, caster.LogicModifier.MagicModifier(base.SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.timer = info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(base.SpawnerObject, MagicModifierType.Chargetime, elements));
 
         if (!network)
         {

@@ -4,7 +4,6 @@ using System.IO;
 
 using UnityEngine;
 
-using PolygonHead;
 
 [Serializable]
 public class SelfCastSpell : IMagic
@@ -150,7 +149,7 @@ public class SelfCastSpell : IMagic
 
         ILogicModifier modifier = caster.LogicModifier;
 
-        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements), elements, caster.LogicModifier);
+        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements), elements, caster.LogicModifier);
         HitData hit = GetClickHitData(caster, position, damage, (int)SpawnerObject.AttackId, 0);
         checkEntity = caster;
 
@@ -177,7 +176,7 @@ public class SelfCastSpell : IMagic
 
         ILogicModifier modifier = data.caster.LogicModifier;
 
-        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, data.elements), data.elements, data.caster.LogicModifier);
+        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, data.elements), data.elements, data.caster.LogicModifier);
         HitData hit = GetClickHitData(data.caster, data.position, damage, (int)SpawnerObject.AttackId, data.attackIdVar);
         hit.AdditionalStatus |= (StatusConditions)modifier.MagicModifier(SpawnerObject, MagicModifierType.AddStatus, data.elements);
 

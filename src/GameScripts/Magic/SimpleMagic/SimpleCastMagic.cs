@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using PolygonHead;
 
 [Serializable]
 public class SimpleCastMagic : IMagic
@@ -179,7 +178,7 @@ public class SimpleCastMagic : IMagic
 
         caster.Caster.StartCast(info.CastMode);
 
-        state.timer = info.CastingTime * Mathf.Max(0f, caster.LogicModifier.MagicModifier(base.SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.timer = info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(base.SpawnerObject, MagicModifierType.Chargetime, elements));
 
         if (!network)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using PolygonHead;
 
 [Serializable]
 public class SpraySpell : IMagic
@@ -134,13 +133,13 @@ public class SpraySpell : IMagic
 
         ILogicModifier modifier = caster.LogicModifier;
 
-        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements), elements, caster.LogicModifier);
+        List<QuickElement> damage = Element.Combine(spellInfo.BaseDamage * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, elements), elements, caster.LogicModifier);
         state.hit = SpraySpell.GetStreamHitData(modifier, position, damage, (int)SpawnerObject.AttackId);
         state.hit.AdditionalStatus |= (StatusConditions)modifier.MagicModifier(SpawnerObject, MagicModifierType.AddStatus, elements);
 
-        state.spellTimer = spellInfo.BaseTime * Mathf.Sqrt(elements.Count) * modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration, elements);
+        state.spellTimer = spellInfo.BaseTime * Mathf.Sqrt(elements.Count) * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration, elements);
 
-        state.turnSpeedMod = Mathf.Max(0f, modifier.MagicModifier(SpawnerObject, MagicModifierType.Turnspeed, elements));
+        state.turnSpeedMod = Mathf.Max(0f, (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Turnspeed, elements));
 
         ignoreEntity = null;
 

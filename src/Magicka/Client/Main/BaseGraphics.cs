@@ -37,7 +37,9 @@ public abstract class BaseGraphics : PauseableUpdateBehaviour
 
         Staff = 1,
 
-        Hat = 2
+        Hat = 2,
+
+        Self = Base
     }
 
     public enum DeathMode
@@ -74,7 +76,7 @@ public abstract class BaseGraphics : PauseableUpdateBehaviour
 
     // Methods
 
-    public abstract void PlayAnimation(AnimationType type, int variation, AnimationFunc onDone = null);
+    public abstract void PlayAnimation(AnimationType type, int variation = 0, AnimationFunc onDone = null);
     public abstract void SetAnimationSpeed(float speed);
     public abstract void ScaleMoveAnimationSpeed(float scale);
     public abstract void PauseAnimations(bool pause);

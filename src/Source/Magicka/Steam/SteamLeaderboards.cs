@@ -6,7 +6,7 @@ using Coroutines;
 using ManagedSteam;
 using ManagedSteam.CallbackStructures;
 using ManagedSteam.SteamTypes;
-using Net;
+using Magicka.Network;
 using UnityEngine;
 
 public class SteamLeaderboards : ILeaderboards
@@ -202,7 +202,7 @@ public class SteamLeaderboards : ILeaderboards
 
     private static void GetUserName(string[] strings, int index, SteamID id, ManualResetEvent doneEvent)
     {
-        string url = "http://steamcommunity.com/profiles/" + id.AsUInt64 + "/?xml=1";
+        string url = (Environment.GetEnvironmentVariable("IMAGICKA_STEAM_COMMUNITY") ?? "http://127.0.0.1") + "/profiles/" + id.AsUInt64 + "/?xml=1";
         string str = null;
         try
         {

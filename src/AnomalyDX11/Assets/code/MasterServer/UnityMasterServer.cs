@@ -43,10 +43,10 @@ public class UnityMasterServer : MonoBehaviour, IMasterServer
 
     void Awake()
     {
-        MasterServer.ipAddress = "203.0.113.10";
+        MasterServer.ipAddress = System.Environment.GetEnvironmentVariable("IMAGICKA_MASTER_SERVER") ?? "127.0.0.1";
         MasterServer.port = 27151;
 
-        Network.natFacilitatorIP = "203.0.113.10";
+        Network.natFacilitatorIP = System.Environment.GetEnvironmentVariable("IMAGICKA_NAT_FACILITATOR") ?? "127.0.0.1";
         Network.natFacilitatorPort = 27152;
 
         MasterServer.updateRate = 0;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using MagickaServer.Client;
 using MagickaServer.Client.Interfaces;
+using Magicka.Network;
 
 public class CloudCheckGui : MonoBehaviour
 {

@@ -215,7 +215,7 @@ public class SummonMagic : IMagic
     {
         State state = new State();
         caster.Caster.StartCast(info.CastMode);
-        state.timer = info.CastingTime * Mathf.Max(0.0f, caster.LogicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, null));
+        state.timer = info.CastingTime * Mathf.Max(0.0f, (float)caster.LogicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, null));
 
         int id = magicId;
         if (!network)

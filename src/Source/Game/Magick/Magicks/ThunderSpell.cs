@@ -194,14 +194,14 @@ public class ThunderSpell : IMagic
 
         ILogicModifier modifier = caster.LogicModifier;
 
-        List<QuickElement> final = Element.Combine(spellInfo.BaseDamage * modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage,
+        List<QuickElement> final = Element.Combine(spellInfo.BaseDamage * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Damage,
             elements), elements, caster.LogicModifier);
         state.hit = GetStreamHitData(modifier, position, final, SpawnerObject.AttackId);
         state.hit.AdditionalStatus = (StatusConditions)((int)state.hit.AdditionalStatus | (int)modifier.MagicModifier(SpawnerObject, MagicModifierType.AddStatus, elements));
 
-        state.spellTimer = spellInfo.BaseTime * Mathf.Sqrt(elements.Count) * modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration,
+        state.spellTimer = spellInfo.BaseTime * Mathf.Sqrt(elements.Count) * (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Duration,
             elements);
-        state.turnSpeedMod = Mathf.Max(0.0f, modifier.MagicModifier(SpawnerObject, MagicModifierType.Turnspeed, elements));
+        state.turnSpeedMod = Mathf.Max(0.0f, (float)modifier.MagicModifier(SpawnerObject, MagicModifierType.Turnspeed, elements));
         ignoreEntity = null;
 
         Vector3 startP = caster.Caster.CastPosition;

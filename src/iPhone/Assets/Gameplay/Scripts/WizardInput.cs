@@ -226,7 +226,7 @@ public class WizardInput : MonoBehaviour
             {
                 wizard.MoveTo(wp);
 
-                if (Services.LevelManager.LevelBounds.Contains(wp) && !LevelHole.IsInHole(wp))
+                if (Services.LevelManager.LevelBounds.Contains((Vector2)wp) && !LevelHole.IsInHole(wp))
                 {
                     Vector3 effectPos = wp.ToBackground();
                     effectPos.z -= 0.1f;

@@ -656,7 +656,7 @@ public class Tavern : MonoBehaviour
         {
             if (State == TavernState.Multiplayer)
             {
-                if (currentScreen != null && currentScreen is TavernMultiplayer && ((TavernMultiplayer)currentScreen).Type == TavernMultiplayerGameTypeState.QuickPlay)
+                if (currentScreen != null && currentScreen is TavernMultiplayer && ((TavernMultiplayer)currentScreen).Type == TavernMultiplayer.MultiplayerType.QuickPlay)
                 {
                     _header.text = Services.TextFetcher.Fetch("Tavern_JoinCreate_QuickPlay_Header");
                 }

@@ -7,12 +7,10 @@ using MagickaServer.Client;
 
 using MagickaServerUtil;
 
-using Steamworks;
 
 using UnityEngine;
 
 using Color = UnityEngine.Color;
-using Logger = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 [RequireComponent(typeof(NetworkView))]
@@ -274,7 +272,7 @@ public class WorldMap : MonoBehaviour
         if (Services.NetworkManager.NetworkInUse)
         {
             networkView.group = (int)NetworkGroup.WorldMap;
-            Logger.Log("networkView " + networkView.viewID);
+            UnityEngine.Debug.Log("networkView " + networkView.viewID);
 
             Services.NetworkManager.UserDisconnected += UserDisconnected;
             Services.NetworkManager.UserConnected += UserConnected;
@@ -518,7 +516,7 @@ public class WorldMap : MonoBehaviour
     [RPC]
     private void RPC_WorldMap_CreateWizard(NetworkViewID wizardId)
     {
-        Logger.Log("WorldMap.RPC_WorldMap_CreateWizard with id " + wizardId);
+        UnityEngine.Debug.Log("WorldMap.RPC_WorldMap_CreateWizard with id " + wizardId);
 
         mapWizard = (MapWizard)Instantiate(_mapWizardPrefab);
         mapWizard.networkView.group = (int)NetworkGroup.WorldMap;
@@ -556,7 +554,7 @@ public class WorldMap : MonoBehaviour
     {
         if (mapIndex < 0 || mapIndex >= _maps.Length)
         {
-            Logger.LogWarning("WorldMap.RPC_WorldMap_SwitchToMap with invalid index " + mapIndex);
+            UnityEngine.Debug.LogWarning("WorldMap.RPC_WorldMap_SwitchToMap with invalid index " + mapIndex);
             return;
         }
         wizardInput.SwitchToMap(_maps[mapIndex]);

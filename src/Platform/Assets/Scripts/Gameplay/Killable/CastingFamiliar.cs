@@ -154,7 +154,7 @@ public class CastingFamiliar : FlyingFamiliar
             who = this.targetEnt;
 
 		IMagic.QuickInvokationData data = IMagic.MakeQuickInvokation(who, target, elements);
-		data.attackIdVar = (int)MagicVariables.IsLaser;
+		data.attackIdVar = (int)HitData.AttackIdVars.Familiar;
 		magic.QuickInvoke(data);
 	}
 

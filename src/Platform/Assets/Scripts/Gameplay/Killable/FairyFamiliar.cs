@@ -56,7 +56,7 @@ public class FairyFamiliar : FlyingFamiliar
 				elems.Add(elem);
 
 				IMagic.QuickInvokationData data = IMagic.MakeQuickInvokation(owner, Target.position, elems);
-				data.attackIdVar = (int)MagicVariables.IsLaser;
+				data.attackIdVar = (int)HitData.AttackIdVars.Familiar;
 				magic.QuickInvoke(data);
 
 				graphics.Kill(0, BaseGraphics.DeathMode.Gib);
