@@ -69,11 +69,8 @@ public class UIAtlas : MonoBehaviour
 public class UIFont : MonoBehaviour
 {
     public UIFont replacement;
-    public UIAtlas atlas;
     // Every glyph advances half the font size; a line is one font size high.
     public const float GlyphWidth = 0.5f;
-
-    public UIFont Actual { get { UIFont f = this; while (f.replacement != null && f.replacement != f) f = f.replacement; return f; } }
 }
 
 public class UISprite : UIWidget
@@ -195,8 +192,6 @@ public class UIPanel : MonoBehaviour
     private readonly List<UIWidget> mWidgets = new List<UIWidget>();
     private bool mHomeSet;
     private Vector3 mHome;
-
-    public List<UIWidget> widgets { get { return mWidgets; } }
 
     public void AddWidget(UIWidget w) { if (w != null && !mWidgets.Contains(w)) mWidgets.Add(w); }
     public void RemoveWidget(UIWidget w) { mWidgets.Remove(w); }

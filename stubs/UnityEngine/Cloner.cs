@@ -122,6 +122,26 @@ namespace UnityEngine
 			if (IsSystem(t) || t.IsInterface || t.IsAbstract || t.IsGenericType) return false;
 			return t.IsDefined(typeof(SerializableAttribute), false);
 		}
+		// As Unity's serializer does: serialized fields left null get empty strings, arrays and lists, and new
+		// instances of serializable classes (filled the same way); engine objects stay null.
+		internal static void FillDefaults(object o, int depth)
+		{
+			if (o.GetType().Assembly == typeof(Object).Assembly) return;
+			foreach (FieldInfo f in GetFields(o.GetType()))
+			{
+				if (f.GetValue(o) != null) continue;
+				Type t = f.FieldType;
+				if (t == typeof(string)) f.SetValue(o, "");
+				else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t.IsGenericType) f.SetValue(o, Activator.CreateInstance(t));
+				else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && depth < 7 && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				{
+					object v = Activator.CreateInstance(t, true);
+					FillDefaults(v, depth + 1);
+					f.SetValue(o, v);
+				}
+			}
+		}
 		internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
 		{
 			foreach (FieldInfo f in GetFields(src.GetType())) f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));

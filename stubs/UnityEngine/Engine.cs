@@ -109,11 +109,12 @@ namespace UnityEngine
 			foreach (GameObject g in s_objects.ToArray())
 				if (!g.m_destroyed && g.m_transform.m_parent == null && !g.m_keep && !g.m_prefab) DestroyNow(g, true);
 			int index = SceneIndex(name);
+			bool first = s_levelName == ""; // Unity sends no OnLevelWasLoaded for the first scene
 			s_levelName = name; s_levelIndex = index;
 			Time.s_levelLoad = Time.s_time;
 			if (index >= 0 && s_scenes[index].Value != null) s_scenes[index].Value();
 			foreach (MonoBehaviour b in s_behaviours.ToArray())
-				if (!b.m_destroyed && b.m_awoken && b.m_go.activeInHierarchy) b.CallMessage("OnLevelWasLoaded", index, true);
+				if (!first && !b.m_destroyed && b.m_awoken && b.m_go.activeInHierarchy) b.CallMessage("OnLevelWasLoaded", index, true);
 			op.m_done = true;
 		}
 

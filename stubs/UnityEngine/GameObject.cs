@@ -77,6 +77,7 @@ namespace UnityEngine
 				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
 					if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillDefaults(c, 0);
 			c.m_go = this;
 			m_components.Add(c);
 			MonoBehaviour mb = c as MonoBehaviour;

@@ -120,6 +120,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloner.FillDefaults(so, 0);
 			Engine.AddScriptable(so);
 			return so;
 		}

@@ -1,0 +1,202 @@
+// The magic part of the game data: the magic infos (spells and magicks), the magick items that name their
+// element combinations, the objects the magics spawn, and the element effects (no art: the game's dummy effects).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class GameData
+{
+	public static BeamSpellInfo BeamSpell;
+	public static SpraySpellInfo SpraySpell;
+	public static ThunderSpellInfo LightningSpell;
+	public static ProjectileSpellInfo ProjectileSpell;
+	public static MultiProjectileSpellInfo MultiProjectileSpell;
+	public static ExplosionSpellInfo ExplosionSpell, MineExplosionSpell, MeteorExplosionSpell;
+	public static MineSpellInfo MineSpell;
+	public static WallSpellInfo WallSpell;
+	public static SelfCastSpellinfo SelfCastSpell;
+	public static WizardSpellData WizardSpellData;
+
+	public static ItemIdMagic Thunderbolt, Explode, Helbite, Scourge, Heal, HelsTouch, Meteor, Rain,
+		MeteorShower, Thunderstorm, Nullify, Revive, Summon, Teleport;
+
+	static partial void BuildMagic()
+	{
+		ExplosionSpell = Asset<ExplosionSpellInfo>("ExplosionSpell");
+		Set(Get(ExplosionSpell, "_data"), "_baseDamage", 20f, "_baseRadius", 1.5f);
+		MineExplosionSpell = Asset<ExplosionSpellInfo>("MineExplosionSpell", "_isMineExplosion", true);
+		Set(Get(MineExplosionSpell, "_data"), "_baseDamage", 40f, "_baseRadius", 1.5f);
+		MeteorExplosionSpell = Asset<ExplosionSpellInfo>("MeteorExplosionSpell");
+		Set(Get(MeteorExplosionSpell, "_data"), "_baseDamage", 200f, "_baseRadius", 2.5f);
+
+		BeamSpell = Spell<BeamSpellInfo>("BeamSpell", new[] { Elements.Life });
+		Set(Get(BeamSpell, "_data"), "_baseDamage", 30f);
+		SpraySpell = Spell<SpraySpellInfo>("SpraySpell", new[] { Elements.Fire }, new[] { Elements.Water }, new[] { Elements.Cold }, new[] { Elements.Steam });
+		Set(Get(SpraySpell, "_data"), "_baseDamage", 20f);
+		LightningSpell = Spell<ThunderSpellInfo>("LightningSpell", new[] { Elements.Thunder });
+		Set(Get(LightningSpell, "_data"), "_baseDamage", 25f);
+		ProjectileSpell = Spell<ProjectileSpellInfo>("ProjectileSpell", new[] { Elements.Earth });
+		Set(Get(ProjectileSpell, "_data"), "_baseDamage", 40f, "_ballObject", Ball("MagicBall", true), "_explosion", ExplosionSpell);
+		MultiProjectileSpell = Spell<MultiProjectileSpellInfo>("MultiProjectileSpell", new[] { Elements.Ice });
+		Set(Get(MultiProjectileSpell, "_data"), "_baseDamage", 40f, "_ballObject", Ball("MiniBall", false));
+		MineSpell = Spell<MineSpellInfo>("MineSpell", new[] { Elements.Shield, Elements.Life });
+		MagicMine mine = Prefab<MagicMine>("MagicMine");
+		mine.gameObject.AddComponent<NetworkView>();
+		Set(Get(MineSpell, "_data"), "_explosion", MineExplosionSpell, "_mineObject", mine);
+		WallSpell = Spell<WallSpellInfo>("WallSpell", new[] { Elements.Shield });
+		Set(Get(WallSpell, "_data"), "_baseDamage", 5f, "_baseWall", Wall("MagicWall"), "_solidWall", Wall("SolidWall"));
+		SelfCastSpell = Spell<SelfCastSpellinfo>("SelfCastSpell");
+		Set(Get(SelfCastSpell, "_data"), "_baseDamage", 30f);
+
+		WizardSpellData = Prefab<WizardSpellData>("WizardSpellData", "_slamDamage", 20f, "_slamExplosionDamage", 40f, "_slamKnockdown", true);
+		WizardSpellData.gameObject.AddComponent<Animation>();
+		object grab = Get(Spells, "_grabSpell");
+		Set(grab, "_data", new AnimationClip { name = "Grab" }, "_damageCurve", AnimationCurve.Linear(0f, 0f, 10f, 100f),
+			"_grabEffect", Effect("GrabEffect"), "_grabFizzleEffect", QuickEffect("GrabFizzle"));
+		Set(Get(grab, "_exploInfo"), "_baseDamage", 30f);
+
+		Thunderbolt = Magick<ThunderboltMagicInfo>("Thunderbolt", Elements.Water, Elements.Thunder, Elements.Thunder);
+		Set(MagicData(Thunderbolt), "_effect", QuickEffect("ThunderboltEffect"));
+		Explode = Magick<ExplodeMagicInfo>("Explode", Elements.Earth, Elements.Earth, Elements.Fire);
+		Set(MagicData(Explode), "_attackData", new[] { Attack<ExplodeMagic.AttackData>("_baseDamage", 300f, "_damageType", Elements.Fire) },
+			"_explosionObject", Prefab<MagicExplosion>("MagicExplosion", "_chargeTime", 1f, "_traceRadius", 1.5f, "_fireTracesPerSecond", 0f));
+		Helbite = Magick<HelbiteMagicInfo>("Helbite", Elements.Cold, Elements.Earth, Elements.Cold);
+		Set(MagicData(Helbite), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Cold, "_damage", 150f) });
+		Scourge = Magick<ScourgeMagicInfo>("Scourge", Elements.Life, Elements.Earth, Elements.Life);
+		Set(MagicData(Scourge), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Fire, "_damage", 120f) });
+		Heal = Magick<SimpleCastMagicInfo>("Heal", Elements.Life, Elements.Life, Elements.Life);
+		Set(MagicData(Heal), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Life, "_damage", -200f) });
+		HelsTouch = Magick<HelsTouchMagicInfo>("HelsTouch", Elements.Life, Elements.Cold, Elements.Life);
+		Set(MagicData(HelsTouch), "_touchPrefab", Prefab<MagicTouch>("MagicTouch"), "_fizzleEffect", QuickEffect("HelsTouchFizzle"));
+		Meteor = Magick<MeteorMagicInfo>("Meteor", Elements.Fire, Elements.Earth, Elements.Fire, Elements.Earth);
+		MagicMeteor meteor = Prefab<MagicMeteor>("MagicMeteor", "_shadowPrefab", Prefab<ShadowBlob>("MeteorShadow"),
+			"_explosionElements", new[] { Elements.Fire, Elements.Earth }, "_explosion", MeteorExplosionSpell);
+		Set(MagicData(Meteor), "_meteorPrefab", meteor);
+		Rain = Magick<WeatherMagicInfo>("Rain", Elements.Water, Elements.Steam);
+		DamageWeather rain = Prefab<DamageWeather>("RainWeather", "_weatherEffect", Effect("RainEffect"), "_hitTime", 0.5f,
+			"_elementDamage", new[] { Attack<DamageWeather.AttackData>("_element", Elements.Water, "_damage", 5f) });
+		rain.gameObject.AddComponent<NetworkView>();
+		Set(MagicData(Rain), "_lastingTime", 10f, "_weatherPrefab", rain);
+		MeteorShower = Magick<WeatherMagicInfo>("MeteorShower", Elements.Fire, Elements.Earth, Elements.Steam, Elements.Earth, Elements.Fire);
+		MeteorWeather meteorWeather = Prefab<MeteorWeather>("MeteorWeather", "_meteorPrefab", meteor, "_startEffect", Effect("MeteorShowerEffect"));
+		meteorWeather.gameObject.AddComponent<NetworkView>();
+		Set(MagicData(MeteorShower), "_weatherPrefab", meteorWeather);
+		Thunderstorm = Magick<WeatherMagicInfo>("Thunderstorm", Elements.Water, Elements.Steam, Elements.Thunder, Elements.Steam);
+		ThunderWeather thunderWeather = Prefab<ThunderWeather>("ThunderWeather", "_startEffect", Effect("ThunderstormEffect"), "_boltEffect", QuickEffect("ThunderstormBolt"));
+		thunderWeather.gameObject.AddComponent<NetworkView>();
+		Set(MagicData(Thunderstorm), "_weatherPrefab", thunderWeather);
+		Nullify = Magick<NullifyMagicInfo>("Nullify", Elements.Shield, Elements.Earth);
+		Set(MagicData(Nullify), "_effect", QuickEffect("NullifyEffect"));
+		Revive = Magick<ReviveMagicInfo>("Revive", Elements.Life, Elements.Shield);
+		Set(MagicData(Revive), "_lifePercent", 0.5f, "_invincibleTime", 1f,
+			"_successEffect", QuickEffect("ReviveSuccess"), "_failEffect", QuickEffect("ReviveFail"));
+		Summon = Magick<SummonMagicInfo>("Summon", Elements.Cold, Elements.Life, Elements.Shield, Elements.Cold);
+		Set(MagicData(Summon), "_enemyType", SummonedEntity(), "_summonEffect", QuickEffect("SummonEffect"), "_fizzleEffect", QuickEffect("SummonFizzle"));
+		Teleport = Magick<TeleportMagicInfo>("Teleport", Elements.Thunder, Elements.Shield, Elements.Thunder);
+		Set(MagicData(Teleport), "_effect", QuickEffect("TeleportEffect"));
+	}
+
+	/// The magic owner on the LogicData prefab: the archetype spells, the self-cast and grab data.
+	public static void SetupMagicOwner(MagicOwner owner)
+	{
+		Set(owner,
+			"_spellsData", Spells,
+			"_wizardSpellData", WizardSpellData,
+			"_selfCastSpell", SelfCastSpell,
+			"_spellArchetypes", new ISpellInfo[] { MineSpell, WallSpell, ProjectileSpell, MultiProjectileSpell, LightningSpell, BeamSpell, SpraySpell },
+			"_quickArchetypes", new ISpellInfo[] { LightningSpell, BeamSpell, SpraySpell });
+	}
+
+	/// The element effects of the PrefabManager.
+	public static PrefabManager SetupMagicEffects(PrefabManager manager)
+	{
+		foreach (string element in new[] { "Fire", "Water", "Cold", "Life", "Thunder", "Ice", "Steam", "Earth", "Shield" })
+		{
+			BaseEffect effect = Effect(element + "Effect");
+			BaseQuickEffect quick = QuickEffect(element + "QuickEffect");
+			object group = Get(manager, "_" + element.ToLowerInvariant() + "Effects");
+			foreach (string field in new[] { "_load", "_spray", "_beam", "_lightning", "_projectile", "_wall", "_miniProjectile", "_chargeEffect" })
+				Set(group, field, effect);
+			foreach (string field in new[] { "_self", "_personalBarrier", "_projectileExplosion", "_projectileExplosionBig", "_mineExplosion" })
+				Set(group, field, quick);
+		}
+		Set(manager, "_physicalExplosion", QuickEffect("PhysicalExplosion"), "_mineExplosion", QuickEffect("MineExplosion"),
+			"_shieldWall", Effect("ShieldWall"), "_personalBarrierBase", Effect("PersonalBarrier"), "_worldClickFlash", QuickEffect("WorldClickFlash"));
+		return manager;
+	}
+
+	static T Spell<T>(string name, params Elements[][] enablers) where T : ISpellInfo
+	{
+		T info = Asset<T>(name);
+		ISpellInfo.Enabler[] list = new ISpellInfo.Enabler[enablers.Length];
+		for (int i = 0; i < enablers.Length; i++)
+		{
+			list[i] = new ISpellInfo.Enabler();
+			Set(list[i], "_baseElements", enablers[i]);
+		}
+		Set(info, "_enablers", list);
+		Magics.Add(info);
+		return info;
+	}
+
+	/// A magick: its info and the item naming the elements that cast it.
+	static ItemIdMagic Magick<T>(string name, params Elements[] elements) where T : IMagicInfo
+	{
+		T info = Asset<T>(name + "Magic");
+		Magics.Add(info);
+		ItemIdMagic item = Asset<ItemIdMagic>(name, "_elements", elements, "_magic", info);
+		Items.Add(item);
+		return item;
+	}
+
+	static object MagicData(ItemIdMagic item)
+	{
+		return Get(item.Magic, "_data");
+	}
+
+	static T Attack<T>(params object[] fields) where T : new()
+	{
+		T attack = new T();
+		Set(attack, fields);
+		return attack;
+	}
+
+	static BaseEffect Effect(string name)
+	{
+		return Prefab<DummyEffect>(name);
+	}
+
+	static BaseQuickEffect QuickEffect(string name)
+	{
+		return Prefab<DummyQuickEffect>(name);
+	}
+
+	static MagicBall Ball(string name, bool overkill)
+	{
+		MagicBall ball = Prefab<MagicBall>(name, "_doOverkill", overkill, "_minSpeed", 8f, "_maxSpeed", 16f, "_distance", 12f);
+		ball.gameObject.AddComponent<NetworkView>();
+		return ball;
+	}
+
+	static MagicWall Wall(string name)
+	{
+		GameObject go = Engine.MarkPrefab(new GameObject(name));
+		go.AddComponent<NetworkView>();
+		go.AddComponent<SphereCollider>().radius = 0.5f;
+		MagicWall wall = go.AddComponent<MagicWall>();
+		go.AddComponent<BaseEntity>();
+		return wall;
+	}
+
+	/// What the summon magick calls up: an entity with health that takes hits.
+	static BaseEntity SummonedEntity()
+	{
+		GameObject go = Engine.MarkPrefab(new GameObject("SummonedEntity"));
+		go.AddComponent<NetworkView>();
+		go.AddComponent<SphereCollider>().radius = 0.5f;
+		Killable killable = go.AddComponent<Killable>();
+		Set(Get(killable, "_info"), "_maxHealth", 100f);
+		go.AddComponent<KillableEntity>();
+		return go.AddComponent<BaseEntity>();
+	}
+}
