@@ -78,22 +78,23 @@ public static partial class Boot
 			"_camera2DPrefab", CameraPrefab("LevelCamera"),
 			"_mapCamera2DPrefab", CameraPrefab("MapCamera"),
 			"_soundManagerPrefab", GameData.Prefab<SoundManager>("SoundManager"),
-			"_levelManagerPrefab", GameData.Prefab<LevelManager>("LevelManager"),
+			"_levelManagerPrefab", GameData.LevelManagerPrefab(),
 			"_prefabManager", GameData.EffectPrefabs,
 			"_logicDataPrefab", LogicDataPrefab(),
-			"_magicButtonsPrefabPC", GameData.Prefab<MagicButtons>("MagicButtons"),
-			"_hudGuiPrefab", GameData.View<HudGui>("HudGui"),
+			"_magicButtonsPrefabPC", GameData.MagicButtonsPrefab,
+			"_hudGuiPrefab", GameData.HudPrefab,
 			"_guiRootPrefab", GuiRootPrefab(),
-			"_messageHandlerPrefab", MessageHandlerPrefab(),
-			"_cloudCheckPrefab", GameData.View<CloudCheckGui>("CloudCheckGui"),
-			"_cloudIndicatorPrefab", GameData.View<GuiCloudIndicator>("GuiCloudIndicator"),
+			"_messageHandlerPrefab", GameData.GuiMessageWindow(MessageHandlerPrefab()),
+			"_cloudCheckPrefab", GameData.CloudCheckPrefab(),
+			"_cloudIndicatorPrefab", GameData.CloudIndicatorPrefab(),
 			"_loadingScreenGuiPrefab", LoadScreenPrefab(),
-			"_achievementsPrefab", GameData.Prefab<AchievementListener>("Achievements"),
+			"_achievementsPrefab", GameData.AchievementsPrefab(),
 			"_debugMsgGuiPrefab", DebugMsgPrefab());
 
 		// The internal links are children of Services in the scene.
 		GameData.Set(Services,
-			"_factoryLink", GameData.Child<Factory>(go, "Factory", "_effectSettings", GameData.EffectSettings),
+			"_factoryLink", GameData.Child<Factory>(go, "Factory", "_effectSettings", GameData.EffectSettings,
+				"_localWizardPrefab", GameData.LocalWizardPrefab, "_remoteWizardPrefab", GameData.RemoteWizardPrefab, "_wizardInputPrefab", GameData.WizardInputPrefab),
 			"_networkManagerLink", NetworkManagerLink(go),
 			"_networkMagicLink", Linked<NetworkMagic>(go, "NetworkMagic"),
 			"_statsOwnerLink", GameData.Child<StatsOwner>(go, "StatsOwner", "_statsSaveFile", "Stats"),
@@ -156,8 +157,9 @@ public static partial class Boot
 			"_unlockedItems", GameData.UnlockedItems,
 			"_unlockedLevels", GameData.UnlockedLevels,
 			"_unlockedTowns", GameData.UnlockedTowns);
-		GameData.Set(logic.Elements, "_elementsData", GameData.Elements);
-		GameData.Set(logic.Statuses, "_statusData", GameData.Statuses);
+		GameData.Set(logic.Elements, "_elementsData", GameData.ElementsData);
+		GameData.Set(logic.Statuses, "_statusData", GameData.StatusData);
+		GameData.SetupMagicOwner(logic.Magics);
 		return logic;
 	}
 

@@ -6,6 +6,7 @@ using UnityEngine;
 
 public static partial class GameData
 {
+	public static SceneId EffectsArena;
 	public static PrefabManager EffectPrefabs;
 	public static Factory.EffectSettings[] EffectSettings;
 
@@ -22,6 +23,9 @@ public static partial class GameData
 
 	static partial void BuildEffects()
 	{
+		EffectsArena = Scene("fx_arena", true);
+		AdditionalScenes.Add(EffectsArena);
+
 		ShadowBlob = Prefab<ShadowBlob>("ShadowBlob");
 		Quad(ShadowBlob.gameObject, "Shadow", Color.black);
 
@@ -59,10 +63,10 @@ public static partial class GameData
 			"_scaleCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f), "_colorCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
 		Electrocuted = Prefab<Electrocution>("Electrocution");
 
-		Set(Get(Statuses, "_cold"), "_effect", ColdTint);
-		Set(Get(Statuses, "_frozen"), "_effect", Freeze);
-		Set(Get(Statuses, "_electrified"), "_effect", Electrocuted);
-		Set(Get(Statuses, "_star"), "_effect", StarTint);
+		Set(Get(StatusData, "_cold"), "_effect", ColdTint);
+		Set(Get(StatusData, "_frozen"), "_effect", Freeze);
+		Set(Get(StatusData, "_electrified"), "_effect", Electrocuted);
+		Set(Get(StatusData, "_star"), "_effect", StarTint);
 
 		EffectPrefabs = Prefab<PrefabManager>("PrefabManager",
 			"_physicalExplosion", Quick("PhysicalExplosion"),

@@ -18,6 +18,9 @@ public static partial class GameData
 	public static UIEventListener AlchemyButtonPrefab;
 	public static HintMessageGui HintPrefab;
 	public static readonly List<ItemIdMoney> GoldPacks = new List<ItemIdMoney>();
+	/// A town whose shop sells a staff, a robe (gold) and a staff for real money.
+	public static TownId Market;
+	public static ItemIdEquip ShopStaff, ShopRobe, StoreStaff;
 
 	static partial void BuildGui()
 	{
@@ -28,6 +31,19 @@ public static partial class GameData
 			GoldPacks.Add(pack);
 			Items.Add(pack);
 		}
+
+		ShopStaff = Asset<ItemIdEquip>("staff_shop", "_cost", 300, "_image", "staff", "_itemPrefab", Prefab<ItemStaff>("staff_shop_prefab"));
+		ShopRobe = Asset<ItemIdEquip>("robe_shop", "_cost", 5000, "_image", "robe", "_itemPrefab", Prefab<ItemRobe>("robe_shop_prefab"));
+		StoreStaff = Asset<ItemIdEquip>("staff_store", "_dlcBuyable", true, "_dlcStoreNamePdx", "imagicka_staff_store",
+			"_image", "staff_gold", "_itemPrefab", Prefab<ItemStaff>("staff_store_prefab"));
+		Items.AddRange(new ItemId[] { ShopStaff, ShopRobe, StoreStaff });
+		TownId.ShopInfo shop = new TownId.ShopInfo();
+		shop.AddStaff(ShopStaff);
+		shop.AddRobe(ShopRobe);
+		shop.AddDlcItem(StoreStaff);
+		Market = Asset<TownId>("Market", "_shop", shop, "_permaId", "market");
+		Towns.Add(Market);
+		UnlockedTowns.Add(Market);
 
 		OptionsPrefab = BuildOptions();
 		DebugMenuPrefab = BuildDebugMenu();
@@ -42,7 +58,7 @@ public static partial class GameData
 		AlchemyStorePrefab = BuildAlchemyStore();
 		AlchemyButtonPrefab = Prefab<UIEventListener>("AlchemyButton");
 		GuiClickable(AlchemyButtonPrefab.gameObject);
-		Set(AlchemyButtonPrefab.gameObject.AddComponent<MoneyButton>(), "_text", GuiText(AlchemyButtonPrefab.gameObject, "Money"));
+		Set(AlchemyButtonPrefab.gameObject.AddComponent<MoneyButton>(), "_moneyLabel", GuiLabel(AlchemyButtonPrefab.gameObject, "Money"));
 		HintPrefab = BuildHint();
 		HudPrefab = BuildHud();
 	}
@@ -298,8 +314,8 @@ public static partial class GameData
 		}
 
 		var elementSprites = new List<SpellbookGui.ElementSprite>();
-		foreach (Elements element in new[] { Elements.Water, Elements.Life, Elements.Shield, Elements.Cold,
-			Elements.Lightning, Elements.Arcane, Elements.Earth, Elements.Fire, Elements.Steam, Elements.Ice })
+		foreach (global::Elements element in new[] { global::Elements.Water, global::Elements.Fire, global::Elements.Earth, global::Elements.Cold, global::Elements.Thunder,
+			global::Elements.Life, global::Elements.Ice, global::Elements.Steam, global::Elements.Shield, global::Elements.Physical })
 		{
 			SpellbookGui.ElementSprite sprite = new SpellbookGui.ElementSprite();
 			Set(sprite, "_element", element, "_spriteName", "orb_" + element.ToString().ToLowerInvariant());

@@ -1,5 +1,5 @@
 // The magic part of the game data: the magic infos (spells and magicks), the magick items that name their
-// element combinations, the objects the magics spawn, and the element effects (no art: the game's dummy effects).
+// element combinations and the objects the magics spawn (their own effects are the game's dummy effects).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -29,70 +29,70 @@ public static partial class GameData
 		MeteorExplosionSpell = Asset<ExplosionSpellInfo>("MeteorExplosionSpell");
 		Set(Get(MeteorExplosionSpell, "_data"), "_baseDamage", 200f, "_baseRadius", 2.5f);
 
-		BeamSpell = Spell<BeamSpellInfo>("BeamSpell", new[] { Elements.Life });
+		BeamSpell = Spell<BeamSpellInfo>("BeamSpell", new[] { global::Elements.Life });
 		Set(Get(BeamSpell, "_data"), "_baseDamage", 30f);
-		SpraySpell = Spell<SpraySpellInfo>("SpraySpell", new[] { Elements.Fire }, new[] { Elements.Water }, new[] { Elements.Cold }, new[] { Elements.Steam });
+		SpraySpell = Spell<SpraySpellInfo>("SpraySpell", new[] { global::Elements.Fire }, new[] { global::Elements.Water }, new[] { global::Elements.Cold }, new[] { global::Elements.Steam });
 		Set(Get(SpraySpell, "_data"), "_baseDamage", 20f);
-		LightningSpell = Spell<ThunderSpellInfo>("LightningSpell", new[] { Elements.Thunder });
+		LightningSpell = Spell<ThunderSpellInfo>("LightningSpell", new[] { global::Elements.Thunder });
 		Set(Get(LightningSpell, "_data"), "_baseDamage", 25f);
-		ProjectileSpell = Spell<ProjectileSpellInfo>("ProjectileSpell", new[] { Elements.Earth });
+		ProjectileSpell = Spell<ProjectileSpellInfo>("ProjectileSpell", new[] { global::Elements.Earth });
 		Set(Get(ProjectileSpell, "_data"), "_baseDamage", 40f, "_ballObject", Ball("MagicBall", true), "_explosion", ExplosionSpell);
-		MultiProjectileSpell = Spell<MultiProjectileSpellInfo>("MultiProjectileSpell", new[] { Elements.Ice });
+		MultiProjectileSpell = Spell<MultiProjectileSpellInfo>("MultiProjectileSpell", new[] { global::Elements.Ice });
 		Set(Get(MultiProjectileSpell, "_data"), "_baseDamage", 40f, "_ballObject", Ball("MiniBall", false));
-		MineSpell = Spell<MineSpellInfo>("MineSpell", new[] { Elements.Shield, Elements.Life });
+		MineSpell = Spell<MineSpellInfo>("MineSpell", new[] { global::Elements.Shield, global::Elements.Life });
 		MagicMine mine = Prefab<MagicMine>("MagicMine");
 		mine.gameObject.AddComponent<NetworkView>();
 		Set(Get(MineSpell, "_data"), "_explosion", MineExplosionSpell, "_mineObject", mine);
-		WallSpell = Spell<WallSpellInfo>("WallSpell", new[] { Elements.Shield });
+		WallSpell = Spell<WallSpellInfo>("WallSpell", new[] { global::Elements.Shield });
 		Set(Get(WallSpell, "_data"), "_baseDamage", 5f, "_baseWall", Wall("MagicWall"), "_solidWall", Wall("SolidWall"));
 		SelfCastSpell = Spell<SelfCastSpellinfo>("SelfCastSpell");
 		Set(Get(SelfCastSpell, "_data"), "_baseDamage", 30f);
 
 		WizardSpellData = Prefab<WizardSpellData>("WizardSpellData", "_slamDamage", 20f, "_slamExplosionDamage", 40f, "_slamKnockdown", true);
 		WizardSpellData.gameObject.AddComponent<Animation>();
-		object grab = Get(Spells, "_grabSpell");
+		object grab = Get(SpellsData, "_grabSpell");
 		Set(grab, "_data", new AnimationClip { name = "Grab" }, "_damageCurve", AnimationCurve.Linear(0f, 0f, 10f, 100f),
 			"_grabEffect", Effect("GrabEffect"), "_grabFizzleEffect", QuickEffect("GrabFizzle"));
 		Set(Get(grab, "_exploInfo"), "_baseDamage", 30f);
 
-		Thunderbolt = Magick<ThunderboltMagicInfo>("Thunderbolt", Elements.Water, Elements.Thunder, Elements.Thunder);
+		Thunderbolt = Magick<ThunderboltMagicInfo>("Thunderbolt", global::Elements.Water, global::Elements.Thunder, global::Elements.Thunder);
 		Set(MagicData(Thunderbolt), "_effect", QuickEffect("ThunderboltEffect"));
-		Explode = Magick<ExplodeMagicInfo>("Explode", Elements.Earth, Elements.Earth, Elements.Fire);
-		Set(MagicData(Explode), "_attackData", new[] { Attack<ExplodeMagic.AttackData>("_baseDamage", 300f, "_damageType", Elements.Fire) },
+		Explode = Magick<ExplodeMagicInfo>("Explode", global::Elements.Earth, global::Elements.Earth, global::Elements.Fire);
+		Set(MagicData(Explode), "_attackData", new[] { Attack<ExplodeMagic.AttackData>("_baseDamage", 300f, "_damageType", global::Elements.Fire) },
 			"_explosionObject", Prefab<MagicExplosion>("MagicExplosion", "_chargeTime", 1f, "_traceRadius", 1.5f, "_fireTracesPerSecond", 0f));
-		Helbite = Magick<HelbiteMagicInfo>("Helbite", Elements.Cold, Elements.Earth, Elements.Cold);
-		Set(MagicData(Helbite), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Cold, "_damage", 150f) });
-		Scourge = Magick<ScourgeMagicInfo>("Scourge", Elements.Life, Elements.Earth, Elements.Life);
-		Set(MagicData(Scourge), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Fire, "_damage", 120f) });
-		Heal = Magick<SimpleCastMagicInfo>("Heal", Elements.Life, Elements.Life, Elements.Life);
-		Set(MagicData(Heal), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", Elements.Life, "_damage", -200f) });
-		HelsTouch = Magick<HelsTouchMagicInfo>("HelsTouch", Elements.Life, Elements.Cold, Elements.Life);
+		Helbite = Magick<HelbiteMagicInfo>("Helbite", global::Elements.Cold, global::Elements.Earth, global::Elements.Cold);
+		Set(MagicData(Helbite), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Cold, "_damage", 150f) });
+		Scourge = Magick<ScourgeMagicInfo>("Scourge", global::Elements.Life, global::Elements.Earth, global::Elements.Life);
+		Set(MagicData(Scourge), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Fire, "_damage", 120f) });
+		Heal = Magick<SimpleCastMagicInfo>("Heal", global::Elements.Life, global::Elements.Life, global::Elements.Life);
+		Set(MagicData(Heal), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Life, "_damage", -200f) });
+		HelsTouch = Magick<HelsTouchMagicInfo>("HelsTouch", global::Elements.Life, global::Elements.Cold, global::Elements.Life);
 		Set(MagicData(HelsTouch), "_touchPrefab", Prefab<MagicTouch>("MagicTouch"), "_fizzleEffect", QuickEffect("HelsTouchFizzle"));
-		Meteor = Magick<MeteorMagicInfo>("Meteor", Elements.Fire, Elements.Earth, Elements.Fire, Elements.Earth);
+		Meteor = Magick<MeteorMagicInfo>("Meteor", global::Elements.Fire, global::Elements.Earth, global::Elements.Fire, global::Elements.Earth);
 		MagicMeteor meteor = Prefab<MagicMeteor>("MagicMeteor", "_shadowPrefab", Prefab<ShadowBlob>("MeteorShadow"),
-			"_explosionElements", new[] { Elements.Fire, Elements.Earth }, "_explosion", MeteorExplosionSpell);
+			"_explosionElements", new[] { global::Elements.Fire, global::Elements.Earth }, "_explosion", MeteorExplosionSpell);
 		Set(MagicData(Meteor), "_meteorPrefab", meteor);
-		Rain = Magick<WeatherMagicInfo>("Rain", Elements.Water, Elements.Steam);
+		Rain = Magick<WeatherMagicInfo>("Rain", global::Elements.Water, global::Elements.Steam);
 		DamageWeather rain = Prefab<DamageWeather>("RainWeather", "_weatherEffect", Effect("RainEffect"), "_hitTime", 0.5f,
-			"_elementDamage", new[] { Attack<DamageWeather.AttackData>("_element", Elements.Water, "_damage", 5f) });
+			"_elementDamage", new[] { Attack<DamageWeather.AttackData>("_element", global::Elements.Water, "_damage", 5f) });
 		rain.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(Rain), "_lastingTime", 10f, "_weatherPrefab", rain);
-		MeteorShower = Magick<WeatherMagicInfo>("MeteorShower", Elements.Fire, Elements.Earth, Elements.Steam, Elements.Earth, Elements.Fire);
+		MeteorShower = Magick<WeatherMagicInfo>("MeteorShower", global::Elements.Fire, global::Elements.Earth, global::Elements.Steam, global::Elements.Earth, global::Elements.Fire);
 		MeteorWeather meteorWeather = Prefab<MeteorWeather>("MeteorWeather", "_meteorPrefab", meteor, "_startEffect", Effect("MeteorShowerEffect"));
 		meteorWeather.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(MeteorShower), "_weatherPrefab", meteorWeather);
-		Thunderstorm = Magick<WeatherMagicInfo>("Thunderstorm", Elements.Water, Elements.Steam, Elements.Thunder, Elements.Steam);
+		Thunderstorm = Magick<WeatherMagicInfo>("Thunderstorm", global::Elements.Water, global::Elements.Steam, global::Elements.Thunder, global::Elements.Steam);
 		ThunderWeather thunderWeather = Prefab<ThunderWeather>("ThunderWeather", "_startEffect", Effect("ThunderstormEffect"), "_boltEffect", QuickEffect("ThunderstormBolt"));
 		thunderWeather.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(Thunderstorm), "_weatherPrefab", thunderWeather);
-		Nullify = Magick<NullifyMagicInfo>("Nullify", Elements.Shield, Elements.Earth);
+		Nullify = Magick<NullifyMagicInfo>("Nullify", global::Elements.Shield, global::Elements.Earth);
 		Set(MagicData(Nullify), "_effect", QuickEffect("NullifyEffect"));
-		Revive = Magick<ReviveMagicInfo>("Revive", Elements.Life, Elements.Shield);
+		Revive = Magick<ReviveMagicInfo>("Revive", global::Elements.Life, global::Elements.Shield);
 		Set(MagicData(Revive), "_lifePercent", 0.5f, "_invincibleTime", 1f,
 			"_successEffect", QuickEffect("ReviveSuccess"), "_failEffect", QuickEffect("ReviveFail"));
-		Summon = Magick<SummonMagicInfo>("Summon", Elements.Cold, Elements.Life, Elements.Shield, Elements.Cold);
+		Summon = Magick<SummonMagicInfo>("Summon", global::Elements.Cold, global::Elements.Life, global::Elements.Shield, global::Elements.Cold);
 		Set(MagicData(Summon), "_enemyType", SummonedEntity(), "_summonEffect", QuickEffect("SummonEffect"), "_fizzleEffect", QuickEffect("SummonFizzle"));
-		Teleport = Magick<TeleportMagicInfo>("Teleport", Elements.Thunder, Elements.Shield, Elements.Thunder);
+		Teleport = Magick<TeleportMagicInfo>("Teleport", global::Elements.Thunder, global::Elements.Shield, global::Elements.Thunder);
 		Set(MagicData(Teleport), "_effect", QuickEffect("TeleportEffect"));
 	}
 
@@ -100,32 +100,14 @@ public static partial class GameData
 	public static void SetupMagicOwner(MagicOwner owner)
 	{
 		Set(owner,
-			"_spellsData", Spells,
+			"_spellsData", SpellsData,
 			"_wizardSpellData", WizardSpellData,
 			"_selfCastSpell", SelfCastSpell,
 			"_spellArchetypes", new ISpellInfo[] { MineSpell, WallSpell, ProjectileSpell, MultiProjectileSpell, LightningSpell, BeamSpell, SpraySpell },
 			"_quickArchetypes", new ISpellInfo[] { LightningSpell, BeamSpell, SpraySpell });
 	}
 
-	/// The element effects of the PrefabManager.
-	public static PrefabManager SetupMagicEffects(PrefabManager manager)
-	{
-		foreach (string element in new[] { "Fire", "Water", "Cold", "Life", "Thunder", "Ice", "Steam", "Earth", "Shield" })
-		{
-			BaseEffect effect = Effect(element + "Effect");
-			BaseQuickEffect quick = QuickEffect(element + "QuickEffect");
-			object group = Get(manager, "_" + element.ToLowerInvariant() + "Effects");
-			foreach (string field in new[] { "_load", "_spray", "_beam", "_lightning", "_projectile", "_wall", "_miniProjectile", "_chargeEffect" })
-				Set(group, field, effect);
-			foreach (string field in new[] { "_self", "_personalBarrier", "_projectileExplosion", "_projectileExplosionBig", "_mineExplosion" })
-				Set(group, field, quick);
-		}
-		Set(manager, "_physicalExplosion", QuickEffect("PhysicalExplosion"), "_mineExplosion", QuickEffect("MineExplosion"),
-			"_shieldWall", Effect("ShieldWall"), "_personalBarrierBase", Effect("PersonalBarrier"), "_worldClickFlash", QuickEffect("WorldClickFlash"));
-		return manager;
-	}
-
-	static T Spell<T>(string name, params Elements[][] enablers) where T : ISpellInfo
+	static T Spell<T>(string name, params global::Elements[][] enablers) where T : ISpellInfo
 	{
 		T info = Asset<T>(name);
 		ISpellInfo.Enabler[] list = new ISpellInfo.Enabler[enablers.Length];
@@ -140,7 +122,7 @@ public static partial class GameData
 	}
 
 	/// A magick: its info and the item naming the elements that cast it.
-	static ItemIdMagic Magick<T>(string name, params Elements[] elements) where T : IMagicInfo
+	static ItemIdMagic Magick<T>(string name, params global::Elements[] elements) where T : IMagicInfo
 	{
 		T info = Asset<T>(name + "Magic");
 		Magics.Add(info);

@@ -183,12 +183,9 @@ public static partial class GameData
 		GameObject go = preview.gameObject;
 		go.AddComponent<BoxCollider>();
 		GameObject wizard = Child(go, "Wizard");
-		GameObject graphics = Child(wizard, "Graphics");
-		SkinnedMeshRenderer skin = Child<SkinnedMeshRenderer>(graphics, "Mesh");
-		skin.sharedMaterial = new Material(Shader.Find("Diffuse"));
-		graphics.AddComponent<ModelGraphics>();
+		Child<Animation>(wizard, "Graphics").gameObject.AddComponent<ModelGraphics>();
 		WizardPreview wizardPreview = wizard.AddComponent<WizardPreview>();
-		Set(wizardPreview, "_previewRenderer", wizard.AddComponent<MeshRenderer>());
+		Set(wizardPreview, "_previewRenderer", Child<MeshRenderer>(wizard, "PreviewRenderer"));
 		Set(preview, "_background", Child<UISlicedSprite>(go, "Background"), "_nameLabel", Child<UILabel>(go, "Name"),
 			"_wizardPreview", wizardPreview);
 		return preview;

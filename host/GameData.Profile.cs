@@ -7,7 +7,7 @@ public static partial class GameData
 	public const int AchievementRawEventId = 4201;
 
 	public static ItemIdEquip ProfileRobe, DlcStaff;
-	public static ItemIdUse ProfileCharm;
+	public static ItemIdUseMagic ProfileCharm;
 	public static ItemIdSet DlcPack;
 	public static ItemIdAchievement RawEventAchievement;
 	public static SceneId ProfileLevel;
@@ -16,7 +16,7 @@ public static partial class GameData
 	{
 		ProfileRobe = Asset<ItemIdEquip>("robe_profile", "_itemPrefab", Prefab<ItemRobe>("robe_profile_prefab"));
 		DlcStaff = Asset<ItemIdEquip>("staff_dlc", "_itemPrefab", Prefab<ItemStaff>("staff_dlc_prefab"));
-		ProfileCharm = Asset<ItemIdUse>("charm_profile", "_consumable", true);
+		ProfileCharm = Asset<ItemIdUseMagic>("charm_profile", "_consumable", true);
 		DlcPack = Asset<ItemIdSet>("dlc_pack", "_dlcBuyable", true, "_dlcStoreNamePdx", "imagicka_dlc_pack",
 			"_itemsToUnlock", new ItemId[] { DlcStaff });
 		RawEventAchievement = Asset<ItemIdAchievement>("ach_raw_event");
@@ -35,43 +35,22 @@ public static partial class GameData
 		return listener;
 	}
 
-	/// The cloud login/confirm window: login fields and buttons, confirm buttons.
+	/// The cloud login/confirm window with its login and confirm buttons.
 	public static CloudCheckGui CloudCheckPrefab()
 	{
-		CloudCheckGui gui = Prefab<CloudCheckGui>("CloudCheckGui");
+		CloudCheckGui gui = View<CloudCheckGui>("CloudCheckGui");
 		GameObject go = gui.gameObject;
-		Animation animation = go.AddComponent<Animation>();
-		GameObject login = Child(go, "Login");
-		GameObject confirm = Child(go, "Confirm");
-		Set(gui,
-			"_window", Child<AnimationActivator>(go, "Window", "_anim", animation),
-			"_loginRoot", login,
-			"_username", Input(login, "Username"),
-			"_password", Input(login, "Password"),
-			"_enterEmailLabel", Child<UILabel>(login, "EnterEmail"),
-			"_rotator", Child<GuiRotationIndicator>(login, "Rotator"),
-			"_confirmRoot", confirm);
-		Button(login, "Login", go, "GUI_Login");
-		Button(login, "Back", go, "GUI_Back");
-		Button(confirm, "UseCloud", go, "GUI_UseCloud");
-		Button(confirm, "UseLocal", go, "GUI_UseLocal");
+		Button((GameObject)Get(gui, "_loginRoot"), "Login", go, "GUI_Login");
+		Button((GameObject)Get(gui, "_loginRoot"), "Back", go, "GUI_Back");
+		Button((GameObject)Get(gui, "_confirmRoot"), "UseCloud", go, "GUI_UseCloud");
+		Button((GameObject)Get(gui, "_confirmRoot"), "UseLocal", go, "GUI_UseLocal");
 		return gui;
 	}
 
-	/// The cloud indicator: one widget whose colour shows the state.
+	/// The cloud indicator: one widget whose colour shows the state, fading out.
 	public static GuiCloudIndicator CloudIndicatorPrefab()
 	{
-		GuiCloudIndicator indicator = Prefab<GuiCloudIndicator>("GuiCloudIndicator");
-		Set(indicator, "_indicator", Child<UISprite>(indicator.gameObject, "Indicator"),
-			"_fadeCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
-		return indicator;
-	}
-
-	static UIInput Input(GameObject parent, string name)
-	{
-		UIInput input = Child<UIInput>(parent, name);
-		input.label = Child<UILabel>(input.gameObject, "Label");
-		return input;
+		return View<GuiCloudIndicator>("GuiCloudIndicator", "_fadeCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
 	}
 
 	static void Button(GameObject parent, string name, GameObject target, string function)

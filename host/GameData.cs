@@ -18,9 +18,9 @@ public static partial class GameData
 	public static readonly List<TownId> UnlockedTowns = new List<TownId>();
 
 	public static SceneId Splash, MainMenu, WorldMap, Tutorial, StartLevel;
-	public static PlayerElementsData Elements;
-	public static PlayerStatusData Statuses;
-	public static PlayerSpellsData Spells;
+	public static PlayerElementsData ElementsData;
+	public static PlayerStatusData StatusData;
+	public static PlayerSpellsData SpellsData;
 
 	/// Makes every asset anew (the engine reset destroyed the last ones).
 	public static void Build()
@@ -38,17 +38,17 @@ public static partial class GameData
 		AdditionalScenes.Add(WorldMap);
 		EpisodeScenes.Add(Tutorial);
 
-		Elements = Asset<PlayerElementsData>("PlayerElementsData");
-		Statuses = Asset<PlayerStatusData>("PlayerStatusData");
-		Spells = Asset<PlayerSpellsData>("PlayerSpellsData");
+		ElementsData = Asset<PlayerElementsData>("PlayerElementsData");
+		StatusData = Asset<PlayerStatusData>("PlayerStatusData");
+		SpellsData = Asset<PlayerSpellsData>("PlayerSpellsData");
 
 		BuildLevels();
 		BuildMagic();
-		BuildEntities();
 		BuildGui();
 		BuildProfile();
 		BuildNetwork();
 		BuildEffects();
+		BuildEntities();
 
 		int index = 0;
 		foreach (SceneId scene in EpisodeScenes) Set(scene, "_networkIndex", index++);

@@ -13,7 +13,7 @@ public class NetworkTests
 	{
 		Boot.Start();
 		Engine.RethrowExceptions = true;
-		UnityEngine.Object.FindObjectOfType<MainMenuGui>().SendMessage("GUI_TavernClicked");
+		UICamera.Click(UnityEngine.Object.FindObjectOfType<MainMenuGui>().transform.Find("Tavern").gameObject);
 		Engine.Run(1f);
 		return UnityEngine.Object.FindObjectOfType<Tavern>();
 	}

@@ -1,17 +1,373 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MagickaServer.Client;
+using MagickaServer.Client.Implementation;
+using MagickaServer.Client.Interfaces;
+using MagickaServerUtil;
+using MagickaServerUtil.Data;
 using UnityEngine;
 using Xunit;
 
 public class ProfileTests
 {
-	[Fact]
-	public void Scratch()
+	static string NewFolder()
 	{
-		StringWriter log = new StringWriter();
-		TextWriter old = Console.Out;
-		Console.SetOut(log);
-		try { Boot.Start(); Engine.Run(1f); }
-		finally { Console.SetOut(old); File.WriteAllText("/tmp/p2/boot.log", log.ToString()); }
+		string folder = Path.Combine(Path.GetTempPath(), "iMagicka-profile-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	static void Until(Func<bool> condition, float seconds = 10f)
+	{
+		Assert.True(Boot.RunUntil(condition, seconds), "condition not met in time");
+	}
+
+	static T Field<T>(object target, string name)
+	{
+		return (T)GameData.Get(target, name);
+	}
+
+	static GameObject Find(GameObject root, string name)
+	{
+		return root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+	}
+
+	/// Clicks a button as a player: only a shown button can be clicked.
+	static void Click(GameObject button)
+	{
+		Assert.True(button.activeInHierarchy, button.name + " is not shown");
+		UICamera.Click(button);
+	}
+
+	static IBuddy NewBuddy(string nick)
+	{
+		return Buddy.CreateBuddy(new AccountId(Guid.NewGuid()), nick, false, false, null);
+	}
+
+	/// A small HTTP server on this machine answering as the named server would; the requests it got are logged.
+	sealed class LocalServer : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+		readonly Func<string, string, string> answer;
+		public readonly List<string> Requests = new List<string>();
+		public readonly string Url;
+
+		public LocalServer(Func<string, string, string> answer)
+		{
+			this.answer = answer;
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port;
+			listener.Prefixes.Add(Url + "/");
+			listener.Start();
+			new Thread(Serve) { IsBackground = true }.Start();
+		}
+
+		void Serve()
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(60);
+			while (listener.IsListening && DateTime.UtcNow < end)
+			{
+				HttpListenerContext context;
+				try { context = listener.GetContext(); }
+				catch (Exception) { return; }
+				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+				string path = context.Request.Url.PathAndQuery;
+				lock (Requests) Requests.Add(path + " " + body);
+				byte[] bytes = Encoding.UTF8.GetBytes(answer(path, body) ?? "");
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+		}
+
+		public void Dispose()
+		{
+			listener.Close();
+		}
+	}
+
+	[Fact]
+	public void J40_ProfileKeepsProgressAcrossRestart()
+	{
+		string folder = NewFolder();
+		Boot.Start(folder);
+		IProfile profile = Services.LocalProfile;
+		Assert.True(profile.IsUnlocked(GameData.StartLevel));
+		int money = profile.Money;
+		IBuddy friend = NewBuddy("Friend"), jerk = NewBuddy("Jerk");
+
+		profile.UnlockItem(GameData.ProfileRobe);
+		profile.ActivateEquip(GameData.ProfileRobe);
+		profile.AddConsumable(GameData.ProfileCharm, 3);
+		profile.ConsumeItem(GameData.ProfileCharm);
+		profile.Money += 250;
+		profile.SetLevelStarNumber(GameData.StartLevel, 2, false);
+		profile.AddToFriends(friend);
+		profile.AddToBlacklist(jerk);
+		profile.ChangeBuddyNick("TwelveLetter");
+		Engine.Step();
+		Assert.False(profile.UnsavedChanges);
+
+		Boot.Start(folder);
+		profile = Services.LocalProfile;
+		Assert.True(profile.IsUnlocked(GameData.ProfileRobe));
+		Assert.True(profile.IsEquipActive(EquipableItem.ItemType.Robe, GameData.ProfileRobe));
+		Assert.Contains(GameData.ProfileCharm, profile.GetActiveUseItems());
+		Assert.Equal(2, GameData.ProfileCharm.ConsumeCount);
+		Assert.Equal(money + 250, profile.Money);
+		Assert.Equal(2, SceneId.StarNumberForState(profile.GetLevelState(GameData.StartLevel), false));
+		Assert.Equal(new[] { "Friend" }, profile.GetFriendlyBuddies().Where(b => b.Id == friend.Id).Select(b => b.Nick));
+		Assert.Contains(profile.GetBlacklistedBuddies(), b => b.Id == jerk.Id);
+		Assert.Equal("TwelveLette", profile.Buddy.Nick);
+	}
+
+	[Fact]
+	public void CorruptProfileFile_ShowsMessageAndStartsAnew()
+	{
+		string folder = NewFolder();
+		File.WriteAllBytes(Path.Combine(folder, "Profile"), Encoding.UTF8.GetBytes("not a profile at all, just some text"));
+		Boot.Start(folder);
+
+		MessageGui window = Field<MessageGui>(Services.MessageHandler, "_messageWindow");
+		Assert.Equal(Services.TextFetcher.Fetch("Profile_FileCorrupted"), Field<UILabel>(window, "_text").text);
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.StartLevel));
+	}
+
+	[Fact]
+	public void PeerAndServerBytes_RebuildRemoteProfiles_AndTamperedExportIsRefused()
+	{
+		Boot.Start(NewFolder());
+		IProfile profile = Services.LocalProfile;
+		profile.UnlockItem(GameData.ProfileRobe);
+		profile.ActivateEquip(GameData.ProfileRobe);
+		profile.ChangeBuddyNick("Remote");
+		profile.SetLevelClearCount(GameData.StartLevel, 3);
+		profile.Difficulty = DifficultySetting.Hard;
+
+		IPeerProfile peer = Profile.CreateRemotePeerProfile(profile.PeerSerialize());
+		Assert.Equal("Remote", peer.Buddy.Nick);
+		Assert.Equal(profile.GetActiveEquips().OrderBy(i => i.name), peer.GetActiveEquips().OrderBy(i => i.name));
+		Assert.True(peer.IsEquipActive(EquipableItem.ItemType.Robe, GameData.ProfileRobe));
+
+		IServerProfile server = Profile.CreateRemoteServerProfile(profile.ServerSerialize());
+		Assert.Equal(profile.UnlockedLevels().OrderBy(s => s.name), server.UnlockedLevels().OrderBy(s => s.name));
+		Assert.Equal(3, SceneId.ClearCountForState(server.GetLevelState(GameData.StartLevel)));
+		Assert.Equal(DifficultySetting.Hard, server.Difficulty);
+		Assert.Equal(GameData.StartLevel, server.StartLevel);
+
+		string export = profile.Base64Encode(ProfileSerializeMode.Full);
+		Assert.Equal(ProfileOverwriteMode.Confirm, profile.ShouldOverwrite(export));
+		char[] tampered = export.ToCharArray();
+		tampered[10] = tampered[10] == 'A' ? 'B' : 'A';
+		Assert.Equal(ProfileOverwriteMode.Error, profile.ShouldOverwrite(new string(tampered)));
+	}
+
+	/// Logs in through the cloud window: types the account and clicks Login.
+	static void CloudLogin(string email, string password)
+	{
+		CloudCheckGui check = UnityEngine.Object.FindObjectOfType<CloudCheckGui>();
+		Assert.Equal(ProfileClouder.Status.LoggingIn, Services.ProfileClouder.CurrentStatus);
+		UICamera.Click(Field<UIInput>(check, "_username").gameObject);
+		UICamera.Type(email);
+		UICamera.Click(Field<UIInput>(check, "_password").gameObject);
+		UICamera.Type(password);
+		Click(Find(check.gameObject, "Login"));
+	}
+
+	[Fact]
+	public void J41_CloudSave_UpAndDown()
+	{
+		string folder = NewFolder();
+		Boot.Start(folder);
+		Services.PlayerAccount.Register("wizard@example.com", "secret", "Wiz", Region.International);
+		Until(() => Services.PlayerAccount.Status == AccountStatus.Done);
+		Services.PlayerAccount.Logout();
+		Services.LocalProfile.Money = 4321;
+
+		bool? cloudOn = null;
+		Services.ProfileClouder.EnableCloud(r => cloudOn = r);
+		CloudLogin("wizard@example.com", "secret");
+		Until(() => cloudOn == true && !Services.ProfileClouder.JobInProgress);
+		GuiCloudIndicator indicator = UnityEngine.Object.FindObjectOfType<GuiCloudIndicator>();
+		Assert.Equal(GuiCloudIndicator.IndicatorMode.Success, indicator.CurrentIndicatorMode);
+		Assert.Equal(ProfileClouder.Status.Active, Services.ProfileClouder.CurrentStatus);
+		Engine.Step();
+		UILabel status = Find(GameObject.Find("MainMenu"), "CloudStatus").GetComponent<UILabel>();
+		Assert.Equal(Services.TextFetcher.Fetch("Clouding_LoggedInAs", "wizard@example.com"), status.text);
+
+		// The same account on a machine without the local profile: the cloud profile comes back down.
+		File.Delete(Path.Combine(folder, "Profile"));
+		Boot.Start(folder);
+		Assert.NotEqual(4321, Services.LocalProfile.Money);
+		Services.ProfileClouder.EnableCloud(null);
+		CloudLogin("wizard@example.com", "secret");
+		Until(() => UnityEngine.Object.FindObjectsOfType<CloudCheckGui>().Any(c => Find(c.gameObject, "UseCloud").activeInHierarchy));
+		Click(Find(UnityEngine.Object.FindObjectOfType<CloudCheckGui>().gameObject, "UseCloud"));
+		Until(() => !Services.ProfileClouder.JobInProgress);
+		Assert.Equal(4321, Services.LocalProfile.Money);
+	}
+
+	[Fact]
+	public void J42_RawEventTrigger_UnlocksAchievementInProfileAndSteam()
+	{
+		Boot.Start(NewFolder());
+		Engine.RegisterScene(GameData.ProfileLevel.name, delegate
+		{
+			GameObject level = new GameObject("Level");
+			level.AddComponent<LevelData>();
+			GameData.Set(new GameObject("Timer").AddComponent<TimedLevelEvent>(),
+				"_eventId", GameData.AchievementRawEventId, "_time", 0.5f, "_fireCount", 1);
+		});
+		bool achieved;
+		Steamworks.SteamInterface.Stats.GetAchievement(GameData.RawEventAchievement.Id, out achieved);
+		Assert.False(achieved);
+
+		Services.LoadScene(GameData.ProfileLevel);
+		Until(() => Services.LocalProfile.IsUnlocked(GameData.RawEventAchievement));
+		Steamworks.SteamInterface.Stats.GetAchievement(GameData.RawEventAchievement.Id, out achieved);
+		Assert.True(achieved);
+	}
+
+	[Fact]
+	public void J43_Statistics_QueuedSavedAndSentAsJson()
+	{
+		string folder = NewFolder();
+		Boot.Start(folder);
+		string sent = Path.Combine(folder, "MagickaServer", "statistics.log");
+		// The main menu's first start sends its batch: os-version is priority data.
+		Until(() => File.Exists(sent));
+		string batch = File.ReadAllLines(sent).Last();
+		Assert.StartsWith("{\"game\":\"imagicka\",\"universe\":\"imagicka\",\"userid\":\"" + Services.LocalProfile.GetUserId() + "\",\"data\":[", batch);
+		Assert.Contains("\"event\":\"first_startup\",\"selected_language\":\"en\"", batch);
+		Assert.Contains("\"event\":\"os-version\"", batch);
+
+		// Quitting queues the session length and saves it; the next start sends it with the next priority data.
+		Application.Quit();
+		Engine.Step();
+		Assert.True(File.Exists(Path.Combine(folder, "Stats")));
+		Boot.Start(folder);
+		Services.StatsOwner.SendData(new Stats.ClearLevelData("Tutorial", true));
+		Until(() => File.ReadAllLines(sent).Last().Contains("level_done"));
+		batch = File.ReadAllLines(sent).Last();
+		Assert.Contains("\"event\":\"exit_game\",\"session-length\":", batch);
+		Assert.Contains("\"event\":\"level_done\",\"level_name\":\"Tutorial\"", batch);
+	}
+
+	[Fact]
+	public void J44_Leaderboard_KeepsBestAndScoreboardListsEntries()
+	{
+		using (LocalServer community = new LocalServer((path, body) => "<profile><steamID>Tester</steamID></profile>"))
+		{
+			Environment.SetEnvironmentVariable("IMAGICKA_STEAM_COMMUNITY", community.Url);
+			try
+			{
+				Boot.Start(NewFolder());
+				LeaderboardId board = GameData.Asset<LeaderboardId>("Survival", "_steamId", "survival_" + Guid.NewGuid().ToString("N"));
+				Services.Leaderboards.UploadLeaderboards(board, 30);
+				Engine.Run(3);
+				Services.Leaderboards.UploadLeaderboards(board, 20);
+				Engine.Run(3);
+
+				GameObject go = GameData.Child(GameObject.Find("MainMenu"), "Scoreboard");
+				GameObject proto = new GameObject("Entry");
+				GameData.Child<UILabel>(proto, "Name");
+				GameData.Child<UILabel>(proto, "Score");
+				ScoreboardGui scoreboard = GameData.Set(go.AddComponent<ScoreboardGui>(),
+					"_loadRoot", GameData.Child(go, "Loading"), "_listRoot", GameData.Child(go, "List"),
+					"_loadSnake", GameData.Child<GuiRotationIndicator>(go, "Snake"), "_errorMsg", GameData.Child(go, "Error"),
+					"_listGrid", GameData.Child<UIGrid>(go, "Grid"), "_listItemProto", proto, "_scoreboardEntryStr", "Scoreboard_Entry");
+				scoreboard.Activate(Services.Leaderboards, board);
+				UILabel[] labels = null;
+				Until(() => (labels = go.GetComponentsInChildren<UILabel>()).Length > 0);
+				Assert.Equal("30", labels.Single(l => l.name == "Score").text);
+				Assert.Equal(Services.TextFetcher.Fetch("Scoreboard_Entry", "1", "Tester"), labels.Single(l => l.name == "Name").text);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IMAGICKA_STEAM_COMMUNITY", null);
+			}
+		}
+	}
+
+	[Fact]
+	public void J45_Store_ShowsPrices_AndUnpaidPurchaseUnlocksNothing()
+	{
+		LocalServer wallet = null;
+		wallet = new LocalServer(delegate(string path, string body)
+		{
+			if (path.StartsWith("/wallet/steamwallet/userinfo"))
+				return "{\"result\":\"OK\",\"currency\":\"USD\"}";
+			if (path.StartsWith("/offers/imagicka"))
+				return "{\"result\":\"OK\",\"offers\":[{\"id\":31,\"metadata\":{\"presentationKey\":\"imagicka_dlc_pack\"},\"prices\":{\"USD\":\"2.99\",\"EUR\":\"2.49\"}}]}";
+			if (path.StartsWith("/wallet/steamwallet/inittxn"))
+			{
+				// The wallet starts the transaction at Steam, which asks the player to authorize it.
+				Steamworks.SteamInterface.User.RequestAuthorization(Steamworks.SteamInterface.AppID.AsUInt32, 77);
+				return "{\"result\":\"OK\"}";
+			}
+			return "{\"result\":\"OK\",\"items\":[]}";
+		});
+		using (wallet)
+		{
+			Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", wallet.Url);
+			try
+			{
+				Boot.Start(NewFolder());
+				IStore store = Services.MoneyStore;
+				string price;
+				Assert.True(store.GetLocalisedItemPrice(GameData.DlcPack, out price));
+				Assert.Equal("$2.99", price);
+
+				List<StoreError> results = new List<StoreError>();
+				store.PurchaseEvent += (item, error) => results.Add(error);
+				store.BuyItem(GameData.DlcPack);
+				Until(() => results.Count > 0);
+				Assert.Equal(new[] { StoreError.Cancelled }, results);
+				Assert.DoesNotContain(wallet.Requests, r => r.Contains("finalizetxn"));
+				Assert.Contains(wallet.Requests, r => r.Contains("inittxn") && r.Contains("\"id\":31"));
+				Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcPack));
+				Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcStaff));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
+			}
+		}
+	}
+
+	[Fact]
+	public void J46_FacebookSync_RebuildsFriendsFromServerAnswer()
+	{
+		Guid alex = Guid.NewGuid(), sam = Guid.NewGuid();
+		using (LocalServer facebook = new LocalServer((path, body) =>
+			path == "/access/" ? "100000000000001," + alex + " 100000000000002," + sam : "OK"))
+		{
+			Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", facebook.Url);
+			try
+			{
+				Boot.Start(NewFolder());
+				Services.FacebookIntegration.SyncFriends(false);
+				Until(() => Services.FacebookIntegration.Result != 0);
+
+				Assert.Equal(1, Services.FacebookIntegration.Result);
+				Assert.Equal(2, Services.FacebookIntegration.NumFriendsAdded);
+				Assert.Equal(new[] { "Alex Example", "Sam Sample" },
+					Services.LocalProfile.GetFriendlyBuddies().Where(b => b.FacebookFriend).Select(b => b.Nick).OrderBy(n => n));
+				Assert.Contains(facebook.Requests, r => r.StartsWith("/access/ facebookIds[0]=100000000000001&"));
+				Assert.Contains(facebook.Requests, r => r.StartsWith("/register/ facebookId=100000000000005&paradoxId="));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", null);
+			}
+		}
 	}
 }

@@ -33,10 +33,10 @@ public class SteamStore : IStore
 
 	private MicroTxnResponseFunc onMicroTxnResponse;
 
-	private static readonly string StoreServer = Environment.GetEnvironmentVariable("IMAGICKA_STORE_SERVER") ?? "http://127.0.0.1";
-	private static readonly string ParadoxBaseUrl = StoreServer + "/wallet/";
-	private static readonly string ParadoxBaseSandboxUrl = StoreServer + "/sandbox/wallet/";
-	private static readonly string ParadoxOffersUrl = StoreServer + "/offers/imagicka";
+	private static string StoreServer { get { return Environment.GetEnvironmentVariable("IMAGICKA_STORE_SERVER") ?? "http://127.0.0.1"; } }
+	private static string ParadoxBaseUrl { get { return StoreServer + "/wallet/"; } }
+	private static string ParadoxBaseSandboxUrl { get { return StoreServer + "/sandbox/wallet/"; } }
+	private static string ParadoxOffersUrl { get { return StoreServer + "/offers/imagicka"; } }
 
 	private static readonly string GameString = "imagicka";
 	private static readonly string UserAgent = "imagicka/1.3";

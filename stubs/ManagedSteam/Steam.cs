@@ -100,10 +100,10 @@ namespace ManagedSteam
         }
 
         /// <summary>
-        /// Called by the wallet when it starts a transaction for this user: the overlay asks the user, who
-        /// never pays here, so the answer is always "not authorized".
+        /// Called by the wallet (the store's server) when it starts a transaction for this user: the overlay
+        /// asks the user, who never pays here, so the answer is always "not authorized".
         /// </summary>
-        internal void RequestAuthorization(uint appId, ulong orderId)
+        public void RequestAuthorization(uint appId, ulong orderId)
         {
             Steam.Log("Overlay: authorize order " + orderId + " for app " + appId + " -> not authorized");
             steam.Post(delegate

@@ -134,7 +134,7 @@ namespace UnityEngine
 				if (t == typeof(string)) f.SetValue(o, "");
 				else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
 				else if (t.IsGenericType) f.SetValue(o, Activator.CreateInstance(t));
-				else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && depth < 7 && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && depth < 7 && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 				{
 					object v = Activator.CreateInstance(t, true);
 					FillDefaults(v, depth + 1);

@@ -31,6 +31,7 @@ namespace UnityEngine
 		static readonly List<Action> nextFrame = new List<Action>();
 		static readonly HashSet<int> sendingOff = new HashSet<int>();
 		static readonly HashSet<long> receivingOff = new HashSet<long>();
+		static readonly HashSet<long> sendingOffFor = new HashSet<long>();
 		static int lastPlayer, lastViewId, testCalls;
 		static NetworkPlayer self;
 
@@ -69,7 +70,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			peerType = NetworkPeerType.Disconnected;
-			connected.Clear(); nextFrame.Clear(); sendingOff.Clear(); receivingOff.Clear();
+			connected.Clear(); nextFrame.Clear(); sendingOff.Clear(); receivingOff.Clear(); sendingOffFor.Clear(); SentToOthers.Clear();
 			lastPlayer = lastViewId = testCalls = 0;
 			listenPort = levelPrefix = 0;
 			self = new NetworkPlayer(0);
@@ -160,6 +161,7 @@ namespace UnityEngine
 			connected.Clear();
 			sendingOff.Clear();
 			receivingOff.Clear();
+			sendingOffFor.Clear();
 			listenPort = 0;
 			self = new NetworkPlayer(0);
 			MasterServer.Forget();
@@ -221,16 +223,19 @@ namespace UnityEngine
 
 		public static void SetSendingEnabled(NetworkPlayer player, int group, bool enabled)
 		{
-			SetSendingEnabled(group, enabled);
+			if (enabled) sendingOffFor.Remove(Key(player, group)); else sendingOffFor.Add(Key(player, group));
 		}
 
 		public static void SetReceivingEnabled(NetworkPlayer player, int group, bool enabled)
 		{
-			long key = ((long)player.index << 32) | (uint)group;
-			if (enabled) receivingOff.Remove(key); else receivingOff.Add(key);
+			if (enabled) receivingOff.Remove(Key(player, group)); else receivingOff.Add(Key(player, group));
 		}
 
+		static long Key(NetworkPlayer player, int group) { return ((long)player.index << 32) | (uint)group; }
+
 		internal static bool IsSendingEnabled(int group) { return !sendingOff.Contains(group); }
+
+		internal static bool IsSendingEnabled(NetworkPlayer player, int group) { return IsSendingEnabled(group) && !sendingOffFor.Contains(Key(player, group)); }
 
 		public static void SetLevelPrefix(int prefix) { levelPrefix = prefix; }
 
@@ -238,6 +243,33 @@ namespace UnityEngine
 		public static ConnectionTesterStatus TestConnectionNAT()
 		{
 			return testCalls++ == 0 ? ConnectionTesterStatus.Undetermined : ConnectionTesterStatus.Error;
+		}
+
+		// Stand-in entries (not Unity API) for the host: a player on another machine joins this process's server,
+		// its RPCs arrive here, and the RPCs this process sent to other machines can be read back.
+		public struct SentRPC { public NetworkPlayer target; public RPCMode? mode; public string name; public object[] args; }
+
+		public static readonly List<SentRPC> SentToOthers = new List<SentRPC>();
+
+		public static NetworkPlayer ConnectRemotePlayer()
+		{
+			if (!isServer || connected.Count >= maxConnections)
+				throw new InvalidOperationException("No server with a free connection runs here.");
+			NetworkPlayer newcomer = new NetworkPlayer(++lastPlayer);
+			connected.Add(newcomer);
+			Broadcast("OnPlayerConnected", newcomer);
+			return newcomer;
+		}
+
+		public static void ReceiveRPC(NetworkPlayer sender, NetworkView view, string name, params object[] args)
+		{
+			if (connected.Contains(sender) && !receivingOff.Contains(Key(sender, view.group)))
+				view.Receive(sender, name, args);
+		}
+
+		internal static void SentAway(NetworkPlayer target, RPCMode? mode, string name, object[] args)
+		{
+			SentToOthers.Add(new SentRPC { target = target, mode = mode, name = name, args = args });
 		}
 
 		// Sends a Unity network message by name to every active MonoBehaviour.

@@ -91,6 +91,8 @@ namespace UnityEngine
 				return;
 			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer))
 				Call(name, args);
+			if (mode != RPCMode.Server ? Network.connections.Length > 0 : !Network.isServer)
+				Network.SentAway(default(NetworkPlayer), mode, name, args);
 		}
 
 		public void RPC(string name, NetworkPlayer target, params object[] args)
@@ -102,11 +104,17 @@ namespace UnityEngine
 			}
 			if (Network.IsSendingEnabled(group) && target == Network.player)
 				Call(name, args);
+			else if (Network.IsSendingEnabled(target, group) && Array.IndexOf(Network.connections, target) >= 0)
+				Network.SentAway(target, null, name, args);
 		}
 
-		void Call(string name, object[] args)
+		internal void Receive(NetworkPlayer sender, string name, object[] args) { Call(name, args, sender); }
+
+		void Call(string name, object[] args) { Call(name, args, Network.player); }
+
+		void Call(string name, object[] args, NetworkPlayer sender)
 		{
-			NetworkMessageInfo info = new NetworkMessageInfo(Network.player, Network.time, this);
+			NetworkMessageInfo info = new NetworkMessageInfo(sender, Network.time, this);
 			bool found = false;
 			foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
 			{

@@ -75,7 +75,8 @@ public class AEvent_ItemEvent : AchievementEventSimple
 
     private void SceneLoaded(SceneId scene)
     {
-        Services.LevelManager.LevelData.OnRaw += OnRawEvent;
+        if (Services.LevelManager.LevelData != null)
+            Services.LevelManager.LevelData.OnRaw += OnRawEvent;
     }
 
     protected override bool DoEnable()

@@ -16,7 +16,8 @@ public class AEvent_RawEvent : AchievementEventSimple
 
     private void SceneLoaded(SceneId scene)
     {
-        Services.LevelManager.LevelData.OnRaw += GotEvent;
+        if (Services.LevelManager.LevelData != null)
+            Services.LevelManager.LevelData.OnRaw += GotEvent;
     }
 
     protected override bool DoEnable()

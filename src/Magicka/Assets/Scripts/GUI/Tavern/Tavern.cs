@@ -552,7 +552,7 @@ public class Tavern : MonoBehaviour
 
                 float t = ((1.0f - (introOutroTimer / _introOutroTime)));
 
-                currentAnimation.normalizedTime = t;
+                if ((bool)currentAnimation) currentAnimation.normalizedTime = t;
                 animation.Sample();
             }
             else
@@ -583,7 +583,7 @@ public class Tavern : MonoBehaviour
                 }
                 float t = ((1.0f - (switchTimer / _switchScreenTime)));
 
-                currentAnimation.normalizedTime = t;
+                if ((bool)currentAnimation) currentAnimation.normalizedTime = t;
                 animation.Sample();
 
                 _header.MarkAsChanged();

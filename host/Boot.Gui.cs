@@ -1,0 +1,44 @@
+// The main menu's view: its buttons (each sending its GUI_ message) and the windows it opens.
+using UnityEngine;
+
+public static partial class Boot
+{
+	static partial void BuildMoreMainMenu(MainMenuGui menu)
+	{
+		GameObject go = menu.gameObject;
+		foreach (string button in new[] { "Start", "Quit", "Tavern", "Store", "Options" })
+			MenuButton(go, button, "GUI_" + button + "Clicked");
+
+		GameObject debug = GameData.Child(go, "Debug");
+		MenuButton(debug, "UnlockAllLevels", "GUI_UnlockAllLevels");
+		MenuButton(debug, "ClearProfile", "GUI_ClearProfile");
+		MenuButton(debug, "SpecialClearProfile", "GUI_SpecialClearProfile");
+		MenuButton(debug, "PhotonLocalhost", "GUI_ChangePhotonAddressLocalhost");
+		MenuButton(debug, "PhotonSolvonor", "GUI_ChangePhotonAddressSolvonor");
+		MenuButton(debug, "PhotonCustom", "GUI_PhotonCustomAddress");
+		MenuButton(debug, "DebugMenu", "GUI_DebugMenu");
+		UIInput address = GameData.Child<UIInput>(debug, "PhotonAddress");
+		address.label = GameData.Child<UILabel>(address.gameObject, "Label");
+
+		SceneId lastLevel = GameData.EpisodeScenes[GameData.EpisodeScenes.Count - 1];
+		GameData.Set(menu,
+			"_mainStuffObject", GameData.Child(go, "MainStuff"),
+			"_cloudStatusLabel", GameData.Child<UILabel>(go, "CloudStatus"),
+			"_debugRoot", debug,
+			"_photonCustomAddressInput", address,
+			"_itemShopPrefab", GameData.ItemShopPrefab,
+			"_optionsPrefab", GameData.OptionsPrefab,
+			"_debugMenuPrefab", GameData.DebugMenuPrefab,
+			"_debugUnlockLevelsScene", lastLevel,
+			"_specialDebugScenes", new[] { lastLevel });
+	}
+
+	static void MenuButton(GameObject parent, string name, string function)
+	{
+		GameObject button = GameData.Child(parent, name);
+		button.AddComponent<UISprite>();
+		button.AddComponent<BoxCollider>();
+		GameData.Set(button.AddComponent<UIButtonMessage>(), "target", parent.GetComponent<MainMenuGui>() != null ? parent : parent.transform.parent.gameObject, "functionName", function);
+		GameData.Child<UILabel>(button, "Label").text = name;
+	}
+}
