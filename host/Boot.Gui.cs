@@ -9,6 +9,15 @@ public static partial class Boot
 		foreach (string button in new[] { "Start", "Quit", "Tavern", "Store", "Options" })
 			MenuButton(go, button, "GUI_" + button + "Clicked");
 
+		// First visits: a hint on the store, the tavern button blinking until clicked.
+		Transform store = go.transform.Find("Store");
+		GameData.Set(store.gameObject.AddComponent<GuiFlaggedHint>(), "_flag", ProfileBoolData.GuiVisitationFlag.Shop,
+			"_hintMsg", "hint_shop", "_msgGui", GameData.HintPrefab, "_widgetsToFlash", new UIWidget[] { store.GetComponent<UISprite>() });
+		Transform tavern = go.transform.Find("Tavern");
+		tavern.GetComponent<UISprite>().color = new Color(0.6f, 0.4f, 0.2f);
+		GameData.Set(tavern.gameObject.AddComponent<GuiFlaggedIndicator>(), "_flag", ProfileBoolData.GuiVisitationFlag.Tavern,
+			"_colorObjects", new UIWidget[] { tavern.GetComponent<UISprite>() }, "_colorRenderers", new Renderer[0]);
+
 		GameObject debug = GameData.Child(go, "Debug");
 		MenuButton(debug, "UnlockAllLevels", "GUI_UnlockAllLevels");
 		MenuButton(debug, "ClearProfile", "GUI_ClearProfile");

@@ -1,8 +1,13 @@
 // The world map scene and the level scenes of the levels part (GameData.Levels.cs).
+using UnityEngine;
+
 public static partial class Boot
 {
 	static partial void RegisterMoreScenes()
 	{
-		UnityEngine.Engine.RegisterScene("WorldMap", GameData.BuildWorldMapScene);
+		Engine.RegisterScene("WorldMap", GameData.BuildWorldMapScene);
+		Engine.RegisterScene(GameData.Tutorial.SceneName, GameData.BuildTutorialScene);
+		foreach (SceneId level in new[] { GameData.Village, GameData.Forest, GameData.Castle })
+			Engine.RegisterScene(level.SceneName, GameData.BuildLevelScene);
 	}
 }

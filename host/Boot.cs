@@ -93,7 +93,7 @@ public static partial class Boot
 
 		// The internal links are children of Services in the scene.
 		GameData.Set(Services,
-			"_factoryLink", GameData.Child<Factory>(go, "Factory", "_effectSettings", GameData.EffectSettings,
+			"_factoryLink", GameData.Child<Factory>(go, "Factory", "_effectSettings", GameData.EffectSettings(),
 				"_localWizardPrefab", GameData.LocalWizardPrefab, "_remoteWizardPrefab", GameData.RemoteWizardPrefab, "_wizardInputPrefab", GameData.WizardInputPrefab),
 			"_networkManagerLink", NetworkManagerLink(go),
 			"_networkMagicLink", Linked<NetworkMagic>(go, "NetworkMagic"),
@@ -117,7 +117,7 @@ public static partial class Boot
 	{
 		GameObject go = GameData.Child(services, "NetworkManager");
 		NetworkView main = go.AddComponent<NetworkView>();
-		NetworkView loadScene = GameData.Child(go, "LoadScene").AddComponent<NetworkView>();
+		NetworkView loadScene = go.AddComponent<NetworkView>();
 		UnityMasterServer master = GameData.Child<UnityMasterServer>(go, "MasterServer");
 		return GameData.Set(go.AddComponent<NetworkManager>(),
 			"_mainNetworkView", main, "_loadSceneNetworkView", loadScene, "_masterServer", master);
@@ -145,7 +145,10 @@ public static partial class Boot
 		camera.gameObject.AddComponent<CutsceneShaker>().enabled = false;
 		RagdollColliders walls = GameData.Child<RagdollColliders>(camera.gameObject, "RagdollColliders");
 		foreach (string side in new[] { "left", "right", "top" })
+		{
 			GameData.Set(walls, "_" + side, GameData.Child<BoxCollider>(walls.gameObject, side));
+			((Component)GameData.Get(walls, "_" + side)).gameObject.layer = (int)UnityLayer.RagdollGround;
+		}
 		return camera;
 	}
 
@@ -169,6 +172,8 @@ public static partial class Boot
 		GameObject go = root.gameObject;
 		Camera camera = GameData.Child<Camera>(go, "GuiCamera");
 		camera.orthographic = true;
+		// The GUI sees its widgets (on the default and GUI layers), not the level's ground and characters.
+		camera.cullingMask = (1 << (int)UnityLayer.Default) | (1 << (int)UnityLayer.GUI);
 		camera.gameObject.AddComponent<UICamera>();
 		UIPanel panel = GameData.Child<UIPanel>(camera.gameObject, "Panel");
 		GameData.Set(root, "_guiCamera", camera, "_rootPanel", panel);

@@ -6,9 +6,7 @@ using UnityEngine;
 
 public static partial class GameData
 {
-	public static SceneId EffectsArena;
 	public static PrefabManager EffectPrefabs;
-	public static Factory.EffectSettings[] EffectSettings;
 
 	public static ShadowBlob ShadowBlob;
 	public static GibDeathEffect GibDeath;
@@ -23,9 +21,6 @@ public static partial class GameData
 
 	static partial void BuildEffects()
 	{
-		EffectsArena = Scene("fx_arena", true);
-		AdditionalScenes.Add(EffectsArena);
-
 		ShadowBlob = Prefab<ShadowBlob>("ShadowBlob");
 		Quad(ShadowBlob.gameObject, "Shadow", Color.black);
 
@@ -33,7 +28,7 @@ public static partial class GameData
 		Set(Splat, "_renderer", Quad(Splat.gameObject, "Decal", Color.red));
 
 		Gib gib = Prefab<Gib>("Gib", "_meshes", new List<Mesh> { new Mesh { name = "Gib1" }, new Mesh { name = "Gib2" } },
-			"_splatPrefab", Splat, "_landSound", Sound("GibLand"), "_splatChance", 1f);
+			"_splatPrefab", Splat, "_landSound", Sound("GibLand"), "_baseSpeed", 3f, "_lifetime", 3f, "_stopSpeed", 0.5f);
 		Set(gib, "_meshFilter", gib.gameObject.AddComponent<MeshFilter>());
 		gib.gameObject.AddComponent<MeshRenderer>();
 		Set(gib, "_bloodTrailPrefab", ParticlePrefab("BloodTrail", true));
@@ -76,9 +71,13 @@ public static partial class GameData
 			"_worldClickFlash", Quick("WorldClickFlash"));
 		foreach (string element in new[] { "Fire", "Water", "Cold", "Life", "Thunder", "Ice", "Steam", "Earth", "Shield" })
 			Set(EffectPrefabs, "_" + element.ToLower() + "Effects", EffectGroup(element));
+	}
 
-		// Lower qualities leave out the decals, then the shadows and corpses (an empty slot means a dummy effect).
-		EffectSettings = new[] { Quality(GraphicsQuality.iPad1, 2), Quality(GraphicsQuality.iPad2, 1), Quality(GraphicsQuality.iPad3, 0) };
+	/// The Factory's settings per graphics quality, made anew for each boot scene (the Factory fills their lookups):
+	/// lower qualities leave out the decals, then the shadows and corpses (an empty slot means a dummy effect).
+	public static Factory.EffectSettings[] EffectSettings()
+	{
+		return new[] { Quality(GraphicsQuality.iPad1, 2), Quality(GraphicsQuality.iPad2, 1), Quality(GraphicsQuality.iPad3, 0) };
 	}
 
 	static Factory.EffectSettings Quality(GraphicsQuality quality, int cuts)

@@ -2,7 +2,6 @@
 // graphics, the remote stand-in of a networked wizard), the element buttons with their keys, a goblin enemy with its
 // bestiary item and coin loot, equipment with modifiers, a fairy familiar and a use item. Built after the effects,
 // which the characters link.
-using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class GameData
@@ -12,16 +11,20 @@ public static partial class GameData
 	public static WizardInput WizardInputPrefab;
 	public static MagicButtons MagicButtonsPrefab;
 	public static HealthBar HealthBarPrefab;
+	public static HitEffectData CharacterHitEffects;
 	public static ItemIdEnemy GoblinItem;
-	public static EnemyBase Goblin;
+	public static EnemyBase Goblin, Archer, Shaman;
 	public static MoneyDrop Coin;
-	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, FairyCharm;
+	public static SimpleProjectile Arrow;
+	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, FairyCharm, BatCharm;
 	public static ItemIdUseMagic HealPotion;
 
 	static readonly string[] AnimationTypes = { "idle", "move", "attack", "cast", "castEnd", "quickcast", "die", "resurrect", "pain", "knockdown", "getup" };
 
 	static partial void BuildEntities()
 	{
+		StatusRules();
+		CharacterHitEffects = Asset<HitEffectData>("CharacterHitEffects", "_invincibilityEffect", Effect("Invincibility"));
 		HealthBarPrefab = Prefab<HealthBar>("HealthBar");
 		Set(HealthBarPrefab, "_bar", Child(HealthBarPrefab.gameObject, "Bar").transform);
 
@@ -35,23 +38,60 @@ public static partial class GameData
 
 		Coin = Prefab<MoneyDrop>("Coin", "_amount", 10, "_flyForce", new Vector3(1f, 4f, 0f), "_yRange", new Vector2(0.5f, 1f));
 		Coin.gameObject.AddComponent<NetworkView>();
-		GoblinItem = Asset<ItemIdEnemy>("Goblin", "_maxHealth", 60f, "_weak", new[] { global::Elements.Fire });
+		GoblinItem = Asset<ItemIdEnemy>("Goblin", "_maxHealth", 60f, "_weak", new[] { global::Elements.Fire }, "_immune", new[] { global::Elements.Thunder });
 		Items.Add(GoblinItem);
 		Goblin = BuildGoblin();
+		Arrow = Prefab<SimpleProjectile>("Arrow", "_speed", 8f, "_lifetime", 1f, "_traceHeight", 0.5f);
+		Arrow.gameObject.AddComponent<NetworkView>();
+		Archer = BuildArcher();
+		Shaman = BuildShaman();
 
-		FireStaff = Equip<ItemDummy>("FireStaff");
+		FireStaff = Equip<ItemStaff>("FireStaff");
 		Set(FireStaff.ItemPrefab.gameObject.AddComponent<ElementDamageModifying>(), "_elements", new[] { global::Elements.Fire }, "_damagePercent", 0.5f);
-		GuardRobe = Equip<ItemDummy>("GuardRobe");
+		Set(FireStaff.ItemPrefab.gameObject.AddComponent<EventOnMagicModifying>(), "_eventId", 77);
+		Set(FireStaff.ItemPrefab.gameObject.AddComponent<TimeAutocastModifying>(), "_magics", new IMagicInfo[] { Heal.Magic },
+			"_invocationElements", new[] { global::Elements.Life }, "_time", 1f, "_chance", 1f);
+		GuardRobe = Equip<ItemRobe>("GuardRobe");
+		Set(GuardRobe.ItemPrefab, "_robeMaterial", new Material(Shader.Find("Diffuse")) { name = "GuardRobe" });
 		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<ElementResistanceModifying>(), "_elements", new[] { global::Elements.Physical }, "_resistance", 0.5f);
 		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<TotalResistanceModifying>(), "_preventStatuses", new[] { StatusConditions.Burning });
+		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<MaxHealthModifying>(), "_modifier", 1.5f);
 		SwiftBoots = Equip<ItemDummy>("SwiftBoots");
 		Set(SwiftBoots.ItemPrefab.gameObject.AddComponent<MovespeedModifying>(), "_speedPercent", 0.5f);
+		LifeCharm = Equip<ItemDummy>("LifeCharm");
+		LifeCharm.ItemPrefab.gameObject.AddComponent<InvincibilityModifying>();
 		FairyCharm = Equip<ItemFamiliar>("FairyCharm");
 		Set(FairyCharm.ItemPrefab, "_familiarPrefab", BuildFairy());
+		BatCharm = Equip<ItemFamiliar>("BatCharm");
+		Set(BatCharm.ItemPrefab, "_familiarPrefab", BuildBat());
 
 		HealPotion = Asset<ItemIdUseMagic>("HealPotion", "_consumable", true, "_cost", 50, "_magic", Heal.Magic,
 			"_positionMode", ItemIdUseMagic.PositionMode.None);
 		Items.Add(HealPotion);
+	}
+
+	/// The statuses' rules (how long each lasts, how it slows, what it cancels) and the shields the elements cast.
+	static void StatusRules()
+	{
+		Rule("_wet", StatusConditions.Wet, 10f, 1f, StatusConditions.Burning);
+		Rule("_burn", StatusConditions.Burning, 4f, 1f, StatusConditions.Wet, StatusConditions.Cold, StatusConditions.Frozen);
+		Set(Get(StatusData, "_burn"), "_updateTime", 0.5f);
+		Set(Get(Get(StatusData, "_burn"), "_fireDamage"), "_damage", 2f);
+		Rule("_cold", StatusConditions.Cold, 6f, 0.5f, StatusConditions.Burning);
+		Rule("_frozen", StatusConditions.Frozen, 3f, 0f, StatusConditions.Burning);
+		Rule("_oiled", StatusConditions.Oiled, 10f, 0.8f);
+		Rule("_electrified", StatusConditions.Electrified, 0.5f, 1f);
+		Rule("_halved", StatusConditions.Halved, 10f, 1f);
+		Rule("_immunity", StatusConditions.Immunity, 10f, 1f);
+		Rule("_star", StatusConditions.Star, 10f, 1f);
+		Rule("_haste", StatusConditions.Haste, 10f, 1.5f);
+		foreach (string element in new[] { "fire", "water", "earth", "thunder", "life", "cold", "shield", "ice", "steam" })
+			Set(Get(Get(ElementsData, "_" + element + "Element"), "_shieldCastInfo"), "_condition", StatusConditions.Shielded, "_time", 5f);
+	}
+
+	static void Rule(string field, StatusConditions condition, float time, float speed, params StatusConditions[] cancels)
+	{
+		Set(Get(StatusData, field), "_condition", condition, "_time", time, "_speedMultiplier", speed, "_cancels", cancels);
 	}
 
 	/// The element buttons under the level camera, with the keys of the PC version.
@@ -65,7 +105,7 @@ public static partial class GameData
 		for (int i = 0; i < elements.Length; i++)
 		{
 			GUIButton button = Child<GUIButton>(buttons.gameObject, elements[i].ToString(), "_debugKey", keys[i]);
-			button.gameObject.AddComponent<UISprite>();
+			Set(button, "_fadeObject", button.gameObject.AddComponent<UISprite>());
 			button.transform.localPosition = new Vector3(-3f + i, -4f, 1f);
 			list[i] = Set(new MagicButtons.ElementButton(), "_button", button, "_element", elements[i]);
 		}
@@ -92,7 +132,9 @@ public static partial class GameData
 		}
 		SkinnedMeshRenderer skin = Child<SkinnedMeshRenderer>(graphics.gameObject, "Mesh");
 		skin.sharedMaterial = new Material(Shader.Find("Diffuse"));
-		Set(graphics, "_deathEffect", DeathEffect, "_gibDeathEffect", GibDeath, "_shadowBlob", ShadowBlob);
+		skin.bones = new[] { Child(graphics.gameObject, "Spine").transform };
+		Set(graphics, "_deathEffect", DeathEffect, "_gibDeathEffect", GibDeath, "_shadowBlob", ShadowBlob,
+			"_staffTransform", Child(skin.bones[0].gameObject, "Hand").transform);
 		return graphics;
 	}
 
@@ -106,18 +148,23 @@ public static partial class GameData
 	}
 
 	/// The entity components a walking character carries.
-	static void CharacterParts(GameObject go, float health, float speed, params global::Elements[] weak)
+	static void CharacterParts(GameObject go, float health, float speed, global::Elements weak = global::Elements.None,
+		global::Elements strong = global::Elements.None, global::Elements immune = global::Elements.None)
 	{
 		go.AddComponent<BaseEntity>();
 		go.AddComponent<Positionable>();
 		Set(Get(go.AddComponent<Moveable>(), "_info"), "_speed", speed, "_runSpeed", speed * 2f);
 		Set(Get(go.AddComponent<Killable>(), "_info"), "_maxHealth", health, "_hitNumbers", HitNumbers, "_healthBar", HealthBarPrefab,
+			"_hitEffects", CharacterHitEffects,
 			"_pain", true, "_knockdown", true, "_canResurrect", go.layer == (int)UnityLayer.Player);
-		Set(Get(go.AddComponent<Statusable>(), "_info"), "_weak", weak);
+		Set(Get(go.AddComponent<Statusable>(), "_info"), "_weak", new[] { weak }, "_strong", new[] { strong }, "_immune", new[] { immune });
 		go.AddComponent<MagicVars>();
 		go.AddComponent<EquipableBase>();
 		go.AddComponent<Rigidbody>().useGravity = false;
-		go.AddComponent<SphereCollider>().radius = 0.4f;
+		BoxCollider body = go.AddComponent<BoxCollider>();
+		body.size = new Vector3(0.8f, 1.6f, 0.8f);
+		body.center = new Vector3(0f, 0.8f, 0f);
+		LevelCollision(go, body);
 	}
 
 	static LocalWizard BuildLocalWizard()
@@ -133,14 +180,45 @@ public static partial class GameData
 	{
 		GameObject go = Character("GoblinEnemy", UnityLayer.Enemy);
 		EnemyBase enemy = Set(go.AddComponent<EnemyBase>(), "_baseGraphics", CharacterGraphics("GoblinGraphics"), "_enemyItem", GoblinItem);
-		CharacterParts(go, 60f, 2f, global::Elements.Fire);
+		GrabRagdoll(enemy.GraphicsPrefab);
+		CharacterParts(go, 60f, 2f, global::Elements.Fire, global::Elements.Earth, global::Elements.Thunder);
 		go.AddComponent<BehaviorableBase>();
 		Set(go.AddComponent<IdleAction>(), "_idleTimeMin", 0.2f, "_idleTimeMax", 0.4f);
 		Set(go.AddComponent<WalkTowardsTargetAction>(), "_walkTimeMin", 1f, "_walkTimeMax", 1f, "_offsetRadius", 0f, "_preference", 4f);
 		NormalAttackAction attack = go.AddComponent<NormalAttackAction>();
-		Set(attack, "_priority", 1, "_attackDistance", 1.5f, "_damageRadius", 0.5f, "_attackTraceOffset", new Vector2(0.5f, 0f),
+		Set(attack, "_priority", 1, "_attackDistance", 1.2f, "_damageRadius", 0.6f, "_attackTraceOffset", new Vector2(-0.6f, 0f),
 			"_attackData", new[] { new NormalAttackAction.AttackData() });
 		Set(go.AddComponent<Droppable>(), "_items", new[] { Set(new Droppable.Data(), "_item", Coin, "_minNum", 3, "_maxNum", 3) });
+		return enemy;
+	}
+
+	/// A goblin that keeps its distance and shoots arrows.
+	static EnemyBase BuildArcher()
+	{
+		GameObject go = Character("GoblinArcher", UnityLayer.Enemy);
+		EnemyBase enemy = Set(go.AddComponent<EnemyBase>(), "_baseGraphics", CharacterGraphics("ArcherGraphics"), "_enemyItem", GoblinItem);
+		CharacterParts(go, 40f, 2f, global::Elements.Fire);
+		go.AddComponent<BehaviorableBase>();
+		Set(go.AddComponent<IdleAction>(), "_idleTimeMin", 0.2f, "_idleTimeMax", 0.4f);
+		Set(go.AddComponent<KeepAwayAction>(), "_walkTimeMin", 1f, "_walkTimeMax", 1f, "_wantedDistance", 4f, "_preference", 4f);
+		Set(go.AddComponent<RangedAttackAction>(), "_priority", 1, "_minAttackDistance", 3f, "_maxAttackDistance", 8f,
+			"_projectilePrefab", Arrow, "_hasCooldown", true, "_attackData", new[] { Set(new RangedAttackAction.AttackData(), "_baseDamage", 8f) });
+		return enemy;
+	}
+
+	/// A goblin that casts lightning at the wizard and heals itself.
+	static EnemyBase BuildShaman()
+	{
+		GameObject go = Character("GoblinShaman", UnityLayer.Enemy);
+		EnemyBase enemy = Set(go.AddComponent<EnemyBase>(), "_baseGraphics", CharacterGraphics("ShamanGraphics"), "_enemyItem", GoblinItem);
+		CharacterParts(go, 40f, 2f, global::Elements.Fire);
+		go.AddComponent<BehaviorableBase>();
+		Set(go.AddComponent<IdleAction>(), "_idleTimeMin", 0.2f, "_idleTimeMax", 0.4f);
+		MagicAttackAction.MagicAttack lightning = Set(new MagicAttackAction.MagicAttack(), "_magic", LightningSpell,
+			"_elements", new[] { global::Elements.Thunder }, "_maxFireTime", 0.5f);
+		Set(go.AddComponent<MagicAttackAction>(), "_magicChoices", new[] { lightning }, "_maxRange", 8f, "_preference", 2f,
+			"_hasCooldown", true, "_cooldownTime", 2f);
+		Set(go.AddComponent<SelfCastAction>(), "_selfCastSpell", Heal.Magic, "_elements", new[] { global::Elements.Life });
 		return enemy;
 	}
 
@@ -153,6 +231,17 @@ public static partial class GameData
 		Set(Get(go.AddComponent<Killable>(), "_info"), "_maxHealth", 50f);
 		go.AddComponent<SphereCollider>().radius = 0.2f;
 		return fairy;
+	}
+
+	static ProjectileFamiliar BuildBat()
+	{
+		GameObject go = Character("Bat", UnityLayer.Flying);
+		ProjectileFamiliar bat = Set(go.AddComponent<ProjectileFamiliar>(), "_graphics", CharacterGraphics("BatGraphics"), "_projectilePrefab", Arrow,
+			"_attackData", new[] { new ProjectileFamiliar.AttackData() });
+		go.AddComponent<BaseEntity>();
+		Set(Get(go.AddComponent<Killable>(), "_info"), "_maxHealth", 50f);
+		go.AddComponent<SphereCollider>().radius = 0.2f;
+		return bat;
 	}
 
 	/// A piece of equipment: its item and the equipable prefab carrying its modifiers.

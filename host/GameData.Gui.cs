@@ -12,19 +12,26 @@ public static partial class GameData
 	public static PauseGui PausePrefab;
 	public static BackButtonGui BackButtonPrefab;
 	public static SpellbookGui SpellbookPrefab;
+	public static EquipGui EquipPrefab;
+	public static UIEventListener EquipButtonPrefab, AchieveButtonPrefab;
 	public static ItemShop ItemShopPrefab;
 	public static ShopButtonGui ShopButtonPrefab;
 	public static AlchemyStore AlchemyStorePrefab;
 	public static UIEventListener AlchemyButtonPrefab;
 	public static HintMessageGui HintPrefab;
+	public static CounterVisualiserGui CounterPrefab;
 	public static readonly List<ItemIdMoney> GoldPacks = new List<ItemIdMoney>();
 	/// A town whose shop sells a staff, a robe (gold) and a staff for real money.
 	public static TownId Market;
 	public static ItemIdEquip ShopStaff, ShopRobe, StoreStaff;
+	/// A level whose scene the GUI tests build (HUD, pause).
+	public static SceneId GuiLevel;
 
 	static partial void BuildGui()
 	{
 		GoldPacks.Clear();
+		GuiLevel = Scene("GuiLevel", true);
+		AdditionalScenes.Add(GuiLevel);
 		foreach (int gold in new[] { 1000, 5000 })
 		{
 			ItemIdMoney pack = Asset<ItemIdMoney>("gold_" + gold, "_money", gold, "_dlcBuyable", true, "_image", "gold");
@@ -49,6 +56,11 @@ public static partial class GameData
 		DebugMenuPrefab = BuildDebugMenu();
 		SpellbookPrefab = BuildSpellbook();
 		PausePrefab = BuildPause();
+		EquipPrefab = BuildEquip();
+		EquipButtonPrefab = Prefab<UIEventListener>("EquipButton");
+		GuiClickable(EquipButtonPrefab.gameObject);
+		AchieveButtonPrefab = Prefab<UIEventListener>("AchieveButton");
+		GuiClickable(AchieveButtonPrefab.gameObject);
 		BackButtonPrefab = Prefab<BackButtonGui>("BackButton");
 		GuiClickable(BackButtonPrefab.gameObject);
 		Set(BackButtonPrefab, "_pausePrefab", PausePrefab);
@@ -60,6 +72,8 @@ public static partial class GameData
 		GuiClickable(AlchemyButtonPrefab.gameObject);
 		Set(AlchemyButtonPrefab.gameObject.AddComponent<MoneyButton>(), "_moneyLabel", GuiLabel(AlchemyButtonPrefab.gameObject, "Money"));
 		HintPrefab = BuildHint();
+		CounterPrefab = Prefab<CounterVisualiserGui>("Counter", "_textString", "hud_counter");
+		Set(CounterPrefab, "_text", GuiLabel(CounterPrefab.gameObject, "Text"));
 		HudPrefab = BuildHud();
 	}
 
@@ -332,6 +346,42 @@ public static partial class GameData
 			"_hpText", GuiText(stats.gameObject, "Hp", "spellbook_hp"));
 		GuiButton(go, "Back", go, "GUI_Back");
 		return book;
+	}
+
+	static EquipGui BuildEquip()
+	{
+		EquipGui equip = Prefab<EquipGui>("Equip");
+		GameObject go = equip.gameObject;
+
+		GameObject preview = Child(go, "Preview");
+		GameObject graphics = Child<Animation>(preview, "Graphics").gameObject;
+		graphics.AddComponent<ModelGraphics>();
+		Child<SkinnedMeshRenderer>(graphics, "Mesh").sharedMaterial = new Material(Shader.Find("Diffuse"));
+		WizardPreview wizard = preview.AddComponent<WizardPreview>();
+		Set(wizard, "_previewRenderer", Child<MeshRenderer>(preview, "PreviewRenderer"));
+
+		var tabs = new List<GameObject>();
+		string[] tabNames = { "Staves", "Robes", "Items", "Familiars" };
+		for (int i = 0; i < tabNames.Length; i++)
+		{
+			GameObject tab = GuiButton(go, tabNames[i], go, "GUI_SwitchToTab" + (i + 1));
+			GuiLabel(tab, "Label");
+			tabs.Add(tab);
+		}
+
+		UIGrid list = GuiScrollList<UIGrid>(go, "List");
+		Set(list, "arrangement", UIGrid.Arrangement.Vertical, "cellHeight", 40f);
+		GameObject entry = Child(list.gameObject, "Entry");
+		GuiClickable(entry);
+		Set(entry.AddComponent<UICheckbox>(), "option", true, "startsChecked", false);
+		GuiText(entry, "Name");
+		GuiSprite(entry, "Pic");
+
+		Set(equip, "_window", GuiWindow(go), "_wizardPreview", wizard, "_itemListTable", list, "_itemPrototype", entry,
+			"_itemDescription", GuiText(go, "Description"), "_itemName", GuiText(go, "Name"), "_tabs", tabs,
+			"_tabTypes", new[] { EquipableItem.ItemType.Staff, EquipableItem.ItemType.Robe, EquipableItem.ItemType.Item, EquipableItem.ItemType.Familiar });
+		GuiButton(go, "Close", go, "Deactivate");
+		return equip;
 	}
 
 	/// A shop or store list entry: name, cost and picture.

@@ -1,5 +1,6 @@
-// The levels part's data: two episodes of level scene ids with their rewards and unlocks, a town, the level
-// manager's world presentation and end screen, and the world map scene (two maps of nodes, the map wizard,
+// The levels part's data: two episodes of level scene ids with their rewards and unlocks, a town, a reward
+// and a consumable item, the level manager's world presentation and end screen, the dialog and tutorial
+// prefabs, and the scenes: plain levels, the tutorial, and the world map (two maps of nodes, the map wizard,
 // the level info and travel windows and the map's buttons).
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,12 +9,14 @@ public static partial class GameData
 {
 	public static SceneId Village, Forest, Castle;
 	public static TownId Town;
-	public static ItemIdEquip RewardRobe;
+	public static ItemIdEquip RewardRobe, OnceCharm;
 
 	static partial void BuildLevels()
 	{
 		RewardRobe = Asset<ItemIdEquip>("robe_reward", "_itemPrefab", Prefab<ItemRobe>("robe_reward_prefab"));
+		OnceCharm = Asset<ItemIdEquip>("charm_once", "_itemPrefab", Prefab<ItemDummy>("charm_once_prefab"), "_consumable", true);
 		Items.Add(RewardRobe);
+		Items.Add(OnceCharm);
 		Town = Asset<TownId>("ep1_town");
 		Towns.Add(Town);
 
@@ -25,6 +28,7 @@ public static partial class GameData
 		Set(Forest, "_size", LevelSize.Medium, "_levelsToUnlock", new[] { Castle }, "_reward", new LevelRewads.Reward());
 		Set(Castle, "_size", LevelSize.Large, "_reward", new LevelRewads.Reward());
 		EpisodeScenes.AddRange(new[] { Village, Forest, Castle });
+		Set(Tutorial, "_nextScene", WorldMap);
 		UnlockedLevels.Add(Village);
 	}
 
@@ -44,6 +48,72 @@ public static partial class GameData
 			"_endScreenPrefab", end, "_alternateEndScreenPrefab", end);
 	}
 
+	/// The dialog box of level scripts and cutscenes: the text, and Next and End buttons that page on.
+	public static CutsceneDialog DialogPrefab()
+	{
+		CutsceneDialog dialog = Prefab<CutsceneDialog>("CutsceneDialog");
+		Animation animation = dialog.gameObject.AddComponent<Animation>();
+		foreach (string clip in new[] { "Start", "PreIdle", "VoiceDone", "Idle" })
+			animation.AddClip(new AnimationClip { name = clip }, clip);
+		GameObject next = LevelButton(dialog.gameObject, "Next", dialog.gameObject, "GUI_Click");
+		GameObject end = LevelButton(dialog.gameObject, "End", dialog.gameObject, "GUI_Click");
+		return Set(dialog, "_label", Child<UILabel>(dialog.gameObject, "Label"),
+			"_nextButton", next.AddComponent<UISprite>(), "_endButton", end.AddComponent<UISprite>());
+	}
+
+	/// The tutorial's text panel: title, text, Back and Quit buttons, and the quit confirmation.
+	public static TutorialGui TutorialGuiPrefab()
+	{
+		TutorialGui gui = Prefab<TutorialGui>("TutorialGui");
+		GameObject go = gui.gameObject;
+		GameObject confirm = Child(go, "QuitConfirm");
+		LevelButton(confirm, "Yes", go, "GUI_QuitTutorial");
+		LevelButton(confirm, "No", go, "GUI_HideQuit");
+		return Set(gui, "_title", Child<ConfigText>(go, "Title"), "_text", Child<ConfigText>(go, "Text"),
+			"_previousButton", LevelButton(go, "Back", go, "GUI_ClickedPrevious"), "_nextButton", Child(go, "Next"),
+			"_quitButton", LevelButton(go, "Quit", go, "GUI_ClickedQuit"), "_quitConfirm", confirm);
+	}
+
+	/// The tutorial's topic list: a window with a table of topics (name and check mark) made from the options.
+	public static TutorialListGui TutorialListPrefab(params TutorialListGui.TutorialOption[] options)
+	{
+		TutorialListGui gui = Prefab<TutorialListGui>("TutorialListGui");
+		GameObject go = gui.gameObject;
+		Animation animation = go.AddComponent<Animation>();
+		UITable table = Child<UITable>(go, "Topics");
+		table.gameObject.AddComponent<UIDragPanelContents>();
+		GameObject item = Child(table.gameObject, "Topic");
+		item.AddComponent<BoxCollider>();
+		Child<ConfigText>(item, "Name");
+		Child<UICheckbox>(item, "Check");
+		GameObject confirm = Child(go, "QuitConfirm");
+		LevelButton(confirm, "Yes", go, "GUI_QuitTutorial");
+		LevelButton(confirm, "No", go, "GUI_HideQuit");
+		LevelButton(go, "Quit", go, "GUI_ClickedQuit");
+		LevelButton(go, "Basic", go, "GUI_ClickedBasic");
+		return Set(gui, "_listOptions", options, "_listTable", table, "_listItemPrototype", item,
+			"_window", Set(go.AddComponent<AnimationActivator>(), "_anim", animation), "_quitConfirm", confirm,
+			"_spellbookButtonPrefab", Prefab<UIEventListener>("TutorialSpellbookButton"), "_spellbookPrefab", SpellbookPrefab,
+			"_basicButtonRoot", Child(go, "BasicRoot"));
+	}
+
+	/// A tutorial topic: its name, the part id the profile ticks and the raw event it raises.
+	public static TutorialListGui.TutorialOption TutorialTopic(string name, int partId, int eventId)
+	{
+		return Set(new TutorialListGui.TutorialOption(), "_name", name, "_partId", partId, "_eventId", eventId);
+	}
+
+	/// The pointing hand with its tap and hold clips.
+	public static TutorialPointerGui TutorialPointerPrefab()
+	{
+		TutorialPointerGui pointer = Prefab<TutorialPointerGui>("TutorialPointer");
+		Animation animation = pointer.gameObject.AddComponent<Animation>();
+		AnimationClip[] clips = { new AnimationClip { name = "PointTap" }, new AnimationClip { name = "PointHold" } };
+		foreach (AnimationClip clip in clips)
+			animation.AddClip(clip, clip.name);
+		return Set(pointer, "_clips", clips);
+	}
+
 	static GameObject[] Children(GameObject parent, string name, int count)
 	{
 		GameObject[] children = new GameObject[count];
@@ -60,6 +130,56 @@ public static partial class GameData
 		button.target = target;
 		button.functionName = function;
 		return button.gameObject;
+	}
+
+	/// A plain level scene: its LevelData (thirty units long) and walkable ground; the wizard's start-up
+	/// scripted movement ends once the level runs, and reaching the right end ends the level.
+	public static void BuildLevelScene()
+	{
+		LevelRoot(30f).SetActive(true);
+	}
+
+	/// The tutorial scene: a plain level whose tutorial shows its topic list; the "moving" topic shows its
+	/// text with Back and Quit and points at a signpost, and ticks the topic.
+	public static void BuildTutorialScene()
+	{
+		GameObject level = LevelRoot(30f);
+		Transform signpost = Child(level, "Signpost").transform;
+		signpost.position = new Vector3(5f, 2f, 0f);
+		LevelCounter progress = Child<LevelCounter>(level, "Progress");
+		Child<TutorialObject>(level, "Tutorial", "_tutorialGuiPrefab", TutorialGuiPrefab(),
+			"_tutorialListPrefab", TutorialListPrefab(TutorialTopic("tutorial_move_title", 1, 61)),
+			"_listCounter", progress, "_pointHandPrefab", TutorialPointerPrefab());
+		RawEventListener start = Child<RawEventListener>(level, "OnStart", "_eventId", 1);
+		Child<ShowTutorialAction>(level, "ShowList", "_listener", start, "_useList", true);
+		RawEventListener back = Child<RawEventListener>(level, "OnBack", "_eventId", 3000);
+		Child<ShowTutorialAction>(level, "ShowListAgain", "_listener", back, "_useList", true, "_destroyWhenDone", false);
+		RawEventListener move = Child<RawEventListener>(level, "OnMove", "_eventId", 61);
+		Child<ShowTutorialAction>(level, "MoveText", "_listener", move, "_title", "tutorial_move_title", "_text", "tutorial_move",
+			"_showQuit", true, "_showBack", true);
+		Child<ShowTutorialPointerAction>(level, "MovePointer", "_listener", move, "_pointTarget", signpost);
+		Child<IncreaseCounterAction>(level, "MoveDone", "_listener", move, "_counter", progress, "_amount", 1, "_mode", LevelCounter.UpdateMode.Set);
+		level.SetActive(true);
+	}
+
+	static GameObject LevelRoot(float length)
+	{
+		GameObject go = new GameObject("Level");
+		go.SetActive(false);
+		Set(go.AddComponent<LevelData>(), "_levelLength", length, "_disableElements", new Elements[0], "_savedAsOptimized", true);
+		GameObject ground = Child(go, "Ground");
+		ground.layer = (int)UnityLayer.Walkable;
+		ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
+		ground.transform.position = new Vector3(length * 0.5f, 3f, 20f);
+		Child<TimedLevelEvent>(go, "IntroTimer", "_eventId", 1, "_time", 0.1f, "_fireCount", 1);
+		RawEventListener intro = Child<RawEventListener>(go, "Intro", "_eventId", 1);
+		Child<ScriptedMovementAction>(go, "IntroDone", "_listener", intro, "_enable", false);
+		EntityPositionEvent goal = Child<EntityPositionEvent>(go, "Goal", "_eventId", 2, "_fireCount", 1, "_areaSize", new Vector2(2f, 10f),
+			"_entity", Set(new EntityMatcher(), "_entityType", EntityType.Player));
+		goal.transform.position = new Vector3(length, 3f, 0f);
+		RawEventListener reached = Child<RawEventListener>(go, "OnGoal", "_eventId", 2);
+		Child<EndLevelAction>(go, "End", "_listener", reached);
+		return go;
 	}
 
 	/// The world map scene: the map's LevelData (map camera), the WorldMap with one MapObject per episode.
@@ -82,11 +202,14 @@ public static partial class GameData
 			"_travelMenuButtonPrefab", Prefab<UIEventListener>("TravelButton"),
 			"_spellbookButtonPrefab", Prefab<UIEventListener>("SpellbookButton"),
 			"_spellbookPrefab", SpellbookPrefab,
+			"_equipViewPrefab", EquipPrefab, "_equipButtonPrefab", EquipButtonPrefab, "_achieveButtonPrefab", AchieveButtonPrefab,
 			"_shopButtonPrefab", ShopButtonPrefab,
 			"_backButtonPrefab", BackButtonPrefab,
 			"_alchemyStorePrefab", AlchemyStorePrefab,
 			"_alchemyButtonPrefab", AlchemyButtonPrefab,
-			"_iconHolderOrder", new GameObject[0]);
+			"_iconHolderOrder", new GameObject[0],
+			"_worldChatPrefab", WorldChatPrefab, "_quickLobbyPrefab", QuickLobbyPrefab,
+			"_waitForPlayersPrefab", WaitForPlayersPrefab, "_waitForPlayersClientPrefab", WaitForPlayersClientPrefab);
 		go.SetActive(true);
 	}
 
@@ -136,7 +259,9 @@ public static partial class GameData
 		MapWizard wizard = Prefab<MapWizard>("MapWizard");
 		wizard.gameObject.AddComponent<NetworkView>();
 		GameObject preview = Child(wizard.gameObject, "Preview");
-		Child<ModelGraphics>(preview, "Graphics");
+		GameObject graphics = Child<Animation>(preview, "Graphics").gameObject;
+		graphics.AddComponent<ModelGraphics>();
+		Child<SkinnedMeshRenderer>(graphics, "Mesh").sharedMaterial = new Material(Shader.Find("Diffuse"));
 		WizardPreview previewComponent = preview.AddComponent<WizardPreview>();
 		Set(previewComponent, "_previewRenderer", Child<MeshRenderer>(preview, "PreviewRenderer"));
 		Set(wizard, "_wizardPreview", previewComponent, "_renderer", Child<MeshRenderer>(wizard.gameObject, "Renderer"),
@@ -173,20 +298,20 @@ public static partial class GameData
 		return gui;
 	}
 
-	/// The travel window: a table of episode names to pick from.
+	/// The travel window: a table of episode names to pick from (the table is the window).
 	static MapViewGui MapViewPrefab()
 	{
 		MapViewGui gui = Prefab<MapViewGui>("MapViewGui");
 		GameObject go = gui.gameObject;
 		Animation animation = go.AddComponent<Animation>();
-		UIGrid table = Child<UIGrid>(go, "MapNames");
-		Child<UIDragPanelContents>(table.gameObject, "Drag");
-		GameObject prototype = Child(table.gameObject, "MapName");
+		UIGrid table = go.AddComponent<UIGrid>();
+		go.AddComponent<UIDragPanelContents>();
+		GameObject prototype = Child(go, "MapName");
 		Child<ConfigText>(prototype, "Name");
-		Child<ConfigSprite>(prototype, "Image");
+		Child<ConfigSprite>(prototype, "Image").gameObject.AddComponent<UISprite>();
 		Child<UICheckbox>(prototype, "Check");
 		prototype.AddComponent<BoxCollider>();
-		return Set(gui, "_window", Child<AnimationActivator>(go, "Window", "_anim", animation),
+		return Set(gui, "_window", Set(go.AddComponent<AnimationActivator>(), "_anim", animation),
 			"_mapNamesTable", table, "_mapNamePrototype", prototype);
 	}
 }

@@ -1,6 +1,5 @@
 // The magic part of the game data: the magic infos (spells and magicks), the magick items that name their
 // element combinations and the objects the magics spawn (their own effects are the game's dummy effects).
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,6 +21,10 @@ public static partial class GameData
 
 	static partial void BuildMagic()
 	{
+		// The weakness scaling every element uses unless its info has its own.
+		if (ElementsData.DefaultModifiers == null)
+			Set(ElementsData, "_defaultModifiers", new ElementWeaknessInfo(1f, 2f, 0.25f, 0f));
+
 		ExplosionSpell = Asset<ExplosionSpellInfo>("ExplosionSpell");
 		Set(Get(ExplosionSpell, "_data"), "_baseDamage", 20f, "_baseRadius", 1.5f);
 		MineExplosionSpell = Asset<ExplosionSpellInfo>("MineExplosionSpell", "_isMineExplosion", true);
@@ -42,7 +45,7 @@ public static partial class GameData
 		MineSpell = Spell<MineSpellInfo>("MineSpell", new[] { global::Elements.Shield, global::Elements.Life });
 		MagicMine mine = Prefab<MagicMine>("MagicMine");
 		mine.gameObject.AddComponent<NetworkView>();
-		Set(Get(MineSpell, "_data"), "_explosion", MineExplosionSpell, "_mineObject", mine);
+		Set(Get(MineSpell, "_data"), "_explosion", MineExplosionSpell, "_mineObject", mine, "_castDist", 2.5f, "_triggerRadius", 0.5f);
 		WallSpell = Spell<WallSpellInfo>("WallSpell", new[] { global::Elements.Shield });
 		Set(Get(WallSpell, "_data"), "_baseDamage", 5f, "_baseWall", Wall("MagicWall"), "_solidWall", Wall("SolidWall"));
 		SelfCastSpell = Spell<SelfCastSpellinfo>("SelfCastSpell");
@@ -107,6 +110,42 @@ public static partial class GameData
 			"_quickArchetypes", new ISpellInfo[] { LightningSpell, BeamSpell, SpraySpell });
 	}
 
+	/// The body a walking character shows to the traces of the level and its hazards (mines, walls, bites,
+	/// explosions, touches, damage fields): a copy of its collider on the level collision layer.
+	public static void LevelCollision(GameObject character, BoxCollider body)
+	{
+		if (character.layer == (int)UnityLayer.Flying)
+			return;
+		BoxCollider level = Child<BoxCollider>(character, "LevelCollision");
+		level.gameObject.layer = (int)UnityLayer.LevelCollision;
+		level.size = body.size;
+		level.center = body.center;
+	}
+
+	/// The ragdoll that lets the grab spell lift a character: one grabbable limb on the root bone of its mesh,
+	/// dropped onto a ground (a trigger) made under the point where it was grabbed.
+	public static Ragdoll GrabRagdoll(BaseGraphics graphics)
+	{
+		GameObject go = graphics.gameObject;
+		Transform active = Child(go, "RagdollRoot").transform;
+		Transform bone = Child(active.gameObject, "Root").transform;
+		bone.localPosition = new Vector3(0f, 0.8f, 0f);
+		SkinnedMeshRenderer skin = go.GetComponentsInChildren<SkinnedMeshRenderer>(true)[0];
+		skin.bones = new[] { bone };
+		RagdollLimbData limb = new RagdollLimbData();
+		Set(limb, "_boneName", "Root", "_children", new List<string>(), "_canBeGrabbed", true, "_radius", 0.4f);
+		BoxCollider ground = Prefab<BoxCollider>("RagdollGround");
+		ground.isTrigger = true;
+		ground.size = new Vector3(6f, 0.2f, 6f);
+		RagdollData data = Asset<RagdollData>(go.name + "Ragdoll", "_limbData", new List<RagdollLimbData> { limb },
+			"_groundPrefab", ground, "_moveSpeed", 8f, "_minimumGrabHeight", 0.5f);
+		Ragdoll ragdoll = go.AddComponent<Ragdoll>();
+		Set(ragdoll, "_data", data, "_grabPointData", Asset<RagdollGrabPointData>("RagdollGrabPoint"),
+			"_skinnedMeshRenderer", skin, "_activeLimbParent", active, "_scaleRoot", go.transform);
+		Set(graphics, "_ragdoll", ragdoll);
+		return ragdoll;
+	}
+
 	static T Spell<T>(string name, params global::Elements[][] enablers) where T : ISpellInfo
 	{
 		T info = Asset<T>(name);
@@ -163,6 +202,7 @@ public static partial class GameData
 	static MagicWall Wall(string name)
 	{
 		GameObject go = Engine.MarkPrefab(new GameObject(name));
+		go.layer = (int)UnityLayer.NonWalkable;
 		go.AddComponent<NetworkView>();
 		go.AddComponent<SphereCollider>().radius = 0.5f;
 		MagicWall wall = go.AddComponent<MagicWall>();
@@ -170,10 +210,10 @@ public static partial class GameData
 		return wall;
 	}
 
-	/// What the summon magick calls up: an entity with health that takes hits.
+	/// What the summon magick calls up: an undead with health that takes hits.
 	static BaseEntity SummonedEntity()
 	{
-		GameObject go = Engine.MarkPrefab(new GameObject("SummonedEntity"));
+		GameObject go = Engine.MarkPrefab(new GameObject("SummonedUndead"));
 		go.AddComponent<NetworkView>();
 		go.AddComponent<SphereCollider>().radius = 0.5f;
 		Killable killable = go.AddComponent<Killable>();

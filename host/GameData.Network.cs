@@ -6,9 +6,20 @@ using UnityEngine;
 public static partial class GameData
 {
 	public static Tavern TavernPrefab;
+	/// Each player's colour in a network game (the local wizard's _multiplayerColors).
+	public static List<ItemIdEquip> MultiplayerColors;
+	/// The multiplayer world map's windows.
+	public static WorldChatGui WorldChatPrefab;
+	public static QuickLobbyGui QuickLobbyPrefab;
+	public static WaitForPlayersGui WaitForPlayersPrefab;
+	public static WaitForPlayersClientGui WaitForPlayersClientPrefab;
 
 	static partial void BuildNetwork()
 	{
+		MultiplayerColors = new List<ItemIdEquip>();
+		foreach (string color in new[] { "red", "blue", "green", "yellow" })
+			MultiplayerColors.Add(Asset<ItemIdEquip>("color_" + color, "_itemPrefab", Prefab<ItemColor>("color_" + color + "_prefab")));
+
 		TavernLobbyPreview preview = LobbyPreview();
 		TavernLobbyChat chat = null;
 		TavernPrefab = Prefab<Tavern>("Tavern");
@@ -59,10 +70,7 @@ public static partial class GameData
 
 		TavernLobby lobby = Screen<TavernLobby>("Lobby");
 		chat = Chat(lobby);
-		TavernLobbyData lobbyData = new TavernLobbyData();
-		Set(lobbyData, "_tavernLobbyPreviewPrefab", preview, "_tavernLobbyPlayerActionPrefab", PlayerAction(),
-			"_tavernLobbySlotActionPrefab", SlotAction(),
-			"_openSlotString", "Tavern_Lobby_SlotOpen", "_friendSlotString", "Tavern_Lobby_SlotFriend", "_closedSlotString", "Tavern_Lobby_SlotClosed");
+		TavernLobbyData lobbyData = LobbyData(preview);
 		Set(lobby, "_worldMapId", WorldMap, "_playerPreviewPositions", PreviewPositions(),
 			"_playButton", Button(lobby, "Play").transform, "_chat", chat,
 			"_waitForPlayersPrefab", WaitForPlayers(), "_waitForPlayersClientPrefab", WaitForPlayersClient(), "_lobbyData", lobbyData);
@@ -96,11 +104,11 @@ public static partial class GameData
 		TavernManageFriends manage = Screen<TavernManageFriends>("ManageFriends");
 		TavernUserListItem userItem = UserListItem();
 		GameObject blocked = Child(manage.gameObject, "BlockedButton");
-		Set(manage, "_friendList", UserList(manage, "FriendList", userItem, -200f), "_blackList", UserList(manage, "BlackList", userItem, -200f),
-			"_recentList", UserList(manage, "RecentList", userItem, 200f),
-			"_blockedIcon", Child<UISlicedSprite>(blocked, "Icon"), "_blockedDropButton", DropButton(blocked, new Vector3(0f, -250f, 0f)),
+		Set(manage, "_friendList", UserList(manage, "FriendList", userItem, 0f), "_blackList", UserList(manage, "BlackList", userItem, 0f),
+			"_recentList", UserList(manage, "RecentList", userItem, 2f),
+			"_blockedIcon", Child<UISlicedSprite>(blocked, "Icon"), "_blockedDropButton", DropButton(blocked, new Vector3(-3f, -2.5f, 2f)),
 			"_blockedLabel", Child<UILabel>(blocked, "Label"),
-			"_trashCanDropButton", DropButton(Child(manage.gameObject, "TrashCan"), new Vector3(0f, 250f, 0f)));
+			"_trashCanDropButton", DropButton(Child(manage.gameObject, "TrashCan"), new Vector3(3f, -2.5f, 2f)));
 		Set(blocked.AddComponent<UIButtonMessage>(), "target", manage.gameObject, "functionName", "GUI_Blocked");
 
 		TavernMultiplayerWaiting waiting = Screen<TavernMultiplayerWaiting>("MultiplayerWaiting");
@@ -108,9 +116,50 @@ public static partial class GameData
 			"_stagePreviewStart", Child(waiting.gameObject, "StageStart").transform, "_stagePreviewEnd", Child(waiting.gameObject, "StageEnd").transform);
 		waiting.transform.Find("StageEnd").localPosition = new Vector3(400f, 0f, 0f);
 
+		WorldChatPrefab = WorldChat();
+		QuickLobbyPrefab = Prefab<QuickLobbyGui>("QuickLobby", "_iconHolder", IconHolder(), "_lobbyData", LobbyData(preview));
+		WaitForPlayersPrefab = WaitForPlayers();
+		WaitForPlayersClientPrefab = WaitForPlayersClient();
+
 		Set(TavernPrefab, "_tavernLoginPrefab", login, "_tavernRegisterPrefab", register, "_tavernForgotPasswordPrefab", forgot,
 			"_tavernMultiplayerPrefab", multiplayer, "_tavernJoinCreateGamePrefab", joinCreate, "_tavernLobbyPrefab", lobby,
 			"_tavernPlayWithFriendsPrefab", friends, "_tavernManageFriendsPrefab", manage, "_tavernMultiplayerWaitingPrefab", waiting);
+	}
+
+	// The lobby's players and slot menus, in the Tavern and on the multiplayer world map.
+	static TavernLobbyData LobbyData(TavernLobbyPreview preview)
+	{
+		return Set(new TavernLobbyData(), "_tavernLobbyPreviewPrefab", preview, "_tavernLobbyPlayerActionPrefab", PlayerAction(),
+			"_tavernLobbySlotActionPrefab", SlotAction(),
+			"_openSlotString", "Tavern_Lobby_SlotOpen", "_friendSlotString", "Tavern_Lobby_SlotFriend", "_closedSlotString", "Tavern_Lobby_SlotClosed");
+	}
+
+	// The chat window of the multiplayer world map: input and a list of fading lines.
+	static WorldChatGui WorldChat()
+	{
+		WorldChatGui chat = Prefab<WorldChatGui>("WorldChat");
+		UIInput input = Input(chat, "Input", "GUI_InputSubmit");
+		input.gameObject.AddComponent<BoxCollider>();
+		Child<UILabel>(input.gameObject, "Caret");
+		TextListGui list = Child<TextListGui>(chat.gameObject, "TextList");
+		TextListItem item = Child<TextListItem>(list.gameObject, "Line");
+		Set(item, "_text", item.gameObject.AddComponent<UILabel>(), "_collider", item.gameObject.AddComponent<BoxCollider>());
+		Set(list, "_itemProto", item);
+		return Set(chat, "_input", input, "_textList", list, "_chatColors", new List<string> { "[ff0000]", "[0000ff]", "[00ff00]", "[ffff00]" });
+	}
+
+	// The button row on the world map holding the players' icons; clicking it shows the quick lobby.
+	static IconHolderGui IconHolder()
+	{
+		IconHolderGui holder = Prefab<IconHolderGui>("IconHolder");
+		Animation animation = holder.gameObject.AddComponent<Animation>();
+		AnimationClip clip = new AnimationClip { name = "IconHolder" };
+		animation.AddClip(clip, clip.name);
+		List<Transform> holders = new List<Transform>();
+		for (int i = 0; i < 4; i++)
+			holders.Add(Child(holder.gameObject, "Holder" + i).transform);
+		Button(holder, "Play");
+		return Set(holder, "_holders", holders, "_anim", animation, "_clip", clip, "_backColliderRoot", Child(holder.gameObject, "BackCollider"));
 	}
 
 	// A screen prefab: the screen (with the Animation it requires) and its root transform.
@@ -136,6 +185,7 @@ public static partial class GameData
 		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
 		AnimationClip clip = new AnimationClip { name = "Window" };
 		animation.AddClip(clip, clip.name);
+		animation.clip = clip;
 		return Set(go.AddComponent<AnimationActivator>(), "_anim", animation, "_clip", clip.name);
 	}
 
@@ -183,7 +233,9 @@ public static partial class GameData
 		GameObject go = preview.gameObject;
 		go.AddComponent<BoxCollider>();
 		GameObject wizard = Child(go, "Wizard");
-		Child<Animation>(wizard, "Graphics").gameObject.AddComponent<ModelGraphics>();
+		GameObject graphics = Child<Animation>(wizard, "Graphics").gameObject;
+		Child<SkinnedMeshRenderer>(graphics, "Mesh").sharedMaterial = new Material(Shader.Find("Diffuse"));
+		graphics.AddComponent<ModelGraphics>();
 		WizardPreview wizardPreview = wizard.AddComponent<WizardPreview>();
 		Set(wizardPreview, "_previewRenderer", Child<MeshRenderer>(wizard, "PreviewRenderer"));
 		Set(preview, "_background", Child<UISlicedSprite>(go, "Background"), "_nameLabel", Child<UILabel>(go, "Name"),
@@ -278,16 +330,22 @@ public static partial class GameData
 		return separator;
 	}
 
-	// A list of buddies that takes dropped items; it sits at the given height in front of the GUI camera.
+	// A list of buddies that takes dropped items, at the given height on the screen (GUI units: the screen is ten high),
+	// in front of the GUI camera; its items lie in front of its own drop area.
 	static TavernUserList UserList(TavernScreen owner, string name, TavernUserListItem item, float y)
 	{
 		TavernUserList list = Child<TavernUserList>(owner.gameObject, name);
-		list.transform.localPosition = new Vector3(0f, y, 0f);
-		list.gameObject.AddComponent<BoxCollider>().size = new Vector3(300f, 150f, 1f);
+		BoxCollider area = list.gameObject.AddComponent<BoxCollider>();
+		area.size = new Vector3(8f, 1.5f, 1f);
+		area.center = new Vector3(0f, 0f, 1f);
 		UIPanel panel = Child<UIPanel>(list.gameObject, "Panel");
 		UIDragPanelContents drag = panel.gameObject.AddComponent<UIDragPanelContents>();
-		Set(list, "_itemPrefab", item, "_grid", Child<UIGrid>(panel.gameObject, "Grid"), "_panelDrag", drag,
+		UIGrid grid = Child<UIGrid>(panel.gameObject, "Grid");
+		grid.cellWidth = 1.5f;
+		grid.transform.localPosition = new Vector3(-1.5f, 0f, 0f);
+		Set(list, "_itemPrefab", item, "_grid", grid, "_panelDrag", drag,
 			"_facebookItemPrefab", FacebookItem());
+		list.transform.localPosition = new Vector3(0f, y, 2f);
 		return list;
 	}
 
@@ -295,10 +353,10 @@ public static partial class GameData
 	{
 		TavernUserListItem item = Prefab<TavernUserListItem>("UserListItem");
 		GameObject go = item.gameObject;
-		go.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
+		go.AddComponent<BoxCollider>().size = new Vector3(1f, 0.4f, 1f);
 		GameObject dragPreview = Child(go, "Preview");
 		Child<UILabel>(dragPreview, "Label");
-		Set(go.AddComponent<GuiDragItem>(), "_dragPreview", dragPreview, "_dragMinDist", 5f);
+		Set(go.AddComponent<GuiDragItem>(), "_dragPreview", dragPreview, "_dragMinDist", 0.1f);
 		Set(item, "_label", Child<UILabel>(go, "Label"), "_dragPanel", go.AddComponent<UIDragPanelContents>(),
 			"_newSprite", Child<UISprite>(go, "New"));
 		return item;
@@ -307,7 +365,7 @@ public static partial class GameData
 	static TavernFacebookListItem FacebookItem()
 	{
 		TavernFacebookListItem item = Prefab<TavernFacebookListItem>("FacebookListItem");
-		item.gameObject.AddComponent<GuiDragItem>();
+		Set(item.gameObject.AddComponent<GuiDragItem>(), "_dragPreview", item.gameObject);
 		Set(item, "_label", Child<UILabel>(item.gameObject, "Label"), "_dragPanel", item.gameObject.AddComponent<UIDragPanelContents>());
 		return item;
 	}
@@ -315,7 +373,7 @@ public static partial class GameData
 	static TavernDropButton DropButton(GameObject go, Vector3 position)
 	{
 		go.transform.localPosition = position;
-		go.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 1f);
+		go.AddComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1f);
 		return Set(go.AddComponent<TavernDropButton>(), "_scaleTarget", go);
 	}
 }

@@ -38,8 +38,12 @@ public static partial class GameData
 	/// The cloud login/confirm window with its login and confirm buttons.
 	public static CloudCheckGui CloudCheckPrefab()
 	{
-		CloudCheckGui gui = View<CloudCheckGui>("CloudCheckGui");
+		CloudCheckGui gui = Prefab<CloudCheckGui>("CloudCheckGui");
 		GameObject go = gui.gameObject;
+		// The window animation listens to no level event (the window lives in the menus).
+		GameObject window = Child(go, "window");
+		Set(gui, "_window", Set(window.AddComponent<AnimationActivator>(), "_anim", window.AddComponent<Animation>()));
+		Wire(gui, 0);
 		Button((GameObject)Get(gui, "_loginRoot"), "Login", go, "GUI_Login");
 		Button((GameObject)Get(gui, "_loginRoot"), "Back", go, "GUI_Back");
 		Button((GameObject)Get(gui, "_confirmRoot"), "UseCloud", go, "GUI_UseCloud");

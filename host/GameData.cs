@@ -49,6 +49,7 @@ public static partial class GameData
 		BuildNetwork();
 		BuildEffects();
 		BuildEntities();
+		Set(LocalWizardPrefab, "_multiplayerColors", MultiplayerColors);
 
 		int index = 0;
 		foreach (SceneId scene in EpisodeScenes) Set(scene, "_networkIndex", index++);
@@ -137,6 +138,8 @@ public static partial class GameData
 	{
 		if (!type.IsAbstract)
 			return type;
+		if (type.Assembly != typeof(Component).Assembly)
+			return null; // an abstract game class: the view leaves the link to the scene
 		foreach (Type t in type.Assembly.GetTypes())
 			if (!t.IsAbstract && type.IsAssignableFrom(t))
 				return t;

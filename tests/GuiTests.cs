@@ -31,6 +31,11 @@ public class GuiTests
 		Click(Shown<MainMenuGui>(), button);
 	}
 
+	static string Fetch(string id, params object[] args)
+	{
+		return Services.TextFetcher.Fetch(id, args);
+	}
+
 	static string Text(Component root, string path)
 	{
 		return root.transform.Find(path).GetComponent<UILabel>().text;
@@ -56,10 +61,14 @@ public class GuiTests
 		Assert.True(settings.MuteSound);
 		Assert.Equal(GraphicsQuality.iPad1, settings.GraphicsQuality);
 		Assert.Equal(DifficultySetting.Hard, settings.Difficulty);
-		Assert.Equal(Services.TextFetcher.Fetch("Options_Music_Off"), Text(options, "Music/Label"));
-		Assert.Equal(Services.TextFetcher.Fetch("Options_Graphic_iPad1"), Text(options, "Quality/Label"));
+		Assert.Equal(Fetch("Options_Music_Off"), Text(options, "Music/Label"));
+		Assert.Equal(Fetch("Options_Graphic_iPad1"), Text(options, "Quality/Label"));
 		Assert.Equal("English", Text(options, "Language/Label"));
 		Assert.Equal("UKEnglish", options.transform.Find("Language/Flag").GetComponent<UISprite>().spriteName);
+
+		Click(options, "Cloud");
+		Assert.Equal(Fetch("Options_Cloud_Maybe"), Text(options, "Cloud/Label"));
+		Assert.True(Shown<CloudCheckGui>());
 
 		Click(options, "Back");
 		Assert.False(options.gameObject.activeSelf);
@@ -70,5 +79,432 @@ public class GuiTests
 		Assert.True(settings.MuteSound);
 		Assert.Equal(GraphicsQuality.iPad1, settings.GraphicsQuality);
 		Assert.Equal(DifficultySetting.Hard, settings.Difficulty);
+	}
+
+	// J6
+	[Fact]
+	public void DebugToolsListViewAndMailLogs()
+	{
+		string folder = NewFolder();
+		string logs = Path.Combine(folder, "iMagickaLogs");
+		Directory.CreateDirectory(logs);
+		File.WriteAllLines(Path.Combine(logs, "2026-01-02 10-00-00.txt"), new[] {
+			"Version 1.0.1 Built by ci", "Running on: pc", "Name: pc", "====",
+			"Log 10:00:00.000", "level loaded", "", "Warning 10:00:01.000", "low health", "" });
+		Boot.Start(folder);
+
+		Debug.LogWarning("a warning");
+		DebugMsgGui popup = Services.GuiRoot.GetComponentsInChildren<DebugMsgGui>(true).Single();
+		UILabel popupLabel = popup.GetComponentsInChildren<UILabel>(true).Single();
+		Assert.EndsWith(": a warning", popupLabel.text);
+		Assert.StartsWith("DBG: ", popupLabel.text);
+		Assert.Equal(Color.yellow, popupLabel.color);
+		Engine.Run(1);
+		Assert.Contains(UnityEngine.GUILayout.Shown, text => text == Services.GameVersion + "." + Services.BuildNumber + " Built by " + Services.BuildId);
+
+		ClickMenu("Debug/DebugMenu");
+		DebugMenu menu = Shown<DebugMenu>();
+		Assert.True(popup.gameObject.activeSelf);
+		Click(menu, "ShowLogs");
+		LogListItem item = Shown<LogListItem>();
+		Assert.StartsWith("2026-01-02 10-00-00   0.", Text(item, "Label"));
+		UICamera.Click(item.gameObject);
+		Engine.Run(3);
+		Click(menu, "LogList/Open");
+		LogViewerItem viewed = Shown<LogViewerItem>();
+		Assert.Contains("0006: level loaded", Text(viewed, "Label"));
+		Assert.Contains("[ffeb04]0008: Warning 10:00:01.000", Text(viewed, "Label"));
+
+		Click(menu, "MailSelectedLog");
+		string mails = Path.Combine(folder, "MagickaServer");
+		Assert.Contains("low health", File.ReadAllText(Directory.GetFiles(mails, "mail-*").Single()));
+		Assert.StartsWith("Log mailed at ", Text(Shown<MessageGui>(), "Text"));
+		Click(Shown<MessageGui>(), "Ok");
+
+		// The log reopens under a name from the clock's second.
+		System.Threading.Thread.Sleep(1000);
+		Click(menu, "MailLog");
+		Assert.Contains(Directory.GetFiles(mails, "mail-*"), mail => File.ReadAllText(mail).Contains("a warning"));
+		Assert.StartsWith("Current log mailed at ", Text(Shown<MessageGui>(), "Text"));
+	}
+
+	// J7
+	[Fact]
+	public void MessagesQueueAndCloseWithOkOrBack()
+	{
+		Boot.Start();
+		int done = 0;
+		Services.MessageHandler.ShowMessage("first", () => done++);
+		Services.MessageHandler.ShowMessage("second", "Help", "http://localhost/help");
+		Engine.Run(3);
+		MessageGui window = Shown<MessageGui>();
+		Assert.Equal("first", Text(window, "Text"));
+		Assert.False(window.transform.Find("Link").gameObject.activeSelf);
+
+		Click(window, "Ok");
+		Assert.Equal(1, done);
+		Assert.Equal("second", Text(window, "Text"));
+		Assert.Equal("Help", Text(window, "Link/LinkText"));
+		Click(window, "Link");
+
+		Input.PressKey(KeyCode.Escape);
+		Engine.Run(3);
+		Assert.False(window.Active);
+		Assert.False(window.gameObject.activeSelf);
+		Assert.Equal(1, done);
+
+		Application.Quit();
+		Engine.Step();
+		Assert.Contains("OpenURL: http://localhost/help", File.ReadAllText(Services.DebugLogListener.CurrentFileName));
+	}
+
+	// J8
+	[Fact]
+	public void MainMenuButtonsOpenTheirWindowsAndStartTheTutorial()
+	{
+		Boot.Start();
+		MainMenuGui menu = Shown<MainMenuGui>();
+		Assert.True(menu.transform.Find("Debug").gameObject.activeInHierarchy);
+
+		ClickMenu("Options");
+		Assert.True(Shown<OptionsScreen>());
+		Input.PressKey(KeyCode.Escape);
+		Engine.Run(3);
+		Assert.False(Shown<OptionsScreen>());
+
+		ClickMenu("Store");
+		Assert.True(Shown<ItemShop>().Active);
+		Click(Shown<ItemShop>(), "Close");
+		Assert.False(Shown<ItemShop>());
+
+		ClickMenu("Tavern");
+		Assert.True(Shown<Tavern>());
+		Assert.False(menu.gameObject.activeSelf);
+		Engine.Run(2f);
+		Input.PressKey(KeyCode.Escape);
+		Engine.Run(2f);
+		Assert.True(menu.gameObject.activeSelf);
+
+		ClickMenu("Start");
+		Assert.True(Boot.RunUntil(() => Services.CurrentScene == GameData.Tutorial, 5f));
+	}
+
+	[Fact]
+	public void PastTheTutorialStartOpensTheMapAndReleaseBuildsHideDebugButtons()
+	{
+		Boot.Start();
+		Services.LocalProfile.StartLevel = GameData.GuiLevel;
+		ClickMenu("Start");
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
+
+		GameData.SetField(Boot.Services, "releaseBuild", true);
+		Services.LoadMainMenuScene();
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.MainMenu, 10f));
+		Assert.False(Shown<MainMenuGui>().transform.Find("Debug").gameObject.activeInHierarchy);
+
+		ClickMenu("Quit");
+		Assert.True(Engine.Quit);
+	}
+
+	// J12
+	[Fact]
+	public void ShopSellsForGoldAndUnlocksTheItem()
+	{
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.Money = 1000;
+		ClickMenu("Store");
+		ItemShop shop = Shown<ItemShop>();
+		Transform entry = shop.transform.Find("ListPanel/List/Entry");
+		Assert.Equal(Fetch("staff_shop_name"), Text(entry, "Name"));
+		Assert.Equal("300", Text(entry, "Cost"));
+		Assert.Equal("1000", Text(shop, "Money"));
+
+		UICamera.Click(entry.gameObject);
+		Click(shop, "Buy");
+		Assert.True(shop.transform.Find("Confirm").gameObject.activeSelf);
+		Assert.Equal("300", Text(shop, "Confirm/Cost"));
+		Click(shop, "Confirm/Ok");
+
+		Assert.Equal(700, profile.Money);
+		Assert.True(profile.IsUnlocked(GameData.ShopStaff));
+		Assert.Equal("700", Text(shop, "Money"));
+		Assert.True(entry.Find("Owned").GetComponent<UICheckbox>().isChecked);
+		Assert.False(shop.transform.Find("Buy").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ShopRefusesTooLittleGoldAndUnpaidRealMoneyPurchases()
+	{
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.Money = 1000;
+		ClickMenu("Store");
+		ItemShop shop = Shown<ItemShop>();
+
+		Click(shop, "Robes");
+		Click(shop, "ListPanel/List/Entry");
+		Click(shop, "Buy");
+		Assert.False(shop.transform.Find("Confirm").gameObject.activeSelf);
+		Assert.Equal(Fetch("shop_nomoney"), Text(Shown<MessageGui>(), "Text"));
+		Click(Shown<MessageGui>(), "Ok");
+
+		Click(shop, "Store");
+		Click(shop, "ListPanel/List/Entry");
+		Click(shop, "Buy");
+		Assert.True(shop.transform.Find("DlcConfirm").gameObject.activeSelf);
+		Click(shop, "DlcConfirm/Ok");
+		Assert.True(Boot.RunUntil(() => Shown<MessageGui>() != null, 20f));
+		Engine.Run(1f);
+
+		Assert.Equal(Fetch("store_failed"), Text(Shown<MessageGui>(), "Text"));
+		Assert.Equal(1000, profile.Money);
+		Assert.False(profile.IsUnlocked(GameData.ShopRobe));
+		Assert.False(profile.IsUnlocked(GameData.StoreStaff));
+	}
+
+	// J13
+	[Fact]
+	public void AlchemyStoreOnTheMapLeavesAnUnpaidPurchaseWithoutGold()
+	{
+		Boot.Start();
+		OpenMap();
+		IProfile profile = Services.LocalProfile;
+		int money = profile.Money;
+		GameObject button = GameObject.Find("AlchemyButton(Clone)");
+		Assert.Equal(money.ToString(), Text(button.transform, "Money"));
+		UICamera.Click(button);
+		Engine.Run(3);
+		AlchemyStore store = Shown<AlchemyStore>();
+		Assert.True(store.Active);
+		Assert.False(button.activeSelf);
+
+		Click(store, "ListPanel/List/Entry");
+		Assert.True(Boot.RunUntil(() => Shown<MessageGui>() != null, 20f));
+		Engine.Run(1f);
+		Assert.Equal(Fetch("store_failed"), Text(Shown<MessageGui>(), "Text"));
+		Click(Shown<MessageGui>(), "Ok");
+
+		Click(store, "Close");
+		Assert.False(store.Active);
+		Assert.True(button.activeSelf);
+		Assert.Equal(money, profile.Money);
+	}
+
+	// J15
+	[Fact]
+	public void FirstVisitHintShowsOnceAndIndicatorBlinksUntilClicked()
+	{
+		string folder = NewFolder();
+		Boot.Start(folder);
+		UISprite tavern = Shown<MainMenuGui>().transform.Find("Tavern").GetComponent<UISprite>();
+		Color start = tavern.color;
+		Engine.Run(0.3f);
+		Assert.NotEqual(start, tavern.color);
+
+		ClickMenu("Store");
+		HintMessageGui hint = Shown<HintMessageGui>();
+		Assert.Equal(Fetch("hint_shop"), Text(hint, "Text"));
+		Assert.True(Services.LocalProfile.GetAdditionalData().GetGuiVisitationFlag(ProfileBoolData.GuiVisitationFlag.Shop));
+		Click(hint, "Ok");
+		Assert.False(hint.gameObject.activeSelf);
+		Input.PressKey(KeyCode.Escape);
+		Engine.Run(3);
+
+		ClickMenu("Tavern");
+		Assert.Equal(start, tavern.color);
+		Services.LocalProfile.Save();
+
+		Boot.Start(folder);
+		tavern = Shown<MainMenuGui>().transform.Find("Tavern").GetComponent<UISprite>();
+		Engine.Run(0.3f);
+		Assert.Equal(start, tavern.color);
+		ClickMenu("Store");
+		Assert.False(Shown<HintMessageGui>());
+	}
+
+	/// Boots, then plays the GUI level: its LevelData, the ground and the given contents.
+	static LocalWizard StartLevel(Action contents = null, Action<IProfile> before = null)
+	{
+		Boot.Start();
+		if (before != null)
+			before(Services.LocalProfile);
+		Engine.RegisterScene(GameData.GuiLevel.SceneName, () =>
+		{
+			GameData.Set(new GameObject("Level").AddComponent<LevelData>(), "_levelLength", 30f);
+			GameObject ground = new GameObject("Ground");
+			ground.layer = (int)UnityLayer.Walkable;
+			ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
+			ground.transform.position = new Vector3(10f, 3f, 20f);
+			if (contents != null)
+				contents();
+		});
+		Services.LoadScene(GameData.GuiLevel);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
+		Engine.Run(0.5f);
+		return (LocalWizard)Services.GetLocalWizard();
+	}
+
+	// J9
+	[Fact]
+	public void PauseMenuPausesResumesAndQuitsToTheMap()
+	{
+		StartLevel();
+		bool? paused = null;
+		PauseGui.OnPause += (p, gui) => paused = p;
+
+		Input.PressKey(KeyCode.Escape);
+		Engine.Run(3);
+		PauseGui pause = Shown<PauseGui>();
+		Assert.True(pause.Active);
+		Assert.True(PauseableBehaviour.Paused);
+		Assert.True(paused);
+
+		Click(pause, "Back");
+		Assert.False(pause.Active);
+		Assert.False(PauseableBehaviour.Paused);
+		Assert.False(paused);
+
+		UICamera.Click(Shown<BackButtonGui>().gameObject);
+		Engine.Run(3);
+		Click(pause, "Options");
+		OptionsScreen options = Shown<OptionsScreen>();
+		Assert.False(options.transform.Find("Difficulty").gameObject.activeSelf);
+		Click(options, "Back");
+		Click(pause, "Spellbook");
+		Assert.True(Shown<SpellbookGui>().Active);
+		Click(Shown<SpellbookGui>(), "Back");
+
+		Click(pause, "Quit");
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
+		Assert.False(PauseableBehaviour.Paused);
+	}
+
+	// J14
+	[Fact]
+	public void HudShowsGoldItemsToastsSignsAndCounters()
+	{
+		LevelCounter counter = null;
+		StartLevel(() =>
+		{
+			counter = new GameObject("Kills").AddComponent<LevelCounter>();
+			GameObject coupler = new GameObject("KillsGui");
+			coupler.SetActive(false);
+			GameData.Set(coupler.AddComponent<CounterGuiCoupler>(), "_counter", counter, "_gui", GameData.CounterPrefab);
+			coupler.SetActive(true);
+		}, p =>
+		{
+			p.AddConsumable(GameData.HealPotion, 2);
+			p.ActivateUseItem(GameData.HealPotion);
+		});
+		HudGui hud = Services.HudGui;
+		IProfile profile = Services.LocalProfile;
+		int money = profile.Money;
+		Assert.Equal(money.ToString(), Text(hud.MoneyGui, "Amount"));
+		Assert.True(hud.UseItemGui.transform.Find("Image").gameObject.activeSelf);
+		Assert.Equal("2", Text(hud.UseItemGui, "Image/Count"));
+
+		LocalWizard wizard = (LocalWizard)Services.GetLocalWizard();
+		UnityEngine.Object.Instantiate(GameData.Coin, wizard.transform.position, Quaternion.identity);
+		Assert.True(Boot.RunUntil(() => profile.Money == money + 10, 5f));
+		Assert.True(Boot.RunUntil(() => Text(hud.MoneyGui, "Amount") == (money + 10).ToString(), 5f));
+
+		counter.UpdateCounter(3);
+		Assert.Equal(Fetch("hud_counter", "3"), Text(Shown<CounterVisualiserGui>(), "Text"));
+
+		GameObject sign = new GameObject("Sign");
+		sign.transform.position = wizard.transform.position;
+		GameData.Set(sign.AddComponent<SignObject>(), "_signString", "sign_welcome");
+		Engine.Run(3);
+		Assert.True(hud.SignMsgGui.gameObject.activeSelf);
+		Assert.Equal(Fetch("sign_welcome"), Text(hud.SignMsgGui, "Text"));
+
+		hud.ItemMsgGui.ShowItem(GameData.GoblinItem);
+		Engine.Run(3);
+		Assert.Equal(Fetch("hud_unlocked_spellbook", Fetch(GameData.GoblinItem.ItemName)),
+			Text(hud.ItemMsgGui, "Text"));
+		Click(hud.ItemMsgGui, "ClickBox");
+		Assert.True(PauseableBehaviour.Paused);
+		Assert.True(Boot.RunUntil(() => Shown<SpellbookGui>() != null, 2f));
+	}
+
+	static Transform[] Entries(Component list)
+	{
+		return list.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
+	}
+
+	// J10
+	[Fact]
+	public void SpellbookListsOnlyUnlockedEntriesPerTab()
+	{
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.UnlockItem(GameData.Thunderbolt);
+		OpenMap();
+		UICamera.Click(GameObject.Find("SpellbookButton(Clone)"));
+		Engine.Run(3);
+		SpellbookGui book = Shown<SpellbookGui>();
+		Assert.True(book.Active);
+
+		Transform list = book.transform.Find("ListPanel/List");
+		string[] magics = profile.GetUnlockedMagics().Select(m => Fetch(m.ItemName)).ToArray();
+		Assert.Contains(Fetch(GameData.Thunderbolt.ItemName), magics);
+		Assert.Equal(magics, Entries(list).Select(e => Text(e, "Name")).ToArray());
+		Transform thunderbolt = Entries(list).First(e => Text(e, "Name") == Fetch(GameData.Thunderbolt.ItemName));
+		UICamera.Click(thunderbolt.gameObject);
+		Engine.Run(3);
+		Assert.Equal(Fetch(GameData.Thunderbolt.ItemDesc), Text(book, "Description"));
+
+		Click(book, "Enemies");
+		Assert.Empty(Entries(list));
+		profile.UnlockItem(GameData.GoblinItem);
+		Click(book, "Enemies");
+		Assert.Equal(new[] { Fetch(GameData.GoblinItem.ItemName) }, Entries(list).Select(e => Text(e, "Name")).ToArray());
+		Assert.Equal(Fetch("spellbook_hp", "60"), Text(book, "EnemyStats/Hp"));
+
+		Click(book, "Back");
+		UICamera.Click(GameObject.Find("AchieveButton(Clone)"));
+		Engine.Run(3);
+		Assert.False(book.transform.Find("Magicks").gameObject.activeSelf);
+		Assert.Contains(Fetch(GameData.RawEventAchievement.ItemName), Entries(list).Select(e => Text(e, "Name")));
+	}
+
+	/// Opens the world map with the profile as it is.
+	static void OpenMap()
+	{
+		Services.LoadWorldMapScene();
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap));
+		Engine.Run(0.5f);
+	}
+
+	// J11
+	[Fact]
+	public void EquipWindowEquipsAnUnlockedStaff()
+	{
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.UnlockItem(GameData.ShopStaff);
+		OpenMap();
+		UICamera.Click(GameObject.Find("EquipButton(Clone)"));
+		Engine.Run(3);
+		EquipGui equip = Shown<EquipGui>();
+		Assert.True(equip.Active);
+
+		Transform list = equip.transform.Find("ListPanel/List");
+		string[] staves = profile.GetAllUnlockedItems().OfType<ItemIdEquip>().Where(i => i.ItemPrefab.Type == EquipableItem.ItemType.Staff)
+			.Select(i => Fetch(i.ItemName)).ToArray();
+		Assert.Equal(staves, Entries(list).Select(e => Text(e, "Name")).ToArray());
+		Assert.False(profile.IsEquipActive(EquipableItem.ItemType.Staff, GameData.ShopStaff));
+
+		UICamera.Click(Entries(list).First(e => Text(e, "Name") == Fetch(GameData.ShopStaff.ItemName)).gameObject);
+		Engine.Run(3);
+		Assert.True(profile.IsEquipActive(EquipableItem.ItemType.Staff, GameData.ShopStaff));
+		Assert.Contains(GameData.ShopStaff, profile.GetActiveEquips());
+		Assert.True(equip.GetComponentInChildren<WizardPreview>().HasEquip(GameData.ShopStaff.ItemPrefab));
+		Assert.True(equip.HasChanged);
+		Assert.Equal(Fetch(GameData.ShopStaff.ItemDesc), Text(equip, "Description"));
+
+		Click(equip, "Close");
+		Assert.False(equip.Active);
 	}
 }

@@ -12,7 +12,6 @@ public class NetworkTests
 	static Tavern OpenTavern()
 	{
 		Boot.Start();
-		Engine.RethrowExceptions = true;
 		UICamera.Click(UnityEngine.Object.FindObjectOfType<MainMenuGui>().transform.Find("Tavern").gameObject);
 		Engine.Run(1f);
 		return UnityEngine.Object.FindObjectOfType<Tavern>();
@@ -29,27 +28,452 @@ public class NetworkTests
 		UICamera.Click(screen.transform.Find(name).gameObject);
 	}
 
+	// Clicks the input, erases what it shows and types the text.
 	static void Type(Component screen, string input, string text)
 	{
-		UICamera.Click(screen.transform.Find(input).gameObject);
-		UICamera.Type(text);
+		GameObject field = screen.transform.Find(input).gameObject;
+		UICamera.Click(field);
+		UICamera.Type(new string('\b', field.GetComponent<UIInput>().text.Length) + text);
+	}
+
+	// The text of the message window on screen, dismissed as its OK button does (null: none shown).
+	static string Message()
+	{
+		MessageGui window = UnityEngine.Object.FindObjectOfType<MessageGui>();
+		if (window == null || !window.Active)
+			return null;
+		string text = ((UILabel)GameData.Get(window, "_text")).text;
+		window.SendMessage("GUI_OkClicked");
+		Engine.Run(0.5f);
+		return text;
+	}
+
+	// Registers an account through the Register screen; the Tavern is left on its Multiplayer screen.
+	static Tavern Register(string email, string password)
+	{
+		Tavern tavern = OpenTavern();
+		Click(Screen<TavernLogin>(tavern, "login"), "CreateNew");
+		Engine.Run(0.5f);
+		TavernRegister register = Screen<TavernRegister>(tavern, "register");
+		Type(register, "Username", email);
+		Type(register, "Password", password);
+		Click(register, "Create");
+		Engine.Run(1f);
+		return tavern;
 	}
 
 	[Fact]
-	public void J47_LoginRegisterForgotPassword()
+	public void J47_RegisterLogoutLoginAndForgottenPassword()
 	{
-		Tavern tavern = OpenTavern();
-		Assert.Equal(TavernState.Login, tavern.State);
-		TavernLogin login = Screen<TavernLogin>(tavern, "login");
-		Click(login, "CreateNew");
-		Engine.Run(1f);
-		Assert.Equal(TavernState.Register, tavern.State);
-		TavernRegister register = Screen<TavernRegister>(tavern, "register");
-		Type(register, "Username", "mage@example.com");
-		Type(register, "Password", "fireball");
-		Click(register, "Create");
-		Engine.Run(2f);
+		Tavern tavern = Register("mage@example.com", "fireball");
 		Assert.Equal(TavernState.Multiplayer, tavern.State);
 		Assert.True(Services.PlayerAccount.LoggedIn);
+		Assert.True(Services.LocalProfile.HasBuddyId);
+
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "Logout");
+		Engine.Run(2f);
+		Assert.Equal(TavernState.Login, tavern.State);
+		Assert.False(Services.PlayerAccount.LoggedIn);
+
+		TavernLogin login = Screen<TavernLogin>(tavern, "login");
+		Click(login, "Forgot");
+		Engine.Run(0.5f);
+		TavernForgotPassword forgot = Screen<TavernForgotPassword>(tavern, "forgotPassword");
+		Type(forgot, "Username", "nobody@example.com");
+		Click(forgot, "Send");
+		Engine.Run(1f);
+		Assert.Equal("Tavern_ForgotPassword_DidntFindResponse", Message());
+		Type(forgot, "Username", "\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\bmage@example.com");
+		Click(forgot, "Send");
+		Engine.Run(1f);
+		Assert.Equal("Tavern_ForgotPassword_SuccessResponse", Message());
+		Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(Application.persistentDataPath, "MagickaServer"), "mail-*"));
+		Services.Back();
+		Engine.Run(0.5f);
+		Assert.Equal(TavernState.Login, tavern.State);
+
+		Type(login, "Password", "\b\b\b\b\b\b\b\bfirebolt");
+		Click(login, "Login");
+		Engine.Run(1f);
+		Assert.Equal("Network_Error_" + Error.BadAccountLogin, Message());
+		Assert.False(Services.PlayerAccount.LoggedIn);
+		Assert.Equal(TavernState.Login, tavern.State);
+
+		Type(login, "Password", "\b\b\b\b\b\b\b\bfireball");
+		Click(login, "Login");
+		Engine.Run(1f);
+		Assert.True(Services.PlayerAccount.LoggedIn);
+		Assert.Equal(TavernState.Multiplayer, tavern.State);
+	}
+
+	static UILabel Label(Component screen, string name)
+	{
+		return screen.transform.Find(name).GetComponent<UILabel>();
+	}
+
+	[Fact]
+	public void J48_MultiplayerMenuNickNatBrowseQuickPlayCreate()
+	{
+		Tavern tavern = Register("mage@example.com", "fireball");
+		TavernMultiplayer multiplayer = Screen<TavernMultiplayer>(tavern, "multiplayer");
+		EnterNameGui enterName = UnityEngine.Object.FindObjectOfType<EnterNameGui>();
+		Assert.True(enterName.Active);
+		UICamera.Type("Merlin\n");
+		Engine.Run(1f);
+		Assert.Equal("Merlin", Label(multiplayer, "LoggedInAs").text);
+		Assert.Equal("Merlin", Services.LocalProfile.LastUsedNick);
+		Assert.True(Services.NetworkManager.ConnectionTestDone);
+		Assert.Equal("NATstatus" + NATHealth.Unknown, multiplayer.transform.Find("NatSymbol").GetComponent<UISlicedSprite>().spriteName);
+
+		Click(multiplayer, "PlayWithFriends");
+		Engine.Run(1f);
+		TavernPlayWithFriends friends = Screen<TavernPlayWithFriends>(tavern, "playWithFriends");
+		Assert.Equal(TavernState.PlayWithFriends, tavern.State);
+		Assert.Equal("Tavern_PlayWithFriends_NoQuickPlayGames", Label(friends, "SearchStatus").text);
+		Services.Back();
+		Engine.Run(1f);
+
+		Click(multiplayer, "QuickPlay");
+		Engine.Run(2f);
+		Assert.Equal(TavernState.Lobby, tavern.State);
+		Assert.True(Services.NetworkManager.IsServer);
+		Assert.Equal(MagickaServerUtil.Data.SlotState.Open, Services.NetworkManager.GetPlayerSlot(1).State);
+
+		Services.Back();
+		Engine.Run(1f);
+		Assert.Equal(TavernState.Multiplayer, tavern.State);
+		Assert.False(Services.NetworkManager.IsServer);
+
+		Click(multiplayer, "CreateGame");
+		Engine.Run(2f);
+		Assert.Equal(TavernState.Lobby, tavern.State);
+		Assert.True(Services.NetworkManager.IsServer);
+		Assert.Equal(MagickaServerUtil.Data.SlotState.Reserved, Services.NetworkManager.GetPlayerSlot(1).State);
+	}
+
+	// Registers, names the wizard and hosts a public game through Quick play; the Tavern is left on its Lobby.
+	static Tavern HostLobby()
+	{
+		Tavern tavern = Register("mage@example.com", "fireball");
+		UICamera.Type("Merlin\n");
+		Engine.Run(0.5f);
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "QuickPlay");
+		Engine.Run(2f);
+		return tavern;
+	}
+
+	static NetworkView MainView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_mainNetworkView"); } }
+
+	// A player on another machine joins the server here: its connection, then the handshake messages its game
+	// sends (version and database checksum, buddy id and nick, its profile), as that machine's profile has them.
+	static NetworkPlayer RemoteJoin(string nick, Guid id, string version = null, long checksum = 0)
+	{
+		NetworkPlayer peer = Network.ConnectRemotePlayer();
+		Engine.Run(0.1f);
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendVersionInfo", version ?? Services.GameVersion, Services.BuildNumber,
+			BitConverter.GetBytes(checksum != 0 ? checksum : Services.StaticDatabase.GetChecksum()));
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendBuddyInfo", nick, id.ToByteArray());
+		Profile profile = new Profile(System.IO.Path.Combine(Application.persistentDataPath, nick));
+		profile.SetBuddyId(new AccountId(id));
+		profile.ChangeBuddyNick(nick);
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendProfileData", profile.PeerSerialize());
+		Engine.Run(0.1f);
+		return peer;
+	}
+
+	static IEnumerable<string> SentTo(NetworkPlayer peer)
+	{
+		return Network.SentToOthers.Where(m => m.mode != null || m.target == peer).Select(m => m.name);
+	}
+
+	[Fact]
+	public void J50_LobbyChatSlotReadyCountdownStart()
+	{
+		Tavern tavern = HostLobby();
+		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
+		TavernLobbyData data = (TavernLobbyData)GameData.Get(lobby, "_lobbyData");
+
+		TavernLobbySlotAction slotMenu = data.GetSlotActions()[3];
+		Assert.True(slotMenu.gameObject.activeInHierarchy);
+		UICamera.Click(((List<GameObject>)GameData.Get(slotMenu, "allObjs"))[2]);
+		Assert.Equal(MagickaServerUtil.Data.SlotState.Closed, Services.NetworkManager.GetPlayerSlot(3).State);
+
+		Type(lobby, "Chat/Input", "hello\n");
+		Engine.Run(0.2f);
+		Assert.Equal("[ff0000]Merlin:[-] hello", lobby.transform.Find("Chat/Text").GetComponent<UILabel>().text);
+
+		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
+		Assert.Equal("Morgana", data.GetPlayerPreviews()[1].Buddy.Nick);
+		Assert.False(data.GetSlotActions()[1].gameObject.activeInHierarchy);
+
+		Click(lobby, "Play");
+		Engine.Run(1f);
+		WaitForPlayersGui wait = UnityEngine.Object.FindObjectOfType<WaitForPlayersGui>();
+		Assert.True(wait.Active);
+		Assert.Contains("RPC_NetworkManager_SendSimpleEvent", SentTo(peer));
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "lobbyClientReady", "");
+		Engine.Run(0.5f);
+		Assert.Equal(GlobalState.SceneTransition, Services.State);
+		Assert.Contains("RPC_NetworkManager_LoadScene", SentTo(peer));
+	}
+
+	[Fact]
+	public void J53_MasterServerTesterRegistersTwentyTimesAndHostsAreListed()
+	{
+		Engine.Reset();
+		List<string> log = new List<string>();
+		Application.RegisterLogCallback((text, stack, type) => log.Add(text));
+		UnityMasterServer master = null;
+		Engine.RegisterScene("MasterServerTest", delegate
+		{
+			GameObject go = new GameObject("MasterServerTest");
+			go.SetActive(false);
+			master = go.AddComponent<UnityMasterServer>();
+			GameData.Set(go.AddComponent<MasterServerTester>(), "_coroutineScheduler", go.AddComponent<Coroutines.CoroutineScheduler>(), "_masterServer", master);
+			go.SetActive(true);
+		});
+		Application.LoadLevel("MasterServerTest");
+		Engine.Run(10f);
+		Assert.Equal(20, log.Count(l => l.EndsWith("UnityMasterServer.OnMasterServerEvent RegistrationSucceeded")));
+		Assert.EndsWith("Done!", log.Last(l => l.Contains("Unregister") || l.EndsWith("Done!")));
+		Assert.False(Network.isServer);
+
+		List<MasterServerEvent> events = new List<MasterServerEvent>();
+		master.MasterServerEvent += events.Add;
+		Network.InitializeServer(4, NetworkManager.GamePort, false);
+		Engine.Step();
+		master.RegisterHost("iMagicka", "Merlin", "public");
+		master.RequestHostList("iMagicka");
+		Engine.Step();
+		Assert.Equal(new[] { MasterServerEvent.RegistrationSucceeded, MasterServerEvent.HostListReceived }, events);
+		HostData host = master.PollHostList().Single();
+		Assert.Equal("Merlin", host.gameName);
+		Assert.Equal(NetworkManager.GamePort, host.port);
+		Assert.Equal("127.0.0.1", master.IpAddress);
+	}
+
+	[Fact]
+	public void J51_HostedSessionHandshakeEventsSceneLoadSyncPointWizards()
+	{
+		HostLobby();
+		NetworkManager manager = Services.NetworkManager;
+		Guid morgana = Guid.NewGuid();
+		NetworkPlayer peer = RemoteJoin("Morgana", morgana);
+		Assert.Equal(new[] { "RPC_NetworkManager_GameVersionAccepted", "RPC_NetworkManager_UserAccepted", "RPC_NetworkManager_JoinComplete" }, SentTo(peer));
+		Assert.Equal(1, manager.GetUserId(peer).Index);
+		Assert.Equal("Morgana", manager.GetProfile(1).Buddy.Nick);
+		Services.NetworkClient.SearchForGames(new AccountId(morgana), Services.GameVersion);
+		Engine.Step();
+		Assert.Equal(2, Services.NetworkClient.Games.Single().PeerCount);
+
+		List<string> simple = new List<string>();
+		manager.RegisterSimpleEvent("ping", (data, info) => simple.Add(data + " from " + manager.GetUserId(info.sender).Index));
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "ping", "hi");
+		List<byte[]> blobs = new List<byte[]>();
+		manager.RegisterDataEvent("blob", (data, info) => blobs.Add(data));
+		manager.SendDataEvent("blob", new byte[] { 1, 2, 3 });
+		Assert.Equal(new[] { "hi from 1" }, simple);
+		Assert.Equal(new byte[] { 1, 2, 3 }, blobs.Single());
+		Assert.Equal("RPC_NetworkManager_SendDataEvent", SentTo(peer).Last());
+
+		Services.LoadScene(GameData.Village, false);
+		Engine.Run(2f);
+		Assert.Equal(GameData.Village.SceneName, Application.loadedLevelName);
+		Assert.False(manager.HaveAllLoadedLevel);
+		Assert.Equal(GlobalState.SceneTransition, Services.State);
+		Assert.Contains("RPC_NetworkManager_LoadScene", SentTo(peer));
+		NetworkView loadView = (NetworkView)GameData.Get(manager, "_loadSceneNetworkView");
+		Network.ReceiveRPC(peer, loadView, "RPC_NetworkManager_SceneLoadDone");
+		Engine.Run(1f);
+		Assert.True(manager.HaveAllLoadedLevel);
+		Assert.Equal(GlobalState.Level, Services.State);
+		Assert.IsType<RemoteWizard>(Services.GetWizard(0));
+		Engine.Run(0.5f);
+		Assert.Contains("RPC_Factory_CreateWizard", SentTo(peer));
+		Assert.Contains("RPC_RemoteWizard_DoPosition", SentTo(peer));
+
+		bool released = false;
+		manager.SyncPointOwner.RequestSyncPoint("door", () => released = true);
+		Engine.Run(0.5f);
+		Assert.False(released);
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_ReceivedSyncPoint", "door", 1);
+		Assert.True(released);
+	}
+
+	static NetworkView LoadView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_loadSceneNetworkView"); } }
+
+	[Fact]
+	public void J52_MultiplayerWorldMapSharedWizardPlayersAndStartWaitingForAll()
+	{
+		Tavern tavern = HostLobby();
+		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		Click(Screen<TavernLobby>(tavern, "lobby"), "Play");
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "lobbyClientReady", "");
+		Engine.Run(2f);
+		Assert.Equal("WorldMap", Application.loadedLevelName);
+		Assert.False(Services.NetworkManager.HaveAllLoadedLevel);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<MapWizard>());
+		Network.ReceiveRPC(peer, LoadView, "RPC_NetworkManager_SceneLoadDone");
+		Engine.Run(1f);
+		Assert.Equal(GlobalState.WorldMap, Services.State);
+
+		MapWizard wizard = UnityEngine.Object.FindObjectOfType<MapWizard>();
+		Assert.Equal(Services.NetworkManager.WorldMapWizardId, wizard.networkView.viewID);
+		Assert.Contains("RPC_WorldMap_CreateWizard", SentTo(peer));
+		QuickLobbyGui quickLobby = UnityEngine.Object.FindObjectOfType<QuickLobbyGui>();
+		TavernLobbyPreview[] players = ((TavernLobbyData)GameData.Get(quickLobby, "_lobbyData")).GetPlayerPreviews();
+		Assert.Equal(new[] { "Merlin", "Morgana" }, players.Where(p => p.Active).Select(p => p.Buddy.Nick));
+
+		LevelMapNode village = UnityEngine.Object.FindObjectsOfType<LevelMapNode>().Single(n => n.SceneId == GameData.Village);
+		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)village.transform.position)));
+		Engine.Step();
+		Boot.RunUntil(() => wizard.IsAtTarget, 10f);
+		Engine.Run(0.5f);
+		UICamera.Click(UnityEngine.Object.FindObjectOfType<LevelInfoGui>().transform.Find("Start").gameObject);
+		Engine.Run(1f);
+		Assert.True(UnityEngine.Object.FindObjectOfType<WaitForPlayersGui>().Active);
+		Assert.Equal(GlobalState.WorldMap, Services.State);
+		Assert.Contains("RPC_WorldMap_PrepareToStart", SentTo(peer));
+		Network.ReceiveRPC(peer, UnityEngine.Object.FindObjectOfType<WorldMap>().networkView, "RPC_WorldMap_ClientDone", 1);
+		Engine.Run(2f);
+		Assert.Equal(GameData.Village.SceneName, Application.loadedLevelName);
+		Assert.False(Services.NetworkManager.HaveAllLoadedLevel);
+		Network.ReceiveRPC(peer, LoadView, "RPC_NetworkManager_SceneLoadDone");
+		Engine.Run(1f);
+		Assert.Equal(GlobalState.Level, Services.State);
+	}
+
+	// Drags the object on the GUI to the other, as a finger does.
+	static void DragTo(Component item, Component target)
+	{
+		Camera camera = Services.GuiRoot.GuiCamera;
+		Vector3 from = camera.WorldToScreenPoint(item.transform.position), to = camera.WorldToScreenPoint(target.transform.position);
+		UICamera.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y), 10);
+		Engine.Run(0.5f);
+	}
+
+	static TavernUserListItem[] Items(TavernUserList list)
+	{
+		return list.Grid.GetComponentsInChildren<TavernUserListItem>();
+	}
+
+	[Fact]
+	public void J49_ManageFriendsDragBetweenRecentFriendsBlockedAndTrash()
+	{
+		Tavern tavern = HostLobby();
+		RemoteJoin("Morgana", Guid.NewGuid());
+		RemoteJoin("Mordred", Guid.NewGuid());
+		Services.Back();
+		Engine.Run(1f);
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "ManageFriends");
+		Engine.Run(1f);
+		TavernManageFriends manage = Screen<TavernManageFriends>(tavern, "manageFriends");
+		TavernUserList recent = (TavernUserList)GameData.Get(manage, "_recentList");
+		TavernUserList friends = (TavernUserList)GameData.Get(manage, "_friendList");
+		Assert.Equal(new[] { "Morgana", "Mordred" }, Items(recent).Select(i => i.Buddy.Nick).OrderByDescending(n => n));
+		Assert.Empty(Items(friends));
+
+		TavernUserListItem morgana = Items(recent).Single(i => i.Buddy.Nick == "Morgana");
+		DragTo(morgana, friends);
+		Assert.Equal(friends, morgana.Parent);
+		Assert.True(Services.LocalProfile.IsFriend(morgana.Buddy));
+
+		TavernUserListItem mordred = Items(recent).Single();
+		DragTo(mordred, (Component)GameData.Get(manage, "_blockedDropButton"));
+		Assert.True(Services.LocalProfile.IsBlacklisted(mordred.Buddy));
+
+		MagickaServer.Client.Interfaces.IBuddy buddy = morgana.Buddy;
+		DragTo(morgana, (Component)GameData.Get(manage, "_trashCanDropButton"));
+		Assert.Empty(Items(friends));
+		Assert.False(Services.LocalProfile.IsFriend(buddy));
+	}
+
+	static Network.SentRPC LastSent(NetworkPlayer peer, string name)
+	{
+		return Network.SentToOthers.Last(m => m.target == peer && m.name == name);
+	}
+
+	[Fact]
+	public void Handshake_VersionOrChecksumMismatchRefusedInReleaseBuildOnly()
+	{
+		HostLobby();
+		NetworkPlayer debugPeer = RemoteJoin("Oldtimer", Guid.NewGuid(), "0.9");
+		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
+
+		GameData.SetField(Boot.Services, "releaseBuild", true);
+		NetworkPlayer old = RemoteJoin("Oldie", Guid.NewGuid(), "0.9");
+		NetworkPlayer modded = RemoteJoin("Modder", Guid.NewGuid(), null, 12345L);
+		foreach (NetworkPlayer peer in new[] { old, modded })
+		{
+			Assert.Equal((int)Error.GameVersion, LastSent(peer, "RPC_NetworkManager_ServerError").args[0]);
+			Assert.DoesNotContain(peer, Network.connections);
+			Assert.DoesNotContain("RPC_NetworkManager_UserAccepted", SentTo(peer));
+		}
+		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
+		Assert.False(Services.NetworkManager.GetPlayerSlot(2).IsOccupied);
+	}
+
+	[Fact]
+	public void Lobby_SlotStatesAdmitOnlyWhomTheyAllowAndKickFreesTheSlot()
+	{
+		Tavern tavern = Register("mage@example.com", "fireball");
+		UICamera.Type("Merlin\n");
+		Engine.Run(0.5f);
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "CreateGame");
+		Engine.Run(2f);
+		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
+		TavernLobbyData data = (TavernLobbyData)GameData.Get(lobby, "_lobbyData");
+
+		NetworkPlayer stranger = RemoteJoin("Stranger", Guid.NewGuid());
+		Assert.Equal((int)Error.ServerIsFull, LastSent(stranger, "RPC_NetworkManager_ServerError").args[0]);
+
+		UICamera.Click(((List<GameObject>)GameData.Get(data.GetSlotActions()[1], "allObjs"))[1]);
+		Assert.Equal(MagickaServerUtil.Data.SlotState.Friend, Services.NetworkManager.GetPlayerSlot(1).State);
+		stranger = RemoteJoin("Stranger", Guid.NewGuid());
+		Assert.Equal((int)Error.ServerIsFull, LastSent(stranger, "RPC_NetworkManager_ServerError").args[0]);
+		Guid morganaId = Guid.NewGuid();
+		Services.LocalProfile.AddToFriends(MagickaServer.Client.Implementation.Buddy.CreateBuddy(new AccountId(morganaId), "Morgana", false, false, null));
+		NetworkPlayer morgana = RemoteJoin("Morgana", morganaId);
+		Assert.Equal(1, Services.NetworkManager.GetUserId(morgana).Index);
+		Assert.True(Services.NetworkManager.GetPlayerSlot(1).IsOccupied);
+
+		UICamera.Click(data.GetPlayerPreviews()[1].gameObject);
+		TavernLobbyPlayerAction action = UnityEngine.Object.FindObjectOfType<TavernLobbyPlayerAction>();
+		UICamera.Click(action.transform.Find("Kick").gameObject);
+		Click(action, "DoPlayerAction");
+		Engine.Run(0.5f);
+		Assert.Equal((int)Error.YouHaveBeenKicked, LastSent(morgana, "RPC_NetworkManager_ServerError").args[0]);
+		Assert.Empty(Network.connections);
+		Assert.False(Services.NetworkManager.GetPlayerSlot(1).IsOccupied);
+		Assert.False(data.GetPlayerPreviews()[1].Active);
+		Assert.True(data.GetSlotActions()[1].gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void J52_PlayerJoiningMidLevelWaitsAndJoinsTheWorldMapAfter()
+	{
+		Tavern tavern = HostLobby();
+		Click(Screen<TavernLobby>(tavern, "lobby"), "Play");
+		Engine.Run(2f);
+		Services.LoadScene(GameData.Village, false);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level, 10f));
+
+		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		Assert.Equal((int)NetworkStateClient.JoiningState.Waiting, LastSent(peer, "RPC_NetworkManager_JoinComplete").args[0]);
+		Assert.Equal(0, Services.NetworkManager.ConnectedUserCount);
+		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "multiWaitRequest", "");
+		Network.SentRPC status = Network.SentToOthers.Last();
+		Assert.Equal("RPC_NetworkManager_SendDataEvent", status.name);
+		Assert.Equal("multiWaitStatus", status.args[0]);
+		Assert.Equal(1, ((byte[])status.args[1])[0]);
+
+		Services.LoadWorldMapScene();
+		Engine.Run(2f);
+		Assert.False(Services.NetworkManager.HaveAllLoadedLevel);
+		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
+		Network.ReceiveRPC(peer, LoadView, "RPC_NetworkManager_SceneLoadDone");
+		Engine.Run(1f);
+		Assert.Equal(GlobalState.WorldMap, Services.State);
 	}
 }

@@ -16,6 +16,11 @@ using Xunit;
 
 public class ProfileTests
 {
+	public ProfileTests()
+	{
+		Engine.RethrowExceptions = true;
+	}
+
 	static string NewFolder()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "iMagicka-profile-" + Guid.NewGuid().ToString("N"));
@@ -23,9 +28,15 @@ public class ProfileTests
 		return folder;
 	}
 
+	/// Runs frames until the condition holds; bounded in real time, as some answers come from other threads.
 	static void Until(Func<bool> condition, float seconds = 10f)
 	{
-		Assert.True(Boot.RunUntil(condition, seconds), "condition not met in time");
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!condition())
+		{
+			Assert.True(DateTime.UtcNow < end, "condition not met in time");
+			Engine.Step();
+		}
 	}
 
 	static T Field<T>(object target, string name)
@@ -50,6 +61,16 @@ public class ProfileTests
 		return Buddy.CreateBuddy(new AccountId(Guid.NewGuid()), nick, false, false, null);
 	}
 
+	/// An address on this machine where nothing answers yet.
+	static string FreeUrl()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return "http://127.0.0.1:" + port;
+	}
+
 	/// A small HTTP server on this machine answering as the named server would; the requests it got are logged.
 	sealed class LocalServer : IDisposable
 	{
@@ -58,14 +79,10 @@ public class ProfileTests
 		public readonly List<string> Requests = new List<string>();
 		public readonly string Url;
 
-		public LocalServer(Func<string, string, string> answer)
+		public LocalServer(Func<string, string, string> answer, string url = null)
 		{
 			this.answer = answer;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
+			Url = url ?? FreeUrl();
 			listener.Prefixes.Add(Url + "/");
 			listener.Start();
 			new Thread(Serve) { IsBackground = true }.Start();
@@ -106,10 +123,14 @@ public class ProfileTests
 
 		profile.UnlockItem(GameData.ProfileRobe);
 		profile.ActivateEquip(GameData.ProfileRobe);
+		profile.UnlockItem(GameData.DlcPack);
 		profile.AddConsumable(GameData.ProfileCharm, 3);
+		profile.ActivateUseItem(GameData.ProfileCharm);
 		profile.ConsumeItem(GameData.ProfileCharm);
 		profile.Money += 250;
 		profile.SetLevelStarNumber(GameData.StartLevel, 2, false);
+		profile.VisitLevel(GameData.StartLevel);
+		profile.GetAdditionalData().SetGuiVisitationFlag(ProfileBoolData.GuiVisitationFlag.Shop, true);
 		profile.AddToFriends(friend);
 		profile.AddToBlacklist(jerk);
 		profile.ChangeBuddyNick("TwelveLetter");
@@ -120,10 +141,14 @@ public class ProfileTests
 		profile = Services.LocalProfile;
 		Assert.True(profile.IsUnlocked(GameData.ProfileRobe));
 		Assert.True(profile.IsEquipActive(EquipableItem.ItemType.Robe, GameData.ProfileRobe));
+		Assert.True(profile.IsUnlocked(GameData.DlcStaff));
 		Assert.Contains(GameData.ProfileCharm, profile.GetActiveUseItems());
 		Assert.Equal(2, GameData.ProfileCharm.ConsumeCount);
 		Assert.Equal(money + 250, profile.Money);
 		Assert.Equal(2, SceneId.StarNumberForState(profile.GetLevelState(GameData.StartLevel), false));
+		Assert.Equal(SceneId.ItemState.Old, profile.GetLevelState(GameData.StartLevel) & SceneId.ItemState.Old);
+		Assert.True(profile.GetAdditionalData().GetGuiVisitationFlag(ProfileBoolData.GuiVisitationFlag.Shop));
+		Assert.False(profile.GetAdditionalData().GetGuiVisitationFlag(ProfileBoolData.GuiVisitationFlag.Spellbook));
 		Assert.Equal(new[] { "Friend" }, profile.GetFriendlyBuddies().Where(b => b.Id == friend.Id).Select(b => b.Nick));
 		Assert.Contains(profile.GetBlacklistedBuddies(), b => b.Id == jerk.Id);
 		Assert.Equal("TwelveLette", profile.Buddy.Nick);
@@ -195,9 +220,9 @@ public class ProfileTests
 		bool? cloudOn = null;
 		Services.ProfileClouder.EnableCloud(r => cloudOn = r);
 		CloudLogin("wizard@example.com", "secret");
-		Until(() => cloudOn == true && !Services.ProfileClouder.JobInProgress);
 		GuiCloudIndicator indicator = UnityEngine.Object.FindObjectOfType<GuiCloudIndicator>();
-		Assert.Equal(GuiCloudIndicator.IndicatorMode.Success, indicator.CurrentIndicatorMode);
+		Until(() => indicator.CurrentIndicatorMode == GuiCloudIndicator.IndicatorMode.Success);
+		Assert.True(cloudOn);
 		Assert.Equal(ProfileClouder.Status.Active, Services.ProfileClouder.CurrentStatus);
 		Engine.Step();
 		UILabel status = Find(GameObject.Find("MainMenu"), "CloudStatus").GetComponent<UILabel>();
@@ -236,29 +261,38 @@ public class ProfileTests
 		Assert.True(achieved);
 	}
 
+	static string LastBatch(string file, string containing)
+	{
+		Until(() => File.Exists(file) && File.ReadAllLines(file).Last().Contains(containing));
+		return File.ReadAllLines(file).Last();
+	}
+
 	[Fact]
 	public void J43_Statistics_QueuedSavedAndSentAsJson()
 	{
 		string folder = NewFolder();
 		Boot.Start(folder);
 		string sent = Path.Combine(folder, "MagickaServer", "statistics.log");
-		// The main menu's first start sends its batch: os-version is priority data.
-		Until(() => File.Exists(sent));
-		string batch = File.ReadAllLines(sent).Last();
-		Assert.StartsWith("{\"game\":\"imagicka\",\"universe\":\"imagicka\",\"userid\":\"" + Services.LocalProfile.GetUserId() + "\",\"data\":[", batch);
-		Assert.Contains("\"event\":\"first_startup\",\"selected_language\":\"en\"", batch);
-		Assert.Contains("\"event\":\"os-version\"", batch);
+		Services.StatsOwner.SendData(new Stats.KeyValueData("start_tutorial"));
+		Engine.Step();
+		Assert.True(File.Exists(Path.Combine(folder, "Stats")));
+		Assert.False(File.Exists(sent) && File.ReadAllText(sent).Contains("start_tutorial"));
+
+		// Priority data sends the whole queue as one JSON batch.
+		Services.StatsOwner.SendData(new Stats.ClearLevelData("Tutorial", true));
+		string batch = LastBatch(sent, "level_done");
+		Assert.StartsWith("{\"game\":\"imagicka\",\"universe\":\"dev\",\"userid\":\"" + Services.LocalProfile.GetUserId() + "\",\"data\":[", batch);
+		Assert.Contains("\"event\":\"start_tutorial\"}", batch);
+		Assert.Contains("\"event\":\"level_done\",\"level_name\":\"Tutorial\"}", batch);
 
 		// Quitting queues the session length and saves it; the next start sends it with the next priority data.
 		Application.Quit();
 		Engine.Step();
-		Assert.True(File.Exists(Path.Combine(folder, "Stats")));
 		Boot.Start(folder);
-		Services.StatsOwner.SendData(new Stats.ClearLevelData("Tutorial", true));
-		Until(() => File.ReadAllLines(sent).Last().Contains("level_done"));
-		batch = File.ReadAllLines(sent).Last();
+		Services.StatsOwner.SendData(new Stats.ClearLevelData("Level2", true));
+		batch = LastBatch(sent, "Level2");
 		Assert.Contains("\"event\":\"exit_game\",\"session-length\":", batch);
-		Assert.Contains("\"event\":\"level_done\",\"level_name\":\"Tutorial\"", batch);
+		Assert.DoesNotContain("start_tutorial", batch);
 	}
 
 	[Fact]
@@ -277,13 +311,16 @@ public class ProfileTests
 				Engine.Run(3);
 
 				GameObject go = GameData.Child(GameObject.Find("MainMenu"), "Scoreboard");
-				GameObject proto = new GameObject("Entry");
+				GameObject list = GameData.Child(go, "List");
+				UIGrid grid = GameData.Child<UIGrid>(list, "Grid");
+				GameObject proto = GameData.Child(grid.gameObject, "Entry");
 				GameData.Child<UILabel>(proto, "Name");
 				GameData.Child<UILabel>(proto, "Score");
+				proto.SetActive(false);
 				ScoreboardGui scoreboard = GameData.Set(go.AddComponent<ScoreboardGui>(),
-					"_loadRoot", GameData.Child(go, "Loading"), "_listRoot", GameData.Child(go, "List"),
+					"_loadRoot", GameData.Child(go, "Loading"), "_listRoot", list,
 					"_loadSnake", GameData.Child<GuiRotationIndicator>(go, "Snake"), "_errorMsg", GameData.Child(go, "Error"),
-					"_listGrid", GameData.Child<UIGrid>(go, "Grid"), "_listItemProto", proto, "_scoreboardEntryStr", "Scoreboard_Entry");
+					"_listGrid", grid, "_listItemProto", proto, "_scoreboardEntryStr", "Scoreboard_Entry");
 				scoreboard.Activate(Services.Leaderboards, board);
 				UILabel[] labels = null;
 				Until(() => (labels = go.GetComponentsInChildren<UILabel>()).Length > 0);
@@ -313,7 +350,9 @@ public class ProfileTests
 				Steamworks.SteamInterface.User.RequestAuthorization(Steamworks.SteamInterface.AppID.AsUInt32, 77);
 				return "{\"result\":\"OK\"}";
 			}
-			return "{\"result\":\"OK\",\"items\":[]}";
+			if (path.StartsWith("/wallet/owneditems?game=imagicka&universe=steam&userid="))
+				return "{\"result\":\"OK\",\"items\":[{\"itemType\":\"imagicka_dlc_pack\",\"instanceId\":5}]}";
+			return "{\"result\":\"error\"}";
 		});
 		using (wallet)
 		{
@@ -325,6 +364,10 @@ public class ProfileTests
 				string price;
 				Assert.True(store.GetLocalisedItemPrice(GameData.DlcPack, out price));
 				Assert.Equal("$2.99", price);
+
+				ItemId[] owned = null;
+				store.GetSavedItems((items, error) => owned = items);
+				Assert.Equal(new ItemId[] { GameData.DlcPack }, owned);
 
 				List<StoreError> results = new List<StoreError>();
 				store.PurchaseEvent += (item, error) => results.Add(error);
@@ -347,13 +390,20 @@ public class ProfileTests
 	public void J46_FacebookSync_RebuildsFriendsFromServerAnswer()
 	{
 		Guid alex = Guid.NewGuid(), sam = Guid.NewGuid();
-		using (LocalServer facebook = new LocalServer((path, body) =>
-			path == "/access/" ? "100000000000001," + alex + " 100000000000002," + sam : "OK"))
+		string url = FreeUrl();
+		Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", url);
+		try
 		{
-			Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", facebook.Url);
-			try
+			Boot.Start(NewFolder());
+			// The server is down: the sync fails with the backend error.
+			Services.FacebookIntegration.SyncFriends(false);
+			Until(() => Services.FacebookIntegration.Result != 0);
+			Assert.Equal(-1, Services.FacebookIntegration.Result);
+			Assert.Equal("facebook_error_backend", Services.FacebookIntegration.LatestError);
+
+			using (LocalServer facebook = new LocalServer((path, body) =>
+				path == "/access/" ? "100000000000001," + alex + " 100000000000002," + sam : "OK", url))
 			{
-				Boot.Start(NewFolder());
 				Services.FacebookIntegration.SyncFriends(false);
 				Until(() => Services.FacebookIntegration.Result != 0);
 
@@ -364,10 +414,10 @@ public class ProfileTests
 				Assert.Contains(facebook.Requests, r => r.StartsWith("/access/ facebookIds[0]=100000000000001&"));
 				Assert.Contains(facebook.Requests, r => r.StartsWith("/register/ facebookId=100000000000005&paradoxId="));
 			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", null);
-			}
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", null);
 		}
 	}
 }

@@ -74,6 +74,7 @@ public class ShellTests
 		Services.RemoveBackActionIfEqual(single);
 		Services.LoadWorldMapScene();
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap));
+		Services.SetBackAction(null); // the map's own back button would open its pause window
 		Input.PressKey(KeyCode.Escape);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.MainMenu));
 		Input.PressKey(KeyCode.Escape);

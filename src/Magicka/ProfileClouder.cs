@@ -249,12 +249,16 @@ public class ProfileClouder
             onDone();
     }
 
+    /// <summary>
+    /// A fresh window for each question: activating the login hides the confirm part and the other way round.
+    /// </summary>
     private CloudCheckGui GetCloudCheck()
     {
-        if (cloudCheck == null)
+        if (cloudCheck != null)
         {
-            cloudCheck = Services.GuiRoot.AttachPrefab(cloudCheckPrefab, GUIRoot.Anchor.Center);
+            UnityEngine.Object.Destroy(cloudCheck.gameObject);
         }
+        cloudCheck = Services.GuiRoot.AttachPrefab(cloudCheckPrefab, GUIRoot.Anchor.Center);
         return cloudCheck;
     }
 

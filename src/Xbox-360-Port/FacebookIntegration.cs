@@ -50,7 +50,7 @@ public class FacebookIntegration : MonoBehaviour
     }
     private List<FacebookFriend> facebookFriends = new List<FacebookFriend>();
 
-    private static readonly string _url = System.Environment.GetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER") ?? "http://127.0.0.1:80";
+    private static string _url { get { return System.Environment.GetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER") ?? "http://127.0.0.1:80"; } }
 
     private string myFacebookId;
 

@@ -123,6 +123,8 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Input.BeginFrame();
+			// Destroys asked for between frames (host input, clicks) are done first, as at the end of the frame they came in.
+			foreach (Object o in s_pendingDestroy.ToArray()) { s_pendingDestroy.Remove(o); DestroyNow(o, true); }
 			float dt = FrameTime;
 			Time.frameCount++;
 			Time.s_real += dt; Time.s_unscaled += dt; Time.s_unscaledDelta = dt;
@@ -191,6 +193,8 @@ namespace UnityEngine
 		/// Destroys all objects (DontDestroyOnLoad ones too) without messages and resets time, input, scenes, prefs cache.
 		public static void Reset()
 		{
+			// The old world ends as at quitting: its objects get OnDestroy (so statics they joined are left), then go.
+			foreach (MonoBehaviour b in s_behaviours.ToArray()) if (b.m_awoken && !b.m_destroyed) b.CallMessage("OnDestroy", null, false);
 			foreach (GameObject g in s_objects) { g.m_destroyed = true; foreach (Component c in g.m_components) c.m_destroyed = true; }
 			foreach (ScriptableObject s in s_scriptables) s.m_destroyed = true;
 			s_objects.Clear(); s_behaviours.Clear(); s_scriptables.Clear(); s_coroutines.Clear(); s_invokes.Clear();

@@ -89,10 +89,10 @@ namespace UnityEngine
 			}
 			if (!Network.IsSendingEnabled(group))
 				return;
-			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer))
-				Call(name, args);
 			if (mode != RPCMode.Server ? Network.connections.Length > 0 : !Network.isServer)
 				Network.SentAway(default(NetworkPlayer), mode, name, args);
+			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer))
+				Call(name, args);
 		}
 
 		public void RPC(string name, NetworkPlayer target, params object[] args)

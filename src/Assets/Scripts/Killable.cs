@@ -738,7 +738,7 @@ public abstract class KillableBase : MonoBehaviour
             float healthPercent = HealthPercent;
             totalHealthScale = value;
 
-            realMaxHealth *= value;
+            realMaxHealth = RealMaxHealth;
             oldHealth = health = healthPercent * realMaxHealth;
         }
     }

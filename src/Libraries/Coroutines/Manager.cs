@@ -83,7 +83,10 @@ namespace Coroutines
                 IEnumerator current = r.stack.Peek();
                 if (!current.MoveNext())
                 {
-                    Dispose(r.stack.Pop());
+                    if (r.stack.Count > 0)
+                    {
+                        Dispose(r.stack.Pop());
+                    }
                     continue;
                 }
                 IEnumerator nested = current.Current as IEnumerator;

@@ -588,6 +588,7 @@ public class NetworkManager : MonoBehaviour, INetworkManager
 			return;
 		}
 		currentLevelPrefix++;
+		Array.Clear(loadedNextScene, 0, loadedNextScene.Length);
 		loadScene.Call(RPCMode.Others, sceneId.NetworkIndex, currentLevelPrefix, withFade);
 	}
 

@@ -291,6 +291,7 @@ public class Factory : MonoBehaviour
         if (prefab == null) { return null; }
 
         BaseEffect eff = (BaseEffect)Instantiate(prefab, position, rotation);
+        eff.gameObject.SetActive(true);
 
         if (parent == null)
         {

@@ -163,6 +163,9 @@ public class NumberOwner : MonoBehaviour
 
     FloatingNumbers floatingPrefab;
 
+    NumberHolder lastHolder;
+    int lastNumber;
+
     //Gets interpolated color ("FloatingNumberColoring.xls").
     Color GetInterpolatedColor(float weak, float strong)
     {
@@ -212,6 +215,8 @@ public class NumberOwner : MonoBehaviour
         }
 
         myNumbers.Add(nh);
+        lastHolder = nh;
+        lastNumber = number;
 
         this.gameObject.SetActive(true);
     }
@@ -222,8 +227,8 @@ public class NumberOwner : MonoBehaviour
         shouldDie = true;
     }
     
-    public bool Done { get { return true; } }
-    public int LastNumber { get { return 0; } }
+    public bool Done { get { return !myNumbers.Contains(lastHolder); } }
+    public int LastNumber { get { return lastNumber; } }
 
 
     void Awake()

@@ -101,7 +101,6 @@ public class MapViewGui : MonoBehaviour
 
       // Add events to the buttons
       UIEventListener listener = UIEventListener.Add(go.gameObject);
-      go.SetActiveRecursively(false);
 
       MapObject tMap = map;
       listener.onClick = delegate (GameObject obj)
@@ -114,6 +113,6 @@ public class MapViewGui : MonoBehaviour
     _mapNamesTable.repositionNow = true;
     enabled = false;
 
-    NGUITools.SetActive(_mapNamePrototype, false);
+    NGUITools.SetActive(_mapNamePrototype, i > 0);
   }
 }

@@ -123,7 +123,7 @@ public class SummonMagic : IMagic
     /// <returns>True if the entity could be summoned</returns>
     private bool CreateEnemy(Vector3 exploPos, bool fizzled, bool network)
     {
-        if (network && fizzled || !EncounterArea.GetCurrentEncounter().CanSummonEntity)
+        if (network && fizzled || EncounterArea.GetCurrentEncounter() != null && !EncounterArea.GetCurrentEncounter().CanSummonEntity)
         {
             Services.Factory.CreateQuickEffect(info.FizzleEffect, exploPos, 1.0f, null);
             return false;

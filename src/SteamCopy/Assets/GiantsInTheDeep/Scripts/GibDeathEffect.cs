@@ -102,7 +102,7 @@ public class GibDeathEffect : BaseQuickEffect
 
         foreach (Gib gib in gibs)
         {
-            if (gib != null && !gib.gameObject.active)
+            if (gib != null && gib.gameObject.active)
             {
                 allDead = false;
                 break;

@@ -650,12 +650,12 @@ public class WorldMap : MonoBehaviour
                 travelButton.onClick += TravelButtonClicked;
 
                 mapViewWindow = Services.GuiRoot.AttachPrefab(_mapViewPrefab, GUIRoot.Anchor.Center);
-                NGUITools.SetActive(mapViewWindow.gameObject, false);
 
                 mapViewWindow.OnActivateMap += ActivateMap;
                 mapViewWindow.OnSwitchToMap += SwitchToMapClicked;
 
                 mapViewWindow.SetMaps(_maps, _maps[mapCandidateIndex]);
+                NGUITools.SetActive(mapViewWindow.gameObject, false);
             }
 
             if (!Services.NetworkManager.NetworkInUse)
