@@ -16,7 +16,7 @@ public static partial class GameData
 	public static EnemyBase Goblin, Archer, Shaman;
 	public static MoneyDrop Coin;
 	public static SimpleProjectile Arrow;
-	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, FairyCharm, BatCharm;
+	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, HunterCharm, FairyCharm, BatCharm;
 	public static ItemIdUseMagic HealPotion;
 
 	static readonly string[] AnimationTypes = { "idle", "move", "attack", "cast", "castEnd", "quickcast", "die", "resurrect", "pain", "knockdown", "getup" };
@@ -60,6 +60,10 @@ public static partial class GameData
 		Set(SwiftBoots.ItemPrefab.gameObject.AddComponent<MovespeedModifying>(), "_speedPercent", 0.5f);
 		LifeCharm = Equip<ItemDummy>("LifeCharm");
 		LifeCharm.ItemPrefab.gameObject.AddComponent<InvincibilityModifying>();
+		HunterCharm = Equip<ItemDummy>("HunterCharm");
+		Set(HunterCharm.ItemPrefab.gameObject.AddComponent<EntityTypeDamageModifying>(), "_damagePercent", 1f);
+		Set(HunterCharm.ItemPrefab.gameObject.AddComponent<DamageDistanceModifying>(), "_nearDistance", 2f, "_farDistance", 6f, "_farPercent", -0.5f);
+		Set(HunterCharm.ItemPrefab.gameObject.AddComponent<AttackStatusInflictModifying>(), "_statuses", new[] { StatusConditions.Wet });
 		FairyCharm = Equip<ItemFamiliar>("FairyCharm");
 		Set(FairyCharm.ItemPrefab, "_familiarPrefab", BuildFairy());
 		BatCharm = Equip<ItemFamiliar>("BatCharm");

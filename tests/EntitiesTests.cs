@@ -266,6 +266,24 @@ public class EntitiesTests
 	}
 
 	[Fact]
+	public void EquipmentScalesDamageByTargetTypeAndDistanceAndAddsStatusesToAttacks()
+	{
+		LocalWizard wizard = StartArena(profile =>
+		{
+			profile.UnlockItem(GameData.HunterCharm);
+			profile.ActivateEquip(GameData.HunterCharm);
+		});
+		IEntity me = wizard;
+		Element physical = Services.LogicData.Elements.GetElementForType(Elements.Physical);
+		EnemyBase near = Spawn(wizard.transform.position.x + 1f, wizard.transform.position.y), far = Spawn(30f, wizard.transform.position.y);
+		foreach (EnemyBase goblin in new[] { near, far })
+			goblin.DoHit(wizard, new HitData(me.LogicModifier, wizard.transform.position, Element.Combine(10f, physical, me.LogicModifier), HitData.HitMode.Normal));
+		Assert.Equal(40f, ((IEntity)near).CurrentHealth);
+		Assert.Equal(50f, ((IEntity)far).CurrentHealth);
+		Assert.True(near.GetComponent<StatusableBase>().HasStatus(StatusConditions.Wet));
+	}
+
+	[Fact]
 	public void UseItemButtonCastsItsMagicAndConsumablesRunOut()
 	{
 		LocalWizard wizard = StartArena(profile =>
