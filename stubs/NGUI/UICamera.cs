@@ -167,10 +167,11 @@ public class UICamera : MonoBehaviour
         touch.pressed = null;
     }
 
-    // Stand-in entry: clicks the object as a finger would (OnHover, OnPress(true), OnSelect, OnPress(false), OnClick).
+    // Stand-in entry: clicks the object as a finger would (OnHover, OnPress(true), OnSelect, OnPress(false), OnClick);
+    // a hidden object cannot be touched.
     public static void Click(GameObject target)
     {
-        if (target == null) return;
+        if (target == null || !target.activeInHierarchy) return;
         Camera cam;
         Vector2 pos = ScreenPosOf(target, out cam);
         RaycastHit hit = new RaycastHit();
