@@ -67,10 +67,10 @@ public class MagicTests
 	public void StreamsHitEntitiesOnTheirLineWhileHeld()
 	{
 		IEntity wizard = StartArena();
-		// The beam stops at the first entity on its line.
+		// Life makes the beam (its own damage cancelled by the fire); it stops at the first entity on its line.
 		Killable near = Target("Near", Ahead(wizard, 3f), 1000f);
 		Killable far = Target("Far", Ahead(wizard, 6f), 1000f);
-		Cast(Magic(GameData.BeamSpell), wizard, Ahead(wizard, 6f), 1f, Elements.Fire);
+		Cast(Magic(GameData.BeamSpell), wizard, Ahead(wizard, 6f), 1f, Elements.Life, Elements.Fire);
 		Assert.True(near.Health < 1000f);
 		Assert.Equal(1000f, far.Health);
 
@@ -273,9 +273,9 @@ public class MagicTests
 		Magick(GameData.HelsTouch).QuickInvoke(IMagic.MakeQuickInvokation(wizard, wizard.Position, Stack()));
 		Assert.Equal(5, All<MagicTouch>().Length);
 		Engine.Run(5f);
-		Console.Error.WriteLine("TOUCH " + struck.Health + " max " + struck.MaxHealth);
 		Assert.Empty(All<MagicTouch>());
 		Assert.Equal(500f, struck.MaxHealth, 2);
+		Assert.Equal(500f - Services.LogicData.Elements.GetElementForType(Elements.Half).BaseDamage, struck.Health, 2);
 	}
 
 	[Fact]

@@ -15,6 +15,7 @@ namespace MagickaServer.Client.Implementation
 	{
 		public readonly List<IBuddy> Peers = new List<IBuddy>();
 		public INetworkManager NetworkManager;
+		public string[] RemoteIPs;
 		public bool Private;
 		public Region Region;
 		public string Version;
@@ -38,6 +39,8 @@ namespace MagickaServer.Client.Implementation
 
 		public string[] GetIPList()
 		{
+			if (RemoteIPs != null)
+				return RemoteIPs;
 			List<string> ips = new List<string>();
 			foreach (IPAddress ip in new[] { NetworkManager.ExternalIP, NetworkManager.PrivateIP })
 				if (!IPAddress.None.Equals(ip) && !ips.Contains(ip.ToString()))
@@ -61,9 +64,19 @@ namespace MagickaServer.Client.Implementation
 		{
 			get
 			{
-				Games.RemoveAll(g => !g.NetworkManager.IsServer);
+				Games.RemoveAll(g => g.RemoteIPs != null ? !Network.ServedRemotely(g.RemoteIPs) : !g.NetworkManager.IsServer);
 				return Games;
 			}
+		}
+
+		// Stand-in entry (not the library's API): a game hosted on another machine (whose server runs there, see
+		// Network.ServeRemotely), as the server lists it: its name, players (the host first) and addresses.
+		public static IMagickaHostData ListRemoteGame(string name, bool privateGame, string version, string[] ips, params IBuddy[] players)
+		{
+			HostedGame game = new HostedGame { Name = name, Private = privateGame, Version = version, RemoteIPs = ips, State = RoomState.MP };
+			game.Peers.AddRange(players);
+			Games.Add(game);
+			return game;
 		}
 
 		internal static IMagickaHostData FindGameOf(AccountId id)

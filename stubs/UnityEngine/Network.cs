@@ -32,6 +32,8 @@ namespace UnityEngine
 		static readonly HashSet<int> sendingOff = new HashSet<int>();
 		static readonly HashSet<long> receivingOff = new HashSet<long>();
 		static readonly HashSet<long> sendingOffFor = new HashSet<long>();
+		static readonly HashSet<string> remoteServers = new HashSet<string>();
+		static int remoteServerPort;
 		static int lastPlayer, lastViewId, testCalls;
 		static NetworkPlayer self;
 
@@ -70,7 +72,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			peerType = NetworkPeerType.Disconnected;
-			connected.Clear(); nextFrame.Clear(); sendingOff.Clear(); receivingOff.Clear(); sendingOffFor.Clear(); SentToOthers.Clear();
+			connected.Clear(); nextFrame.Clear(); sendingOff.Clear(); receivingOff.Clear(); sendingOffFor.Clear(); SentToOthers.Clear(); remoteServers.Clear();
 			lastPlayer = lastViewId = testCalls = 0;
 			listenPort = levelPrefix = 0;
 			self = new NetworkPlayer(0);
@@ -138,12 +140,21 @@ namespace UnityEngine
 			}
 			if (peerType != NetworkPeerType.Disconnected)
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
-			// The only server there can be is this process's own: any other address is not reachable.
+			// Only a server the host said runs on another machine (ServeRemotely) answers; other addresses are not reachable.
+			bool served = remotePort == remoteServerPort && Array.Exists(IPs, remoteServers.Contains);
 			peerType = NetworkPeerType.Connecting;
 			Later(delegate
 			{
 				if (peerType != NetworkPeerType.Connecting)
 					return;
+				if (served)
+				{
+					peerType = NetworkPeerType.Client;
+					self = new NetworkPlayer(++lastPlayer);
+					connected.Add(new NetworkPlayer(0));
+					Broadcast("OnConnectedToServer");
+					return;
+				}
 				peerType = NetworkPeerType.Disconnected;
 				Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
 			});
@@ -250,6 +261,17 @@ namespace UnityEngine
 		public struct SentRPC { public NetworkPlayer target; public RPCMode? mode; public string name; public object[] args; }
 
 		public static readonly List<SentRPC> SentToOthers = new List<SentRPC>();
+
+		// A game server runs on another machine at the address and port: connecting there makes this process its client;
+		// the server is player 0 (its RPCs arrive through ReceiveRPC).
+		public static NetworkPlayer ServeRemotely(string address, int port)
+		{
+			remoteServers.Add(address);
+			remoteServerPort = port;
+			return new NetworkPlayer(0);
+		}
+
+		public static bool ServedRemotely(string[] addresses) { return Array.Exists(addresses, remoteServers.Contains); }
 
 		public static NetworkPlayer ConnectRemotePlayer()
 		{
