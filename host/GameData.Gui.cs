@@ -34,7 +34,8 @@ public static partial class GameData
 		AdditionalScenes.Add(GuiLevel);
 		foreach (int gold in new[] { 1000, 5000 })
 		{
-			ItemIdMoney pack = Asset<ItemIdMoney>("gold_" + gold, "_money", gold, "_dlcBuyable", true, "_image", "gold");
+			ItemIdMoney pack = Asset<ItemIdMoney>("gold_" + gold, "_money", gold, "_dlcBuyable", true, "_image", "gold",
+				"_dlcStoreNamePdx", "imagicka_gold_" + gold);
 			GoldPacks.Add(pack);
 			Items.Add(pack);
 		}

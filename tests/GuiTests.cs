@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +45,53 @@ public class GuiTests
 		return root.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
+	/// The store's wallet and offers server on this machine, at the address given to the store: it offers the
+	/// real-money items at $1.99 and starts a purchase by asking Steam for the player's authorization.
+	static HttpListener Wallet(params string[] storeNames)
+	{
+		var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", url);
+		string offers = string.Join(",", storeNames.Select((name, i) =>
+			"{\"id\":" + (i + 1) + ",\"metadata\":{\"presentationKey\":\"" + name + "\"},\"prices\":{\"USD\":\"1.99\"}}"));
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(url + "/");
+		listener.Start();
+		new Thread(() =>
+		{
+			HttpListenerContext context;
+			while (listener.IsListening)
+			{
+				try { context = listener.GetContext(); }
+				catch (Exception) { return; }
+				string path = context.Request.Url.AbsolutePath, answer = "{\"result\":\"error\"}";
+				if (path.EndsWith("/steamwallet/userinfo"))
+					answer = "{\"result\":\"OK\",\"currency\":\"USD\"}";
+				else if (path.EndsWith("/offers/imagicka"))
+					answer = "{\"result\":\"OK\",\"offers\":[" + offers + "]}";
+				else if (path.EndsWith("/steamwallet/inittxn"))
+				{
+					Steamworks.SteamInterface.User.RequestAuthorization(Steamworks.SteamInterface.AppID.AsUInt32, 7);
+					answer = "{\"result\":\"OK\"}";
+				}
+				byte[] bytes = Encoding.UTF8.GetBytes(answer);
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+		}) { IsBackground = true }.Start();
+		return listener;
+	}
+
+	/// What the store reported for the purchases made from now on.
+	static List<StoreError> Purchases()
+	{
+		List<StoreError> results = new List<StoreError>();
+		Services.MoneyStore.PurchaseEvent += (item, error) => results.Add(error);
+		return results;
+	}
+
 	// J5
 	[Fact]
 	public void OptionsChangeSettingsThatPersistAcrossRuns()
@@ -56,11 +107,14 @@ public class GuiTests
 		Click(options, "Quality");
 		Click(options, "Difficulty");
 
-		GameSettings settings = Services.GameSettings;
-		Assert.True(settings.MuteMusic);
-		Assert.True(settings.MuteSound);
-		Assert.Equal(GraphicsQuality.iPad1, settings.GraphicsQuality);
-		Assert.Equal(DifficultySetting.Hard, settings.Difficulty);
+		Action changed = () =>
+		{
+			GameSettings settings = Services.GameSettings;
+			Assert.True(settings.MuteMusic && settings.MuteSound);
+			Assert.Equal(GraphicsQuality.iPad1, settings.GraphicsQuality);
+			Assert.Equal(DifficultySetting.Hard, settings.Difficulty);
+		};
+		changed();
 		Assert.Equal(Fetch("Options_Music_Off"), Text(options, "Music/Label"));
 		Assert.Equal(Fetch("Options_Graphic_iPad1"), Text(options, "Quality/Label"));
 		Assert.Equal("English", Text(options, "Language/Label"));
@@ -74,11 +128,7 @@ public class GuiTests
 		Assert.False(options.gameObject.activeSelf);
 
 		Boot.Start(folder);
-		settings = Services.GameSettings;
-		Assert.True(settings.MuteMusic);
-		Assert.True(settings.MuteSound);
-		Assert.Equal(GraphicsQuality.iPad1, settings.GraphicsQuality);
-		Assert.Equal(DifficultySetting.Hard, settings.Difficulty);
+		changed();
 	}
 
 	// J6
@@ -122,7 +172,7 @@ public class GuiTests
 		Click(Shown<MessageGui>(), "Ok");
 
 		// The log reopens under a name from the clock's second.
-		System.Threading.Thread.Sleep(1000);
+		Thread.Sleep(1000);
 		Click(menu, "MailLog");
 		Assert.Contains(Directory.GetFiles(mails, "mail-*"), mail => File.ReadAllText(mail).Contains("a warning"));
 		Assert.StartsWith("Current log mailed at ", Text(Shown<MessageGui>(), "Text"));
@@ -236,59 +286,69 @@ public class GuiTests
 	[Fact]
 	public void ShopRefusesTooLittleGoldAndUnpaidRealMoneyPurchases()
 	{
-		Boot.Start();
-		IProfile profile = Services.LocalProfile;
-		profile.Money = 1000;
-		ClickMenu("Store");
-		ItemShop shop = Shown<ItemShop>();
+		using (Wallet("imagicka_staff_store"))
+		{
+			Boot.Start();
+			IProfile profile = Services.LocalProfile;
+			profile.Money = 1000;
+			List<StoreError> purchases = Purchases();
+			ClickMenu("Store");
+			ItemShop shop = Shown<ItemShop>();
 
-		Click(shop, "Robes");
-		Click(shop, "ListPanel/List/Entry");
-		Click(shop, "Buy");
-		Assert.False(shop.transform.Find("Confirm").gameObject.activeSelf);
-		Assert.Equal(Fetch("shop_nomoney"), Text(Shown<MessageGui>(), "Text"));
-		Click(Shown<MessageGui>(), "Ok");
+			Click(shop, "Robes");
+			Click(shop, "ListPanel/List/Entry");
+			Click(shop, "Buy");
+			Assert.False(shop.transform.Find("Confirm").gameObject.activeSelf);
+			Assert.Equal(Fetch("shop_nomoney"), Text(Shown<MessageGui>(), "Text"));
+			Click(Shown<MessageGui>(), "Ok");
 
-		Click(shop, "Store");
-		Click(shop, "ListPanel/List/Entry");
-		Click(shop, "Buy");
-		Assert.True(shop.transform.Find("DlcConfirm").gameObject.activeSelf);
-		Click(shop, "DlcConfirm/Ok");
-		Assert.True(Boot.RunUntil(() => Shown<MessageGui>() != null, 20f));
-		Engine.Run(1f);
+			Click(shop, "Store");
+			Assert.Equal("$1.99", Text(shop, "ListPanel/List/Entry/Cost"));
+			Click(shop, "ListPanel/List/Entry");
+			Click(shop, "Buy");
+			Assert.Equal("$1.99", Text(shop, "DlcConfirm/Cost"));
+			Click(shop, "DlcConfirm/Ok");
+			Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
 
-		Assert.Equal(Fetch("store_failed"), Text(Shown<MessageGui>(), "Text"));
-		Assert.Equal(1000, profile.Money);
-		Assert.False(profile.IsUnlocked(GameData.ShopRobe));
-		Assert.False(profile.IsUnlocked(GameData.StoreStaff));
+			Assert.Equal(new[] { StoreError.Cancelled }, purchases);
+			Assert.Equal(1000, profile.Money);
+			Assert.False(profile.IsUnlocked(GameData.ShopRobe));
+			Assert.False(profile.IsUnlocked(GameData.StoreStaff));
+			Assert.True(shop.transform.Find("Buy").gameObject.activeSelf);
+		}
+		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
 	}
 
 	// J13
 	[Fact]
 	public void AlchemyStoreOnTheMapLeavesAnUnpaidPurchaseWithoutGold()
 	{
-		Boot.Start();
-		OpenMap();
-		IProfile profile = Services.LocalProfile;
-		int money = profile.Money;
-		GameObject button = GameObject.Find("AlchemyButton(Clone)");
-		Assert.Equal(money.ToString(), Text(button.transform, "Money"));
-		UICamera.Click(button);
-		Engine.Run(3);
-		AlchemyStore store = Shown<AlchemyStore>();
-		Assert.True(store.Active);
-		Assert.False(button.activeSelf);
+		using (Wallet("imagicka_gold_1000", "imagicka_gold_5000"))
+		{
+			Boot.Start();
+			OpenMap();
+			IProfile profile = Services.LocalProfile;
+			int money = profile.Money;
+			List<StoreError> purchases = Purchases();
+			GameObject button = GameObject.Find("AlchemyButton(Clone)");
+			Assert.Equal(money.ToString(), Text(button.transform, "Money"));
+			UICamera.Click(button);
+			Engine.Run(3);
+			AlchemyStore store = Shown<AlchemyStore>();
+			Assert.True(store.Active);
+			Assert.False(button.activeSelf);
+			Assert.Equal("$1.99", Text(store, "ListPanel/List/Entry/Cost"));
 
-		Click(store, "ListPanel/List/Entry");
-		Assert.True(Boot.RunUntil(() => Shown<MessageGui>() != null, 20f));
-		Engine.Run(1f);
-		Assert.Equal(Fetch("store_failed"), Text(Shown<MessageGui>(), "Text"));
-		Click(Shown<MessageGui>(), "Ok");
+			Click(store, "ListPanel/List/Entry");
+			Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
+			Assert.Equal(new[] { StoreError.Cancelled }, purchases);
 
-		Click(store, "Close");
-		Assert.False(store.Active);
-		Assert.True(button.activeSelf);
-		Assert.Equal(money, profile.Money);
+			Click(store, "Close");
+			Assert.False(store.Active);
+			Assert.True(button.activeSelf);
+			Assert.Equal(money, profile.Money);
+		}
+		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
 	}
 
 	// J15

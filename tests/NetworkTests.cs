@@ -174,6 +174,7 @@ public class NetworkTests
 			BitConverter.GetBytes(checksum != 0 ? checksum : Services.StaticDatabase.GetChecksum()));
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendBuddyInfo", nick, id.ToByteArray());
 		Profile profile = new Profile(System.IO.Path.Combine(Application.persistentDataPath, nick));
+		profile.Clear();
 		profile.SetBuddyId(new AccountId(id));
 		profile.ChangeBuddyNick(nick);
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendProfileData", profile.PeerSerialize());
@@ -473,6 +474,82 @@ public class NetworkTests
 		Assert.False(Services.NetworkManager.HaveAllLoadedLevel);
 		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
 		Network.ReceiveRPC(peer, LoadView, "RPC_NetworkManager_SceneLoadDone");
+		Engine.Run(1f);
+		Assert.Equal(GlobalState.WorldMap, Services.State);
+	}
+
+	// A game hosted by Morgana on another machine: its server there and its listing with the matchmaking.
+	static NetworkPlayer RemoteGame(Guid morgana, out Profile hostProfile)
+	{
+		NetworkPlayer server = Network.ServeRemotely("host-b.invalid", NetworkManager.GamePort);
+		hostProfile = new Profile(System.IO.Path.Combine(Application.persistentDataPath, "Morgana"));
+		hostProfile.Clear();
+		hostProfile.SetBuddyId(new AccountId(morgana));
+		hostProfile.ChangeBuddyNick("Morgana");
+		MagickaServer.Client.Implementation.Matchmaking.ListRemoteGame("Morgana", false, Services.GameSettings.GameRegion, Services.GameVersion, new[] { "host-b.invalid" },
+			MagickaServer.Client.Implementation.Buddy.CreateBuddy(new AccountId(morgana), "Morgana", false, false, null));
+		return server;
+	}
+
+	// The remote server's side of the handshake once this client has connected and sent its version.
+	static void ServerAccepts(NetworkPlayer server, Profile hostProfile, NetworkStateClient.JoiningState state)
+	{
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_GameVersionAccepted");
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_UserAccepted", 1, hostProfile.PeerSerialize(), hostProfile.ServerSerialize());
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_JoinComplete", (int)state);
+		Engine.Run(1f);
+	}
+
+	static IEnumerable<string> SentToServer()
+	{
+		return Network.SentToOthers.Where(m => m.mode == RPCMode.Server || m.mode == RPCMode.All).Select(m => m.name + (m.name.EndsWith("SimpleEvent") ? " " + m.args[0] : ""));
+	}
+
+	[Fact]
+	public void J48_BrowseAndJoinAFriendsGameThenReadyAndStartAsClient()
+	{
+		Tavern tavern = Register("mage@example.com", "fireball");
+		UICamera.Type("Merlin\n");
+		Engine.Run(0.5f);
+		Guid morganaId = Guid.NewGuid();
+		Profile hostProfile;
+		NetworkPlayer server = RemoteGame(morganaId, out hostProfile);
+
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "PlayWithFriends");
+		Engine.Run(1f);
+		TavernPlayWithFriends friends = Screen<TavernPlayWithFriends>(tavern, "playWithFriends");
+		TavernGameListItem row = friends.GetComponentInChildren<TavernGameListItem>();
+		Assert.Equal("Morgana", row.transform.Find("Label").GetComponent<UILabel>().text);
+		UICamera.Click(row.gameObject);
+		Engine.Run(0.2f);
+		Assert.Equal("Morgana", friends.BuddyToJoin.Nick);
+		Assert.Equal("Morgana", friends.transform.Find("GameInfo/Label0").GetComponent<UILabel>().text);
+		Click(friends, "JoinGame");
+		Engine.Run(0.5f);
+		Assert.True(Services.NetworkManager.IsClient);
+		Assert.Contains("RPC_NetworkManager_SendVersionInfo", SentToServer());
+
+		ServerAccepts(server, hostProfile, NetworkStateClient.JoiningState.Lobby);
+		Assert.Equal(TavernState.Lobby, tavern.State);
+		Assert.Equal(1, Services.NetworkManager.LocalUserId.Index);
+		Assert.Equal(new AccountId(morganaId), Services.LocalProfile.LastJoinedHost);
+		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
+		TavernLobbyPreview[] players = ((TavernLobbyData)GameData.Get(lobby, "_lobbyData")).GetPlayerPreviews();
+		Assert.Equal(new[] { "Morgana", "Merlin" }, players.Where(p => p.Active).Select(p => p.Buddy.Nick));
+		Assert.False(lobby.transform.Find("Play").gameObject.activeInHierarchy);
+		Assert.Contains("RPC_NetworkManager_SendSimpleEvent lobbyNewClient", SentToServer());
+
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_SendSimpleEvent", "lobbyGamePrepare", "15");
+		WaitForPlayersClientGui ready = UnityEngine.Object.FindObjectOfType<WaitForPlayersClientGui>();
+		UICamera.Click(ready.transform.Find("ClickBox").gameObject);
+		Assert.Contains("RPC_NetworkManager_SendSimpleEvent lobbyClientReady", SentToServer());
+
+		Network.ReceiveRPC(server, LoadView, "RPC_NetworkManager_LoadScene", GameData.WorldMap.NetworkIndex, 1, false);
+		Engine.Run(2f);
+		Assert.Equal("WorldMap", Application.loadedLevelName);
+		Assert.Contains("RPC_NetworkManager_SceneLoadDone", SentToServer());
+		Assert.Equal(GlobalState.SceneTransition, Services.State);
+		Network.ReceiveRPC(server, LoadView, "RPC_NetworkManager_SceneLoadedOnAll");
 		Engine.Run(1f);
 		Assert.Equal(GlobalState.WorldMap, Services.State);
 	}

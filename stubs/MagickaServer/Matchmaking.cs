@@ -71,9 +71,9 @@ namespace MagickaServer.Client.Implementation
 
 		// Stand-in entry (not the library's API): a game hosted on another machine (whose server runs there, see
 		// Network.ServeRemotely), as the server lists it: its name, players (the host first) and addresses.
-		public static IMagickaHostData ListRemoteGame(string name, bool privateGame, string version, string[] ips, params IBuddy[] players)
+		public static IMagickaHostData ListRemoteGame(string name, bool privateGame, Region region, string version, string[] ips, params IBuddy[] players)
 		{
-			HostedGame game = new HostedGame { Name = name, Private = privateGame, Version = version, RemoteIPs = ips, State = RoomState.MP };
+			HostedGame game = new HostedGame { Name = name, Private = privateGame, Region = region, Version = version, RemoteIPs = ips, State = RoomState.MP };
 			game.Peers.AddRange(players);
 			Games.Add(game);
 			return game;

@@ -141,6 +141,7 @@ namespace UnityEngine
 				RunCoroutines(2);
 				Physics.Step(fdt);
 				Time.s_inFixed = false;
+				DestroyPending(); // what a fixed step destroyed takes no part in the next one
 			}
 			Network.Frame();
 			foreach (MonoBehaviour b in bs) if (EnsureStarted(b)) b.CallMessage("Update", null, false);
@@ -165,16 +166,21 @@ namespace UnityEngine
 			return b.m_live && !b.m_destroyed;
 		}
 
-		static void EndOfFrame()
+		static void DestroyPending()
 		{
-			for (int i = 0; i < s_timedDestroy.Count; i++)
-				if (s_timedDestroy[i].Value <= Time.s_time) { ScheduleDestroy(s_timedDestroy[i].Key, 0); s_timedDestroy.RemoveAt(i--); }
 			for (int guard = 0; s_pendingDestroy.Count > 0 && guard < 100; guard++)
 			{
 				Object[] list = s_pendingDestroy.ToArray();
 				s_pendingDestroy.Clear();
 				foreach (Object o in list) DestroyNow(o, true);
 			}
+		}
+
+		static void EndOfFrame()
+		{
+			for (int i = 0; i < s_timedDestroy.Count; i++)
+				if (s_timedDestroy[i].Value <= Time.s_time) { ScheduleDestroy(s_timedDestroy[i].Key, 0); s_timedDestroy.RemoveAt(i--); }
+			DestroyPending();
 			if (s_pendingLevel != null) DoLoadLevel();
 			if (s_quitPending)
 			{
