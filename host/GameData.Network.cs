@@ -114,7 +114,7 @@ public static partial class GameData
 		TavernMultiplayerWaiting waiting = Screen<TavernMultiplayerWaiting>("MultiplayerWaiting");
 		Set(waiting, "_tavernLobbyPreviewPrefab", preview, "_playerPreviewPositions", PreviewPositions(), "_chat", Chat(waiting),
 			"_stagePreviewStart", Child(waiting.gameObject, "StageStart").transform, "_stagePreviewEnd", Child(waiting.gameObject, "StageEnd").transform);
-		waiting.transform.Find("StageEnd").localPosition = new Vector3(400f, 0f, 0f);
+		waiting.transform.Find("StageEnd").localPosition = new Vector3(4f, 0f, 0f);
 
 		WorldChatPrefab = WorldChat();
 		QuickLobbyPrefab = Prefab<QuickLobbyGui>("QuickLobby", "_iconHolder", IconHolder(), "_lobbyData", LobbyData(preview));

@@ -411,7 +411,8 @@ public class GuiTests
 	{
 		StartLevel();
 		bool? paused = null;
-		PauseGui.OnPause += (p, gui) => paused = p;
+		PauseGui.OnPausedFunc onPause = (p, gui) => paused = p;
+		PauseGui.OnPause += onPause;
 
 		Input.PressKey(KeyCode.Escape);
 		Engine.Run(3);
@@ -438,6 +439,7 @@ public class GuiTests
 		Click(pause, "Quit");
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
 		Assert.False(PauseableBehaviour.Paused);
+		PauseGui.OnPause -= onPause;
 	}
 
 	// J14

@@ -12,6 +12,11 @@ public class NetworkTests
 	static Tavern OpenTavern()
 	{
 		Boot.Start();
+		return OpenTavernFromMenu();
+	}
+
+	static Tavern OpenTavernFromMenu()
+	{
 		UICamera.Click(UnityEngine.Object.FindObjectOfType<MainMenuGui>().transform.Find("Tavern").gameObject);
 		Engine.Run(1f);
 		return UnityEngine.Object.FindObjectOfType<Tavern>();
@@ -506,7 +511,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J48_BrowseAndJoinAFriendsGameThenReadyAndStartAsClient()
+	public void J48_BrowseJoinAFriendsGameReadyStartAsClientAndRejoin()
 	{
 		Tavern tavern = Register("mage@example.com", "fireball");
 		UICamera.Type("Merlin\n");
@@ -552,5 +557,70 @@ public class NetworkTests
 		Network.ReceiveRPC(server, LoadView, "RPC_NetworkManager_SceneLoadedOnAll");
 		Engine.Run(1f);
 		Assert.Equal(GlobalState.WorldMap, Services.State);
+
+		// The player leaves from the map, then rejoins the game he was in from the Tavern.
+		Services.Back();
+		Engine.Run(0.5f);
+		PauseGui pause = UnityEngine.Object.FindObjectOfType<PauseGui>();
+		UICamera.Click(new[] { "Disconnect", "Quit" }.Select(b => pause.transform.Find(b).gameObject).First(b => b.activeInHierarchy));
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.MainMenu, 10f));
+		Assert.False(Services.NetworkManager.IsClient);
+		Message();
+		tavern = OpenTavernFromMenu();
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "PlayWithFriends");
+		Engine.Run(1f);
+		Services.Back();
+		Engine.Run(1f);
+		UICamera.Click(UnityEngine.Object.FindObjectOfType<FoundGameGUI>().transform.Find("Yes").gameObject);
+		Engine.Run(0.5f);
+		Assert.True(Services.NetworkManager.IsClient);
+		NetworkViewID wizardId = Network.AllocateViewID();
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_WorldMapWizardId", wizardId, 3);
+		ServerAccepts(server, hostProfile, NetworkStateClient.JoiningState.WorldMap);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
+		Assert.Equal(wizardId, UnityEngine.Object.FindObjectOfType<MapWizard>().networkView.viewID);
+	}
+
+	static byte[] WaitStatus(float progress)
+	{
+		System.IO.MemoryStream stream = new System.IO.MemoryStream();
+		System.IO.BinaryWriter writer = new System.IO.BinaryWriter(stream);
+		writer.Write((byte)1);
+		writer.Write((byte)0);
+		writer.Write(progress);
+		writer.Write((byte)0);
+		return stream.ToArray();
+	}
+
+	[Fact]
+	public void J52_QuickPlayJoinsMidLevelIntoTheWaitingRoom()
+	{
+		Tavern tavern = Register("mage@example.com", "fireball");
+		UICamera.Type("Merlin\n");
+		Engine.Run(0.5f);
+		Profile hostProfile;
+		NetworkPlayer server = RemoteGame(Guid.NewGuid(), out hostProfile);
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "QuickPlay");
+		Engine.Run(0.5f);
+		Assert.True(Services.NetworkManager.IsClient);
+		ServerAccepts(server, hostProfile, NetworkStateClient.JoiningState.Waiting);
+		Assert.Equal(TavernState.MultiplayerWaiting, tavern.State);
+		Assert.Contains("RPC_NetworkManager_SendSimpleEvent multiWaitRequest", SentToServer());
+
+		TavernMultiplayerWaiting waiting = Screen<TavernMultiplayerWaiting>(tavern, "multiplayerWaiting");
+		TavernLobbyPreview host = ((TavernLobbyPreview[])GameData.Get(waiting, "playerPreviews"))[0];
+		Assert.Equal("Morgana", host.Buddy.Nick);
+		Vector3 start = waiting.transform.Find("StageStart").position, end = waiting.transform.Find("StageEnd").position;
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_SendDataEvent", "multiWaitStatus", WaitStatus(0.5f));
+		Assert.Equal(start.x + (end.x - start.x) * 0.5f, host.Wizard.transform.position.x, 3);
+		Network.ReceiveRPC(server, MainView, "RPC_NetworkManager_SendDataEvent", "multiWaitStatus", WaitStatus(1f));
+		Engine.Run(1f);
+		Assert.True(host.Wizard.transform.position.x > start.x + (end.x - start.x) * 0.5f + 0.5f);
+
+		Services.Back();
+		Engine.Run(0.5f);
+		Assert.Equal(TavernState.Multiplayer, tavern.State);
+		Assert.False(Services.NetworkManager.IsClient);
+		Assert.Equal((int)Error.ClientDisconnect, Network.SentToOthers.Last(m => m.name == "RPC_NetworkManager_ClientError").args[0]);
 	}
 }
