@@ -9,24 +9,10 @@ public class EntitiesTests
 	/// walkable ground, and runs until the player's wizard stands in it; then ends the intro as a level script does.
 	static LocalWizard StartArena(Action<IProfile> profile = null)
 	{
-		Boot.Start();
-		if (profile != null)
-			profile(Services.LocalProfile);
 		Engine.RethrowExceptions = true;
-		SceneId scene = GameData.Scene("entities_arena", true);
-		Engine.RegisterScene("entities_arena", () =>
-		{
-			GameData.Set(new GameObject("Level").AddComponent<LevelData>(), "_levelLength", 30f);
-			GameObject ground = new GameObject("Ground");
-			ground.layer = (int)UnityLayer.Walkable;
-			ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
-			ground.transform.position = new Vector3(10f, 3f, 20f);
-		});
-		Services.LoadScene(scene);
-		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
-		Engine.Run(0.5f);
+		LocalWizard wizard = Arena.Start(() => GameData.Scene("entities_arena", true), null, profile);
 		Services.WizardInput.StopScriptedMovement();
-		return (LocalWizard)Services.GetLocalWizard();
+		return wizard;
 	}
 
 	static void ClickWorld(Vector3 world)

@@ -383,26 +383,9 @@ public class GuiTests
 		Assert.False(Shown<HintMessageGui>());
 	}
 
-	/// Boots, then plays the GUI level: its LevelData, the ground and the given contents.
 	static LocalWizard StartLevel(Action contents = null, Action<IProfile> before = null)
 	{
-		Boot.Start();
-		if (before != null)
-			before(Services.LocalProfile);
-		Engine.RegisterScene(GameData.GuiLevel.SceneName, () =>
-		{
-			GameData.Set(new GameObject("Level").AddComponent<LevelData>(), "_levelLength", 30f);
-			GameObject ground = new GameObject("Ground");
-			ground.layer = (int)UnityLayer.Walkable;
-			ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
-			ground.transform.position = new Vector3(10f, 3f, 20f);
-			if (contents != null)
-				contents();
-		});
-		Services.LoadScene(GameData.GuiLevel);
-		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
-		Engine.Run(0.5f);
-		return (LocalWizard)Services.GetLocalWizard();
+		return Arena.Start(() => GameData.GuiLevel, contents, before);
 	}
 
 	// J9

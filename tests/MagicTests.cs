@@ -357,22 +357,10 @@ public class MagicTests
 	/// out of the level's intro; returns the wizard, the caster of every test.
 	static IEntity StartArena()
 	{
-		Boot.Start();
 		Engine.RethrowExceptions = true;
-		SceneId scene = GameData.Scene("magic_arena", true);
-		Engine.RegisterScene("magic_arena", () =>
-		{
-			GameData.Set(new GameObject("Level").AddComponent<LevelData>(), "_levelLength", 30f);
-			GameObject ground = new GameObject("Ground");
-			ground.layer = (int)UnityLayer.Walkable;
-			ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
-			ground.transform.position = new Vector3(10f, 3f, 20f);
-		});
-		Services.LoadScene(scene);
-		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
-		Engine.Run(0.5f);
+		LocalWizard wizard = Arena.Start(() => GameData.Scene("magic_arena", true));
 		Services.WizardInput.StopScriptedMovement();
-		return Services.GetLocalWizard().ActualEntity;
+		return ((IWizard)wizard).ActualEntity;
 	}
 
 	static IMagic Magic(IMagicInfo info)

@@ -54,7 +54,7 @@ public class NetworkTests
 	}
 
 	// Registers an account through the Register screen; the Tavern is left on its Multiplayer screen.
-	static Tavern Register(string email, string password)
+	static Tavern Register(string email = "mage@example.com", string password = "fireball")
 	{
 		Tavern tavern = OpenTavern();
 		Click(Screen<TavernLogin>(tavern, "login"), "CreateNew");
@@ -67,10 +67,19 @@ public class NetworkTests
 		return tavern;
 	}
 
+	// Registers and names the wizard Merlin in the window the Multiplayer screen opens for a first nick.
+	static Tavern SignedIn()
+	{
+		Tavern tavern = Register();
+		UICamera.Type("Merlin\n");
+		Engine.Run(0.5f);
+		return tavern;
+	}
+
 	[Fact]
 	public void J47_RegisterLogoutLoginAndForgottenPassword()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
+		Tavern tavern = Register();
 		Assert.Equal(TavernState.Multiplayer, tavern.State);
 		Assert.True(Services.PlayerAccount.LoggedIn);
 		Assert.True(Services.LocalProfile.HasBuddyId);
@@ -117,9 +126,9 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J48_MultiplayerMenuNickNatBrowseQuickPlayCreate()
+	public void J48_MultiplayerMenuNickNatQuickPlayHostsAndCreateGame()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
+		Tavern tavern = Register();
 		TavernMultiplayer multiplayer = Screen<TavernMultiplayer>(tavern, "multiplayer");
 		EnterNameGui enterName = UnityEngine.Object.FindObjectOfType<EnterNameGui>();
 		Assert.True(enterName.Active);
@@ -129,14 +138,6 @@ public class NetworkTests
 		Assert.Equal("Merlin", Services.LocalProfile.LastUsedNick);
 		Assert.True(Services.NetworkManager.ConnectionTestDone);
 		Assert.Equal("NATstatus" + NATHealth.Unknown, multiplayer.transform.Find("NatSymbol").GetComponent<UISlicedSprite>().spriteName);
-
-		Click(multiplayer, "PlayWithFriends");
-		Engine.Run(1f);
-		TavernPlayWithFriends friends = Screen<TavernPlayWithFriends>(tavern, "playWithFriends");
-		Assert.Equal(TavernState.PlayWithFriends, tavern.State);
-		Assert.Equal("Tavern_PlayWithFriends_NoQuickPlayGames", Label(friends, "SearchStatus").text);
-		Services.Back();
-		Engine.Run(1f);
 
 		Click(multiplayer, "QuickPlay");
 		Engine.Run(2f);
@@ -159,9 +160,7 @@ public class NetworkTests
 	// Registers, names the wizard and hosts a public game through Quick play; the Tavern is left on its Lobby.
 	static Tavern HostLobby()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
-		UICamera.Type("Merlin\n");
-		Engine.Run(0.5f);
+		Tavern tavern = SignedIn();
 		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "QuickPlay");
 		Engine.Run(2f);
 		return tavern;
@@ -298,6 +297,11 @@ public class NetworkTests
 		Engine.Run(0.5f);
 		Assert.Contains("RPC_Factory_CreateWizard", SentTo(peer));
 		Assert.Contains("RPC_RemoteWizard_DoPosition", SentTo(peer));
+		Network.ReceiveRPC(peer, MainView, "RPC_Factory_CreateWizard", new Vector3(2f, 3f, 0f), Network.RemoteViewID(peer), Network.RemoteViewID(peer), 1);
+		IWizard wizard = Services.GetWizard(1);
+		Network.ReceiveRPC(peer, ((RemoteWizard)wizard).networkView, "RPC_RemoteWizard_DoMove", new Vector3(2f, 3f, 8f), new Vector3(3f, 0f, 0f), false);
+		Engine.Run(1f);
+		Assert.True(wizard.Position.X > 2.5f);
 
 		bool released = false;
 		manager.SyncPointOwner.RequestSyncPoint("door", () => released = true);
@@ -423,9 +427,7 @@ public class NetworkTests
 	[Fact]
 	public void Lobby_SlotStatesAdmitOnlyWhomTheyAllowAndKickFreesTheSlot()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
-		UICamera.Type("Merlin\n");
-		Engine.Run(0.5f);
+		Tavern tavern = SignedIn();
 		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "CreateGame");
 		Engine.Run(2f);
 		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
@@ -513,9 +515,7 @@ public class NetworkTests
 	[Fact]
 	public void J48_BrowseJoinAFriendsGameReadyStartAsClientAndRejoin()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
-		UICamera.Type("Merlin\n");
-		Engine.Run(0.5f);
+		Tavern tavern = SignedIn();
 		Guid morganaId = Guid.NewGuid();
 		Profile hostProfile;
 		NetworkPlayer server = RemoteGame(morganaId, out hostProfile);
@@ -595,9 +595,7 @@ public class NetworkTests
 	[Fact]
 	public void J52_QuickPlayJoinsMidLevelIntoTheWaitingRoom()
 	{
-		Tavern tavern = Register("mage@example.com", "fireball");
-		UICamera.Type("Merlin\n");
-		Engine.Run(0.5f);
+		Tavern tavern = SignedIn();
 		Profile hostProfile;
 		NetworkPlayer server = RemoteGame(Guid.NewGuid(), out hostProfile);
 		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "QuickPlay");

@@ -1,4 +1,4 @@
-// Stand-in for the game server's client library: matchmaking (games hosted by this process, found by search and quick play),
+// Stand-in for the game server's client library: matchmaking (games hosted by this process or listed as hosted elsewhere, found by search and quick play),
 // the client joining a game and the host starting one, both through the game's network manager.
 using System;
 using System.Collections.Generic;

@@ -256,14 +256,15 @@ namespace UnityEngine
 			return testCalls++ == 0 ? ConnectionTesterStatus.Undetermined : ConnectionTesterStatus.Error;
 		}
 
-		// Stand-in entries (not Unity API) for the host: a player on another machine joins this process's server,
-		// its RPCs arrive here, and the RPCs this process sent to other machines can be read back.
+		// Stand-in entries (not Unity API) for the host, which plays the other machines' part: a player there joins this
+		// process's server (ConnectRemotePlayer), or a server there takes this process as client (ServeRemotely); their
+		// RPCs arrive here (ReceiveRPC), and the RPCs this process sent them are kept (SentToOthers). Nothing is contacted.
 		public struct SentRPC { public NetworkPlayer target; public RPCMode? mode; public string name; public object[] args; }
 
 		public static readonly List<SentRPC> SentToOthers = new List<SentRPC>();
 
 		// A game server runs on another machine at the address and port: connecting there makes this process its client;
-		// the server is player 0 (its RPCs arrive through ReceiveRPC).
+		// the server is player 0.
 		public static NetworkPlayer ServeRemotely(string address, int port)
 		{
 			remoteServers.Add(address);
@@ -272,6 +273,9 @@ namespace UnityEngine
 		}
 
 		public static bool ServedRemotely(string[] addresses) { return Array.Exists(addresses, remoteServers.Contains); }
+
+		// A view id allocated by the other machine's player.
+		public static NetworkViewID RemoteViewID(NetworkPlayer owner) { return new NetworkViewID(++lastViewId, owner); }
 
 		public static NetworkPlayer ConnectRemotePlayer()
 		{
