@@ -93,9 +93,9 @@ public static partial class Boot
 
 		// The internal links are children of Services in the scene.
 		GameData.Set(Services,
-			"_factoryLink", GameData.Child<Factory>(go, "Factory", "_effectSettings", GameData.EffectSettings(),
+			"_factoryLink", GameData.Set(NetworkManagerLink(go).gameObject.AddComponent<Factory>(), "_effectSettings", GameData.EffectSettings(),
 				"_localWizardPrefab", GameData.LocalWizardPrefab, "_remoteWizardPrefab", GameData.RemoteWizardPrefab, "_wizardInputPrefab", GameData.WizardInputPrefab),
-			"_networkManagerLink", NetworkManagerLink(go),
+			"_networkManagerLink", go.transform.Find("NetworkManager").GetComponent<NetworkManager>(),
 			"_networkMagicLink", Linked<NetworkMagic>(go, "NetworkMagic"),
 			"_statsOwnerLink", GameData.Child<StatsOwner>(go, "StatsOwner", "_statsSaveFile", "Stats"),
 			"_facebookIntegration", GameData.Child<FacebookIntegration>(go, "FacebookIntegration"));
@@ -113,6 +113,7 @@ public static partial class Boot
 		return go.AddComponent<T>();
 	}
 
+	// The network manager and the factory share its object: the factory's wizard RPCs go through the manager's view.
 	static NetworkManager NetworkManagerLink(GameObject services)
 	{
 		GameObject go = GameData.Child(services, "NetworkManager");

@@ -97,7 +97,7 @@ public class NetworkTests
 		Click(forgot, "Send");
 		Engine.Run(1f);
 		Assert.Equal("Tavern_ForgotPassword_DidntFindResponse", Message());
-		Type(forgot, "Username", "\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\b\bmage@example.com");
+		Type(forgot, "Username", "mage@example.com");
 		Click(forgot, "Send");
 		Engine.Run(1f);
 		Assert.Equal("Tavern_ForgotPassword_SuccessResponse", Message());
@@ -106,23 +106,18 @@ public class NetworkTests
 		Engine.Run(0.5f);
 		Assert.Equal(TavernState.Login, tavern.State);
 
-		Type(login, "Password", "\b\b\b\b\b\b\b\bfirebolt");
+		Type(login, "Password", "firebolt");
 		Click(login, "Login");
 		Engine.Run(1f);
 		Assert.Equal("Network_Error_" + Error.BadAccountLogin, Message());
 		Assert.False(Services.PlayerAccount.LoggedIn);
 		Assert.Equal(TavernState.Login, tavern.State);
 
-		Type(login, "Password", "\b\b\b\b\b\b\b\bfireball");
+		Type(login, "Password", "fireball");
 		Click(login, "Login");
 		Engine.Run(1f);
 		Assert.True(Services.PlayerAccount.LoggedIn);
 		Assert.Equal(TavernState.Multiplayer, tavern.State);
-	}
-
-	static UILabel Label(Component screen, string name)
-	{
-		return screen.transform.Find(name).GetComponent<UILabel>();
 	}
 
 	[Fact]
@@ -134,7 +129,7 @@ public class NetworkTests
 		Assert.True(enterName.Active);
 		UICamera.Type("Merlin\n");
 		Engine.Run(1f);
-		Assert.Equal("Merlin", Label(multiplayer, "LoggedInAs").text);
+		Assert.Equal("Merlin", multiplayer.transform.Find("LoggedInAs").GetComponent<UILabel>().text);
 		Assert.Equal("Merlin", Services.LocalProfile.LastUsedNick);
 		Assert.True(Services.NetworkManager.ConnectionTestDone);
 		Assert.Equal("NATstatus" + NATHealth.Unknown, multiplayer.transform.Find("NatSymbol").GetComponent<UISlicedSprite>().spriteName);
@@ -167,6 +162,7 @@ public class NetworkTests
 	}
 
 	static NetworkView MainView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_mainNetworkView"); } }
+	static NetworkView LoadView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_loadSceneNetworkView"); } }
 
 	// A player on another machine joins the server here: its connection, then the handshake messages its game
 	// sends (version and database checksum, buddy id and nick, its profile), as that machine's profile has them.
@@ -288,8 +284,7 @@ public class NetworkTests
 		Assert.False(manager.HaveAllLoadedLevel);
 		Assert.Equal(GlobalState.SceneTransition, Services.State);
 		Assert.Contains("RPC_NetworkManager_LoadScene", SentTo(peer));
-		NetworkView loadView = (NetworkView)GameData.Get(manager, "_loadSceneNetworkView");
-		Network.ReceiveRPC(peer, loadView, "RPC_NetworkManager_SceneLoadDone");
+		Network.ReceiveRPC(peer, LoadView, "RPC_NetworkManager_SceneLoadDone");
 		Engine.Run(1f);
 		Assert.True(manager.HaveAllLoadedLevel);
 		Assert.Equal(GlobalState.Level, Services.State);
@@ -310,8 +305,6 @@ public class NetworkTests
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_ReceivedSyncPoint", "door", 1);
 		Assert.True(released);
 	}
-
-	static NetworkView LoadView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_loadSceneNetworkView"); } }
 
 	[Fact]
 	public void J52_MultiplayerWorldMapSharedWizardPlayersAndStartWaitingForAll()
