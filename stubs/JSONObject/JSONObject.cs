@@ -68,11 +68,6 @@ public class JSONObject
         return sb.ToString();
     }
 
-    public override string ToString()
-    {
-        return print();
-    }
-
     private void Print(StringBuilder sb)
     {
         switch (type)

@@ -27,7 +27,6 @@ namespace MagickaServer.Client
 	{
 		void LogInfo(object message);
 		void LogWarning(object message);
-		void LogError(object message);
 	}
 
 	public static class Factory

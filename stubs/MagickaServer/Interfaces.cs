@@ -47,11 +47,7 @@ namespace MagickaServer.Client.Interfaces
 		void Serialize(BinaryWriter writer);
 	}
 
-	public interface IBuddyProvider
-	{
-		IEnumerable<IBuddy> GetAllGentlemens();
-		IEnumerable<IBuddy> GetAllJerks();
-	}
+	public interface IBuddyProvider { }
 
 	public interface IMagickaHostData
 	{
@@ -109,25 +105,13 @@ namespace MagickaServer.Client.Interfaces
 		void Tick(float deltaTime);
 	}
 
-	public interface IPlayerSlot
-	{
-		bool IsOccupied { get; set; }
-		SlotState State { get; }
-	}
+	public interface IPlayerSlot { }
 
 	public interface IMasterServer
 	{
 		event Action<NetworkConnectionError> FailedToConnectToMasterServer;
 		event Action<MasterServerEvent> MasterServerEvent;
-		bool DedicatedServer { get; set; }
-		string IpAddress { get; set; }
-		int Port { get; set; }
-		int UpdateRate { get; set; }
-		void ClearHostList();
-		HostData[] PollHostList();
 		void RegisterHost(string gameTypeName, string gameName, string comment);
-		void RegisterHost(string gameTypeName, string gameName);
-		void RequestHostList(string gameTypeName);
 		void UnregisterHost();
 	}
 

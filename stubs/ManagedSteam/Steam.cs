@@ -207,7 +207,7 @@ namespace ManagedSteam
         {
             Dictionary<ulong, int> scores = Board(leaderboard);
             ulong user = steam.User.GetSteamID().AsUInt64;
-            LeaderboardScoreUploaded result = new LeaderboardScoreUploaded { Leaderboard = leaderboard, Score = score };
+            LeaderboardScoreUploaded result = new LeaderboardScoreUploaded();
             if (scores != null)
             {
                 int old;
@@ -215,7 +215,6 @@ namespace ManagedSteam
                 if (method == LeaderboardUploadScoreMethod.ForceUpdate || !had || score > old)
                 {
                     scores[user] = score;
-                    result.ScoreChanged = 1;
                 }
                 result.Success = 1;
             }
@@ -248,7 +247,6 @@ namespace ManagedSteam
             downloads.Add(sorted.ToArray());
             LeaderboardScoresDownloaded result = new LeaderboardScoresDownloaded
             {
-                Leaderboard = leaderboard,
                 Entries = new SteamLeaderboardEntries((ulong)downloads.Count),
                 EntryCount = sorted.Count
             };

@@ -6,7 +6,6 @@ namespace ManagedSteam.SteamTypes
         private readonly uint value;
         public AppID(uint value) { this.value = value; }
         public uint AsUInt32 { get { return value; } }
-        public override string ToString() { return value.ToString(); }
     }
 
     public struct SteamID
@@ -78,14 +77,10 @@ namespace ManagedSteam.CallbackStructures
     public struct LeaderboardScoreUploaded
     {
         public byte Success;
-        public SteamLeaderboard Leaderboard;
-        public int Score;
-        public byte ScoreChanged;
     }
 
     public struct LeaderboardScoresDownloaded
     {
-        public SteamLeaderboard Leaderboard;
         public SteamLeaderboardEntries Entries;
         public int EntryCount;
     }

@@ -4,9 +4,8 @@ using UnityEngine;
 
 public class ActiveAnimation : MonoBehaviour
 {
-    // Message sent (to eventReceiver, else to the animation's object) when the clip has finished.
+    // Message sent to the animation's object when the clip has finished.
     public string callWhenFinished;
-    public GameObject eventReceiver;
 
     private Animation mAnim;
     private int mDirection = 1;   // 1 forward, -1 reverse
@@ -29,7 +28,6 @@ public class ActiveAnimation : MonoBehaviour
         aa.mDisable = Convert.ToInt32(disableCondition);
         aa.mAnim = anim;
         aa.callWhenFinished = null;
-        aa.eventReceiver = null;
         aa.mRunning = true;
         aa.enabled = true;
         if (string.IsNullOrEmpty(clipName)) anim.Play(); else anim.Play(clipName);
@@ -47,10 +45,7 @@ public class ActiveAnimation : MonoBehaviour
         enabled = false;
         if (mAnim != null) mAnim.Stop();
         if (!string.IsNullOrEmpty(callWhenFinished))
-        {
-            GameObject receiver = eventReceiver != null ? eventReceiver : gameObject;
-            receiver.SendMessage(callWhenFinished, SendMessageOptions.DontRequireReceiver);
-        }
+            gameObject.SendMessage(callWhenFinished, SendMessageOptions.DontRequireReceiver);
         if (mDisable != 0 && mDisable == mDirection) NGUITools.SetActive(gameObject, false);
     }
 }

@@ -18,11 +18,6 @@ public static class NGUITools
             SetActive(t.GetChild(i).gameObject, true);
     }
 
-    public static bool GetActive(GameObject go)
-    {
-        return go != null && go.activeInHierarchy;
-    }
-
     public static T FindInParents<T>(GameObject go) where T : Component
     {
         if (go == null) return null;

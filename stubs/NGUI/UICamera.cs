@@ -11,7 +11,6 @@ public class UICamera : MonoBehaviour
         public Vector2 pos;
         public Vector2 delta;
         public Vector2 totalDelta;
-        public GameObject current;
         public GameObject pressed;
         public ClickNotification clickNotification = ClickNotification.Always;
     }
@@ -148,7 +147,7 @@ public class UICamera : MonoBehaviour
     {
         currentCamera = cam;
         lastHit = hit;
-        currentTouch = new MouseOrTouch { pos = pos, current = go, pressed = go };
+        currentTouch = new MouseOrTouch { pos = pos, pressed = go };
         Hover(go);
         Notify(go, "OnPress", true);
         selectedObject = go;
@@ -158,7 +157,6 @@ public class UICamera : MonoBehaviour
     {
         MouseOrTouch touch = currentTouch;
         GameObject pressed = touch.pressed;
-        touch.current = over;
         Notify(pressed, "OnPress", false);
         bool click = touch.clickNotification == ClickNotification.Always
             || (touch.clickNotification == ClickNotification.BasedOnDelta && touch.totalDelta.magnitude < ClickThreshold);
@@ -222,8 +220,6 @@ public class UICamera : MonoBehaviour
         return over;
     }
 
-    public static GameObject Drag(Vector2 from, Vector2 to) { return Drag(from, to, 5); }
-
     // Stand-in entry: types into the focused UIInput ('\b' erases, '\n' submits).
     public static void Type(string chars)
     {
@@ -232,35 +228,18 @@ public class UICamera : MonoBehaviour
     }
 }
 
-// Passes the NGUI messages its object receives on to delegates.
+// Passes the clicks its object receives on to a delegate.
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
-    public delegate void VectorDelegate(GameObject go, Vector2 delta);
-    public delegate void ObjectDelegate(GameObject go, GameObject draggedObject);
 
     public VoidDelegate onClick;
-    public VoidDelegate onSubmit;
-    public BoolDelegate onPress;
-    public BoolDelegate onHover;
-    public BoolDelegate onSelect;
-    public VectorDelegate onDrag;
-    public ObjectDelegate onDrop;
 
     void OnClick() { if (onClick != null) onClick(gameObject); }
-    void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
-    void OnPress(bool pressed) { if (onPress != null) onPress(gameObject, pressed); }
-    void OnHover(bool over) { if (onHover != null) onHover(gameObject, over); }
-    void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }
-    void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
-    void OnDrop(GameObject dragged) { if (onDrop != null) onDrop(gameObject, dragged); }
 
-    public static UIEventListener Get(GameObject go)
+    public static UIEventListener Add(GameObject go)
     {
         UIEventListener listener = go.GetComponent<UIEventListener>();
         return listener != null ? listener : go.AddComponent<UIEventListener>();
     }
-
-    public static UIEventListener Add(GameObject go) { return Get(go); }
 }

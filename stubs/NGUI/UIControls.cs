@@ -4,17 +4,12 @@ using UnityEngine;
 
 public class UICheckbox : MonoBehaviour
 {
-    public delegate void OnStateChange(bool state);
-
-    public UISprite checkSprite;
     public bool startsChecked = true;
     // Option boxes under one parent form a group: checking one unchecks the others.
     public bool option;
     public bool optionCanBeNone;
     public float fadeDuration = 0.15f;
-    public GameObject eventReceiver;
     public string functionName = "OnActivate";
-    public OnStateChange onStateChange;
 
     private bool mChecked = true;
     private bool mStarted;
@@ -28,7 +23,7 @@ public class UICheckbox : MonoBehaviour
     // Unchecks even a group option that may not be left empty.
     public void Uncheck() { Set(false); }
 
-    void Start() { mChecked = startsChecked; ShowState(); mStarted = true; }
+    void Start() { mChecked = startsChecked; mStarted = true; }
     void OnClick() { if (enabled) isChecked = !isChecked; }
 
     void Set(bool state)
@@ -43,13 +38,8 @@ public class UICheckbox : MonoBehaviour
                     if (cb != this && cb.option) cb.Set(false);
         }
         mChecked = state;
-        ShowState();
-        if (onStateChange != null) onStateChange(mChecked);
-        GameObject receiver = eventReceiver != null ? eventReceiver : gameObject;
-        if (!string.IsNullOrEmpty(functionName)) receiver.SendMessage(functionName, mChecked, SendMessageOptions.DontRequireReceiver);
+        if (!string.IsNullOrEmpty(functionName)) SendMessage(functionName, mChecked, SendMessageOptions.DontRequireReceiver);
     }
-
-    void ShowState() { if (checkSprite != null) checkSprite.alpha = mChecked ? 1f : 0f; }
 }
 
 public class UIInput : MonoBehaviour
@@ -60,8 +50,6 @@ public class UIInput : MonoBehaviour
     public string functionName = "OnSubmit";
     private string mText = "";
     private bool mSelected;
-
-    public static UIInput current;
 
     public string text
     {
@@ -99,10 +87,8 @@ public class UIInput : MonoBehaviour
     public void Submit()
     {
         selected = false;
-        current = this;
         GameObject receiver = eventReceiver != null ? eventReceiver : gameObject;
         if (!string.IsNullOrEmpty(functionName)) receiver.SendMessage(functionName, SendMessageOptions.DontRequireReceiver);
-        current = null;
     }
 
     void Update() { if (mSelected && !string.IsNullOrEmpty(Input.inputString)) Type(Input.inputString); }
@@ -292,7 +278,6 @@ public class UIButtonMessage : MonoBehaviour
     public GameObject target;
     public string functionName;
     public Trigger trigger = Trigger.OnClick;
-    public bool includeChildren;
 
     void OnClick() { if (trigger == Trigger.OnClick) Send(); }
     void OnPress(bool isPressed) { if ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease)) Send(); }
@@ -301,7 +286,6 @@ public class UIButtonMessage : MonoBehaviour
     {
         if (!enabled || string.IsNullOrEmpty(functionName)) return;
         GameObject t = target != null ? target : gameObject;
-        if (includeChildren) t.BroadcastMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
-        else t.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+        t.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
     }
 }

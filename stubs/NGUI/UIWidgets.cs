@@ -13,9 +13,7 @@ public abstract class UIWidget : MonoBehaviour
     private UIPanel mPanel;
 
     public Color color { get { return mColor; } set { mColor = value; } }
-    public float alpha { get { return mColor.a; } set { mColor.a = value; } }
     public int depth { get { return mDepth; } set { mDepth = value; } }
-    public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
     public Transform cachedTransform { get { return transform; } }
 
     // Size in local units before the transform's scale (sprites: 1x1, scaled by the transform).
@@ -36,7 +34,6 @@ public abstract class UIWidget : MonoBehaviour
     }
 
     public virtual void MarkAsChanged() { }
-    public virtual void MakePixelPerfect() { }
 
     // The widget's rectangle in its own space, placed by its pivot.
     public void LocalRect(out Vector2 min, out Vector2 max)
@@ -75,10 +72,8 @@ public class UIFont : MonoBehaviour
 
 public class UISprite : UIWidget
 {
-    [SerializeField] private UIAtlas mAtlas;
     [SerializeField] private string mSpriteName;
 
-    public UIAtlas atlas { get { return mAtlas; } set { mAtlas = value; } }
     public string spriteName { get { return mSpriteName; } set { mSpriteName = value; } }
 }
 
@@ -94,9 +89,6 @@ public class UILabel : UIWidget
     private string mProcessed;
 
     public UIFont font { get { return mFont; } set { mFont = value; mProcessed = null; } }
-    public int lineWidth { get { return mLineWidth; } set { mLineWidth = value; mProcessed = null; } }
-    public bool multiLine { get { return mMultiline; } set { mMultiline = value; mProcessed = null; } }
-    public bool supportEncoding { get { return mEncoding; } set { mEncoding = value; mProcessed = null; } }
 
     public string text
     {

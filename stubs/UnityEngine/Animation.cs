@@ -14,12 +14,6 @@ namespace UnityEngine
 
 	public sealed class AnimationEvent
 	{
-		public string functionName;
-		public float time;
-		public float floatParameter;
-		public int intParameter;
-		public string stringParameter;
-		public Object objectReferenceParameter;
 	}
 
 	[Serializable]
@@ -34,8 +28,6 @@ namespace UnityEngine
 	public class AnimationCurve
 	{
 		private List<Keyframe> _keys = new List<Keyframe>();
-		public WrapMode preWrapMode { get; set; }
-		public WrapMode postWrapMode { get; set; }
 
 		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
@@ -45,19 +37,6 @@ namespace UnityEngine
 			get { return _keys.ToArray(); }
 			set { _keys = new List<Keyframe>(value ?? new Keyframe[0]); _keys.Sort((a, b) => a.time.CompareTo(b.time)); }
 		}
-		public int length { get { return _keys.Count; } }
-		public Keyframe this[int index] { get { return _keys[index]; } }
-
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-		public int AddKey(Keyframe key)
-		{
-			int i = 0;
-			while (i < _keys.Count && _keys[i].time < key.time) i++;
-			if (i < _keys.Count && _keys[i].time == key.time) return -1;
-			_keys.Insert(i, key);
-			return i;
-		}
-		public void RemoveKey(int index) { _keys.RemoveAt(index); }
 
 		// Hermite between neighbouring keys (tangents equal to the slope give straight lines); held flat outside the keys.
 		public float Evaluate(float t)
@@ -89,18 +68,9 @@ namespace UnityEngine
 
 	public partial class AnimationClip : Object
 	{
-		private List<AnimationEvent> _events = new List<AnimationEvent>();
 		// Clips are art: one the game never got has no keys and so no length.
 		public float length { get; set; }
-		public float frameRate { get; set; }
 		public WrapMode wrapMode { get; set; }
-		public AnimationEvent[] events { get { return _events.ToArray(); } set { _events = new List<AnimationEvent>(value ?? new AnimationEvent[0]); } }
-		public void AddEvent(AnimationEvent e) { _events.Add(e); }
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-		{
-			if (curve != null && curve.length > 0) length = Mathf.Max(length, curve[curve.length - 1].time);
-		}
-		public void ClearCurves() { length = 0f; }
 	}
 
 	public partial class AnimationState
@@ -110,7 +80,6 @@ namespace UnityEngine
 		private float _time, _speed = 1f, _weight;
 		private bool _enabled;
 		private WrapMode _wrapMode;
-		internal bool queued;
 
 		internal AnimationState(Animation owner, AnimationClip clip, string name)
 		{
@@ -124,7 +93,6 @@ namespace UnityEngine
 		public AnimationBlendMode blendMode { get; set; }
 		public float length { get { return clip != null ? clip.length : 0f; } }
 		public float speed { get { return _speed; } set { _speed = value; } }
-		public float normalizedSpeed { get { return length > 0f ? _speed / length : 0f; } set { _speed = value * length; } }
 		public WrapMode wrapMode { get { return _wrapMode; } set { _wrapMode = value; } }
 		public float weight { get { _owner.Advance(); return _weight; } set { _owner.Advance(); _weight = value; } }
 		public bool enabled { get { _owner.Advance(); return _enabled; } set { _owner.Advance(); _enabled = value; } }
@@ -170,10 +138,8 @@ namespace UnityEngine
 		private StateSet _set;
 
 		public AnimationClip clip { get { return _clip; } set { _clip = value; } }
-		public bool playAutomatically { get { return _playAutomatically; } set { _playAutomatically = value; } }
 		public WrapMode wrapMode { get { return _wrapMode; } set { _wrapMode = value; } }
 		public AnimationCullingType cullingType { get; set; }
-		public bool animatePhysics { get; set; }
 
 		private StateSet Set
 		{
@@ -262,19 +228,9 @@ namespace UnityEngine
 			if (mode == AnimationPlayMode.Queue) { PlayQueued(name); return true; }
 			return Play(name, PlayMode.StopSameLayer);
 		}
-		public bool Play(AnimationPlayMode mode) { return _clip != null && Play(_clip.name, mode); }
 
-		public void CrossFade(string name) { Play(name); }
 		public void CrossFade(string name, float fadeLength) { Play(name); }
 		public void CrossFade(string name, float fadeLength, PlayMode mode) { Play(name, mode); }
-
-		public void Blend(string name, float targetWeight = 1f, float fadeLength = 0.3f)
-		{
-			Advance();
-			AnimationState s = GetState(name);
-			s.Start();
-			s.weight = targetWeight;
-		}
 
 		public AnimationState PlayQueued(string name, QueueMode queue = QueueMode.CompleteOthers, PlayMode mode = PlayMode.StopSameLayer)
 		{
@@ -290,13 +246,10 @@ namespace UnityEngine
 		}
 
 		public void Stop() { Advance(); _set.queue.Clear(); foreach (AnimationState s in _set.states) s.Stop(); }
-		public void Stop(string name) { Advance(); AnimationState s = Find(name); if (s != null) s.Stop(); }
 		public void Rewind() { Advance(); foreach (AnimationState s in _set.states) s.SetTime(0f); }
-		public void Rewind(string name) { Advance(); AnimationState s = Find(name); if (s != null) s.SetTime(0f); }
 		public void Sample() { Advance(); }
 
 		public AnimationClip GetClip(string name) { Advance(); AnimationState s = Find(name); return s != null ? s.clip : null; }
-		public int GetClipCount() { return Set.states.Count; }
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -307,19 +260,6 @@ namespace UnityEngine
 			AnimationState old = Find(newName);
 			if (old != null) set.states.Remove(old);
 			set.states.Add(new AnimationState(this, clip, newName));
-		}
-		public void RemoveClip(string name)
-		{
-			StateSet set = Set;
-			AnimationState s = Find(name);
-			if (s == null) return;
-			set.states.Remove(s);
-			_animations = Array.FindAll(_animations, c => c != s.clip);
-		}
-		public void RemoveClip(AnimationClip clip)
-		{
-			Set.states.RemoveAll(s => s.clip == clip);
-			_animations = Array.FindAll(_animations, c => c != clip);
 		}
 
 		internal override void OnCloned(Component source, Dictionary<object, object> map) { _set = null; }

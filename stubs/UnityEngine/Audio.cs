@@ -1,20 +1,15 @@
 // Stand-in for the Unity engine: audio sources, clips and the listener; state only, nothing is heard.
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-
 	public partial class AudioClip : Object
 	{
 		// Clips are art: one the game never got has no samples and so no length.
 		public float length { get; set; }
-		public int frequency { get; set; }
-		public int channels { get; set; }
 	}
 
 	public partial class AudioSource : Behaviour
 	{
-		private float _volume = 1f, _pitch = 1f, _minDistance = 1f, _maxDistance = 500f;
-		private int _priority = 128;
+		private float _volume = 1f, _pitch = 1f;
 		private bool _playOnAwake = true, _playing, _paused;
 		private float _startedAt, _pausedAt;
 
@@ -24,11 +19,6 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get { return _playOnAwake; } set { _playOnAwake = value; } }
-		public int priority { get { return _priority; } set { _priority = value; } }
-		public float minDistance { get { return _minDistance; } set { _minDistance = value; } }
-		public float maxDistance { get { return _maxDistance; } set { _maxDistance = value; } }
-		public AudioRolloffMode rolloffMode { get; set; }
-		public bool ignoreListenerVolume { get; set; }
 
 		private static float Now { get { return (float)Time.s_time; } }
 		private float Length { get { return clip != null ? clip.length : 0f; } }
@@ -44,17 +34,11 @@ namespace UnityEngine
 		public bool isPlaying { get { return _playing && !_paused && (loop ? Length > 0f : Elapsed <= Length); } }
 
 		public void Play() { _playing = true; _paused = false; _startedAt = Now; }
-		public void Play(ulong delay) { Play(); }
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public void Stop() { _playing = _paused = false; }
 		public void Pause() { if (_playing && !_paused) { _paused = true; _pausedAt = Now; } }
 	}
 
 	public partial class AudioListener : Behaviour
 	{
-		private static float _volume = 1f;
-		public static float volume { get { return _volume; } set { _volume = value; } }
-		public static bool pause { get; set; }
 	}
 }

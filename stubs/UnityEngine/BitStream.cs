@@ -7,10 +7,7 @@ namespace UnityEngine
 	{
 		readonly Queue<object> values = new Queue<object>();
 
-		public BitStream(bool writing) { isWriting = writing; }
-
 		public bool isWriting { get; private set; }
-		public bool isReading { get { return !isWriting; } }
 
 		public void Serialize(ref float value) { value = Pass(value); }
 		public void Serialize(ref int value) { value = Pass(value); }

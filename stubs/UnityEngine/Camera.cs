@@ -13,14 +13,12 @@ namespace UnityEngine
 
 		public bool orthographic { get; set; }
 		public float orthographicSize { get { return _orthoSize; } set { _orthoSize = value; } }
-		public float fieldOfView { get { return _fov; } set { _fov = value; } }
 		public float nearClipPlane { get { return _near; } set { _near = value; } }
 		public float farClipPlane { get { return _far; } set { _far = value; } }
 		public float depth { get; set; }
 		public int cullingMask { get { return _cullingMask; } set { _cullingMask = value; } }
 		public CameraClearFlags clearFlags { get { return _clearFlags; } set { _clearFlags = value; } }
 		public Color backgroundColor { get { return _background; } set { _background = value; } }
-		public Rect rect { get { return _rect; } set { _rect = value; } }
 		public Rect pixelRect
 		{
 			get { return new Rect(_rect.x * Screen.width, _rect.y * Screen.height, _rect.width * Screen.width, _rect.height * Screen.height); }
@@ -30,34 +28,6 @@ namespace UnityEngine
 		public float pixelHeight { get { return _rect.height * Screen.height; } }
 		public float aspect { get { return _aspect > 0f ? _aspect : (pixelHeight > 0f ? pixelWidth / pixelHeight : 1f); } set { _aspect = value; } }
 		public void ResetAspect() { _aspect = -1f; }
-
-		public static Camera main
-		{
-			get
-			{
-				foreach (Object o in FindObjectsOfType(typeof(Camera)))
-				{
-					Camera c = (Camera)o;
-					if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
-				}
-				return null;
-			}
-		}
-		public static Camera current { get { return null; } }
-		public static Camera[] allCameras
-		{
-			get
-			{
-				var list = new System.Collections.Generic.List<Camera>();
-				foreach (Object o in FindObjectsOfType(typeof(Camera)))
-				{
-					Camera c = (Camera)o;
-					if (c != null && c.enabled && c.gameObject.activeInHierarchy) list.Add(c);
-				}
-				list.Sort((a, b) => a.depth.CompareTo(b.depth));
-				return list.ToArray();
-			}
-		}
 
 		// Half the view's height and width at distance z in front of the camera.
 		private void HalfSize(float z, out float hw, out float hh)
@@ -101,7 +71,5 @@ namespace UnityEngine
 			return new Ray(origin, dir);
 		}
 		public Ray ScreenPointToRay(Vector3 s) { return ViewportPointToRay(ScreenToViewportPoint(s)); }
-
-		public void Render() { }
 	}
 }

@@ -12,13 +12,6 @@ namespace UnityEngine
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
 
-		internal static Type FindType(string name)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-				foreach (Type t in a.GetTypes()) if (t.Name == name || t.FullName == name) return t;
-			throw new ArgumentException("Type not found: " + name);
-		}
-
 		internal static Object Instantiate(Object original, bool? placed, Vector3 pos, Quaternion rot)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");

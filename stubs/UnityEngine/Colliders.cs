@@ -36,8 +36,6 @@ namespace UnityEngine
 			return d.sqrMagnitude <= r * r ? p : s + d.normalized * r;
 		}
 
-		public Vector3 ClosestPointOnBounds(Vector3 p) { return bounds.ClosestPoint(p); }
-
 		// Sweeps a sphere of the given radius (0 for a ray) along the unit direction d.
 		internal virtual bool Cast(Vector3 o, Vector3 d, float radius, float maxDistance, out RaycastHit hit)
 		{
@@ -60,11 +58,6 @@ namespace UnityEngine
 			if (dist <= 0f) { hit.point = ClosestPoint(o); hit.normal = -d; }
 			else { hit.normal = normal; hit.point = o + d * dist - normal * radius; }
 			return true;
-		}
-
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-		{
-			return Cast(ray.origin, ray.direction, 0f, distance, out hitInfo);
 		}
 
 		internal static float MaxAbs(Vector3 s) { return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); }
@@ -93,9 +86,6 @@ namespace UnityEngine
 		private float _radius = 0.5f, _height = 2f;
 		private int _direction = 1;
 		public Vector3 center { get; set; }
-		public float radius { get { return _radius; } set { _radius = value; } }
-		public float height { get { return _height; } set { _height = value; } }
-		public int direction { get { return _direction; } set { _direction = value; } }
 
 		internal override void Core(out Vector3 p0, out Vector3 p1, out float r)
 		{
@@ -177,9 +167,8 @@ namespace UnityEngine
 
 	public partial class Rigidbody : Component
 	{
-		private bool _useGravity = true, _detectCollisions = true, _sleeping;
+		private bool _useGravity = true, _detectCollisions = true;
 		private float _mass = 1f, _angularDrag = 0.05f;
-		private Vector3 _force;
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
@@ -190,31 +179,13 @@ namespace UnityEngine
 		public RigidbodyConstraints constraints { get; set; }
 		public bool detectCollisions { get { return _detectCollisions; } set { _detectCollisions = value; } }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		public void MovePosition(Vector3 p) { transform.position = p; }
-		public void MoveRotation(Quaternion q) { transform.rotation = q; }
-		public void Sleep() { _sleeping = true; }
-		public void WakeUp() { _sleeping = false; }
-		public bool IsSleeping() { return _sleeping; }
-
-		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-		{
-			_sleeping = false;
-			switch (mode)
-			{
-				case ForceMode.Force: _force += f / _mass; break;
-				case ForceMode.Acceleration: _force += f; break;
-				case ForceMode.Impulse: velocity += f / _mass; break;
-				default: velocity += f; break;
-			}
-		}
 
 		internal void Integrate(float dt)
 		{
-			if (isKinematic || _sleeping) { _force = Vector3.zero; return; }
-			Vector3 v = velocity + _force * dt;
-			_force = Vector3.zero;
+			if (isKinematic) return;
+			Vector3 v = velocity;
 			if (_useGravity) v += Physics.gravity * dt;
 			v *= Mathf.Clamp01(1f - drag * dt);
 			RigidbodyConstraints c = constraints;
@@ -227,10 +198,10 @@ namespace UnityEngine
 	}
 
 	[Serializable]
-	public struct JointSpring { public float spring; public float damper; public float targetPosition; }
+	public struct JointSpring { }
 
 	[Serializable]
-	public struct JointLimits { public float min; public float minBounce; public float max; public float maxBounce; }
+	public struct JointLimits { }
 
 	public partial class Joint : Component
 	{

@@ -8,25 +8,20 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static double s_time, s_fixedTime, s_real, s_levelLoad, s_unscaled;
-		internal static float s_delta, s_unscaledDelta;
+		internal static double s_time, s_fixedTime, s_real, s_levelLoad;
+		internal static float s_delta;
 		internal static bool s_inFixed;
 		public static float time { get { return (float)(s_inFixed ? s_fixedTime : s_time); } }
 		public static float deltaTime { get { return s_inFixed ? fixedDeltaTime : s_delta; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float unscaledDeltaTime { get { return s_unscaledDelta; } }
-		public static float unscaledTime { get { return (float)s_unscaled; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
-		public static float fixedTime { get { return (float)s_fixedTime; } }
 		public static float realtimeSinceStartup { get { return (float)s_real; } }
 		public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoad); } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
-		public static float captureFramerate { get; set; }
 		internal static void Reset()
 		{
-			s_time = s_fixedTime = s_real = s_levelLoad = s_unscaled = 0; s_delta = s_unscaledDelta = 0; s_inFixed = false;
+			s_time = s_fixedTime = s_real = s_levelLoad = 0; s_delta = 0; s_inFixed = false;
 			fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0;
 		}
 	}
@@ -47,15 +42,12 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		static readonly List<ScriptableObject> s_scriptables = new List<ScriptableObject>();
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-		static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
 		static readonly List<Object> s_pendingDestroy = new List<Object>();
 		static readonly List<KeyValuePair<Object, double>> s_timedDestroy = new List<KeyValuePair<Object, double>>();
 		static readonly List<KeyValuePair<string, Action>> s_scenes = new List<KeyValuePair<string, Action>>();
 		static string s_pendingLevel; static AsyncOperation s_pendingOp;
 		static bool s_quitPending;
-		internal static string s_levelName = ""; internal static int s_levelIndex = -1;
-
-		class InvokeEntry { public MonoBehaviour mb; public string method; public double time; public float repeat; public bool dead; }
+		internal static string s_levelName = "";
 
 		internal static void AddGameObject(GameObject g) { s_objects.Add(g); }
 		internal static void AddBehaviour(MonoBehaviour b) { s_behaviours.Add(b); }
@@ -94,7 +86,6 @@ namespace UnityEngine
 		/// Makes a scene known to Application.LoadLevel; its index is the order of registration.
 		public static void RegisterScene(string name, Action build) { s_scenes.Add(new KeyValuePair<string, Action>(name, build)); }
 		internal static int SceneIndex(string name) { for (int i = 0; i < s_scenes.Count; i++) if (s_scenes[i].Key == name) return i; return -1; }
-		internal static string SceneName(int index) { return index >= 0 && index < s_scenes.Count ? s_scenes[index].Key : null; }
 		internal static AsyncOperation RequestLevel(string name)
 		{
 			s_pendingLevel = name;
@@ -110,7 +101,7 @@ namespace UnityEngine
 				if (!g.m_destroyed && g.m_transform.m_parent == null && !g.m_keep && !g.m_prefab) DestroyNow(g, true);
 			int index = SceneIndex(name);
 			bool first = s_levelName == ""; // Unity sends no OnLevelWasLoaded for the first scene
-			s_levelName = name; s_levelIndex = index;
+			s_levelName = name;
 			Time.s_levelLoad = Time.s_time;
 			if (index >= 0 && s_scenes[index].Value != null) s_scenes[index].Value();
 			foreach (MonoBehaviour b in s_behaviours.ToArray())
@@ -119,7 +110,7 @@ namespace UnityEngine
 		}
 
 		// ---------------- Loop ----------------
-		/// Runs one frame: fixed steps (FixedUpdate, physics), Start, Update, coroutines, Invoke, LateUpdate, OnGUI, destroys, level load.
+		/// Runs one frame: fixed steps (FixedUpdate, physics), Start, Update, coroutines, LateUpdate, OnGUI, destroys, level load.
 		public static void Step()
 		{
 			Input.BeginFrame();
@@ -127,7 +118,7 @@ namespace UnityEngine
 			foreach (Object o in s_pendingDestroy.ToArray()) { s_pendingDestroy.Remove(o); DestroyNow(o, true); }
 			float dt = FrameTime;
 			Time.frameCount++;
-			Time.s_real += dt; Time.s_unscaled += dt; Time.s_unscaledDelta = dt;
+			Time.s_real += dt;
 			Time.s_delta = Math.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
 			Time.s_time += Time.s_delta;
 			MonoBehaviour[] bs = s_behaviours.ToArray();
@@ -146,7 +137,6 @@ namespace UnityEngine
 			Network.Frame();
 			foreach (MonoBehaviour b in bs) if (EnsureStarted(b)) b.CallMessage("Update", null, false);
 			RunCoroutines(1);
-			RunInvokes();
 			if (OnUpdate != null) OnUpdate();
 			foreach (MonoBehaviour b in bs) if (b.m_live && !b.m_destroyed) b.CallMessage("LateUpdate", null, false);
 			foreach (MonoBehaviour b in bs) if (b.m_live && !b.m_destroyed) b.CallMessage("OnGUI", null, false);
@@ -186,28 +176,26 @@ namespace UnityEngine
 			{
 				s_quitPending = false;
 				foreach (MonoBehaviour b in s_behaviours.ToArray()) if (!b.m_destroyed && b.m_awoken) b.CallMessage("OnApplicationQuit", null, false);
-				PlayerPrefs.Save();
 				Quit = true;
 			}
 			s_objects.RemoveAll(g => g.m_destroyed);
 			s_behaviours.RemoveAll(b => b.m_destroyed);
 			s_scriptables.RemoveAll(s => s.m_destroyed);
 			s_coroutines.RemoveAll(c => c.m_done);
-			s_invokes.RemoveAll(e => e.dead);
 		}
 
-		/// Destroys all objects (DontDestroyOnLoad ones too) without messages and resets time, input, scenes, prefs cache.
+		/// Destroys all objects (DontDestroyOnLoad ones too) without messages and resets time, input, scenes.
 		public static void Reset()
 		{
 			// The old world ends as at quitting: its objects get OnDestroy (so statics they joined are left), then go.
 			foreach (MonoBehaviour b in s_behaviours.ToArray()) if (b.m_awoken && !b.m_destroyed) b.CallMessage("OnDestroy", null, false);
 			foreach (GameObject g in s_objects) { g.m_destroyed = true; foreach (Component c in g.m_components) c.m_destroyed = true; }
 			foreach (ScriptableObject s in s_scriptables) s.m_destroyed = true;
-			s_objects.Clear(); s_behaviours.Clear(); s_scriptables.Clear(); s_coroutines.Clear(); s_invokes.Clear();
+			s_objects.Clear(); s_behaviours.Clear(); s_scriptables.Clear(); s_coroutines.Clear();
 			s_pendingDestroy.Clear(); s_timedDestroy.Clear(); s_scenes.Clear();
 			s_pendingLevel = null; s_pendingOp = null; s_quitPending = false; Quit = false;
-			s_levelName = ""; s_levelIndex = -1;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Random.Reset(); Screen.Reset(); Application.Reset(); Network.Reset();
+			s_levelName = "";
+			Time.Reset(); Input.Reset(); Random.Reset(); Screen.Reset(); Application.Reset(); Network.Reset();
 		}
 
 		// ---------------- Destroy ----------------
@@ -289,9 +277,9 @@ namespace UnityEngine
 		}
 
 		// ---------------- Coroutines ----------------
-		internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine { m_owner = owner, m_routine = routine, m_name = name };
+			Coroutine c = new Coroutine { m_owner = owner, m_routine = routine };
 			s_coroutines.Add(c);
 			Advance(c);
 			return c;
@@ -313,7 +301,7 @@ namespace UnityEngine
 			WaitForSeconds ws = w as WaitForSeconds;
 			if (ws != null) c.m_resumeAt = Time.s_time + ws.m_Seconds;
 			IEnumerator nested = w as IEnumerator;
-			if (nested != null) w = StartRoutine(c.m_owner, nested, null);
+			if (nested != null) w = StartRoutine(c.m_owner, nested);
 			c.m_wait = w;
 		}
 		// phase: 1 update, 2 fixed, 3 end of frame
@@ -338,34 +326,6 @@ namespace UnityEngine
 		internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
 		{
 			foreach (Coroutine c in s_coroutines) if (c.m_owner == (object)owner && (match == null || match(c))) c.m_done = true;
-		}
-
-		// ---------------- Invoke ----------------
-		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-		{
-			s_invokes.Add(new InvokeEntry { mb = mb, method = method, time = Time.s_time + Math.Max(0f, time), repeat = repeat });
-		}
-		internal static void CancelInvoke(MonoBehaviour mb, string method)
-		{
-			foreach (InvokeEntry e in s_invokes) if (e.mb == (object)mb && (method == null || e.method == method)) e.dead = true;
-		}
-		internal static bool IsInvoking(MonoBehaviour mb, string method)
-		{
-			foreach (InvokeEntry e in s_invokes) if (!e.dead && e.mb == (object)mb && (method == null || e.method == method)) return true;
-			return false;
-		}
-		static void RunInvokes()
-		{
-			foreach (InvokeEntry e in s_invokes.ToArray())
-			{
-				for (int n = 0; n < 100 && !e.dead && e.time <= Time.s_time + 1e-6; n++)
-				{
-					if (e.mb.m_destroyed) { e.dead = true; break; }
-					if (e.repeat > 0) e.time += e.repeat; else e.dead = true;
-					if (!e.mb.CallMessage(e.method, null, false))
-						Debug.LogError("Trying to Invoke method: " + e.mb.GetType().Name + "." + e.method + " couldn't be called.");
-				}
-			}
 		}
 	}
 

@@ -24,27 +24,7 @@ namespace UnityEngine
 		public bool wordWrap { get; set; }
 	}
 
-	public class GUIContent
-	{
-		public GUIContent() { text = ""; }
-		public GUIContent(string text) { this.text = text; }
-		public string text { get; set; }
-		public Texture image { get; set; }
-		public string tooltip { get; set; }
-	}
-
 	public sealed class GUILayoutOption { }
-
-	public static class GUI
-	{
-		public static Color color = Color.white;
-		public static bool enabled = true;
-		public static void Label(Rect position, string text) { GUILayout.Keep(text); }
-		public static void Label(Rect position, string text, GUIStyle style) { GUILayout.Keep(text); }
-		// Nothing is drawn, so nothing is clicked.
-		public static bool Button(Rect position, string text) { GUILayout.Keep(text); return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { GUILayout.Keep(text); return false; }
-	}
 
 	public static class GUILayout
 	{
@@ -52,10 +32,8 @@ namespace UnityEngine
 		public static readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
 		internal static void Keep(string text) { Shown.Add(text); if (Shown.Count > 64) Shown.RemoveAt(0); }
 
-		public static void Label(string text, params GUILayoutOption[] options) { Keep(text); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { Keep(text); }
 		public static bool Button(string text, params GUILayoutOption[] options) { Keep(text); return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { Keep(text); return false; }
 	}
 
 	public static class Gizmos

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: GameObject (activity, components, lookup, messages).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -15,7 +14,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true) { foreach (Type t in components) AddComponent(t); }
 		internal GameObject(string name, bool register)
 		{
 			this.name = name;
@@ -28,7 +26,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return m_transform; } }
 		public string tag { get { return m_tag; } set { m_tag = value ?? "Untagged"; } }
-		public bool CompareTag(string t) { return m_tag == t; }
 		public bool isStatic { get; set; }
 
 		// Activity
@@ -70,7 +67,6 @@ namespace UnityEngine
 
 		// Components
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className) { return AddComponent(Cloner.FindType(className)); }
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -90,38 +86,14 @@ namespace UnityEngine
 			foreach (Component c in m_components) if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_components)
-				for (Type t = c.GetType(); t != null; t = t.BaseType) if (t.Name == type) return c;
-			return null;
-		}
 		public T GetComponent<T>()
 		{
 			foreach (Component c in m_components) if (c is T) return (T)(object)c;
 			return default(T);
 		}
-		public Component[] GetComponents(Type type) { return Collect(type, false, false).ToArray(); }
 		public T[] GetComponents<T>() { return Cast<T>(Collect(typeof(T), false, false)); }
-		public Component GetComponentInChildren(Type type) { List<Component> l = Collect(type, true, false); return l.Count > 0 ? l[0] : null; }
 		public T GetComponentInChildren<T>() { List<Component> l = Collect(typeof(T), true, false); return l.Count > 0 ? (T)(object)l[0] : default(T); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect(type, true, includeInactive).ToArray(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Cast<T>(Collect(typeof(T), true, includeInactive)); }
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (t.m_go.activeInHierarchy) { Component c = t.m_go.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<Component> l = new List<Component>();
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (includeInactive || t.m_go.activeInHierarchy)
-					foreach (Component c in t.m_go.m_components) if (c is T) l.Add(c);
-			return Cast<T>(l);
-		}
 		List<Component> Collect(Type type, bool children, bool includeInactive)
 		{
 			List<Component> l = new List<Component>();
@@ -136,30 +108,11 @@ namespace UnityEngine
 
 		// Messages
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool got = Deliver(methodName, value);
 			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool got = false;
-			for (Transform t = m_transform; t != null; t = t.m_parent) got |= t.m_go.Deliver(methodName, value);
-			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			bool got = false;
-			foreach (Transform t in m_transform.Tree()) got |= t.m_go.Deliver(methodName, value);
-			if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 		bool Deliver(string methodName, object value)
 		{
@@ -195,27 +148,9 @@ namespace UnityEngine
 			foreach (GameObject g in Engine.LiveObjects()) if (g.name == name && g.activeInHierarchy) return g;
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject g in Engine.LiveObjects()) if (g.m_tag == tag && g.activeInHierarchy) return g;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> l = new List<GameObject>();
-			foreach (GameObject g in Engine.LiveObjects()) if (g.m_tag == tag && g.activeInHierarchy) l.Add(g);
-			return l.ToArray();
-		}
-		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 
-		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: Input (keys, mouse, touches, axes) fed by the host through stand-in-only methods.
-using System;
+// Stand-in for the Unity engine: Input (keys, mouse, touches) fed by the host through stand-in-only methods.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,9 +7,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -19,49 +16,20 @@ namespace UnityEngine
 		// key codes for keys (>= 0) and mouse buttons (Mouse0 + n) share these sets
 		static readonly HashSet<KeyCode> s_wanted = new HashSet<KeyCode>(), s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_pressOnce = new HashSet<KeyCode>(), s_releaseAfter = new HashSet<KeyCode>();
-		static readonly List<Touch> s_nextTouches = new List<Touch>();
 		static Touch[] s_touches = new Touch[0];
-		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 		static Vector3 s_mouse;
 
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static Vector3 acceleration { get; set; }
-		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.LandscapeLeft;
 		public static string inputString { get; private set; } = "";
 		public static Vector3 mousePosition { get { return s_mouse; } }
-		public static bool anyKey { get { return s_held.Count > 0; } }
-		public static bool anyKeyDown { get { return s_down.Count > 0; } }
 		public static int touchCount { get { return s_touches.Length; } }
-		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
 		public static Touch GetTouch(int index) { return s_touches[index]; }
 
 		public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(Parse(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool GetButton(string name) { return GetKey(name); }
-		public static bool GetButtonDown(string name) { return GetKeyDown(name); }
-		public static bool GetButtonUp(string name) { return GetKeyUp(name); }
-		public static float GetAxis(string name) { float v; return s_axes.TryGetValue(name, out v) ? v : 0f; }
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
-		public static void ResetInputAxes() { s_axes.Clear(); }
-
-		static KeyCode Parse(string name)
-		{
-			string n = name.Replace(" ", "");
-			if (n.Length == 1 && char.IsDigit(n[0])) return KeyCode.Alpha0 + (n[0] - '0');
-			if (n == "enter") return KeyCode.Return;
-			foreach (KeyCode k in Enum.GetValues(typeof(KeyCode))) if (string.Equals(k.ToString(), n, StringComparison.OrdinalIgnoreCase)) return k;
-			n = n.Replace("arrow", "");
-			foreach (KeyCode k in Enum.GetValues(typeof(KeyCode))) if (string.Equals(k.ToString(), n + "Arrow", StringComparison.OrdinalIgnoreCase)) return k;
-			return KeyCode.None;
-		}
 
 		// ---- stand-in only: fed by the host and tests ----
 		/// Holds (true) or releases (false) a key from the next frame on.
@@ -72,16 +40,6 @@ namespace UnityEngine
 		public static void SetMouse(Vector3 position, bool down) { s_mouse = position; SetKey(KeyCode.Mouse0, down); }
 		/// Moves the mouse and clicks the left button: down the next frame, up the frame after.
 		public static void ClickMouse(Vector3 position) { s_mouse = position; PressKey(KeyCode.Mouse0); }
-		/// Adds a touch seen during the next frame only.
-		public static void AddTouch(int fingerId, Vector2 position, TouchPhase phase)
-		{
-			s_nextTouches.Add(new Touch { fingerId = fingerId, position = position, phase = phase, tapCount = 1, deltaTime = Engine.FrameTime });
-		}
-		/// Sets the value GetAxis returns for the named axis.
-		public static void SetAxis(string name, float value) { s_axes[name] = value; }
-		/// Sets the text inputString returns during the next frame.
-		public static void TypeText(string text) { s_nextText = text ?? ""; }
-		static string s_nextText = "";
 
 		internal static void BeginFrame()
 		{
@@ -90,8 +48,6 @@ namespace UnityEngine
 			foreach (KeyCode k in s_held) if (!s_wanted.Contains(k)) s_up.Add(k);
 			s_held.Clear(); s_held.UnionWith(s_wanted);
 			s_releaseAfter.UnionWith(s_pressOnce); s_pressOnce.Clear();
-			s_touches = s_nextTouches.ToArray(); s_nextTouches.Clear();
-			inputString = s_nextText; s_nextText = "";
 		}
 		internal static void EndFrame()
 		{
@@ -101,7 +57,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_wanted.Clear(); s_held.Clear(); s_down.Clear(); s_up.Clear(); s_pressOnce.Clear(); s_releaseAfter.Clear();
-			s_nextTouches.Clear(); s_touches = new Touch[0]; s_axes.Clear(); s_mouse = Vector3.zero; inputString = ""; s_nextText = "";
+			s_touches = new Touch[0]; s_mouse = Vector3.zero; inputString = "";
 		}
 	}
 }

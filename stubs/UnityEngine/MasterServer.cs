@@ -1,6 +1,4 @@
 // Stand-in for Unity's master server (MasterServer, HostData, MasterServerEvent): a host list kept in this process, reached only at an address of this machine.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -12,16 +10,10 @@ namespace UnityEngine
 
 	public sealed class HostData
 	{
-		public bool useNat;
 		public string gameType;
 		public string gameName;
-		public int connectedPlayers;
-		public int playerLimit;
 		public string[] ip;
 		public int port;
-		public bool passwordProtected;
-		public string comment;
-		public string guid;
 	}
 
 	public static class MasterServer
@@ -57,9 +49,8 @@ namespace UnityEngine
 			}
 			registered = new HostData
 			{
-				gameType = gameTypeName, gameName = gameName, comment = comment ?? "",
-				connectedPlayers = Network.connections.Length + 1, playerLimit = -1,
-				ip = new[] { Network.player.ipAddress }, port = Network.listenPort, guid = Network.player.ToString()
+				gameType = gameTypeName, gameName = gameName,
+				ip = new[] { Network.player.ipAddress }, port = Network.listenPort
 			};
 			Network.Later(delegate { Network.Broadcast("OnMasterServerEvent", MasterServerEvent.RegistrationSucceeded); });
 		}

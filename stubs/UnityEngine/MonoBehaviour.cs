@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: MonoBehaviour (lifecycle messages by name, coroutines, Invoke).
+// Stand-in for the Unity engine: MonoBehaviour (lifecycle messages by name, coroutines).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_routine;
-		internal string m_name;
 		internal object m_wait;
 		internal double m_resumeAt;
 		internal int m_frame;
@@ -20,7 +19,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool m_awoken, m_started, m_live;
-		public bool useGUILayout { get; set; } = true;
 
 		// Lifecycle: Awake once when first active, OnEnable/OnDisable as (active && enabled) changes.
 		internal void Refresh()
@@ -74,7 +72,7 @@ namespace UnityEngine
 			object[] args = pick.arg == null ? null : new object[] { value != null && pick.arg.IsInstanceOfType(value) ? value : pick.arg.IsValueType ? Activator.CreateInstance(pick.arg) : null };
 			object result = Engine.Call(pick.m, this, args);
 			IEnumerator routine = result as IEnumerator;
-			if (routine != null && m_go != null && m_go.activeInHierarchy) Engine.StartRoutine(this, routine, name);
+			if (routine != null && m_go != null && m_go.activeInHierarchy) Engine.StartRoutine(this, routine);
 			return true;
 		}
 
@@ -88,35 +86,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			return Engine.StartRoutine(this, routine, null);
+			return Engine.StartRoutine(this, routine);
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			foreach (Msg m in FindMethods(GetType(), methodName))
-				if (typeof(IEnumerator).IsAssignableFrom(m.m.ReturnType))
-				{
-					if (m_go == null || !m_go.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!"); return null; }
-					object[] args = m.arg == null ? null : new object[] { value };
-					IEnumerator routine = Engine.Call(m.m, this, args) as IEnumerator;
-					return routine == null ? null : Engine.StartRoutine(this, routine, methodName);
-				}
-			Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-			return null;
-		}
-		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.m_name == methodName); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
-
-		// Invoke
-		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -47,7 +46,6 @@ namespace UnityEngine
 		static int maxConnections;
 		public static string natFacilitatorIP = Setting("IMAGICKA_NAT_FACILITATOR", LocalAddress);
 		public static int natFacilitatorPort = 50005;
-		public static int levelPrefix { get; private set; }
 		internal static int listenPort { get; private set; }
 
 		internal static string Setting(string name, string fallback)
@@ -74,7 +72,7 @@ namespace UnityEngine
 			peerType = NetworkPeerType.Disconnected;
 			connected.Clear(); nextFrame.Clear(); sendingOff.Clear(); receivingOff.Clear(); sendingOffFor.Clear(); SentToOthers.Clear(); remoteServers.Clear();
 			lastPlayer = lastViewId = testCalls = 0;
-			listenPort = levelPrefix = 0;
+			listenPort = 0;
 			self = new NetworkPlayer(0);
 			isMessageQueueRunning = true;
 			MasterServer.Forget();
@@ -111,11 +109,6 @@ namespace UnityEngine
 		public static NetworkConnectionError Connect(HostData hostData)
 		{
 			return Connect(hostData.ip, hostData.port);
-		}
-
-		public static NetworkConnectionError Connect(string IP, int remotePort)
-		{
-			return Connect(new[] { IP }, remotePort);
 		}
 
 		public static NetworkConnectionError Connect(string[] IPs, int remotePort)
@@ -194,15 +187,12 @@ namespace UnityEngine
 				go = ((Component)clone).gameObject;
 			if (go == null)
 				return clone;
-			NetworkView first = null;
 			foreach (NetworkView view in go.GetComponentsInChildren<NetworkView>())
 			{
 				view.viewID = AllocateViewID();
 				view.group = group;
-				if (first == null)
-					first = view;
 			}
-			NetworkMessageInfo info = new NetworkMessageInfo(self, time, first);
+			NetworkMessageInfo info = new NetworkMessageInfo(self, time);
 			foreach (MonoBehaviour behaviour in go.GetComponentsInChildren<MonoBehaviour>())
 				NetworkView.Invoke(behaviour, "OnNetworkInstantiate", new object[] { info });
 			return clone;
@@ -220,7 +210,6 @@ namespace UnityEngine
 
 		// No RPCs are buffered for anyone else: nothing to remove.
 		public static void RemoveRPCs(NetworkPlayer playerID) { }
-		public static void RemoveRPCs(NetworkViewID viewID) { }
 
 		public static NetworkViewID AllocateViewID()
 		{
@@ -248,7 +237,7 @@ namespace UnityEngine
 
 		internal static bool IsSendingEnabled(NetworkPlayer player, int group) { return IsSendingEnabled(group) && !sendingOffFor.Contains(Key(player, group)); }
 
-		public static void SetLevelPrefix(int prefix) { levelPrefix = prefix; }
+		public static void SetLevelPrefix(int prefix) { }
 
 		// The connection tester is reached through the network; offline the test ends in an error.
 		public static ConnectionTesterStatus TestConnectionNAT()

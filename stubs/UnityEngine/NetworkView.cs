@@ -44,16 +44,14 @@ namespace UnityEngine
 	{
 		NetworkPlayer from;
 		double stamp;
-		NetworkView view;
 
-		internal NetworkMessageInfo(NetworkPlayer sender, double timestamp, NetworkView networkView)
+		internal NetworkMessageInfo(NetworkPlayer sender, double timestamp)
 		{
-			from = sender; stamp = timestamp; view = networkView;
+			from = sender; stamp = timestamp;
 		}
 
 		public NetworkPlayer sender { get { return from; } }
 		public double timestamp { get { return stamp; } }
-		public NetworkView networkView { get { return view; } }
 	}
 
 	public partial class NetworkView
@@ -63,9 +61,7 @@ namespace UnityEngine
 
 		public NetworkViewID viewID { get; set; }
 		public int group { get; set; }
-		public Component observed { get; set; }
 		public NetworkStateSynchronization stateSynchronization { get; set; }
-		public NetworkPlayer owner { get { return viewID.owner; } }
 		public bool isMine { get { return viewID.isMine; } }
 
 		public static NetworkView Find(NetworkViewID viewID)
@@ -114,7 +110,7 @@ namespace UnityEngine
 
 		void Call(string name, object[] args, NetworkPlayer sender)
 		{
-			NetworkMessageInfo info = new NetworkMessageInfo(sender, Network.time, this);
+			NetworkMessageInfo info = new NetworkMessageInfo(sender, Network.time);
 			bool found = false;
 			foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
 			{

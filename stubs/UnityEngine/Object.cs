@@ -10,7 +10,6 @@ namespace UnityEngine
 		[NonSerialized] int m_id = ++s_nextId;
 		[NonSerialized] string m_name = "";
 		[NonSerialized] internal bool m_destroyed, m_pendingDestroy;
-		public HideFlags hideFlags { get; set; }
 
 		public virtual string name { get { return m_name; } set { m_name = value; } }
 		public int GetInstanceID() { return m_id; }
@@ -36,9 +35,7 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.ScheduleDestroy(obj, t); }
 		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj, true); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
@@ -62,36 +59,17 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_go; } }
 		public Transform transform { get { return m_go == null ? null : m_go.transform; } }
 		public override string name { get { return m_go != null ? m_go.name : base.name; } set { if (m_go != null) m_go.name = value; else base.name = value; } }
-		public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
-		public bool CompareTag(string t) { return m_go.CompareTag(t); }
 		/// Called on a fresh clone after Instantiate copied the fields; stand-in components fix their own state here.
 		internal virtual void OnCloned(Component source, Dictionary<object, object> map) { }
 
-		public Component GetComponent(Type type) { return m_go.GetComponent(type); }
-		public Component GetComponent(string type) { return m_go.GetComponent(type); }
 		public T GetComponent<T>() { return m_go.GetComponent<T>(); }
-		public Component[] GetComponents(Type type) { return m_go.GetComponents(type); }
 		public T[] GetComponents<T>() { return m_go.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return m_go.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return m_go.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_go.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_go.GetComponentsInChildren<T>(includeInactive); }
-		public Component GetComponentInParent(Type type) { return m_go.GetComponentInParent(type); }
-		public T GetComponentInParent<T>() { return m_go.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_go.GetComponentsInParent<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { m_go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { m_go.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_go.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_go.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName) { m_go.SendMessageUpwards(methodName); }
-		public void SendMessageUpwards(string methodName, object value) { m_go.SendMessageUpwards(methodName, value); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_go.SendMessageUpwards(methodName, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { m_go.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { m_go.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object value) { m_go.BroadcastMessage(methodName, value); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_go.BroadcastMessage(methodName, options); }
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { m_go.BroadcastMessage(methodName, value, options); }
 
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
@@ -100,7 +78,6 @@ namespace UnityEngine
 		public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 	}
 
 	public partial class Behaviour : Component
@@ -112,7 +89,6 @@ namespace UnityEngine
 			set { if (m_enabled == value) return; m_enabled = value; EnabledChanged(); }
 		}
 		internal virtual void EnabledChanged() { }
-		public bool isActiveAndEnabled { get { return m_enabled && m_go != null && m_go.activeInHierarchy; } }
 	}
 
 	public class ScriptableObject : Object
@@ -124,18 +100,14 @@ namespace UnityEngine
 			Engine.AddScriptable(so);
 			return so;
 		}
-		public static ScriptableObject CreateInstance(string className) { return CreateInstance(Cloner.FindType(className)); }
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public void SetDirty() { }
 	}
 
 	public class TextAsset : Object
 	{
 		internal string m_text; internal byte[] m_bytes;
 		public TextAsset() { }
-		public TextAsset(string text) { m_text = text; }
 		public string text { get { return m_text ?? (m_bytes == null ? "" : System.Text.Encoding.UTF8.GetString(m_bytes)); } }
-		public byte[] bytes { get { return m_bytes ?? System.Text.Encoding.UTF8.GetBytes(m_text ?? ""); } }
 		public override string ToString() { return text; }
 	}
 
@@ -148,7 +120,5 @@ namespace UnityEngine
 		internal bool m_done;
 		public bool isDone { get { return m_done; } }
 		public float progress { get { return m_done ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

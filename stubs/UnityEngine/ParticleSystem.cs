@@ -1,37 +1,25 @@
 // Stand-in for the Unity engine: particle systems; state only (playing, paused, stopped, the particles handed in).
 namespace UnityEngine
 {
-	public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
-
 	public partial class ParticleSystem : Component
 	{
 		public struct Particle
 		{
-			public Vector3 position, velocity, axisOfRotation, angularVelocity3D;
-			public float lifetime, startLifetime, size, rotation, angularVelocity;
+			public Vector3 position, velocity;
+			public float lifetime, startLifetime;
 			public Color32 color;
-			public uint randomSeed;
 		}
 
 		private bool _playing, _paused;
 		private float _startedAt, _pausedAt;
 		private Particle[] _particles = new Particle[0];
-		private float _emissionRate = 10f, _startSize = 1f, _startSpeed = 5f, _playbackSpeed = 1f;
-		private Color _startColor = Color.white;
+		private float _playbackSpeed = 1f;
 
 		// A system without art emits nothing for no time: unless looping it is over as soon as time passes.
 		public float duration { get; set; }
 		public bool loop { get; set; }
 		public float startLifetime { get; set; }
 		public float startDelay { get; set; }
-		public float startSize { get { return _startSize; } set { _startSize = value; } }
-		public float startSpeed { get { return _startSpeed; } set { _startSpeed = value; } }
-		public Color startColor { get { return _startColor; } set { _startColor = value; } }
-		public float emissionRate { get { return _emissionRate; } set { _emissionRate = value; } }
-		public bool enableEmission { get; set; } = true;
-		public float playbackSpeed { get { return _playbackSpeed; } set { _playbackSpeed = value; } }
-		public ParticleSystemSimulationSpace simulationSpace { get; set; }
-		public int maxParticles { get; set; } = 1000;
 
 		public float time
 		{
@@ -44,7 +32,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get { return _playing && !_paused && !Over; } }
 		public bool isPaused { get { return _playing && _paused; } }
-		public bool isStopped { get { return !_playing || Over; } }
 		public int particleCount { get { return _particles.Length; } }
 
 		public void Play() { Play(true); }
@@ -79,7 +66,6 @@ namespace UnityEngine
 			if (withChildren) foreach (ParticleSystem c in Children()) if (c.IsAlive(false)) return true;
 			return false;
 		}
-		public void Emit(int count) { }
 
 		public int GetParticles(Particle[] particles)
 		{

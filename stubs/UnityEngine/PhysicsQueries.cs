@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-
 	[Flags]
 	public enum RigidbodyConstraints
 	{
@@ -30,7 +28,6 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get { return _collider; } }
-		public Transform transform { get { return _collider != null ? _collider.transform : null; } }
 		public Rigidbody rigidbody { get { return _collider != null ? _collider.attachedRigidbody : null; } }
 	}
 
@@ -39,14 +36,6 @@ namespace UnityEngine
 		private Vector3 _normal;
 		private float _distance;
 		public Plane(Vector3 inNormal, Vector3 inPoint) { _normal = inNormal.normalized; _distance = -Vector3.Dot(_normal, inPoint); }
-		public Plane(Vector3 inNormal, float d) { _normal = inNormal.normalized; _distance = d; }
-		public Plane(Vector3 a, Vector3 b, Vector3 c) : this(Vector3.Cross(b - a, c - a), a) { }
-		public Vector3 normal { get { return _normal; } set { _normal = value; } }
-		public float distance { get { return _distance; } set { _distance = value; } }
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
-		public float GetDistanceToPoint(Vector3 p) { return Vector3.Dot(_normal, p) + _distance; }
-		public bool GetSide(Vector3 p) { return GetDistanceToPoint(p) > 0f; }
-		public bool SameSide(Vector3 a, Vector3 b) { return GetSide(a) == GetSide(b); }
 		public bool Raycast(Ray ray, out float enter)
 		{
 			float vdot = Vector3.Dot(ray.direction, _normal);
@@ -67,75 +56,31 @@ namespace UnityEngine
 		public Vector3 min { get { return _center - _extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return _center + _extents; } set { SetMinMax(min, value); } }
 		public void SetMinMax(Vector3 mn, Vector3 mx) { _extents = (mx - mn) * 0.5f; _center = mn + _extents; }
-		public bool Contains(Vector3 p)
-		{
-			Vector3 a = min, b = max;
-			return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
-		}
 		public bool Intersects(Bounds o)
 		{
 			Vector3 a = min, b = max, c = o.min, d = o.max;
 			return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
 		}
 		public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-		public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
 		public void Expand(float amount) { _extents += new Vector3(amount, amount, amount) * 0.5f; }
-		public float SqrDistance(Vector3 p) { return (ClosestPoint(p) - p).sqrMagnitude; }
-		public Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
-		public bool IntersectRay(Ray r) { float d; Vector3 n; return Physics.RayBox(r.origin, r.direction, _center, Vector3.right, Vector3.up, Vector3.forward, _extents, out d, out n); }
 		public override string ToString() { return "Center: " + _center + ", Extents: " + _extents; }
-	}
-
-	public struct LayerMask
-	{
-		private int _mask;
-		public int value { get { return _mask; } set { _mask = value; } }
-		public static implicit operator int(LayerMask m) { return m._mask; }
-		public static implicit operator LayerMask(int i) { LayerMask m; m._mask = i; return m; }
-	}
-
-	public class ContactPoint
-	{
-		public Vector3 point { get; internal set; }
-		public Vector3 normal { get; internal set; }
-		public Collider thisCollider { get; internal set; }
-		public Collider otherCollider { get; internal set; }
 	}
 
 	public class Collision
 	{
-		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Vector3 relativeVelocity { get; internal set; }
-		public ContactPoint[] contacts { get; internal set; }
 	}
 
 	public static partial class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
 		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		private static readonly HashSet<long> ignoredLayerPairs = new HashSet<long>();
-		private static readonly HashSet<long> ignoredColliderPairs = new HashSet<long>();
 		private static Dictionary<long, Contact> contacts = new Dictionary<long, Contact>();
 
 		private class Contact { public Collider a, b; public bool trigger; }
 
 		private static long Key(int a, int b) { return a < b ? ((long)a << 32) ^ (uint)b : ((long)b << 32) ^ (uint)a; }
-
-		public static void IgnoreLayerCollision(int a, int b) { IgnoreLayerCollision(a, b, true); }
-		public static void IgnoreLayerCollision(int a, int b, bool ignore) { if (ignore) ignoredLayerPairs.Add(Key(a, b)); else ignoredLayerPairs.Remove(Key(a, b)); }
-		public static bool GetIgnoreLayerCollision(int a, int b) { return ignoredLayerPairs.Contains(Key(a, b)); }
-		public static void IgnoreCollision(Collider a, Collider b) { IgnoreCollision(a, b, true); }
-		public static void IgnoreCollision(Collider a, Collider b, bool ignore)
-		{
-			long k = Key(a.GetInstanceID(), b.GetInstanceID());
-			if (ignore) ignoredColliderPairs.Add(k); else ignoredColliderPairs.Remove(k);
-		}
 
 		// Live colliders: enabled, on active objects, within the layer mask.
 		internal static List<Collider> ActiveColliders(int layerMask)
@@ -172,24 +117,14 @@ namespace UnityEngine
 			return any;
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{ RaycastHit h; return CastFirst(origin, direction, 0f, out h, distance, layerMask); }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{ return CastFirst(origin, direction, 0f, out hitInfo, distance, layerMask); }
-		public static bool Raycast(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{ RaycastHit h; return CastFirst(ray.origin, ray.direction, 0f, out h, distance, layerMask); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{ return CastFirst(ray.origin, ray.direction, 0f, out hitInfo, distance, layerMask); }
 
 		public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{ return CastAll(ray.origin, ray.direction, 0f, distance, layerMask); }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{ return CastAll(origin, direction, 0f, distance, layerMask); }
 
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{ return CastFirst(origin, direction, radius, out hitInfo, distance, layerMask); }
-		public static bool SphereCast(Ray ray, float radius, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{ RaycastHit h; return CastFirst(ray.origin, ray.direction, radius, out h, distance, layerMask); }
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{ return CastFirst(ray.origin, ray.direction, radius, out hitInfo, distance, layerMask); }
 
@@ -328,9 +263,8 @@ namespace UnityEngine
 					if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !((ra != null && !ra.isKinematic) || (rb != null && !rb.isKinematic))) continue;
-					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
 					long k = Key(a.GetInstanceID(), b.GetInstanceID());
-					if (ignoredColliderPairs.Contains(k) || !Overlaps(a, b)) continue;
+					if (!Overlaps(a, b)) continue;
 					now[k] = new Contact { a = a, b = b, trigger = trigger };
 				}
 
@@ -358,16 +292,7 @@ namespace UnityEngine
 			if (self == null || other == null) return;
 			object arg = other;
 			if (!trigger)
-			{
-				Rigidbody rs = self.attachedRigidbody, ro = other.attachedRigidbody;
-				Vector3 rel = (ro != null ? ro.velocity : Vector3.zero) - (rs != null ? rs.velocity : Vector3.zero);
-				Vector3 p = other.ClosestPoint(self.bounds.center);
-				arg = new Collision
-				{
-					collider = other, relativeVelocity = rel,
-					contacts = new[] { new ContactPoint { point = p, normal = (self.bounds.center - p).normalized, thisCollider = self, otherCollider = other } }
-				};
-			}
+				arg = new Collision();
 			GameObject go = self.gameObject;
 			go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
 			Rigidbody body = self.attachedRigidbody;

@@ -19,16 +19,12 @@ namespace UnityEngine
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return Get("_MainTex_ST_offset", Vector2.zero); } set { _props["_MainTex_ST_offset"] = value; } }
-		public Vector2 mainTextureScale { get { return Get("_MainTex_ST_scale", Vector2.one); } set { _props["_MainTex_ST_scale"] = value; } }
 
 		private T Get<T>(string key, T fallback) { object v; return _props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
 
 		public bool HasProperty(string name) { return _props.ContainsKey(name); }
 		public Color GetColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
 		public void SetColor(string name, Color c) { _props[name] = c; }
-		public float GetFloat(string name) { return Get(name, 0f); }
-		public void SetFloat(string name, float f) { _props[name] = f; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetTexture(string name, Texture t) { _props[name] = t; }
 		public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m._props) _props[kv.Key] = kv.Value; }
@@ -49,9 +45,7 @@ namespace UnityEngine
 	{
 		private Vector3[] _vertices = new Vector3[0];
 		public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
-		public Vector3[] normals { get; set; }
 		public Vector2[] uv { get; set; }
-		public Color[] colors { get; set; }
 		public int[] triangles { get; set; }
 		public int vertexCount { get { return _vertices.Length; } }
 		public Bounds bounds { get; set; }
@@ -62,8 +56,6 @@ namespace UnityEngine
 			foreach (Vector3 v in _vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals() { }
-		public void Clear() { _vertices = new Vector3[0]; normals = null; uv = null; colors = null; triangles = null; }
 	}
 
 	public partial class MeshFilter : Component
@@ -74,15 +66,11 @@ namespace UnityEngine
 
 	public partial class Renderer : Component
 	{
-		private bool _enabled = true, _castShadows = true, _receiveShadows = true;
+		private bool _enabled = true;
 		private Material[] _shared = new Material[0];
 		private int _instancedBy;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
-		public bool castShadows { get { return _castShadows; } set { _castShadows = value; } }
-		public bool receiveShadows { get { return _receiveShadows; } set { _receiveShadows = value; } }
-		public int sortingOrder { get; set; }
-		public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
 
 		// A renderer that has never been given a material shows the default one.
 		public Material sharedMaterial
@@ -141,6 +129,5 @@ namespace UnityEngine
 		private Transform[] _bones = new Transform[0];
 		public Transform[] bones { get { return (Transform[])_bones.Clone(); } set { _bones = value != null ? (Transform[])value.Clone() : new Transform[0]; } }
 		public Mesh sharedMesh { get; set; }
-		public Transform rootBone { get; set; }
 	}
 }
