@@ -112,13 +112,7 @@ public class UIGrid : MonoBehaviour
     // Places the active children in cells, row by row (or column by column), sorted by name if asked.
     public void Reposition()
     {
-        var list = new List<Transform>();
-        for (int i = 0; i < transform.childCount; i++)
-        {
-            Transform t = transform.GetChild(i);
-            if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-        }
-        if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+        List<Transform> list = Children(transform, hideInactive, sorted);
         int x = 0, y = 0;
         foreach (Transform t in list)
         {
@@ -128,6 +122,19 @@ public class UIGrid : MonoBehaviour
                 : new Vector3(cellWidth * y, -cellHeight * x, z);
             if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
         }
+    }
+
+    // The children a grid or table lays out: the active ones (or all), sorted by name if asked.
+    internal static List<Transform> Children(Transform parent, bool hideInactive, bool sorted)
+    {
+        var list = new List<Transform>();
+        for (int i = 0; i < parent.childCount; i++)
+        {
+            Transform t = parent.GetChild(i);
+            if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
+        }
+        if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+        return list;
     }
 }
 
@@ -145,13 +152,7 @@ public class UITable : MonoBehaviour
     // Stacks the active children by their widget bounds: left to right across 'columns' (0 = one column), rows downward.
     public void Reposition()
     {
-        var list = new List<Transform>();
-        for (int i = 0; i < transform.childCount; i++)
-        {
-            Transform t = transform.GetChild(i);
-            if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-        }
-        if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+        List<Transform> list = UIGrid.Children(transform, hideInactive, sorted);
         float x = 0f, y = 0f, rowHeight = 0f;
         int col = 0;
         foreach (Transform t in list)
