@@ -44,10 +44,7 @@ public static partial class Boot
 
 	static void MenuButton(GameObject parent, string name, string function)
 	{
-		GameObject button = GameData.Child(parent, name);
-		button.AddComponent<UISprite>();
-		button.AddComponent<BoxCollider>();
-		GameData.Set(button.AddComponent<UIButtonMessage>(), "target", parent.GetComponent<MainMenuGui>() != null ? parent : parent.transform.parent.gameObject, "functionName", function);
-		GameData.Child<UILabel>(button, "Label").text = name;
+		GameObject target = parent.GetComponent<MainMenuGui>() != null ? parent : parent.transform.parent.gameObject;
+		GameData.Child<UILabel>(GameData.GuiButton(parent, name, target, function), "Label").text = name;
 	}
 }

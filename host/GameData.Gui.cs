@@ -89,7 +89,7 @@ public static partial class GameData
 	}
 
 	/// A button sending its message to the target when clicked (NGUI's UIButtonMessage).
-	static GameObject GuiButton(GameObject parent, string name, GameObject target, string function)
+	public static GameObject GuiButton(GameObject parent, string name, GameObject target, string function)
 	{
 		return GuiButton(Child(parent, name), target, function);
 	}
