@@ -96,11 +96,11 @@ public class NetworkTests
 		Type(forgot, "Username", "nobody@example.com");
 		Click(forgot, "Send");
 		Engine.Run(1f);
-		Assert.Equal("Tavern_ForgotPassword_DidntFindResponse", Message());
+		Assert.Equal(Services.TextFetcher.Fetch("Tavern_ForgotPassword_DidntFindResponse"), Message());
 		Type(forgot, "Username", "mage@example.com");
 		Click(forgot, "Send");
 		Engine.Run(1f);
-		Assert.Equal("Tavern_ForgotPassword_SuccessResponse", Message());
+		Assert.Equal(Services.TextFetcher.Fetch("Tavern_ForgotPassword_SuccessResponse"), Message());
 		Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(Application.persistentDataPath, "MagickaServer"), "mail-*"));
 		Services.Back();
 		Engine.Run(0.5f);
@@ -109,7 +109,7 @@ public class NetworkTests
 		Type(login, "Password", "firebolt");
 		Click(login, "Login");
 		Engine.Run(1f);
-		Assert.Equal("Network_Error_" + Error.BadAccountLogin, Message());
+		Assert.Equal(Services.TextFetcher.Fetch("Network_Error_" + Error.BadAccountLogin, (int)Error.BadAccountLogin), Message());
 		Assert.False(Services.PlayerAccount.LoggedIn);
 		Assert.Equal(TavernState.Login, tavern.State);
 

@@ -94,4 +94,18 @@ public class ShellTests
 		Assert.Equal("no_such_text", texts.Fetch("no_such_text"));
 		Assert.Contains(texts.RandomFetch(new[] { "main_difficulty_Normal", "main_difficulty_Hard" }), new[] { "Normal", "Hard" });
 	}
+
+	[Fact]
+	public void EveryTextTheDataNamesHasItsText()
+	{
+		Boot.Start();
+		List<string> ids = new List<string>();
+		foreach (ItemId item in Resources.FindObjectsOfTypeAll(typeof(ItemId)))
+			ids.AddRange(new[] { item.ItemName, item.ItemDesc });
+		foreach (SceneId scene in GameData.EpisodeScenes)
+			ids.AddRange(new[] { scene.DisplayLevelName, scene.DisplayLevelDesc, scene.DisplayLevelQuest, scene.EpisodeName });
+		foreach (ConfigText text in Resources.FindObjectsOfTypeAll(typeof(ConfigText)))
+			ids.Add(text.StartString);
+		Assert.Empty(ids.FindAll(id => id != "" && !Services.TextFetcher.Exists(id)));
+	}
 }

@@ -61,7 +61,7 @@ public class ConfigText : MonoBehaviour
         set { Label.color = value; }
     }
 
-    private void Awake()
+    private void Start()
     {
         if (!textSet && !string.IsNullOrEmpty(_string))
         {
