@@ -366,7 +366,7 @@ public static partial class GameData
 		for (int i = 0; i < tabNames.Length; i++)
 		{
 			GameObject tab = GuiButton(go, tabNames[i], go, "GUI_SwitchToTab" + (i + 1));
-			GuiLabel(tab, "Label");
+			GuiText(tab, "Label", "equip_tab_" + tabNames[i]);
 			tabs.Add(tab);
 		}
 
@@ -426,7 +426,7 @@ public static partial class GameData
 		for (int i = 0; i < tabNames.Length; i++)
 		{
 			GameObject tab = GuiButton(go, tabNames[i], go, "GUI_SwitchToTab" + (i + 1));
-			GuiLabel(tab, "Label");
+			GuiText(tab, "Label", "shop_tab_" + tabNames[i]);
 			tabs.Add(tab);
 		}
 
