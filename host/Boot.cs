@@ -22,6 +22,7 @@ public static partial class Boot
 		Directory.CreateDirectory(dataFolder);
 
 		GameData.Build();
+		StartServers();
 		RegisterScenes();
 		Application.LoadLevel(FirstScene);
 		Engine.Step();

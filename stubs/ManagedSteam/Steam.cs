@@ -25,7 +25,7 @@ namespace ManagedSteam
             Friends = new SteamFriends();
         }
 
-        /// <summary>Starts Steam for this process. App id and user id come from IMAGICKA_STEAM_APPID and IMAGICKA_STEAM_USERID, if set.</summary>
+        /// <summary>Starts Steam for this process. App id, user id and user name come from IMAGICKA_STEAM_APPID, IMAGICKA_STEAM_USERID and IMAGICKA_STEAM_NAME, if set.</summary>
         public static Steam Initialize()
         {
             uint appId;
@@ -90,7 +90,13 @@ namespace ManagedSteam
         {
             this.steam = steam;
             steamId = id;
+            Name = Environment.GetEnvironmentVariable("IMAGICKA_STEAM_NAME");
+            if (string.IsNullOrEmpty(Name))
+                Name = Environment.UserName;
         }
+
+        /// <summary>The user's name in the Steam community (for the community stand-in's profile pages).</summary>
+        internal string Name { get; private set; }
 
         public event MicroTxnAuthorizationResponseCallback MicroTxnAuthorizationResponse;
 
