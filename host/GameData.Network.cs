@@ -57,7 +57,8 @@ public static partial class GameData
 		Set(enterName, "_input", Input(enterName, "Input", "GUI_InputUpdated"));
 		NatMenuGui nat = Popup<NatMenuGui>("NatMenu");
 		Set(nat, "_labelObject", Child<UILabel>(nat.gameObject, "Label"));
-		Set(multiplayer, "_loggedInAsLabel", Child<UILabel>(multiplayer.gameObject, "LoggedInAs"),
+		FacebookWindowGUI facebook = FacebookWindow();
+		Set(multiplayer, "_loggedInAsLabel", Child<UILabel>(multiplayer.gameObject, "LoggedInAs"), "_facebookWindowPrefab", facebook,
 			"_foundGamePrefab", found, "_enterNamePrefab", enterName, "_previewPrefab", preview, "_natMenuPrefab", nat,
 			"_natSymbol", Child<UISlicedSprite>(multiplayer.gameObject, "NatSymbol"),
 			"_facebookNewFriendIcon", Child(multiplayer.gameObject, "FacebookNewFriend"),
@@ -108,7 +109,7 @@ public static partial class GameData
 			"_recentList", UserList(manage, "RecentList", userItem, 2f),
 			"_blockedIcon", Child<UISlicedSprite>(blocked, "Icon"), "_blockedDropButton", DropButton(blocked, new Vector3(-3f, -2.5f, 2f)),
 			"_blockedLabel", Child<UILabel>(blocked, "Label"),
-			"_trashCanDropButton", DropButton(Child(manage.gameObject, "TrashCan"), new Vector3(3f, -2.5f, 2f)));
+			"_trashCanDropButton", DropButton(Child(manage.gameObject, "TrashCan"), new Vector3(3f, -2.5f, 2f)), "_facebookWindowPrefab", facebook);
 		Set(blocked.AddComponent<UIButtonMessage>(), "target", manage.gameObject, "functionName", "GUI_Blocked");
 
 		TavernMultiplayerWaiting waiting = Screen<TavernMultiplayerWaiting>("MultiplayerWaiting");
@@ -365,9 +366,25 @@ public static partial class GameData
 	static TavernFacebookListItem FacebookItem()
 	{
 		TavernFacebookListItem item = Prefab<TavernFacebookListItem>("FacebookListItem");
+		item.gameObject.AddComponent<BoxCollider>().size = new Vector3(1f, 0.4f, 1f);
 		Set(item.gameObject.AddComponent<GuiDragItem>(), "_dragPreview", item.gameObject);
 		Set(item, "_label", Child<UILabel>(item.gameObject, "Label"), "_dragPanel", item.gameObject.AddComponent<UIDragPanelContents>());
+		item.transform.Find("Label").GetComponent<UILabel>().text = "Facebook";
 		return item;
+	}
+
+	// The window asking to sync the friends with Facebook (Yes, No, Later) and the wait shown while it syncs (Cancel).
+	static FacebookWindowGUI FacebookWindow()
+	{
+		FacebookWindowGUI window = Popup<FacebookWindowGUI>("FacebookWindow");
+		GameObject main = Child(window.gameObject, "Main"), wait = Child(window.gameObject, "Wait");
+		foreach (string name in new[] { "YES", "NO", "LATER", "CANCEL" })
+		{
+			GameObject button = Child(name == "CANCEL" ? wait : main, name);
+			button.AddComponent<BoxCollider>();
+			Set(button.AddComponent<UIButtonMessage>(), "target", window.gameObject, "functionName", "GUI_" + name);
+		}
+		return Set(window, "_mainContainer", main, "_waitContainer", wait);
 	}
 
 	static TavernDropButton DropButton(GameObject go, Vector3 position)

@@ -45,45 +45,6 @@ public class GuiTests
 		return root.transform.Find(path).GetComponent<UILabel>().text;
 	}
 
-	/// The store's wallet and offers server on this machine, at the address given to the store: it offers the
-	/// real-money items at $1.99 and starts a purchase by asking Steam for the player's authorization.
-	static HttpListener Wallet(params string[] storeNames)
-	{
-		var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", url);
-		string offers = string.Join(",", storeNames.Select((name, i) =>
-			"{\"id\":" + (i + 1) + ",\"metadata\":{\"presentationKey\":\"" + name + "\"},\"prices\":{\"USD\":\"1.99\"}}"));
-		HttpListener listener = new HttpListener();
-		listener.Prefixes.Add(url + "/");
-		listener.Start();
-		new Thread(() =>
-		{
-			HttpListenerContext context;
-			while (listener.IsListening)
-			{
-				try { context = listener.GetContext(); }
-				catch (Exception) { return; }
-				string path = context.Request.Url.AbsolutePath, answer = "{\"result\":\"error\"}";
-				if (path.EndsWith("/steamwallet/userinfo"))
-					answer = "{\"result\":\"OK\",\"currency\":\"USD\"}";
-				else if (path.EndsWith("/offers/imagicka"))
-					answer = "{\"result\":\"OK\",\"offers\":[" + offers + "]}";
-				else if (path.EndsWith("/steamwallet/inittxn"))
-				{
-					Steamworks.SteamInterface.User.RequestAuthorization(Steamworks.SteamInterface.AppID.AsUInt32, 7);
-					answer = "{\"result\":\"OK\"}";
-				}
-				byte[] bytes = Encoding.UTF8.GetBytes(answer);
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
-		}) { IsBackground = true }.Start();
-		return listener;
-	}
-
 	/// What the store reported for the purchases made from now on.
 	static List<StoreError> Purchases()
 	{
@@ -286,69 +247,62 @@ public class GuiTests
 	[Fact]
 	public void ShopRefusesTooLittleGoldAndUnpaidRealMoneyPurchases()
 	{
-		using (Wallet("imagicka_staff_store"))
-		{
-			Boot.Start();
-			IProfile profile = Services.LocalProfile;
-			profile.Money = 1000;
-			List<StoreError> purchases = Purchases();
-			ClickMenu("Store");
-			ItemShop shop = Shown<ItemShop>();
+		// The start's store server sells the real-money items; Steam never authorizes a payment.
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.Money = 1000;
+		List<StoreError> purchases = Purchases();
+		ClickMenu("Store");
+		ItemShop shop = Shown<ItemShop>();
 
-			Click(shop, "Robes");
-			Click(shop, "ListPanel/List/Entry");
-			Click(shop, "Buy");
-			Assert.False(shop.transform.Find("Confirm").gameObject.activeSelf);
-			Assert.Equal(Fetch("shop_nomoney"), Text(Shown<MessageGui>(), "Text"));
-			Click(Shown<MessageGui>(), "Ok");
+		Click(shop, "Robes");
+		Click(shop, "ListPanel/List/Entry");
+		Click(shop, "Buy");
+		Assert.False(shop.transform.Find("Confirm").gameObject.activeSelf);
+		Assert.Equal(Fetch("shop_nomoney"), Text(Shown<MessageGui>(), "Text"));
+		Click(Shown<MessageGui>(), "Ok");
 
-			Click(shop, "Store");
-			Assert.Equal("$1.99", Text(shop, "ListPanel/List/Entry/Cost"));
-			Click(shop, "ListPanel/List/Entry");
-			Click(shop, "Buy");
-			Assert.Equal("$1.99", Text(shop, "DlcConfirm/Cost"));
-			Click(shop, "DlcConfirm/Ok");
-			Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
+		Click(shop, "Store");
+		Assert.Equal("$1.99", Text(shop, "ListPanel/List/Entry/Cost"));
+		Click(shop, "ListPanel/List/Entry");
+		Click(shop, "Buy");
+		Assert.Equal("$1.99", Text(shop, "DlcConfirm/Cost"));
+		Click(shop, "DlcConfirm/Ok");
+		Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
 
-			Assert.Equal(new[] { StoreError.Cancelled }, purchases);
-			Assert.Equal(1000, profile.Money);
-			Assert.False(profile.IsUnlocked(GameData.ShopRobe));
-			Assert.False(profile.IsUnlocked(GameData.StoreStaff));
-			Assert.True(shop.transform.Find("Buy").gameObject.activeSelf);
-		}
-		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
+		Assert.Equal(new[] { StoreError.Cancelled }, purchases);
+		Assert.Equal(1000, profile.Money);
+		Assert.False(profile.IsUnlocked(GameData.ShopRobe));
+		Assert.False(profile.IsUnlocked(GameData.StoreStaff));
+		Assert.True(shop.transform.Find("Buy").gameObject.activeSelf);
 	}
 
 	// J13
 	[Fact]
 	public void AlchemyStoreOnTheMapLeavesAnUnpaidPurchaseWithoutGold()
 	{
-		using (Wallet("imagicka_gold_1000", "imagicka_gold_5000"))
-		{
-			Boot.Start();
-			OpenMap();
-			IProfile profile = Services.LocalProfile;
-			int money = profile.Money;
-			List<StoreError> purchases = Purchases();
-			GameObject button = GameObject.Find("AlchemyButton(Clone)");
-			Assert.Equal(money.ToString(), Text(button.transform, "Money"));
-			UICamera.Click(button);
-			Engine.Run(3);
-			AlchemyStore store = Shown<AlchemyStore>();
-			Assert.True(store.Active);
-			Assert.False(button.activeSelf);
-			Assert.Equal("$1.99", Text(store, "ListPanel/List/Entry/Cost"));
+		Boot.Start();
+		OpenMap();
+		IProfile profile = Services.LocalProfile;
+		int money = profile.Money;
+		List<StoreError> purchases = Purchases();
+		GameObject button = GameObject.Find("AlchemyButton(Clone)");
+		Assert.Equal(money.ToString(), Text(button.transform, "Money"));
+		UICamera.Click(button);
+		Engine.Run(3);
+		AlchemyStore store = Shown<AlchemyStore>();
+		Assert.True(store.Active);
+		Assert.False(button.activeSelf);
+		Assert.Equal("$1.99", Text(store, "ListPanel/List/Entry/Cost"));
 
-			Click(store, "ListPanel/List/Entry");
-			Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
-			Assert.Equal(new[] { StoreError.Cancelled }, purchases);
+		Click(store, "ListPanel/List/Entry");
+		Assert.True(Boot.RunUntil(() => purchases.Count > 0, 10f));
+		Assert.Equal(new[] { StoreError.Cancelled }, purchases);
 
-			Click(store, "Close");
-			Assert.False(store.Active);
-			Assert.True(button.activeSelf);
-			Assert.Equal(money, profile.Money);
-		}
-		Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
+		Click(store, "Close");
+		Assert.False(store.Active);
+		Assert.True(button.activeSelf);
+		Assert.Equal(money, profile.Money);
 	}
 
 	// J15

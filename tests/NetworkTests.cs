@@ -56,7 +56,11 @@ public class NetworkTests
 	// Registers an account through the Register screen; the Tavern is left on its Multiplayer screen.
 	static Tavern Register(string email = "mage@example.com", string password = "fireball")
 	{
-		Tavern tavern = OpenTavern();
+		return Register(OpenTavern(), email, password);
+	}
+
+	static Tavern Register(Tavern tavern, string email, string password)
+	{
 		Click(Screen<TavernLogin>(tavern, "login"), "CreateNew");
 		Engine.Run(0.5f);
 		TavernRegister register = Screen<TavernRegister>(tavern, "register");
@@ -390,6 +394,30 @@ public class NetworkTests
 		DragTo(morgana, (Component)GameData.Get(manage, "_trashCanDropButton"));
 		Assert.Empty(Items(friends));
 		Assert.False(Services.LocalProfile.IsFriend(buddy));
+	}
+
+	[Fact]
+	public void J46_FacebookSyncFromManageFriendsAddsAFriendsRegisteredAccount()
+	{
+		// Alex Example, a Facebook friend of the game's sync, registered this Tavern account (the start's data says so).
+		Tavern tavern = Register("alex@example.com", "secret");
+		Guid alex = Services.PlayerAccount.BuddyId.Id;
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "Logout");
+		Engine.Run(1f);
+		Register(tavern, "mage@example.com", "fireball");
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "ManageFriends");
+		Engine.Run(1f);
+		TavernUserList friends = (TavernUserList)GameData.Get(Screen<TavernManageFriends>(tavern, "manageFriends"), "_friendList");
+		Assert.Empty(Items(friends));
+
+		UICamera.Click(friends.Grid.GetComponentInChildren<TavernFacebookListItem>().gameObject);
+		Engine.Run(2f);
+		Assert.Equal(1, Services.FacebookIntegration.Result);
+		TavernUserListItem friend = Items(friends).Single();
+		Assert.Equal("Alex Example", friend.Buddy.Nick);
+		Assert.Equal(alex, friend.Buddy.Id.Id);
+		Assert.True(friend.Buddy.FacebookFriend);
+		Assert.Null(friends.Grid.GetComponentInChildren<TavernFacebookListItem>());
 	}
 
 	static Network.SentRPC LastSent(NetworkPlayer peer, string name)

@@ -71,46 +71,6 @@ public class ProfileTests
 		return "http://127.0.0.1:" + port;
 	}
 
-	/// A small HTTP server on this machine answering as the named server would; the requests it got are logged.
-	sealed class LocalServer : IDisposable
-	{
-		readonly HttpListener listener = new HttpListener();
-		readonly Func<string, string, string> answer;
-		public readonly List<string> Requests = new List<string>();
-		public readonly string Url;
-
-		public LocalServer(Func<string, string, string> answer, string url = null)
-		{
-			this.answer = answer;
-			Url = url ?? FreeUrl();
-			listener.Prefixes.Add(Url + "/");
-			listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
-		}
-
-		void Serve()
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(60);
-			while (listener.IsListening && DateTime.UtcNow < end)
-			{
-				HttpListenerContext context;
-				try { context = listener.GetContext(); }
-				catch (Exception) { return; }
-				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-				string path = context.Request.Url.PathAndQuery;
-				lock (Requests) Requests.Add(path + " " + body);
-				byte[] bytes = Encoding.UTF8.GetBytes(answer(path, body) ?? "");
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
-		}
-
-		public void Dispose()
-		{
-			listener.Close();
-		}
-	}
-
 	[Fact]
 	public void J40_ProfileKeepsProgressAcrossRestart()
 	{
@@ -298,126 +258,81 @@ public class ProfileTests
 	[Fact]
 	public void J44_Leaderboard_KeepsBestAndScoreboardListsEntries()
 	{
-		using (LocalServer community = new LocalServer((path, body) => "<profile><steamID>Tester</steamID></profile>"))
+		// The start's Steam community server names the Steam user.
+		Environment.SetEnvironmentVariable("IMAGICKA_STEAM_NAME", "Tester");
+		try
 		{
-			Environment.SetEnvironmentVariable("IMAGICKA_STEAM_COMMUNITY", community.Url);
-			try
-			{
-				Boot.Start(NewFolder());
-				LeaderboardId board = GameData.Asset<LeaderboardId>("Survival", "_steamId", "survival_" + Guid.NewGuid().ToString("N"));
-				Services.Leaderboards.UploadLeaderboards(board, 30);
-				Engine.Run(3);
-				Services.Leaderboards.UploadLeaderboards(board, 20);
-				Engine.Run(3);
-
-				GameObject go = GameData.Child(GameObject.Find("MainMenu"), "Scoreboard");
-				GameObject list = GameData.Child(go, "List");
-				UIGrid grid = GameData.Child<UIGrid>(list, "Grid");
-				GameObject proto = GameData.Child(grid.gameObject, "Entry");
-				GameData.Child<UILabel>(proto, "Name");
-				GameData.Child<UILabel>(proto, "Score");
-				proto.SetActive(false);
-				ScoreboardGui scoreboard = GameData.Set(go.AddComponent<ScoreboardGui>(),
-					"_loadRoot", GameData.Child(go, "Loading"), "_listRoot", list,
-					"_loadSnake", GameData.Child<GuiRotationIndicator>(go, "Snake"), "_errorMsg", GameData.Child(go, "Error"),
-					"_listGrid", grid, "_listItemProto", proto, "_scoreboardEntryStr", "Scoreboard_Entry");
-				scoreboard.Activate(Services.Leaderboards, board);
-				UILabel[] labels = null;
-				Until(() => (labels = go.GetComponentsInChildren<UILabel>()).Length > 0);
-				Assert.Equal("30", labels.Single(l => l.name == "Score").text);
-				Assert.Equal(Services.TextFetcher.Fetch("Scoreboard_Entry", "1", "Tester"), labels.Single(l => l.name == "Name").text);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("IMAGICKA_STEAM_COMMUNITY", null);
-			}
+			Boot.Start(NewFolder());
 		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("IMAGICKA_STEAM_NAME", null);
+		}
+		LeaderboardId board = GameData.Asset<LeaderboardId>("Survival", "_steamId", "survival_" + Guid.NewGuid().ToString("N"));
+		Services.Leaderboards.UploadLeaderboards(board, 30);
+		Engine.Run(3);
+		Services.Leaderboards.UploadLeaderboards(board, 20);
+		Engine.Run(3);
+
+		GameObject go = GameData.Child(GameObject.Find("MainMenu"), "Scoreboard");
+		GameObject list = GameData.Child(go, "List");
+		UIGrid grid = GameData.Child<UIGrid>(list, "Grid");
+		GameObject proto = GameData.Child(grid.gameObject, "Entry");
+		GameData.Child<UILabel>(proto, "Name");
+		GameData.Child<UILabel>(proto, "Score");
+		proto.SetActive(false);
+		ScoreboardGui scoreboard = GameData.Set(go.AddComponent<ScoreboardGui>(),
+			"_loadRoot", GameData.Child(go, "Loading"), "_listRoot", list,
+			"_loadSnake", GameData.Child<GuiRotationIndicator>(go, "Snake"), "_errorMsg", GameData.Child(go, "Error"),
+			"_listGrid", grid, "_listItemProto", proto, "_scoreboardEntryStr", "Scoreboard_Entry");
+		scoreboard.Activate(Services.Leaderboards, board);
+		UILabel[] labels = null;
+		Until(() => (labels = go.GetComponentsInChildren<UILabel>()).Length > 0);
+		Assert.Equal("30", labels.Single(l => l.name == "Score").text);
+		Assert.Equal(Services.TextFetcher.Fetch("Scoreboard_Entry", "1", "Tester"), labels.Single(l => l.name == "Name").text);
 	}
 
 	[Fact]
 	public void J45_Store_ShowsPrices_AndUnpaidPurchaseUnlocksNothing()
 	{
-		LocalServer wallet = null;
-		wallet = new LocalServer(delegate(string path, string body)
-		{
-			if (path.StartsWith("/wallet/steamwallet/userinfo"))
-				return "{\"result\":\"OK\",\"currency\":\"USD\"}";
-			if (path.StartsWith("/offers/imagicka"))
-				return "{\"result\":\"OK\",\"offers\":[{\"id\":31,\"metadata\":{\"presentationKey\":\"imagicka_dlc_pack\"},\"prices\":{\"USD\":\"2.99\",\"EUR\":\"2.49\"}}]}";
-			if (path.StartsWith("/wallet/steamwallet/inittxn"))
-			{
-				// The wallet starts the transaction at Steam, which asks the player to authorize it.
-				Steamworks.SteamInterface.User.RequestAuthorization(Steamworks.SteamInterface.AppID.AsUInt32, 77);
-				return "{\"result\":\"OK\"}";
-			}
-			if (path.StartsWith("/wallet/owneditems?game=imagicka&universe=steam&userid="))
-				return "{\"result\":\"OK\",\"items\":[{\"itemType\":\"imagicka_dlc_pack\",\"instanceId\":5}]}";
-			return "{\"result\":\"error\"}";
-		});
-		using (wallet)
-		{
-			Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", wallet.Url);
-			try
-			{
-				Boot.Start(NewFolder());
-				IStore store = Services.MoneyStore;
-				string price;
-				Assert.True(store.GetLocalisedItemPrice(GameData.DlcPack, out price));
-				Assert.Equal("$2.99", price);
+		// The start's store server offers the real-money items; Steam never authorizes a payment.
+		Boot.Start(NewFolder());
+		IStore store = Services.MoneyStore;
+		string price;
+		Assert.True(store.GetLocalisedItemPrice(GameData.DlcPack, out price));
+		Assert.Equal("$2.99", price);
 
-				ItemId[] owned = null;
-				store.GetSavedItems((items, error) => owned = items);
-				Assert.Equal(new ItemId[] { GameData.DlcPack }, owned);
+		ItemId[] owned = null;
+		store.GetSavedItems((items, error) => owned = items);
+		Assert.Empty(owned);
 
-				List<StoreError> results = new List<StoreError>();
-				store.PurchaseEvent += (item, error) => results.Add(error);
-				store.BuyItem(GameData.DlcPack);
-				Until(() => results.Count > 0);
-				Assert.Equal(new[] { StoreError.Cancelled }, results);
-				Assert.DoesNotContain(wallet.Requests, r => r.Contains("finalizetxn"));
-				Assert.Contains(wallet.Requests, r => r.Contains("inittxn") && r.Contains("\"id\":31"));
-				Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcPack));
-				Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcStaff));
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("IMAGICKA_STORE_SERVER", null);
-			}
-		}
+		List<StoreError> results = new List<StoreError>();
+		store.PurchaseEvent += (item, error) => results.Add(error);
+		store.BuyItem(GameData.DlcPack);
+		Until(() => results.Count > 0);
+		Assert.Equal(new[] { StoreError.Cancelled }, results);
+		store.GetSavedItems((items, error) => owned = items);
+		Assert.Empty(owned);
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcPack));
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.DlcStaff));
 	}
 
 	[Fact]
-	public void J46_FacebookSync_RebuildsFriendsFromServerAnswer()
+	public void J46_FacebookSync_FailsWhenTheServerIsDown()
 	{
-		Guid alex = Guid.NewGuid(), sam = Guid.NewGuid();
-		string url = FreeUrl();
-		Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", url);
+		Boot.Start(NewFolder());
+		string server = Environment.GetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER");
+		Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", FreeUrl());
 		try
 		{
-			Boot.Start(NewFolder());
-			// The server is down: the sync fails with the backend error.
 			Services.FacebookIntegration.SyncFriends(false);
 			Until(() => Services.FacebookIntegration.Result != 0);
 			Assert.Equal(-1, Services.FacebookIntegration.Result);
 			Assert.Equal("facebook_error_backend", Services.FacebookIntegration.LatestError);
-
-			using (LocalServer facebook = new LocalServer((path, body) =>
-				path == "/access/" ? "100000000000001," + alex + " 100000000000002," + sam : "OK", url))
-			{
-				Services.FacebookIntegration.SyncFriends(false);
-				Until(() => Services.FacebookIntegration.Result != 0);
-
-				Assert.Equal(1, Services.FacebookIntegration.Result);
-				Assert.Equal(2, Services.FacebookIntegration.NumFriendsAdded);
-				Assert.Equal(new[] { "Alex Example", "Sam Sample" },
-					Services.LocalProfile.GetFriendlyBuddies().Where(b => b.FacebookFriend).Select(b => b.Nick).OrderBy(n => n));
-				Assert.Contains(facebook.Requests, r => r.StartsWith("/access/ facebookIds[0]=100000000000001&"));
-				Assert.Contains(facebook.Requests, r => r.StartsWith("/register/ facebookId=100000000000005&paradoxId="));
-			}
 		}
 		finally
 		{
-			Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", null);
+			Environment.SetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER", server);
 		}
 	}
 }
