@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using MagickaServer.Client;
 using MagickaServer.Client.Implementation;
 using MagickaServer.Client.Interfaces;
