@@ -8,12 +8,16 @@ using UnityEngine;
 public static partial class Boot
 {
 	public const string FirstScene = "MainMenu";
+	/// Unity's first scene: the splash checks the settings and loads the menu through the loader scene.
+	public const string SplashScene = "Splash";
 
 	public static Services Services;
 
 	/// Starts the game as a player does: a fresh engine, the data folder, the boot scene, then frames
-	/// until the main menu is shown (or the given time ran out).
-	public static void Start(string dataFolder = null, float maxSeconds = 30f)
+	/// until the main menu is shown (or the given time ran out). The splash comes first once the settings
+	/// exist; on a first run the main menu scene (its Services make the settings), as the language scene the
+	/// splash would open then has no code here. A scene named is played alone, as Unity plays one scene.
+	public static void Start(string dataFolder = null, float maxSeconds = 30f, string scene = null)
 	{
 		Engine.Reset();
 		if (dataFolder == null)
@@ -23,9 +27,10 @@ public static partial class Boot
 
 		GameData.Build();
 		RegisterScenes();
-		Application.LoadLevel(FirstScene);
+		Application.LoadLevel(scene ?? (File.Exists(Path.Combine(dataFolder, GameSettings.SettingsFileName)) ? SplashScene : FirstScene));
 		Engine.Step();
-		RunUntil(() => global::Services.State == GlobalState.MainMenu && Application.loadedLevelName == "MainMenu", maxSeconds);
+		if (scene == null)
+			RunUntil(() => Application.loadedLevelName == "MainMenu" && global::Services.State == GlobalState.MainMenu, maxSeconds);
 	}
 
 	/// Runs frames until the condition holds; false when the time ran out first.
@@ -42,10 +47,11 @@ public static partial class Boot
 
 	static void RegisterScenes()
 	{
+		Engine.RegisterScene(SplashScene, BuildSplashScene);
 		Engine.RegisterScene("MainMenu", BuildMainMenuScene);
-		Engine.RegisterScene("Splash", BuildSplashScene);
 		Engine.RegisterScene("LoadMainMenu", BuildLoadMainMenuScene);
 		Engine.RegisterScene("IntermediateScene", null);
+		Engine.RegisterScene("MasterServerTest", BuildMasterServerTestScene);
 		RegisterMoreScenes();
 	}
 
@@ -72,7 +78,7 @@ public static partial class Boot
 		GameData.Set(Services,
 			"_staticDatabase", database,
 			"_localDebugData", GameData.Asset<LocalDebugData>("LocalDebugData"),
-			"_gameVersion", GameData.Asset<GameVersion>("GameVersion"),
+			"_gameVersion", GameData.Asset<GameVersion>("GameVersion", "_version", "1.0"),
 			"_textFetcherPrefab", TextFetcherPrefab(),
 			"_inputManagerPrefab", GameData.Prefab<InputManager>("InputManager"),
 			"_camera2DPrefab", CameraPrefab("LevelCamera"),
@@ -215,6 +221,16 @@ public static partial class Boot
 	static void BuildSplashScene()
 	{
 		new GameObject("CheckIfLanguageSet").AddComponent<CheckIfLanguageSet>();
+	}
+
+	/// A test scene of its own: the tester registers a host with the master server twenty times.
+	static void BuildMasterServerTestScene()
+	{
+		GameObject go = new GameObject("MasterServerTest");
+		go.SetActive(false);
+		GameData.Set(go.AddComponent<MasterServerTester>(), "_coroutineScheduler", go.AddComponent<Coroutines.CoroutineScheduler>(),
+			"_masterServer", go.AddComponent<UnityMasterServer>());
+		go.SetActive(true);
 	}
 
 	static void BuildLoadMainMenuScene()

@@ -37,9 +37,20 @@ public static partial class GameData
 	{
 		EndScreenGUI gui = Prefab<EndScreenGUI>("EndScreenGUI");
 		gui.gameObject.AddComponent<Animation>();
-		Set(gui, "_stars", Children(gui.gameObject, "Star", 6),
+		GameObject stars = Child(gui.gameObject, "Stars");
+		stars.AddComponent<GuiColorUpdater>();
+		Set(gui, "_stars", Children(stars, "Star", 6),
 			"_contButton", LevelButton(gui.gameObject, "Continue", gui.gameObject, "GUI_OnNext"));
 		Wire(gui, 0);
+		// The show clip's events: the stars, the money counting, then the rewards one by one (with none it
+		// waits at the skip point until Continue).
+		AnimationClip show = (AnimationClip)Get(gui, "_showClip");
+		show.length = 1.5f;
+		show.AddEvent(new AnimationEvent { time = 0f, functionName = "Animation_SetSkipPoint", floatParameter = 0.9f });
+		show.AddEvent(new AnimationEvent { time = 0.3f, functionName = "Animation_PlayStarSound" });
+		show.AddEvent(new AnimationEvent { time = 0.5f, functionName = "Animation_StartMoneyCounter" });
+		show.AddEvent(new AnimationEvent { time = 1f, functionName = "Animation_ShowReward", intParameter = 0 });
+		show.AddEvent(new AnimationEvent { time = 1.3f, functionName = "Animation_RepeatReward" });
 		gui.animation.AddClip((AnimationClip)Get(gui, "_showClip"), "showClip");
 		gui.animation.AddClip((AnimationClip)Get(gui, "_hideClip"), "hideClip");
 		EndScreen end = Prefab<EndScreen>("EndScreen", "_endScreenGUIPrefab", gui);

@@ -11,8 +11,8 @@ static class Program
 		string folder = Environment.GetEnvironmentVariable("IMAGICKA_DATA_PATH");
 		if (string.IsNullOrEmpty(folder))
 			folder = System.IO.Path.Combine(Environment.CurrentDirectory, "iMagickaData");
-		Boot.Start(folder);
-		Console.WriteLine("[host] scene " + Application.loadedLevelName + ", state " + Services.State);
+		Boot.Start(folder, 30f, args.Length > 0 ? args[0] : null);
+		Console.WriteLine("[host] scene " + Application.loadedLevelName + (Services.IsAvailable ? ", state " + Services.State : ""));
 
 		string line;
 		while (!Engine.Quit && (line = Console.ReadLine()) != null)
@@ -51,7 +51,7 @@ static class Program
 					continue;
 			}
 			Engine.Run(0.5f);
-			Console.WriteLine("[host] scene " + Application.loadedLevelName + ", state " + Services.State);
+			Console.WriteLine("[host] scene " + Application.loadedLevelName + (Services.IsAvailable ? ", state " + Services.State : ""));
 		}
 		if (!Engine.Quit)
 		{

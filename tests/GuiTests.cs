@@ -377,6 +377,7 @@ public class GuiTests
 
 		Boot.Start(folder);
 		tavern = Shown<MainMenuGui>().transform.Find("Tavern").GetComponent<UISprite>();
+		Assert.True(tavern.GetComponent<GuiFlaggedIndicator>() == null);
 		Engine.Run(0.3f);
 		Assert.Equal(start, tavern.color);
 		ClickMenu("Store");

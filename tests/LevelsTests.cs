@@ -404,6 +404,10 @@ public class LevelsTests
 		EndScreenGUI end = UnityEngine.Object.FindObjectOfType<EndScreenGUI>();
 		GameObject[] stars = (GameObject[])GameData.Get(end, "_stars");
 		Assert.Equal(new[] { false, false, false, false, false, true }, stars.Select(s => s.activeSelf).ToArray());
+		// The show clip's events count the money up and bring in the reward.
+		Engine.Run(3f);
+		Assert.Equal(expected.ToString(), ((UILabel)GameData.Get(end, "_goldCounter")).text);
+		Assert.True(((EndScreenReward)GameData.Get(end, "_rewardPrototype")).gameObject.activeSelf);
 		UICamera.Click(end.transform.Find("Continue").gameObject);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
 		Assert.Same(scene, Services.LocalProfile.StartLevel);

@@ -222,19 +222,10 @@ public class NetworkTests
 	[Fact]
 	public void J53_MasterServerTesterRegistersTwentyTimesAndHostsAreListed()
 	{
-		Engine.Reset();
 		List<string> log = new List<string>();
+		Boot.Start(null, 30f, "MasterServerTest");
 		Application.RegisterLogCallback((text, stack, type) => log.Add(text));
-		UnityMasterServer master = null;
-		Engine.RegisterScene("MasterServerTest", delegate
-		{
-			GameObject go = new GameObject("MasterServerTest");
-			go.SetActive(false);
-			master = go.AddComponent<UnityMasterServer>();
-			GameData.Set(go.AddComponent<MasterServerTester>(), "_coroutineScheduler", go.AddComponent<Coroutines.CoroutineScheduler>(), "_masterServer", master);
-			go.SetActive(true);
-		});
-		Application.LoadLevel("MasterServerTest");
+		UnityMasterServer master = UnityEngine.Object.FindObjectOfType<UnityMasterServer>();
 		Engine.Run(10f);
 		Assert.Equal(20, log.Count(l => l.EndsWith("UnityMasterServer.OnMasterServerEvent RegistrationSucceeded")));
 		Assert.EndsWith("Done!", log.Last(l => l.Contains("Unregister") || l.EndsWith("Done!")));

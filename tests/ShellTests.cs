@@ -28,6 +28,12 @@ public class ShellTests
 		Assert.NotNull(Services.ProfileClouder);
 		Assert.NotNull(Services.MoneyStore);
 		Assert.True(Object.FindObjectOfType<MainMenuGui>());
+
+		// Once the settings exist, the splash comes first and the loader scene leads on to the menu.
+		Boot.Start(Application.persistentDataPath, 0f);
+		Assert.Equal("Splash", Application.loadedLevelName);
+		Assert.True(Boot.RunUntil(() => Application.loadedLevelName == "LoadMainMenu"));
+		Assert.True(Boot.RunUntil(() => Application.loadedLevelName == "MainMenu" && Services.State == GlobalState.MainMenu));
 	}
 
 	[Fact]

@@ -12,8 +12,13 @@ namespace UnityEngine
 	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
 	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1, BasedOnClipBounds = 2, BasedOnUserBounds = 3 }
 
+	/// A named message a clip sends to its object's scripts when its time is passed.
 	public sealed class AnimationEvent
 	{
+		public float time { get; set; }
+		public string functionName { get; set; }
+		public float floatParameter { get; set; }
+		public int intParameter { get; set; }
 	}
 
 	[Serializable]
@@ -71,13 +76,16 @@ namespace UnityEngine
 		// Clips are art: one the game never got has no keys and so no length.
 		public float length { get; set; }
 		public WrapMode wrapMode { get; set; }
+		internal readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+		public void AddEvent(AnimationEvent evt) { m_events.Add(evt); m_events.Sort((a, b) => a.time.CompareTo(b.time)); }
 	}
 
 	public partial class AnimationState
 	{
 		public static implicit operator bool(AnimationState state) { return !ReferenceEquals(state, null); }
 		private readonly Animation _owner;
-		private float _time, _speed = 1f, _weight;
+		private float _time, _speed = 1f, _weight, _eventsFrom = -1f;
+		private int _moves;
 		private bool _enabled;
 		private WrapMode _wrapMode;
 
@@ -96,7 +104,7 @@ namespace UnityEngine
 		public WrapMode wrapMode { get { return _wrapMode; } set { _wrapMode = value; } }
 		public float weight { get { _owner.Advance(); return _weight; } set { _owner.Advance(); _weight = value; } }
 		public bool enabled { get { _owner.Advance(); return _enabled; } set { _owner.Advance(); _enabled = value; } }
-		public float time { get { _owner.Advance(); return _time; } set { _owner.Advance(); _time = value; } }
+		public float time { get { _owner.Advance(); return _time; } set { _owner.Advance(); SetTime(value); } }
 		public float normalizedTime
 		{
 			get { float l = length; return l > 0f ? time / l : 0f; }
@@ -104,9 +112,10 @@ namespace UnityEngine
 		}
 
 		internal bool Running { get { return _enabled; } }
-		internal void Start() { _enabled = true; _weight = 1f; }
+		internal void Start() { if (!_enabled) _eventsFrom = _time > 0f ? _time : -1f; _enabled = true; _weight = 1f; _moves++; }
 		internal void Stop() { _enabled = false; _time = 0f; }
-		internal void SetTime(float t) { _time = t; }
+		// Events after the new time are sent again when it is passed, as when Unity's clip is wound back.
+		internal void SetTime(float t) { _time = t; _eventsFrom = t > 0f ? t : -1f; _moves++; }
 
 		internal void Step(float dt)
 		{
@@ -115,7 +124,16 @@ namespace UnityEngine
 			WrapMode mode = _wrapMode == WrapMode.Default ? _owner.wrapMode : _wrapMode;
 			float l = length;
 			bool pastEnd = _speed >= 0f ? _time >= l : _time <= 0f;
-			if (l <= 0f || (pastEnd && (mode == WrapMode.Default || mode == WrapMode.Once)))
+			bool ending = l <= 0f || (pastEnd && (mode == WrapMode.Default || mode == WrapMode.Once));
+			// A clip without art ends at once, after its events.
+			float from = _eventsFrom, to = ending ? float.MaxValue : _time;
+			_eventsFrom = to;
+			int moves = _moves;
+			if (clip != null)
+				foreach (AnimationEvent e in clip.m_events.ToArray())
+					if (e.time > from && e.time <= to && moves == _moves)
+						_owner.SendEvent(e);
+			if (ending && moves == _moves)
 				Stop();
 		}
 	}
@@ -221,6 +239,8 @@ namespace UnityEngine
 			foreach (AnimationState o in _set.states)
 				if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.Stop();
 			s.Start();
+			if (s.clip != null && s.clip.m_events.Count > 0 && !s_withEvents.Contains(this))
+				s_withEvents.Add(this);
 			return true;
 		}
 		public bool Play(string name, AnimationPlayMode mode)
@@ -260,6 +280,30 @@ namespace UnityEngine
 			AnimationState old = Find(newName);
 			if (old != null) set.states.Remove(old);
 			set.states.Add(new AnimationState(this, clip, newName));
+		}
+
+		// Animations playing clips with events move on every frame, so the events come on time.
+		static readonly List<Animation> s_withEvents = new List<Animation>();
+		static Animation()
+		{
+			Engine.OnUpdate += delegate
+			{
+				foreach (Animation a in s_withEvents.ToArray())
+					if (a == null || !a.isPlaying)
+						s_withEvents.Remove(a);
+			};
+		}
+
+		// Unity calls the event's function on each script of the object, with the parameter its signature takes.
+		internal void SendEvent(AnimationEvent e)
+		{
+			foreach (Component c in gameObject.GetComponents<MonoBehaviour>())
+				foreach (MonoBehaviour.Msg m in MonoBehaviour.FindMethods(c.GetType(), e.functionName))
+				{
+					object arg = m.arg == typeof(float) ? e.floatParameter : m.arg == typeof(int) ? e.intParameter : m.arg == typeof(AnimationEvent) ? (object)e : null;
+					Engine.Call(m.m, c, m.arg == null ? null : new[] { arg });
+					break;
+				}
 		}
 
 		internal override void OnCloned(Component source, Dictionary<object, object> map) { _set = null; }

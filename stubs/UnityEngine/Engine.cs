@@ -171,7 +171,7 @@ namespace UnityEngine
 			for (int i = 0; i < s_timedDestroy.Count; i++)
 				if (s_timedDestroy[i].Value <= Time.s_time) { ScheduleDestroy(s_timedDestroy[i].Key, 0); s_timedDestroy.RemoveAt(i--); }
 			DestroyPending();
-			if (s_pendingLevel != null) DoLoadLevel();
+			if (s_pendingLevel != null) { DoLoadLevel(); DestroyPending(); } // what the new scene's Awakes destroyed is gone before its first frame
 			if (s_quitPending)
 			{
 				s_quitPending = false;
