@@ -1,10 +1,13 @@
 // The start: boots the game as Unity would, runs the frame loop and feeds the player's typed input.
-// One action a line: key NAME, click X Y, press PATH (a widget, e.g. MainMenu/Start), type TEXT, wait SECONDS, quit.
+// One action a line (README lists them): key NAME, click X Y, hold X Y, release, drag X1 Y1 X2 Y2,
+// press PATH (a widget, e.g. MainMenu/Start), type TEXT, look, wait SECONDS, quit.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static int Main(string[] args)
 	{
@@ -17,39 +20,8 @@ static class Program
 		string line;
 		while (!Engine.Quit && (line = Console.ReadLine()) != null)
 		{
-			string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0)
+			if (line.Trim().Length == 0 || !Act(line))
 				continue;
-			string arg = words.Length > 1 ? words[1] : "";
-			switch (words[0])
-			{
-				case "key":
-					Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
-					break;
-				case "click":
-					string[] xy = arg.Split(' ');
-					UICamera.ClickAt(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
-					break;
-				case "press":
-					GameObject target = GameObject.Find(arg);
-					if (target == null)
-						Console.WriteLine("[host] no object " + arg);
-					else
-						UICamera.Click(target);
-					break;
-				case "type":
-					UICamera.Type(arg);
-					break;
-				case "wait":
-					Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
-					break;
-				case "quit":
-					Application.Quit();
-					break;
-				default:
-					Console.WriteLine("[host] unknown action " + words[0]);
-					continue;
-			}
 			Engine.Run(0.5f);
 			Console.WriteLine("[host] scene " + Application.loadedLevelName + ", state " + Services.State);
 		}
@@ -59,5 +31,124 @@ static class Program
 			Engine.Step();
 		}
 		return 0;
+	}
+
+	/// Does one typed action as the player's input (the mouse and keys take effect in the frames that follow);
+	/// false when the action is unknown.
+	public static bool Act(string line)
+	{
+		string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+		string arg = words.Length > 1 ? words[1] : "";
+		switch (words.Length > 0 ? words[0] : "")
+		{
+			case "key":
+				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+				break;
+			case "click":
+				Input.ClickMouse(Point(arg, 0));
+				break;
+			case "hold":
+				Input.SetMouse(Point(arg, 0), true);
+				break;
+			case "release":
+				Input.SetMouse(Input.mousePosition, false);
+				break;
+			case "drag":
+				// The mouse goes down at the first point, moves to the second over ten frames and is let go there.
+				Vector3 from = Point(arg, 0), to = Point(arg, 2);
+				Input.SetMouse(from, true);
+				Engine.Step();
+				for (int i = 1; i <= 10; i++)
+				{
+					Input.SetMouse(from + (to - from) * (i / 10f), true);
+					Engine.Step();
+				}
+				Input.SetMouse(to, false);
+				break;
+			case "press":
+				GameObject target = GameObject.Find(arg);
+				if (target == null)
+					Console.WriteLine("[host] no object " + arg);
+				else
+					UICamera.Click(target);
+				break;
+			case "type":
+				UICamera.Type(arg);
+				break;
+			case "look":
+				Look();
+				break;
+			case "wait":
+				Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+				break;
+			case "quit":
+				Application.Quit();
+				break;
+			default:
+				Console.WriteLine("[host] unknown action " + line.Trim());
+				return false;
+		}
+		return true;
+	}
+
+	static Vector3 Point(string arg, int index)
+	{
+		string[] n = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		return new Vector3(float.Parse(n[index], CultureInfo.InvariantCulture), float.Parse(n[index + 1], CultureInfo.InvariantCulture), 0f);
+	}
+
+	/// Prints what the screen shows: the widgets a click or `press` reaches (their paths and texts), the texts
+	/// shown beside them, then the characters, pick-ups and map nodes in view with the screen point a click hits.
+	static void Look()
+	{
+		int guiLayers = 0;
+		foreach (UICamera uc in UnityEngine.Object.FindObjectsOfType<UICamera>())
+			if (uc.cachedCamera != null) guiLayers |= uc.cachedCamera.cullingMask;
+		List<GameObject> shown = new List<GameObject>();
+		foreach (Collider c in UnityEngine.Object.FindObjectsOfType<Collider>())
+			if (c.enabled && c.gameObject.activeInHierarchy && (guiLayers & (1 << c.gameObject.layer)) != 0 && !shown.Contains(c.gameObject))
+				shown.Add(c.gameObject);
+		StringBuilder texts = new StringBuilder();
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+		{
+			if (!label.gameObject.activeInHierarchy || string.IsNullOrEmpty(label.text) || !label.enabled)
+				continue;
+			Transform t = label.transform;
+			while (t != null && !shown.Contains(t.gameObject))
+				t = t.parent;
+			if (t == null)
+				texts.Append("\n  " + Path(label.transform) + "=\"" + label.text + "\"");
+		}
+		StringBuilder widgets = new StringBuilder();
+		foreach (GameObject go in shown)
+		{
+			UIInput input = go.GetComponent<UIInput>();
+			UILabel label = input != null ? null : go.GetComponentInChildren<UILabel>();
+			string text = input != null ? input.text : label != null ? label.text : "";
+			widgets.Append("\n  " + Path(go.transform) + (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : ""));
+		}
+		Console.WriteLine("[look] screen " + Screen.width + "x" + Screen.height + ", widgets:" + widgets);
+		if (texts.Length > 0)
+			Console.WriteLine("[look] texts:" + texts);
+		if (Services.Camera == null)
+			return;
+		StringBuilder world = new StringBuilder();
+		foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+		{
+			string kind = b is IWizard || b is MapWizard ? "wizard" : b is EnemyBase ? "enemy" : b is BaseDropItem ? "pick-up" : b is MapNode ? "node" : null;
+			Vector3 at = b.transform.position;
+			if (kind == null || !b.gameObject.activeInHierarchy || !Services.Camera.IsVisible(at, 0f))
+				continue;
+			Vector3 p = ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)at));
+			IEntity entity = b as IEntity;
+			world.Append(string.Format(CultureInfo.InvariantCulture, "\n  {0} {1}{2} at {3:0} {4:0} (world {5:0.#} {6:0.#})", kind, b.name,
+				entity != null ? " " + Mathf.CeilToInt(entity.CurrentHealth) + "hp" : "", p.x, p.y, at.x, at.y));
+		}
+		Console.WriteLine("[look] in view:" + (world.Length > 0 ? world.ToString() : " nothing"));
+	}
+
+	static string Path(Transform t)
+	{
+		return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 	}
 }

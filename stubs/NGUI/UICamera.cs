@@ -178,46 +178,35 @@ public class UICamera : MonoBehaviour
         Release(target);
     }
 
-    // Stand-in entry: clicks whatever widget is under the screen point; returns it (null: nothing there).
-    public static GameObject ClickAt(Vector2 screenPos)
-    {
-        RaycastHit hit;
-        Camera cam;
-        GameObject go = Raycast(screenPos, out hit, out cam);
-        if (go == null) return null;
-        Press(go, screenPos, cam, hit);
-        Release(go);
-        return go;
-    }
+    static int sMouseFrame = -1;
 
-    // Stand-in entry: presses at 'from', moves to 'to' in steps (OnDrag(delta) to the pressed object each step)
-    // and releases; the object under the release point gets OnDrop(pressed), or the pressed one OnClick if it
-    // hardly moved. Returns the object released over.
-    public static GameObject Drag(Vector2 from, Vector2 to, int steps)
+    // The mouse as NGUI reads it, once a frame: the button going down presses (and selects) the widget under it,
+    // moving while down drags the pressed one (OnDrag(delta)), going up releases: OnClick to the pressed widget
+    // when still over it, else OnDrop(pressed) to the one under the mouse.
+    void Update()
     {
+        if (sMouseFrame == Time.frameCount) return;
+        sMouseFrame = Time.frameCount;
+        Vector2 pos = Input.mousePosition;
         RaycastHit hit;
         Camera cam;
-        GameObject go = Raycast(from, out hit, out cam);
-        if (go == null) return null;
-        Press(go, from, cam, hit);
-        if (steps < 1) steps = 1;
-        Vector2 last = from;
-        for (int i = 1; i <= steps; i++)
+        if (Input.GetMouseButtonDown(0))
         {
-            Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
-            currentTouch.pos = p;
-            currentTouch.delta = p - last;
-            currentTouch.totalDelta += p - last;
-            last = p;
-            if (currentTouch.delta.sqrMagnitude > 0f) Notify(go, "OnDrag", currentTouch.delta);
+            GameObject go = Raycast(pos, out hit, out cam);
+            if (go != null) Press(go, pos, cam, hit);
+            else { currentTouch = new MouseOrTouch { pos = pos }; selectedObject = null; }
+        }
+        else if (Input.GetMouseButton(0) && currentTouch.pressed != null && (pos - currentTouch.pos).sqrMagnitude > 0f)
+        {
+            currentTouch.delta = pos - currentTouch.pos;
+            currentTouch.totalDelta += currentTouch.delta;
+            currentTouch.pos = pos;
+            Notify(currentTouch.pressed, "OnDrag", currentTouch.delta);
             if (currentTouch.clickNotification == ClickNotification.BasedOnDelta && currentTouch.totalDelta.magnitude >= ClickThreshold)
                 currentTouch.clickNotification = ClickNotification.None;
         }
-        RaycastHit endHit;
-        Camera endCam;
-        GameObject over = Raycast(to, out endHit, out endCam);
-        Release(over);
-        return over;
+        if (Input.GetMouseButtonUp(0) && currentTouch.pressed != null)
+            Release(Raycast(pos, out hit, out cam));
     }
 
     // Stand-in entry: types into the focused UIInput ('\b' erases, '\n' submits).

@@ -68,8 +68,16 @@ public class UIInput : MonoBehaviour
     // Takes the focus back after a submit, so typing goes on.
     public void Reselect() { selected = true; }
 
-    void Awake() { if (label != null && string.IsNullOrEmpty(mText)) mText = label.text; }
-    void OnSelect(bool isSelected) { mSelected = isSelected; }
+    private string mDefaultText = "";
+
+    // The label's text when the field comes up is its default: selecting the field clears it, leaving it empty shows it again.
+    void Awake() { if (label != null && string.IsNullOrEmpty(mText)) mText = mDefaultText = label.text; }
+    void OnSelect(bool isSelected)
+    {
+        mSelected = isSelected;
+        if (isSelected && mText == mDefaultText) text = "";
+        else if (!isSelected && mText.Length == 0 && label != null) label.text = mDefaultText;
+    }
     void OnDisable() { if (mSelected) selected = false; }
 
     // Typed characters: '\b' erases, '\n' or '\r' submits.

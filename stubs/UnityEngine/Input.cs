@@ -48,6 +48,7 @@ namespace UnityEngine
 			foreach (KeyCode k in s_held) if (!s_wanted.Contains(k)) s_up.Add(k);
 			s_held.Clear(); s_held.UnionWith(s_wanted);
 			s_releaseAfter.UnionWith(s_pressOnce); s_pressOnce.Clear();
+			inputString = s_down.Contains(KeyCode.Return) ? "\n" : "";
 		}
 		internal static void EndFrame()
 		{
