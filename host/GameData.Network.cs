@@ -248,7 +248,9 @@ public static partial class GameData
 		TavernLobbyChat chat = Child<TavernLobbyChat>(owner.gameObject, "Chat");
 		UITextList list = Child<UITextList>(chat.gameObject, "Text");
 		list.textLabel = list.gameObject.AddComponent<UILabel>();
-		Set(chat, "_inputField", Input(chat, "Input", "GUI_ChatSubmit"), "_textList", list,
+		UIInput input = Input(chat, "Input", "GUI_ChatSubmit");
+		input.label.text = "Tavern_Lobby_ChatInputDefault";
+		Set(chat, "_inputField", input, "_textList", list,
 			"_chatColors", new List<string> { "[ff0000]", "[0000ff]", "[00ff00]", "[ffff00]" });
 		return chat;
 	}

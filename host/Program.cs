@@ -142,7 +142,7 @@ public static class Program
 			Vector3 p = ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)at));
 			IEntity entity = b as IEntity;
 			world.Append(string.Format(CultureInfo.InvariantCulture, "\n  {0} {1}{2} at {3:0} {4:0} (world {5:0.#} {6:0.#})", kind, b.name,
-				entity != null ? " " + Mathf.CeilToInt(entity.CurrentHealth) + "hp" : "", p.x, p.y, at.x, at.y));
+				entity != null ? " " + Mathf.CeilToInt(entity.CurrentHealth) + "hp" : "", p.x, p.y, Math.Round(at.x, 1) + 0.0, Math.Round(at.y, 1) + 0.0));
 		}
 		Console.WriteLine("[look] in view:" + (world.Length > 0 ? world.ToString() : " nothing"));
 	}

@@ -17,15 +17,15 @@ public class EntitiesTests
 
 	static void ClickWorld(Vector3 world)
 	{
-		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition(world)));
+		Mouse.At("click", world);
 	}
 
 	/// A touch on the world point held for the time.
 	static void TapWorld(Vector3 world, float hold)
 	{
-		Input.SetMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition(world)), true);
+		Mouse.At("hold", world);
 		Engine.Run(hold);
-		Input.SetMouse(Input.mousePosition, false);
+		Program.Act("release");
 		Engine.Run(0.5f);
 	}
 

@@ -62,7 +62,7 @@ public class LevelsTests
 	// Clicks the world point as a player does: the mouse at its place on the screen.
 	static void ClickWorld(Vector3 position)
 	{
-		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)position)));
+		Mouse.At("click", position);
 		Engine.Step();
 	}
 

@@ -91,7 +91,6 @@ public class MagicTests
 	{
 		IEntity wizard = StartArena();
 		Killable target = Target("Target", Ahead(wizard, 2f), 1000f);
-		Vector3 pixels = ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition(target.transform.position));
 
 		// Fire then cold: opposites cancel, nothing is left to cast and the tap walks the wizard.
 		foreach (KeyCode key in new[] { KeyCode.F, KeyCode.R })
@@ -100,7 +99,7 @@ public class MagicTests
 			Engine.Step();
 		}
 		WorldPosition start = wizard.Position;
-		Input.ClickMouse(pixels);
+		Mouse.At("click", target.transform.position);
 		Engine.Run(0.5f);
 		Assert.Equal(1000f, target.Health);
 		Assert.NotEqual(start, wizard.Position);
@@ -108,9 +107,9 @@ public class MagicTests
 		// Water alone is the spray's: held on the target, it hits it.
 		Input.PressKey(KeyCode.Q);
 		Engine.Step();
-		Input.SetMouse(pixels, true);
+		Mouse.At("hold", target.transform.position);
 		Engine.Run(1f);
-		Input.SetMouse(pixels, false);
+		Program.Act("release");
 		Engine.Run(0.5f);
 		Assert.True(target.Health < 1000f);
 	}

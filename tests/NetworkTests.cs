@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MagickaServer.Client;
 using MagickaServerUtil;
@@ -127,7 +128,8 @@ public class NetworkTests
 		TavernMultiplayer multiplayer = Screen<TavernMultiplayer>(tavern, "multiplayer");
 		EnterNameGui enterName = UnityEngine.Object.FindObjectOfType<EnterNameGui>();
 		Assert.True(enterName.Active);
-		UICamera.Type("Merlin\n");
+		Program.Act("type Merlin");
+		Program.Act("key Return");
 		Engine.Run(1f);
 		Assert.Equal("Merlin", multiplayer.transform.Find("LoggedInAs").GetComponent<UILabel>().text);
 		Assert.Equal("Merlin", Services.LocalProfile.LastUsedNick);
@@ -199,7 +201,9 @@ public class NetworkTests
 		UICamera.Click(((List<GameObject>)GameData.Get(slotMenu, "allObjs"))[2]);
 		Assert.Equal(MagickaServerUtil.Data.SlotState.Closed, Services.NetworkManager.GetPlayerSlot(3).State);
 
-		Type(lobby, "Chat/Input", "hello\n");
+		UICamera.Click(lobby.transform.Find("Chat/Input").gameObject);
+		Program.Act("type hello");
+		Program.Act("key Return");
 		Engine.Run(0.2f);
 		Assert.Equal("[ff0000]Merlin:[-] hello", lobby.transform.Find("Chat/Text").GetComponent<UILabel>().text);
 
@@ -329,7 +333,7 @@ public class NetworkTests
 		Assert.Equal(new[] { "Merlin", "Morgana" }, players.Where(p => p.Active).Select(p => p.Buddy.Nick));
 
 		LevelMapNode village = UnityEngine.Object.FindObjectsOfType<LevelMapNode>().Single(n => n.SceneId == GameData.Village);
-		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)village.transform.position)));
+		Mouse.At("click", village.transform.position);
 		Engine.Step();
 		Boot.RunUntil(() => wizard.IsAtTarget, 10f);
 		Engine.Run(0.5f);
@@ -352,7 +356,7 @@ public class NetworkTests
 	{
 		Camera camera = Services.GuiRoot.GuiCamera;
 		Vector3 from = camera.WorldToScreenPoint(item.transform.position), to = camera.WorldToScreenPoint(target.transform.position);
-		UICamera.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y), 10);
+		Program.Act(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
 		Engine.Run(0.5f);
 	}
 

@@ -1,6 +1,16 @@
 // The engine stand-in is one static world: tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+static class Mouse
+{
+	/// Does the host's mouse action ("click", "hold") at the screen point of the world point, as a player does.
+	public static void At(string action, UnityEngine.Vector3 world)
+	{
+		UnityEngine.Vector3 p = ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)world));
+		Program.Act(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", action, p.x, p.y));
+	}
+}
+
 static class Arena
 {
 	/// Boots, then plays the level scene (its LevelData, walkable ground and the given contents) until the

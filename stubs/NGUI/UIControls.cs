@@ -54,7 +54,7 @@ public class UIInput : MonoBehaviour
     public string text
     {
         get { return mText; }
-        set { mText = value ?? ""; if (maxChars > 0 && mText.Length > maxChars) mText = mText.Substring(0, maxChars); if (label != null) label.text = mText; }
+        set { Init(); mText = value ?? ""; if (maxChars > 0 && mText.Length > maxChars) mText = mText.Substring(0, maxChars); if (label != null) label.text = mText; }
     }
 
     public bool selected
@@ -69,9 +69,12 @@ public class UIInput : MonoBehaviour
     public void Reselect() { selected = true; }
 
     private string mDefaultText = "";
+    private bool mInit;
 
-    // The label's text when the field comes up is its default: selecting the field clears it, leaving it empty shows it again.
-    void Awake() { if (label != null && string.IsNullOrEmpty(mText)) mText = mDefaultText = label.text; }
+    // The label's text before anything sets the field's text is its default: selecting the field clears it, leaving
+    // it empty shows it again.
+    void Init() { if (mInit || label == null) return; mInit = true; mDefaultText = label.text; if (mText.Length == 0) mText = label.text; }
+    void Awake() { Init(); }
     void OnSelect(bool isSelected)
     {
         mSelected = isSelected;
