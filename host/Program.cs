@@ -98,7 +98,8 @@ public static class Program
 	}
 
 	/// Prints what the screen shows: the widgets a click or `press` reaches (their paths and texts), the texts
-	/// shown beside them, then the characters, pick-ups and map nodes in view with the screen point a click hits.
+	/// shown beside them, then the characters, pick-ups, map nodes, element buttons and spells in view with the screen point
+	/// a click hits.
 	static void Look()
 	{
 		int guiLayers = 0;
@@ -108,6 +109,9 @@ public static class Program
 		foreach (Collider c in UnityEngine.Object.FindObjectsOfType<Collider>())
 			if (c.enabled && c.gameObject.activeInHierarchy && (guiLayers & (1 << c.gameObject.layer)) != 0 && !shown.Contains(c.gameObject))
 				shown.Add(c.gameObject);
+		foreach (UIInput field in UnityEngine.Object.FindObjectsOfType<UIInput>())
+			if (field.gameObject.activeInHierarchy && !shown.Contains(field.gameObject))
+				shown.Add(field.gameObject);
 		StringBuilder texts = new StringBuilder();
 		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 		{
@@ -119,15 +123,23 @@ public static class Program
 			if (t == null)
 				texts.Append("\n  " + Path(label.transform) + "=\"" + label.text + "\"");
 		}
-		StringBuilder widgets = new StringBuilder();
+		// Widgets of one path are printed once with their count: `press` reaches the first of them.
+		List<string> widgets = new List<string>();
+		List<int> counts = new List<int>();
 		foreach (GameObject go in shown)
 		{
 			UIInput input = go.GetComponent<UIInput>();
 			UILabel label = input != null ? null : go.GetComponentInChildren<UILabel>();
 			string text = input != null ? input.text : label != null ? label.text : "";
-			widgets.Append("\n  " + Path(go.transform) + (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : ""));
+			string entry = Path(go.transform) + (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : "");
+			int i = widgets.IndexOf(entry);
+			if (i < 0) { widgets.Add(entry); counts.Add(1); }
+			else counts[i]++;
 		}
-		Console.WriteLine("[look] screen " + Screen.width + "x" + Screen.height + ", widgets:" + widgets);
+		Console.Write("[look] screen " + Screen.width + "x" + Screen.height + ", widgets:");
+		for (int i = 0; i < widgets.Count; i++)
+			Console.Write("\n  " + widgets[i] + (counts[i] > 1 ? " (x" + counts[i] + ")" : ""));
+		Console.WriteLine();
 		if (texts.Length > 0)
 			Console.WriteLine("[look] texts:" + texts);
 		if (Services.Camera == null)
@@ -135,7 +147,7 @@ public static class Program
 		StringBuilder world = new StringBuilder();
 		foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
 		{
-			string kind = b is IWizard || b is MapWizard ? "wizard" : b is EnemyBase ? "enemy" : b is BaseDropItem ? "pick-up" : b is MapNode ? "node" : null;
+			string kind = b is IWizard || b is MapWizard ? "wizard" : b is EnemyBase ? "enemy" : b is BaseDropItem ? "pick-up" : b is MapNode ? "node" : b is GUIButton ? "button" : b is MagicObject ? "spell" : null;
 			Vector3 at = b.transform.position;
 			if (kind == null || !b.gameObject.activeInHierarchy || !Services.Camera.IsVisible(at, 0f))
 				continue;
