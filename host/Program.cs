@@ -14,8 +14,8 @@ public static class Program
 		string folder = Environment.GetEnvironmentVariable("IMAGICKA_DATA_PATH");
 		if (string.IsNullOrEmpty(folder))
 			folder = System.IO.Path.Combine(Environment.CurrentDirectory, "iMagickaData");
-		Boot.Start(folder);
-		Console.WriteLine("[host] scene " + Application.loadedLevelName + ", state " + Services.State);
+		Boot.Start(folder, 30f, args.Length > 0 ? args[0] : null);
+		Console.WriteLine("[host] scene " + Application.loadedLevelName + (Services.IsAvailable ? ", state " + Services.State : ""));
 
 		string line;
 		while (!Engine.Quit && (line = Console.ReadLine()) != null)
@@ -23,7 +23,7 @@ public static class Program
 			if (line.Trim().Length == 0 || !Act(line))
 				continue;
 			Engine.Run(0.5f);
-			Console.WriteLine("[host] scene " + Application.loadedLevelName + ", state " + Services.State);
+			Console.WriteLine("[host] scene " + Application.loadedLevelName + (Services.IsAvailable ? ", state " + Services.State : ""));
 		}
 		if (!Engine.Quit)
 		{
