@@ -142,7 +142,7 @@ public static class Program
 		Console.WriteLine();
 		if (texts.Length > 0)
 			Console.WriteLine("[look] texts:" + texts);
-		if (Services.Camera == null)
+		if (!Services.IsAvailable || Services.Camera == null)
 			return;
 		StringBuilder world = new StringBuilder();
 		foreach (MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
