@@ -26,6 +26,7 @@ public static partial class Boot
 		Directory.CreateDirectory(dataFolder);
 
 		GameData.Build();
+		StartServers();
 		RegisterScenes();
 		Application.LoadLevel(scene ?? (File.Exists(Path.Combine(dataFolder, GameSettings.SettingsFileName)) ? SplashScene : FirstScene));
 		Engine.Step();
