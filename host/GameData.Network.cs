@@ -250,7 +250,7 @@ public static partial class GameData
 		UITextList list = Child<UITextList>(chat.gameObject, "Text");
 		list.textLabel = list.gameObject.AddComponent<UILabel>();
 		UIInput input = Input(chat, "Input", "GUI_ChatSubmit");
-		input.label.text = "Tavern_Lobby_ChatInputDefault";
+		input.label.text = "Type to chat"; // as saved: the English of Tavern_Lobby_ChatInputDefault, which the field clears when selected
 		Set(chat, "_inputField", input, "_textList", list,
 			"_chatColors", new List<string> { "[ff0000]", "[0000ff]", "[00ff00]", "[ffff00]" });
 		return chat;

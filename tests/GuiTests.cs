@@ -439,7 +439,7 @@ public class GuiTests
 		IProfile profile = Services.LocalProfile;
 		profile.UnlockItem(GameData.Thunderbolt);
 		OpenMap();
-		UICamera.Click(GameObject.Find("SpellbookButton(Clone)"));
+		UICamera.Click(GameObject.Find("MapSpellbookButton(Clone)"));
 		Engine.Run(3);
 		SpellbookGui book = Shown<SpellbookGui>();
 		Assert.True(book.Active);

@@ -257,7 +257,9 @@ public class ProfileTests
 	[Fact]
 	public void J44_Leaderboard_KeepsBestAndScoreboardListsEntries()
 	{
-		// The start's Steam community server names the Steam user.
+		// The start's Steam community server names the Steam user (Steam of the tests before ends with their program).
+		Application.Quit();
+		Engine.Step();
 		Environment.SetEnvironmentVariable("IMAGICKA_STEAM_NAME", "Tester");
 		try
 		{
