@@ -133,6 +133,7 @@ public abstract class IMagic
         }
 
         InvokationData data = DoInvoke(caster, position, elements, false, -1);
+        Services.LevelManager.LevelData.FireOnMagicEvent(-1, caster, spawnerObject, elements);
 
         INetworkMagicImpl impl = NetworkImpl;
         if (impl != null)
@@ -167,6 +168,7 @@ public abstract class IMagic
     public void Stop(IEntity caster, InvokationData data)
     {
         DoStop(caster, data);
+        Services.LevelManager.LevelData.FireOnStopMagicEvent(-1, caster, spawnerObject, false);
 
         if (!data.network)
         {
@@ -181,6 +183,7 @@ public abstract class IMagic
     public void Cancel(IEntity caster, InvokationData data)
     {
         DoCancel(caster, data);
+        Services.LevelManager.LevelData.FireOnStopMagicEvent(-1, caster, spawnerObject, true);
 
         if (!data.network)
         {

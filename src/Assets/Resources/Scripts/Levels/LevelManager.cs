@@ -319,7 +319,7 @@ public class LevelManager : MonoBehaviour, ILevelManager
 
             if (!Services.NetworkManager.NetworkInUse)
             {
-                LeaderboardId leaderboardId = (Services.GameSettings.Difficulty == DifficultySetting.Normal ? scene.HardLeaderboard : scene.Leaderboard);
+                LeaderboardId leaderboardId = (Services.GameSettings.Difficulty == DifficultySetting.Normal ? scene.Leaderboard : scene.HardLeaderboard);
                 if (leaderboardId != null)
                 {
                     if (Services.Leaderboards != null)

@@ -294,6 +294,7 @@ public class WizardInput : MonoBehaviour
         if (firstElement != null && wizard != null)
         {
             wizard.LogicModifier.LoadElementHook(firstElement, ElementLoadMode.Clear, Elements.None);
+            Services.LevelManager.LevelData.FireOnLoadElementEvent(-1, firstElement.ElementType, ElementLoadMode.Clear, Elements.None);
         }
 
         magicStack = new List<Element>();
@@ -670,6 +671,7 @@ public class WizardInput : MonoBehaviour
         if (TestMagicForDanger(element))
         {
             wizard.LogicModifier.LoadElementHook(element, ElementLoadMode.Danger, Elements.None);
+            Services.LevelManager.LevelData.FireOnLoadElementEvent(-1, element.ElementType, ElementLoadMode.Danger, Elements.None);
             return;
         }
 
@@ -677,6 +679,7 @@ public class WizardInput : MonoBehaviour
         if (RemoveOpposingMagic(element, out opposingType))
         {
             wizard.LogicModifier.LoadElementHook(element, ElementLoadMode.Opposing, opposingType);
+            Services.LevelManager.LevelData.FireOnLoadElementEvent(-1, element.ElementType, ElementLoadMode.Opposing, opposingType);
             if (magicStack.Count == 0)
             {
                 wizard.StopCast();
@@ -730,6 +733,7 @@ public class WizardInput : MonoBehaviour
         wizard.Stop();
         wizard.PrepareToCast(_wizardElementLoadMode);
         wizard.LogicModifier.LoadElementHook(element, ElementLoadMode.Normal, Elements.None);
+        Services.LevelManager.LevelData.FireOnLoadElementEvent(-1, element.ElementType, ElementLoadMode.Normal, Elements.None);
         shouldMove = false;
 
         var foundCombo = GetMagicFromStack(magicStack, true);
