@@ -7,7 +7,8 @@ public static partial class Boot
 	{
 		Engine.RegisterScene("WorldMap", GameData.BuildWorldMapScene);
 		Engine.RegisterScene(GameData.Tutorial.SceneName, GameData.BuildTutorialScene);
-		foreach (SceneId level in new[] { GameData.Village, GameData.Forest, GameData.Castle })
+		Engine.RegisterScene(GameData.Village.SceneName, GameData.BuildVillageScene);
+		foreach (SceneId level in new[] { GameData.Forest, GameData.Castle })
 			Engine.RegisterScene(level.SceneName, GameData.BuildLevelScene);
 	}
 }

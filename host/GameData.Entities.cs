@@ -207,6 +207,7 @@ public static partial class GameData
 		Set(go.AddComponent<KeepAwayAction>(), "_walkTimeMin", 1f, "_walkTimeMax", 1f, "_wantedDistance", 4f, "_preference", 4f);
 		Set(go.AddComponent<RangedAttackAction>(), "_priority", 1, "_minAttackDistance", 3f, "_maxAttackDistance", 8f,
 			"_projectilePrefab", Arrow, "_hasCooldown", true, "_attackData", new[] { Set(new RangedAttackAction.AttackData(), "_baseDamage", 8f) });
+		Set(go.AddComponent<Droppable>(), "_items", new[] { Set(new Droppable.Data(), "_item", Coin, "_minNum", 2, "_maxNum", 2) });
 		return enemy;
 	}
 
@@ -223,6 +224,7 @@ public static partial class GameData
 		Set(go.AddComponent<MagicAttackAction>(), "_magicChoices", new[] { lightning }, "_maxRange", 8f, "_preference", 2f,
 			"_hasCooldown", true, "_cooldownTime", 2f);
 		Set(go.AddComponent<SelfCastAction>(), "_selfCastSpell", Heal.Magic, "_elements", new[] { global::Elements.Life });
+		Set(go.AddComponent<Droppable>(), "_items", new[] { Set(new Droppable.Data(), "_item", Coin, "_minNum", 2, "_maxNum", 2) });
 		return enemy;
 	}
 

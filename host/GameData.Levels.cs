@@ -27,6 +27,9 @@ public static partial class GameData
 			"_reward", Set(new LevelRewads.Reward(), "_money", 100, "_rewards", new ItemId[] { RewardRobe }));
 		Set(Forest, "_size", LevelSize.Medium, "_levelsToUnlock", new[] { Castle }, "_reward", new LevelRewads.Reward());
 		Set(Castle, "_size", LevelSize.Large, "_reward", new LevelRewads.Reward());
+		foreach (SceneId level in new[] { Village, Forest, Castle })
+			Set(level, "_leaderboard", Asset<LeaderboardId>(level.name + "_normal", "_steamId", level.name + "_normal"),
+				"_hardLeader", Asset<LeaderboardId>(level.name + "_hard", "_steamId", level.name + "_hard"));
 		EpisodeScenes.AddRange(new[] { Village, Forest, Castle });
 		Set(Tutorial, "_nextScene", WorldMap);
 		UnlockedLevels.Add(Village);
@@ -148,7 +151,7 @@ public static partial class GameData
 		signpost.position = new Vector3(5f, 2f, 0f);
 		LevelCounter progress = Child<LevelCounter>(level, "Progress");
 		Child<TutorialObject>(level, "Tutorial", "_tutorialGuiPrefab", TutorialGuiPrefab(),
-			"_tutorialListPrefab", TutorialListPrefab(TutorialTopic("tutorial_move_title", 1, 61)),
+			"_tutorialListPrefab", TutorialListPrefab(TutorialTopic("tutorial_move_title", 1, 61), TutorialTopic("tutorial_elements_title", 2, 62)),
 			"_listCounter", progress, "_pointHandPrefab", TutorialPointerPrefab());
 		RawEventListener start = Child<RawEventListener>(level, "OnStart", "_eventId", 1);
 		Child<ShowTutorialAction>(level, "ShowList", "_listener", start, "_useList", true);
@@ -159,7 +162,132 @@ public static partial class GameData
 			"_showQuit", true, "_showBack", true);
 		Child<ShowTutorialPointerAction>(level, "MovePointer", "_listener", move, "_pointTarget", signpost);
 		Child<IncreaseCounterAction>(level, "MoveDone", "_listener", move, "_counter", progress, "_amount", 1, "_mode", LevelCounter.UpdateMode.Set);
+		// The "elements" topic: its text, and the hand pointing through the element buttons, fire then earth; loading both ticks it.
+		RawEventListener elements = Child<RawEventListener>(level, "OnElements", "_eventId", 62);
+		Child<ShowTutorialAction>(level, "ElementsText", "_listener", elements, "_title", "tutorial_elements_title", "_text", "tutorial_elements",
+			"_showQuit", true, "_showBack", true);
+		Child<ShowTutorialPointerAction>(level, "ElementsPointer", "_listener", elements, "_pointMode", ShowTutorialPointerAction.Mode.ElementSequence,
+			"_elements", new[] { Elements.Fire, Elements.Earth });
+		LoadElementListener loaded = Child<LoadElementListener>(level, "OnElementsLoaded", "_elementMask", new[] { Elements.Earth });
+		Child<LevelConditionLoadedElements>(loaded.gameObject, "FireThenEarth", "_elements", new[] { Elements.Fire, Elements.Earth },
+			"_mode", LevelConditionLoadedElements.Mode.Absolute);
+		Child<IncreaseCounterAction>(level, "ElementsDone", "_listener", loaded, "_counter", progress, "_amount", 2, "_mode", LevelCounter.UpdateMode.Set);
 		level.SetActive(true);
+	}
+
+	/// The first level, the village: the elder's dialog near the start, an oil puddle, three goblins (a scout, an archer
+	/// and a shaman) placed at the start, an ambush at the bridge (an encounter with its cutscenes and a wave), and a
+	/// script answering the player: each kind of listener drives an action a player sees (a spawn, a dialog, a coin,
+	/// an unlock, the defeated counter); the goal at the right end is open once the ambush is beaten.
+	public static void BuildVillageScene()
+	{
+		GameObject level = LevelRoot(40f);
+		CutsceneDialog dialog = DialogPrefab();
+		EntityMatcher player = Set(new EntityMatcher(), "_entityType", EntityType.Player, "_playerType", EntityMatcher.WizardType.Local);
+
+		// The elder talks when the wizard comes near (raw 40); his thanks (raw 41) is a heal potion.
+		Child<EntityPositionEvent>(level, "Elder", "_eventId", 40, "_fireCount", 1, "_areaSize", new Vector2(2f, 10f), "_entity", player)
+			.transform.position = new Vector3(3f, 3f, 0f);
+		RawEventListener elder = Child<RawEventListener>(level, "OnElder", "_eventId", 40);
+		Child<ShowDialogAction>(level, "ElderDialog", "_listener", elder, "_cutsceneDialogPrefab", dialog,
+			"_dialogChain", "ep1_village_elder", "_eventId", 41, "_fireEventWhenDone", true);
+		RawEventListener thanks = Child<RawEventListener>(level, "OnElderDone", "_eventId", 41);
+		Child<UnlockItemAction>(level, "ElderGift", "_listener", thanks, "_items", new ItemId[] { HealPotion }, "_showMessage", true);
+
+		// The oil puddle: standing in it oils the wizard.
+		GameObject puddle = Child(level, "OilPuddle");
+		puddle.transform.position = new Vector3(6f, 3f, 0f);
+		BoxCollider oil = puddle.AddComponent<BoxCollider>();
+		oil.isTrigger = true;
+		oil.size = new Vector3(1.5f, 10f, 10f);
+		Set(puddle.AddComponent<DamageField>(), "_attackData", new[] { Set(new DamageField.AttackData(), "_baseDamage", 0.5f, "_damageType", Elements.Oil) });
+
+		// The goblins, placed as the level wakes.
+		AwakeningListener awake = Child<AwakeningListener>(level, "OnAwake");
+		Spawn(level, awake, Goblin.gameObject, "Scout", 10f);
+		Spawn(level, awake, Archer.gameObject, "Archer", 14f);
+		Spawn(level, awake, Shaman.gameObject, "Shaman", 16f);
+
+		// Each goblin the player kills counts on the HUD and scores ten; the scout leaves a purse.
+		LevelCounter slain = Child<LevelCounter>(level, "Slain");
+		Child<CounterGuiCoupler>(level, "SlainOnHud", "_counter", slain, "_gui", CounterPrefab);
+		AdvKilledEntityListener kill = Child<AdvKilledEntityListener>(level, "OnKill", "_killer", player,
+			"_death", Set(new DeathMatcher(), "_useAttackMatch", false));
+		Child<IncreaseCounterAction>(level, "CountKill", "_listener", kill, "_counter", slain, "_amount", 1, "_mode", LevelCounter.UpdateMode.Add, "_destroyWhenDone", false);
+		Child<IncreaseScoreAction>(level, "ScoreKill", "_listener", kill, "_amount", 10);
+		EntityDeathListener scoutDead = Child<EntityDeathListener>(level, "OnScoutDeath", "_entityName", "Scout");
+		Spawn(level, scoutDead, Coin.gameObject, "ScoutPurse", 10f);
+
+		// Three slain: the goblin chief comes. The first goblin the player wounds calls a guard.
+		LevelCounterListener three = Child<LevelCounterListener>(level, "OnThreeSlain", "_counter", slain, "_targetMinValue", 3, "_targetMaxValue", 99, "_countMax", 1);
+		Spawn(level, three, Goblin.gameObject, "Chief", 19f);
+		EntityDamageListener hurt = Child<EntityDamageListener>(level, "OnGoblinHurt", "_attacker", player, "_countMax", 1);
+		Spawn(level, hurt, Goblin.gameObject, "Guard", 17f);
+
+		// The player's first fire spell wakes a lookout; the first spell stopped drops a coin; fire loaded while oiled brings a warning.
+		CastMagicListener cast = Child<CastMagicListener>(level, "OnFirstCast", "_entity", player, "_magic", Set(new MagicMatcher(), "_elements", new[] { Elements.Fire }),
+			"_countMax", 1);
+		Spawn(level, cast, Archer.gameObject, "Lookout", 18f);
+		StopMagicListener stop = Child<StopMagicListener>(level, "OnFirstStop", "_entity", player, "_countMax", 1);
+		Spawn(level, stop, Coin.gameObject, "StopCoin", 4f);
+		LoadElementListener fire = Child<LoadElementListener>(level, "OnFireLoaded", "_elementMask", new[] { Elements.Fire }, "_countMax", 1);
+		Child<LevelConditionStatus>(fire.gameObject, "Oiled", "_entity", player, "_status", Set(new StatusMatcher(), "_condition", StatusConditions.Oiled));
+		Child<ShowDialogAction>(level, "OilWarning", "_listener", fire, "_cutsceneDialogPrefab", dialog, "_dialogChain", "ep1_village_oiled");
+
+		// The ambush at the bridge; once it is beaten a bounty appears, and with three slain too a charm is given.
+		EncounterArea ambush = Ambush(level, dialog);
+		EncounterListener ambushStart = Child<EncounterListener>(level, "OnAmbush", "_specificEncounter", ambush);
+		Spawn(level, ambushStart, Coin.gameObject, "AmbushCoin", 20f);
+		EncounterListener beaten = Child<EncounterListener>(level, "OnAmbushBeaten", "_fireOnStart", false, "_fireOnEnd", true);
+		Spawn(level, beaten, Coin.gameObject, "Bounty", 26f);
+		CombinedListener both = Child<CombinedListener>(level, "OnBeatenAndThree", "_listeners", new LevelEventListenerBase[] { beaten, three }, "_countMin", 2, "_countMax", 2);
+		Child<UnlockItemAction>(level, "Charm", "_listener", both, "_items", new ItemId[] { OnceCharm }, "_showMessage", true);
+		Child<LevelConditionListener>(level.transform.Find("Goal").gameObject, "AfterAmbush", "_listener", beaten, "_fireCount", 1);
+		level.SetActive(true);
+	}
+
+	/// A spawn of the prefab, named, at x on the ground, when the listener fires.
+	static SpawnObjectAction Spawn(GameObject level, LevelEventListenerBase listener, GameObject prefab, string name, float x)
+	{
+		SpawnObjectAction spawn = Child<SpawnObjectAction>(level, "Spawn" + name, "_listener", listener, "_prefab", prefab, "_objectId", name);
+		spawn.transform.position = new Vector3(x, 3f, 0f);
+		return spawn;
+	}
+
+	/// The ambush: an area at x 22 that, entered, pushes the bounds 17..27, plays the intro (the warning, a goblin
+	/// leaping in), sends a wave (a goblin and an archer), then the outro (the bridge is free).
+	static EncounterArea Ambush(GameObject level, CutsceneDialog dialog)
+	{
+		GameObject go = Child(level, "Ambush");
+		go.transform.position = new Vector3(22f, 3f, 0f);
+		go.AddComponent<NetworkView>();
+		BoxCollider trigger = go.AddComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		trigger.size = new Vector3(2f, 10f, 10f);
+		Cutscene intro = Cutscene(level, "AmbushIntro", new Vector3(21f, 3f, 0f), dialog,
+			new CutsceneEvent { _name = "Warning", _type = CutsceneEvent.EventType.Dialog, _dialogChain = "ep1_village_ambush" },
+			new CutsceneEvent { _name = "LeapIn", _type = CutsceneEvent.EventType.SpawnEnemy, _enemyPrefab = Goblin.GetComponent<BaseEntity>(),
+				_transformTarget = go.transform, _positionOffset = new Vector2(4f, 0f) });
+		Cutscene outro = Cutscene(level, "AmbushOutro", new Vector3(23f, 3f, 0f), dialog,
+			new CutsceneEvent { _name = "Free", _type = CutsceneEvent.EventType.Dialog, _dialogChain = "ep1_village_bridge" });
+		EnemyWave.EnemySpawner raider = Set(new EnemyWave.EnemySpawner(), "_time", 0.2f, "_enemy", Goblin.GetComponent<BaseEntity>(),
+			"_enemyId", "Raider", "_offset", new Vector2(3f, -1f));
+		EnemyWave.EnemySpawner bowman = Set(new EnemyWave.EnemySpawner(), "_time", 0.4f, "_enemy", Archer.GetComponent<BaseEntity>(),
+			"_enemyId", "Bowman", "_offset", new Vector2(4f, 1f));
+		return Set(go.AddComponent<EncounterArea>(), "_blockOffsetMin", -5f, "_blockOffsetMax", 5f, "_endWaitTime", 0.5f,
+			"_startCutscene", intro, "_endCutscene", outro, "_waves", new[] { Set(new EnemyWave(), "_enemies", new[] { raider, bowman }, "_waitEnemyCount", 1) });
+	}
+
+	/// A cutscene whose wizards stand at the root, playing its events a tenth of a second apart.
+	static Cutscene Cutscene(GameObject level, string name, Vector3 root, CutsceneDialog dialog, params CutsceneEvent[] events)
+	{
+		Cutscene.TimedEvent[] timeline = new Cutscene.TimedEvent[events.Length];
+		for (int i = 0; i < events.Length; i++)
+			timeline[i] = new Cutscene.TimedEvent { _time = 0.1f * (i + 1), _event = events[i] };
+		Cutscene cutscene = Child<Cutscene>(level, name, "_length", 0.1f * events.Length + 0.2f, "_events", timeline, "_dialogPrefab", dialog);
+		Set(cutscene, "_wizardRoot", Child(cutscene.gameObject, "WizardRoot").transform);
+		cutscene.WizardRoot.position = root;
+		return cutscene;
 	}
 
 	static GameObject LevelRoot(float length)
@@ -284,7 +412,7 @@ public static partial class GameData
 				"_checkbox", Child(root, "Check"), "_hardCheck", Child(root, "HardCheck")));
 		}
 		UIGrid rewards = Child<UIGrid>(go, "Rewards");
-		Set(gui, "_window", Child<AnimationActivator>(go, "Window", "_anim", animation),
+		Set(gui, "_window", Set(go.AddComponent<AnimationActivator>(), "_anim", animation),
 			"_rewardsHolder", rewards,
 			"_rewardPrototype", Child<LevelRewardGui>(rewards.gameObject, "Reward",
 				"_itemName", Child<ConfigText>(rewards.gameObject, "RewardName"), "_itemImage", Child<ConfigSprite>(rewards.gameObject, "RewardImage")),
@@ -292,10 +420,24 @@ public static partial class GameData
 		GameObject okButton = LevelButton(go, "Start", go, "GUI_StartClicked");
 		GameObject cancelButton = LevelButton(go, "Cancel", go, "GUI_CancelClicked");
 		LevelButton(go, "Difficulty", go, "GUI_SetHard");
-		Set(gui, "_okButton", okButton, "_cancelButton", cancelButton);
+		Set(gui, "_okButton", okButton, "_cancelButton", cancelButton, "_scoreboard", ScoreboardPrefab(go));
 		Wire(gui, 0);
-		Set(gui, "_scoreboard", null);
 		return gui;
+	}
+
+	/// The scoreboard in the level info window: a loading snake, an error text, and a list of place, name and score.
+	static ScoreboardGui ScoreboardPrefab(GameObject parent)
+	{
+		GameObject go = Child(parent, "Scoreboard");
+		GameObject list = Child(go, "List");
+		UIGrid grid = Child<UIGrid>(list, "Grid");
+		GameObject entry = Child(grid.gameObject, "Entry");
+		Child<UILabel>(entry, "Name");
+		Child<UILabel>(entry, "Score");
+		entry.SetActive(false);
+		return Set(go.AddComponent<ScoreboardGui>(), "_loadRoot", Child(go, "Loading"), "_listRoot", list,
+			"_loadSnake", Child<GuiRotationIndicator>(go, "Snake"), "_errorMsg", Child(go, "Error"),
+			"_listGrid", grid, "_listItemProto", entry, "_scoreboardEntryStr", "Scoreboard_Entry");
 	}
 
 	/// The travel window: a table of episode names to pick from (the table is the window).

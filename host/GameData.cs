@@ -50,6 +50,8 @@ public static partial class GameData
 		BuildEffects();
 		BuildEntities();
 		Set(LocalWizardPrefab, "_multiplayerColors", MultiplayerColors);
+		Set(LocalWizardPrefab.GetComponent<Positionable>(), "_limitHorizontal", true);
+		MagicButtonsPrefab.HeightPos = 3.5f;
 
 		int index = 0;
 		foreach (SceneId scene in EpisodeScenes) Set(scene, "_networkIndex", index++);

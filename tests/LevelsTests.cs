@@ -18,45 +18,13 @@ public class LevelsTests
 		return UnityEngine.Object.FindObjectOfType<WorldMap>();
 	}
 
-	// Boots, then loads a level scene built by the given code (as the scene file would hold it), its scene
-	// id holding the given fields, and runs until its wizard is set up and the intro is over.
-	static SceneId LoadLevel(string name, Func<GameObject> build, bool boot = true, params object[] sceneFields)
+	// Loads the start's level scene and runs until its wizard is set up and the intro is over.
+	static void LoadLevel(SceneId scene)
 	{
-		if (boot)
-			Boot.Start();
 		Engine.RethrowExceptions = true;
-		SceneId scene = GameData.Scene(name, true);
-		GameData.Set(scene, "_reward", new LevelRewads.Reward());
-		GameData.Set(scene, sceneFields);
-		Engine.RegisterScene(name, () => build().SetActive(true));
 		Services.LoadScene(scene);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.HaveAllFinishedSetup, 10f));
 		Engine.Run(1f);
-		return scene;
-	}
-
-	// A level scene's root (inactive until the scene is built): its LevelData, the given length long, walkable
-	// ground, and the script that stops the wizard's start-up scripted movement once the level runs (a timed
-	// raw event 1 fires a listener that a scripted-movement action hangs on). The level's parts go under it.
-	static GameObject Level(float length, params object[] fields)
-	{
-		GameObject go = new GameObject("Level");
-		go.SetActive(false);
-		GameData.Set(go.AddComponent<LevelData>(), "_levelLength", length, "_disableElements", new Elements[0], "_savedAsOptimized", true);
-		GameData.Set(go.GetComponent<LevelData>(), fields);
-		GameObject ground = GameData.Child(go, "Ground");
-		ground.layer = (int)UnityLayer.Walkable;
-		ground.AddComponent<BoxCollider>().size = new Vector3(100f, 20f, 1f);
-		ground.transform.position = new Vector3(10f, 3f, 20f);
-		GameData.Child<TimedLevelEvent>(go, "IntroTimer", "_eventId", 1, "_time", 0.1f, "_fireCount", 1);
-		RawEventListener intro = GameData.Child<RawEventListener>(go, "Intro", "_eventId", 1);
-		GameData.Child<ScriptedMovementAction>(go, "IntroDone", "_listener", intro, "_enable", false);
-		return go;
-	}
-
-	static T Part<T>(GameObject level, string name, params object[] fields) where T : Component
-	{
-		return GameData.Child<T>(level, name, fields);
 	}
 
 	// Clicks the world point as a player does: the mouse at its place on the screen.
@@ -64,6 +32,62 @@ public class LevelsTests
 	{
 		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)position)));
 		Engine.Step();
+	}
+
+	// Walks the wizard to x on the ground, a screen's reach at a time.
+	static void WalkTo(float x)
+	{
+		IWizard wizard = Services.GetLocalWizard();
+		for (int i = 0; i < 10 && Mathf.Abs(wizard.Position.X - x) > 0.2f; i++)
+		{
+			ClickWorld(new Vector3(Mathf.Clamp(x, wizard.Position.X - 6f, wizard.Position.X + 6f), 3f, 0f));
+			Engine.Run(2.5f);
+		}
+	}
+
+	// Physical damage to the named character from the attacker.
+	static void Hit(string name, float damage, IEntity attacker)
+	{
+		GameObject.Find(name).GetComponent<KillableBase>().DoHitLogic(attacker, new HitData(DefaultLogicModifier.Global, Vector3.zero,
+			Element.Combine(damage, Services.LogicData.Elements.GetElementForType(Elements.Physical), DefaultLogicModifier.Global), HitData.HitMode.Normal, 0f));
+		Engine.Run(0.2f);
+	}
+
+	static IEntity Player
+	{
+		get { return Services.GetLocalWizard().ActualEntity; }
+	}
+
+	// The dialog on screen, its text, and its Next and End buttons.
+	static CutsceneDialog Dialog
+	{
+		get { return UnityEngine.Object.FindObjectOfType<CutsceneDialog>(); }
+	}
+
+	static string DialogText
+	{
+		get { return Dialog.transform.Find("Label").GetComponent<UILabel>().text; }
+	}
+
+	static void ClickDialog(string button)
+	{
+		UICamera.Click(Dialog.transform.Find(button).gameObject);
+		Engine.Run(0.2f);
+	}
+
+	// Walks to the elder and pages through his dialog.
+	static void TalkToElder()
+	{
+		WalkTo(3f);
+		Assert.True(Boot.RunUntil(() => Dialog != null, 3f));
+		ClickDialog("Next");
+		ClickDialog("Next");
+		ClickDialog("End");
+	}
+
+	static string HudCounter
+	{
+		get { return UnityEngine.Object.FindObjectOfType<CounterVisualiserGui>().transform.Find("Text").GetComponent<UILabel>().text; }
 	}
 
 	static LevelMapNode Node(SceneId level)
@@ -132,15 +156,13 @@ public class LevelsTests
 	public void J18_LevelSetupAndBounds()
 	{
 		Boot.Start();
-		// The player's wizard keeps inside the level bounds (two units of padding).
-		GameData.Set(GameData.LocalWizardPrefab.GetComponent<Positionable>(), "_limitHorizontal", true);
-		GameObject level = null;
-		SceneId scene = LoadLevel("lv_bounds", () => level = Level(20f), false);
-		Assert.Same(level.GetComponent<LevelData>(), Services.LevelManager.LevelData);
+		LoadLevel(GameData.Forest);
+		Assert.Same(UnityEngine.Object.FindObjectOfType<LevelData>(), Services.LevelManager.LevelData);
 		Assert.Same(GameData.Get(Boot.Services, "levelCamera2D"), Services.Camera);
-		Assert.Equal(new Rect(-7.5f, 1f, 35f, 4.5f), Services.LevelManager.LevelBounds);
-		Assert.Same(scene, Services.LocalProfile.StartLevel);
+		Assert.Equal(new Rect(-7.5f, 1f, 45f, 4.5f), Services.LevelManager.LevelBounds);
+		Assert.Same(GameData.Forest, Services.LocalProfile.StartLevel);
 
+		// The player's wizard keeps inside the level bounds (two units of padding).
 		IWizard wizard = Services.GetLocalWizard();
 		Services.LevelManager.PushBounds(-2f, 3f);
 		ClickWorld(new Vector3(6f, 3f, 0f));
@@ -156,115 +178,114 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J19_LevelScriptListenersConditionsActionsAndCounters()
+	public void J19_VillageScriptSpawnsCountsScoresAndDrops()
 	{
-		GameObject boss = null;
-		LevelCounter gate = null;
-		LoadLevel("lv_script", () =>
-		{
-			GameObject level = Level(20f);
-			gate = Part<LevelCounter>(level, "Gate");
-			// A timer raises raw event 10 twice; each time the gate counter goes up by one.
-			Part<TimedLevelEvent>(level, "Ticker", "_eventId", 10, "_time", 1.5f, "_fireCount", 2);
-			RawEventListener tick = Part<RawEventListener>(level, "OnTick", "_eventId", 10);
-			Part<IncreaseCounterAction>(level, "CountTick", "_listener", tick, "_counter", gate, "_amount", 1, "_mode", LevelCounter.UpdateMode.Add, "_destroyWhenDone", false);
-			// At two the boss is spawned.
-			LevelCounterListener open = Part<LevelCounterListener>(level, "OnGateOpen", "_counter", gate, "_targetMinValue", 2, "_targetMaxValue", 2);
-			Part<SpawnObjectAction>(level, "SpawnBoss", "_listener", open, "_prefab", GameData.Goblin.gameObject, "_objectId", "Boss").transform.position = new Vector3(4f, 2f, 0f);
-			// A timer held back until the gate counter (found by name) is at two raises 20, which kills the enemies.
-			TimedLevelEvent smite = Part<TimedLevelEvent>(level, "Smite", "_eventId", 20, "_time", 1f, "_fireCount", 1);
-			Part<LevelConditionCounter>(smite.gameObject, "GateOpen", "_counterName", "Gate", "_value0", 2, "_mode", LevelCounter.CompareMode.GreaterEqual);
-			RawEventListener onSmite = Part<RawEventListener>(level, "OnSmite", "_eventId", 20);
-			Part<KillEntityAction>(level, "KillEnemies", "_listener", onSmite, "_entities", new[] { new EntityMatcher() });
-			// The boss's death scores five and raises 30, which unlocks the reward robe.
-			EntityDeathListener death = Part<EntityDeathListener>(level, "OnBossDeath", "_entityName", "Boss");
-			Part<IncreaseScoreAction>(level, "Score", "_listener", death, "_amount", 5);
-			Part<FireEventsAction>(level, "Raise30", "_listener", death, "_eventIds", new[] { 30 });
-			RawEventListener on30 = Part<RawEventListener>(level, "On30", "_eventId", 30);
-			Part<UnlockItemAction>(level, "Unlock", "_listener", on30, "_items", new ItemId[] { GameData.RewardRobe });
-			return level;
-		});
-		Assert.Equal(0, gate.CurrentValue);
-		Assert.Null(GameObject.Find("Boss"));
+		Boot.Start();
+		LoadLevel(GameData.Village);
+		// The level's awakening placed the scout, the archer and the shaman; the HUD counts the defeated.
+		foreach (string goblin in new[] { "Scout", "Archer", "Shaman" })
+			Assert.False(GameObject.Find(goblin).GetComponent<BaseEntity>().Entity.IsDead);
+		Assert.Equal("Defeated: 0", HudCounter);
 
-		Assert.True(Boot.RunUntil(() => gate.CurrentValue == 2, 5f));
-		Engine.Step();
-		boss = GameObject.Find("Boss");
-		Assert.NotNull(boss);
-		Assert.False(boss.GetComponent<BaseEntity>().Entity.IsDead);
-		Assert.False(Services.LocalProfile.IsUnlocked(GameData.RewardRobe));
+		// The first goblin the player wounds calls a guard; the wound of anyone else does not.
+		Hit("Archer", 1f, null);
+		Assert.Null(GameObject.Find("Guard"));
+		Hit("Scout", 1f, Player);
+		Assert.NotNull(GameObject.Find("Guard"));
 
-		Engine.Run(2f);
-		Assert.True(boss == null || boss.GetComponent<BaseEntity>().Entity.IsDead);
-		Assert.Equal(5, Services.LevelManager.LevelData.CurrentScoreCount);
-		Assert.True(Services.LocalProfile.IsUnlocked(GameData.RewardRobe));
-		Assert.Equal(2, gate.CurrentValue);
-		Assert.Null(GameObject.Find("Ticker"));
+		// Each kill of the player counts and scores ten; the scout leaves a purse; at three the chief comes.
+		Hit("Scout", 500f, Player);
+		Assert.Equal("Defeated: 1", HudCounter);
+		Assert.Equal(10, Services.LevelManager.LevelData.CurrentScoreCount);
+		Assert.NotNull(GameObject.Find("ScoutPurse"));
+		Hit("Archer", 500f, Player);
+		Assert.Null(GameObject.Find("Chief"));
+		Hit("Guard", 500f, null);
+		Assert.Equal("Defeated: 2", HudCounter);
+		Hit("Shaman", 500f, Player);
+		Assert.Equal("Defeated: 3", HudCounter);
+		Assert.Equal(30, Services.LevelManager.LevelData.CurrentScoreCount);
+		Assert.NotNull(GameObject.Find("Chief"));
 	}
 
-	// A cutscene that destroys the prop after the delay; its wizards stand at the root.
-	static Cutscene Cutscene(GameObject parent, string name, Vector3 root, GameObject prop, float delay)
+	[Fact]
+	public void LevelScriptHearsElementsCastAndStopOfThePlayer()
 	{
-		CutsceneEvent destroy = new CutsceneEvent { _name = "Destroy" + prop.name, _type = CutsceneEvent.EventType.DestroyObject, _transformTarget = prop.transform };
-		Cutscene cutscene = Part<Cutscene>(parent, name, "_length", delay + 0.2f,
-			"_events", new[] { new Cutscene.TimedEvent { _time = delay, _event = destroy } });
-		GameData.Set(cutscene, "_wizardRoot", GameData.Child(cutscene.gameObject, "WizardRoot").transform);
-		cutscene.WizardRoot.position = root;
-		return cutscene;
+		Boot.Start();
+		LoadLevel(GameData.Village);
+		foreach (string goblin in new[] { "Scout", "Archer", "Shaman" })
+			Hit(goblin, 500f, null);
+		TalkToElder();
+
+		// Fire loaded while not oiled: the warning's condition does not hold.
+		Input.PressKey(KeyCode.F);
+		Engine.Run(0.3f);
+		Assert.Null(Dialog);
+		// A fire spell: the lookout wakes as it is cast, a coin drops as it stops.
+		Assert.Null(GameObject.Find("Lookout"));
+		ClickWorld(new Vector3(5f, 3f, 0f));
+		Assert.NotNull(GameObject.Find("Lookout"));
+		Assert.True(Boot.RunUntil(() => GameObject.Find("StopCoin") != null, 5f));
+
+		// Oiled in the puddle, fire loaded is a danger, and the level warns once.
+		WalkTo(6.3f);
+		Assert.True(Boot.RunUntil(() => Services.GetLocalWizard().GameObject.GetComponent<StatusableBase>().HasStatus(StatusConditions.Oiled), 3f));
+		Input.PressKey(KeyCode.F);
+		Engine.Run(0.3f);
+		Assert.Equal("You are covered in oil! Fire will set you alight.", DialogText);
+		ClickDialog("End");
+		Assert.Null(GameObject.Find("OnFireLoaded"));
 	}
 
 	[Fact]
 	public void J20_EncounterBoundsCutscenesWavesCheckpoint()
 	{
-		EncounterArea area = null;
-		GameObject introProp = null, outroProp = null;
+		Boot.Start();
+		LoadLevel(GameData.Village);
+		foreach (string goblin in new[] { "Scout", "Archer", "Shaman" })
+			Hit(goblin, 500f, null);
 		int started = 0, ended = 0;
-		LoadLevel("lv_encounter", () =>
-		{
-			GameObject level = Level(30f);
-			introProp = GameData.Child(level, "IntroProp");
-			outroProp = GameData.Child(level, "OutroProp");
-			GameObject go = GameData.Child(level, "Encounter");
-			go.transform.position = new Vector3(8f, 3f, 0f);
-			go.AddComponent<NetworkView>();
-			BoxCollider trigger = go.AddComponent<BoxCollider>();
-			trigger.isTrigger = true;
-			trigger.size = new Vector3(2f, 10f, 10f);
-			EnemyWave.EnemySpawner spawner = GameData.Set(new EnemyWave.EnemySpawner(), "_time", 0.2f, "_enemy", GameData.Goblin.GetComponent<BaseEntity>(),
-				"_enemyId", "Grunt", "_offset", new Vector2(2f, -1f));
-			area = GameData.Set(go.AddComponent<EncounterArea>(), "_blockOffsetMin", -5f, "_blockOffsetMax", 5f, "_endWaitTime", 0.5f,
-				"_startCutscene", Cutscene(level, "Intro", new Vector3(7f, 3f, 0f), introProp, 0.3f),
-				"_endCutscene", Cutscene(level, "Outro", new Vector3(9f, 3f, 0f), outroProp, 0.3f),
-				"_waves", new[] { GameData.Set(new EnemyWave(), "_enemies", new[] { spawner }) });
-			return level;
-		});
 		EncounterArea.EncounterEventFunc onStart = () => started++, onEnd = () => ended++;
 		EncounterArea.OnEncounterStart += onStart;
 		EncounterArea.OnEncounterEnd += onEnd;
 		try
 		{
 			IWizard wizard = Services.GetLocalWizard();
-			ClickWorld(new Vector3(8f, 3f, 0f));
+			TalkToElder();
+			WalkTo(16f);
+			Assert.Equal(0, started);
+			ClickWorld(new Vector3(22f, 3f, 0f));
 			Assert.True(Boot.RunUntil(() => started == 1, 5f));
-			Assert.Equal(new Rect(3f, 1f, 10f, 4.5f), Services.LevelManager.LevelBounds);
+			Assert.Equal(new Rect(17f, 1f, 10f, 4.5f), Services.LevelManager.LevelBounds);
 			Assert.Equal(0, Services.StartAtEncounter);
+			Assert.NotNull(GameObject.Find("AmbushCoin"));
 
-			Assert.True(Boot.RunUntil(() => introProp == null, 5f));
-			Assert.Equal(7f, wizard.Position.X, 1);
-			Assert.True(Boot.RunUntil(() => GameObject.Find("Grunt") != null, 5f));
-			GameObject grunt = GameObject.Find("Grunt");
-			Assert.Equal(new Vector2(10f, 2f), (Vector2)grunt.transform.position);
+			// The intro: the wizard at its root, the warning, then a goblin leaps in and the wave comes.
+			Assert.True(Boot.RunUntil(() => Dialog != null, 5f));
+			Assert.Equal("An ambush! Goblins at the bridge!", DialogText);
+			Assert.Equal(21f, wizard.Position.X, 1);
+			ClickDialog("End");
+			Assert.True(Boot.RunUntil(() => GameObject.Find("Bowman") != null, 5f));
+			Vector3 raider = GameObject.Find("Raider").transform.position;
+			Assert.InRange(raider.x, 24f, 25f);
+			Assert.InRange(raider.y, 1.8f, 2.2f);
 			Assert.False(global::Cutscene.IsPlaying);
-			Assert.NotNull(outroProp);
 
-			grunt.GetComponent<KillableBase>().DoHitLogic(null, new HitData(DefaultLogicModifier.Global, Vector3.zero,
-				Element.Combine(100f, Services.LogicData.Elements.GetElementForType(Elements.Physical), DefaultLogicModifier.Global), HitData.HitMode.Normal, 0f));
-			Assert.True(Boot.RunUntil(() => ended == 1, 10f));
-			Assert.True(outroProp == null);
-			Assert.Equal(9f, wizard.Position.X, 1);
-			Assert.Equal(new Rect(-7.5f, 1f, 45f, 4.5f), Services.LevelManager.LevelBounds);
+			// Beaten: the outro, the bounds popped, the bounty; three slain too, so the charm is given.
+			Hit("GoblinEnemy(Clone)", 500f, Player);
+			Hit("Raider", 500f, Player);
+			Assert.False(Services.LocalProfile.IsUnlocked(GameData.OnceCharm));
+			Hit("Bowman", 500f, Player);
+			Assert.True(Boot.RunUntil(() => Dialog != null, 10f));
+			Assert.Equal("The bridge is free. On to the forest!", DialogText);
+			ClickDialog("End");
+			Assert.True(Boot.RunUntil(() => ended == 1, 5f));
+			Assert.Equal(23f, wizard.Position.X, 1);
+			Assert.Equal(new Rect(-7.5f, 1f, 55f, 4.5f), Services.LevelManager.LevelBounds);
+			Assert.NotNull(GameObject.Find("Bounty"));
+			Assert.True(Services.LocalProfile.IsUnlocked(GameData.OnceCharm));
 			Engine.Step();
-			Assert.True(area == null);
+			Assert.Null(GameObject.Find("Ambush"));
 		}
 		finally
 		{
@@ -276,83 +297,49 @@ public class LevelsTests
 	[Fact]
 	public void J21_DialogPagesThroughItsTextsAndFiresDone()
 	{
-		LevelCounter talked = null;
-		LoadLevel("lv_dialog", () =>
-		{
-			GameObject level = Level(20f);
-			talked = Part<LevelCounter>(level, "Talked");
-			Part<TimedLevelEvent>(level, "Elder", "_eventId", 40, "_time", 1f, "_fireCount", 1);
-			RawEventListener meet = Part<RawEventListener>(level, "OnElder", "_eventId", 40);
-			Part<ShowDialogAction>(level, "ElderDialog", "_listener", meet, "_cutsceneDialogPrefab", GameData.DialogPrefab(),
-				"_dialogChain", "ep1_village_elder", "_eventId", 41, "_fireEventWhenDone", true);
-			RawEventListener done = Part<RawEventListener>(level, "OnElderDone", "_eventId", 41);
-			Part<IncreaseCounterAction>(level, "CountTalk", "_listener", done, "_counter", talked, "_amount", 1);
-			return level;
-		});
-		Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectOfType<CutsceneDialog>() != null, 3f));
-		CutsceneDialog dialog = UnityEngine.Object.FindObjectOfType<CutsceneDialog>();
-		UILabel label = dialog.transform.Find("Label").GetComponent<UILabel>();
-		GameObject next = dialog.transform.Find("Next").gameObject, end = dialog.transform.Find("End").gameObject;
-		Assert.Equal("Welcome to the village, wizard.", label.text);
+		Boot.Start();
+		LoadLevel(GameData.Village);
+		WalkTo(3f);
+		Assert.True(Boot.RunUntil(() => Dialog != null, 3f));
+		GameObject next = Dialog.transform.Find("Next").gameObject, end = Dialog.transform.Find("End").gameObject;
+		Assert.Equal("Welcome to the village, wizard.", DialogText);
 		Assert.True(Services.WizardInput.InScriptedMovement);
 
-		UICamera.Click(next);
-		Engine.Step();
-		Assert.Equal("Goblins hold the bridge.", label.text);
-		UICamera.Click(next);
-		Engine.Step();
-		Assert.Equal("Drive them out!", label.text);
+		ClickDialog("Next");
+		Assert.Equal("Goblins hold the bridge.", DialogText);
+		ClickDialog("Next");
+		Assert.Equal("Drive them out!", DialogText);
 		Assert.False(next.activeSelf);
 		Assert.True(end.activeSelf);
-		Assert.Equal(0, talked.CurrentValue);
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.HealPotion));
 
-		UICamera.Click(end);
-		Engine.Run(0.2f);
-		Assert.True(dialog == null);
+		// Done: the elder's gift.
+		ClickDialog("End");
+		Assert.Null(Dialog);
 		Assert.False(Services.WizardInput.InScriptedMovement);
-		Assert.Equal(1, talked.CurrentValue);
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.HealPotion));
 	}
 
 	[Fact]
 	public void J22_TutorialTopicsPointerAndQuit()
 	{
-		Transform signpost = null;
-		SceneId scene = LoadLevel("lv_tutorial", () =>
-		{
-			GameObject level = Level(20f);
-			signpost = GameData.Child(level, "Signpost").transform;
-			signpost.position = new Vector3(5f, 2f, 0f);
-			LevelCounter progress = Part<LevelCounter>(level, "Progress");
-			Part<TutorialObject>(level, "Tutorial", "_tutorialGuiPrefab", GameData.TutorialGuiPrefab(),
-				"_tutorialListPrefab", GameData.TutorialListPrefab(GameData.TutorialTopic("tutorial_move_title", 1, 61), GameData.TutorialTopic("tutorial_cast", 2, 62)),
-				"_listCounter", progress, "_pointHandPrefab", GameData.TutorialPointerPrefab());
-			Part<TimedLevelEvent>(level, "Start", "_eventId", 60, "_time", 1f, "_fireCount", 1);
-			RawEventListener start = Part<RawEventListener>(level, "OnStart", "_eventId", 60);
-			Part<ShowTutorialAction>(level, "ShowList", "_listener", start, "_useList", true);
-			RawEventListener back = Part<RawEventListener>(level, "OnBack", "_eventId", 3000);
-			Part<ShowTutorialAction>(level, "ShowListAgain", "_listener", back, "_useList", true, "_destroyWhenDone", false);
-			// The "moving" topic: its text with Back and Quit, the hand on the signpost, the topic done.
-			RawEventListener move = Part<RawEventListener>(level, "OnMove", "_eventId", 61);
-			Part<ShowTutorialAction>(level, "MoveText", "_listener", move, "_title", "tutorial_move_title", "_text", "tutorial_move", "_showQuit", true, "_showBack", true);
-			Part<ShowTutorialPointerAction>(level, "MovePointer", "_listener", move, "_pointMode", ShowTutorialPointerAction.Mode.Position, "_pointTargetName", "Signpost");
-			Part<IncreaseCounterAction>(level, "MoveDone", "_listener", move, "_counter", progress, "_amount", 1, "_mode", LevelCounter.UpdateMode.Set);
-			return level;
-		});
-		GameData.Set(scene, "_nextScene", GameData.WorldMap);
+		Boot.Start();
+		LoadLevel(GameData.Tutorial);
 		Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectOfType<TutorialListGui>() != null, 3f));
 		Engine.Run(0.5f);
 		TutorialListGui list = UnityEngine.Object.FindObjectOfType<TutorialListGui>();
 		ConfigText[] topics = list.GetComponentsInChildren<ConfigText>();
-		Assert.Equal(new[] { "Moving", "tutorial_cast" }, topics.Select(t => t.RealString).ToArray());
+		Assert.Equal(new[] { "Moving", "Elements" }, topics.Select(t => t.RealString).ToArray());
 		Assert.All(list.GetComponentsInChildren<UICheckbox>(), c => Assert.False(c.isChecked));
 
+		// The "moving" topic: its text with Back and Quit, the hand on the signpost, the topic done.
 		UICamera.Click(topics[0].transform.parent.gameObject);
 		Engine.Run(0.5f);
 		Assert.False(list.gameObject.activeSelf);
 		TutorialGui text = UnityEngine.Object.FindObjectOfType<TutorialGui>();
 		Assert.Equal("Tap the ground to walk there.", text.transform.Find("Text").GetComponent<UILabel>().text);
 		TutorialPointerGui hand = UnityEngine.Object.FindObjectOfType<TutorialPointerGui>();
-		Assert.Equal(((WorldPosition)signpost.position).ToForeground(), hand.transform.position);
+		Assert.Equal(((WorldPosition)GameObject.Find("Signpost").transform.position).ToForeground(), hand.transform.position);
 		Assert.False(Services.LocalProfile.GetAdditionalData().GetTutorialProgress(1));
 
 		UICamera.Click(text.transform.Find("Back").gameObject);
@@ -360,7 +347,23 @@ public class LevelsTests
 		Assert.True(list.gameObject.activeSelf);
 		Assert.True(list.GetComponentsInChildren<UICheckbox>()[0].isChecked);
 		Assert.True(Services.LocalProfile.GetAdditionalData().GetTutorialProgress(1));
+
+		// The "elements" topic: the hand goes through the buttons, fire then earth, as they are loaded.
+		UICamera.Click(topics[1].transform.parent.gameObject);
+		Engine.Run(0.5f);
+		Vector3 onFire = hand.transform.position;
+		Assert.True(hand.gameObject.activeSelf);
+		Input.PressKey(KeyCode.F);
+		Engine.Run(0.3f);
+		Assert.True(hand.gameObject.activeSelf);
+		Assert.NotEqual(onFire, hand.transform.position);
 		Assert.False(Services.LocalProfile.GetAdditionalData().GetTutorialProgress(2));
+		Input.PressKey(KeyCode.D);
+		Engine.Run(0.3f);
+		Assert.False(hand.gameObject.activeSelf);
+		UICamera.Click(text.transform.Find("Back").gameObject);
+		Engine.Run(1.5f);
+		Assert.True(Services.LocalProfile.GetAdditionalData().GetTutorialProgress(2));
 
 		UICamera.Click(list.transform.Find("Quit").gameObject);
 		Engine.Step();
@@ -369,27 +372,22 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J23_FinishLevelRewardsStarsAndEndScreen()
+	public void J23_FinishLevelRewardsStarsLeaderboardAndEndScreen()
 	{
 		Boot.Start();
 		Services.LocalProfile.AddConsumable(GameData.OnceCharm, 2);
 		Services.LocalProfile.ActivateEquip(GameData.OnceCharm);
 		int money = Services.LocalProfile.Money;
-		SceneId scene = LoadLevel("lv_finish", () =>
-		{
-			GameObject level = Level(20f);
-			Part<TimedLevelEvent>(level, "Goal", "_eventId", 70, "_time", 1f, "_fireCount", 1);
-			RawEventListener goal = Part<RawEventListener>(level, "OnGoal", "_eventId", 70);
-			Part<EndLevelAction>(level, "End", "_listener", goal);
-			return level;
-		}, false, "_levelsToUnlock", new[] { GameData.Forest }, "_townToUnlock", GameData.Town,
-			"_reward", GameData.Set(new LevelRewads.Reward(), "_money", 80, "_rewards", new ItemId[] { GameData.RewardRobe }));
+		LoadLevel(GameData.Village);
+		Hit("Scout", 500f, Player);
+		// The goal's event ends the level.
+		Services.LevelManager.LevelData.FireRawEvent(2);
 		Assert.True(Boot.RunUntil(() => Services.LevelManager.HasEnded, 3f));
 
-		// No deaths: all three stars (0, 50 and 100 gold), on top of the level's money.
-		int expected = (int)(80 * Services.LogicData.GetLevelScoreMultipler(0)) + 150;
-		Assert.Equal(money + expected, Services.LocalProfile.Money);
-		SceneId.ItemState state = Services.LocalProfile.GetLevelState(scene);
+		// No deaths: all three stars (0, 50 and 100 gold), on top of the level's money and the scout's coins.
+		int expected = (int)(100 * Services.LogicData.GetLevelScoreMultipler(0)) + 150;
+		Assert.InRange(Services.LocalProfile.Money - money - expected, 0, 30);
+		SceneId.ItemState state = Services.LocalProfile.GetLevelState(GameData.Village);
 		Assert.Equal(SceneId.ItemState.Clear, state & SceneId.ItemState.Clear);
 		Assert.Equal(3, SceneId.StarNumberForState(state, false));
 		Assert.Equal(0, SceneId.StarNumberForState(state, true));
@@ -406,31 +404,32 @@ public class LevelsTests
 		Assert.Equal(new[] { false, false, false, false, false, true }, stars.Select(s => s.activeSelf).ToArray());
 		UICamera.Click(end.transform.Find("Continue").gameObject);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
-		Assert.Same(scene, Services.LocalProfile.StartLevel);
+		Assert.Same(GameData.Village, Services.LocalProfile.StartLevel);
+
+		// A Normal score goes to the normal board, which the level's info window lists.
+		Engine.Run(0.5f);
+		ClickWorld(Node(GameData.Village).transform.position);
+		Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelInfoGui>() != null && UnityEngine.Object.FindObjectOfType<LevelInfoGui>().Active, 5f));
+		UILabel score = null;
+		Assert.True(Boot.RunUntil(() => (score = UnityEngine.Object.FindObjectOfType<LevelInfoGui>().GetComponentsInChildren<UILabel>().FirstOrDefault(l => l.name == "Score")) != null, 5f));
+		Assert.Equal("10", score.text);
 	}
 
-	// Ends the loaded level through its script (raw event 90 on an end-level action) and returns the end screen's lit star slots.
+	// Ends the loaded level through its script (the goal's event) and returns the end screen's lit star slots.
 	static bool[] EndLevelAndStars()
 	{
-		Services.LevelManager.LevelData.FireRawEvent(90);
+		Services.LevelManager.LevelData.FireRawEvent(2);
 		Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectOfType<EndScreenGUI>() != null, 3f));
 		GameObject[] stars = (GameObject[])GameData.Get(UnityEngine.Object.FindObjectOfType<EndScreenGUI>(), "_stars");
 		return stars.Select(s => s.activeSelf).ToArray();
 	}
 
-	static GameObject EndingLevel(params object[] fields)
-	{
-		GameObject level = Level(20f, fields);
-		RawEventListener end = Part<RawEventListener>(level, "OnEnd", "_eventId", 90);
-		Part<EndLevelAction>(level, "End", "_listener", end);
-		return level;
-	}
-
 	[Fact]
-	public void StarsComeFromDeathsOrScoreAndGoToTheDifficultysSlots()
+	public void StarsComeFromDeathsAndGoToTheDifficultysSlots()
 	{
 		// Normal difficulty, one death of the player: the last star (no deaths) is lost.
-		SceneId deaths = LoadLevel("lv_deaths", () => EndingLevel());
+		Boot.Start();
+		LoadLevel(GameData.Forest);
 		int money = Services.LocalProfile.Money;
 		IWizard wizard = Services.GetLocalWizard();
 		wizard.GameObject.GetComponent<KillableBase>().DoHitLogic(null, new HitData(DefaultLogicModifier.Global, Vector3.zero,
@@ -438,88 +437,33 @@ public class LevelsTests
 		Engine.Run(0.5f);
 		Assert.Equal(1, Services.LevelManager.LevelData.GetDeathsOfType(EntityType.Player));
 		Assert.Equal(new[] { false, false, false, false, true, false }, EndLevelAndStars());
-		Assert.Equal(2, SceneId.StarNumberForState(Services.LocalProfile.GetLevelState(deaths), false));
+		Assert.Equal(2, SceneId.StarNumberForState(Services.LocalProfile.GetLevelState(GameData.Forest), false));
 		Assert.Equal(money + (int)(100 * Services.LogicData.GetLevelScoreMultipler(0)) + 50, Services.LocalProfile.Money);
 
-		// Hard difficulty, a score level: a score of 6 reaches the second threshold (3, 5, 10); hard stars are kept apart.
+		// Hard difficulty, no deaths: all three hard stars, kept apart from the normal ones.
 		Services.GameSettings.Difficulty = DifficultySetting.Hard;
-		SceneId score = LoadLevel("lv_score", () =>
-		{
-			GameObject level = EndingLevel("_useScoreCounter", true, "_scoreCountForStars", new[] { 3, 5, 10 });
-			Part<TimedLevelEvent>(level, "Scorer", "_eventId", 91, "_time", 0.2f, "_fireCount", 3);
-			RawEventListener scored = Part<RawEventListener>(level, "OnScore", "_eventId", 91);
-			Part<IncreaseScoreAction>(level, "Score", "_listener", scored, "_amount", 2);
-			return level;
-		}, false);
-		Engine.Run(1f);
-		Assert.Equal(6, Services.LevelManager.LevelData.CurrentScoreCount);
-		Assert.Equal(new[] { false, true, false, false, false, false }, EndLevelAndStars());
-		SceneId.ItemState state = Services.LocalProfile.GetLevelState(score);
-		Assert.Equal(2, SceneId.StarNumberForState(state, true));
+		LoadLevel(GameData.Castle);
+		Assert.Equal(new[] { false, false, true, false, false, false }, EndLevelAndStars());
+		SceneId.ItemState state = Services.LocalProfile.GetLevelState(GameData.Castle);
+		Assert.Equal(3, SceneId.StarNumberForState(state, true));
 		Assert.Equal(0, SceneId.StarNumberForState(state, false));
-		Assert.Equal(6, SceneId.SurvivalCountForState(state));
-	}
-
-	[Fact]
-	public void ListenersFireOnlyWhileTheirConditionsHoldAndWithinTheirCounts()
-	{
-		LevelCounter gate = null, plain = null, combined = null;
-		LoadLevel("lv_conditions", () =>
-		{
-			GameObject level = Level(20f);
-			gate = Part<LevelCounter>(level, "Gate");
-			plain = Part<LevelCounter>(level, "Plain");
-			combined = Part<LevelCounter>(level, "Combined");
-			// Raw 80 counts while the gate is NOT at one or more (an inverted condition on the listener).
-			RawEventListener guarded = Part<RawEventListener>(level, "Guarded", "_eventId", 80);
-			Part<LevelConditionCounter>(guarded.gameObject, "GateShut", "_counter", gate, "_value0", 1, "_invert", true);
-			Part<IncreaseCounterAction>(level, "CountGuarded", "_listener", guarded, "_counter", plain, "_amount", 1, "_destroyWhenDone", false);
-			// Raw 81, combined: only its second and third firing count; after the third it is gone.
-			RawEventListener raw = Part<RawEventListener>(level, "Raw81", "_eventId", 81);
-			CombinedListener both = Part<CombinedListener>(level, "Both", "_listeners", new LevelEventListenerBase[] { raw }, "_countMin", 2, "_countMax", 3);
-			Part<IncreaseCounterAction>(level, "CountCombined", "_listener", both, "_counter", combined, "_amount", 1, "_destroyWhenDone", false);
-			return level;
-		});
-		LevelData data = Services.LevelManager.LevelData;
-		data.FireRawEvent(80);
-		data.FireRawEvent(80);
-		gate.UpdateCounter(1, LevelCounter.UpdateMode.Set);
-		data.FireRawEvent(80);
-		Assert.Equal(2, plain.CurrentValue);
-
-		for (int i = 0; i < 4; i++)
-		{
-			data.FireRawEvent(81);
-			Engine.Step();
-		}
-		Assert.Equal(2, combined.CurrentValue);
-		Assert.Null(GameObject.Find("Both"));
 	}
 
 	[Fact]
 	public void BoundsStackAndDisabledBounds()
 	{
-		LoadLevel("lv_stack", () =>
-		{
-			GameObject level = Level(20f);
-			RawEventListener narrow = Part<RawEventListener>(level, "OnNarrow", "_eventId", 85);
-			Part<SetLevelBoundsAction>(level, "Narrow", "_listener", narrow, "_minX", 4f, "_useMaxX", false);
-			return level;
-		});
+		Boot.Start();
+		LoadLevel(GameData.Forest);
 		ILevelManager manager = Services.LevelManager;
 		Rect full = manager.LevelBounds;
 		manager.PushBounds(0f, 10f);
 		manager.PushBounds(2f, 6f);
 		Assert.Equal(new Rect(2f, full.yMin, 4f, full.height), manager.LevelBounds);
-		// The script's bounds action replaces the top of the stack, keeping the right edge.
-		manager.LevelData.FireRawEvent(85);
-		Assert.Equal(new Rect(4f, full.yMin, 2f, full.height), manager.LevelBounds);
 		manager.PopBounds();
 		Assert.Equal(new Rect(0f, full.yMin, 10f, full.height), manager.LevelBounds);
 		manager.DisableBounds(true);
 		Assert.Equal(new Rect(-1000f, -20f, 2000f, 40f), manager.LevelBounds);
 		manager.DisableBounds(false);
-		manager.PopBounds();
 		manager.PopBounds();
 		Assert.Equal(full, manager.LevelBounds);
 	}

@@ -64,6 +64,12 @@ public class CameraFollow : MonoBehaviour
 
         float dt = Time.deltaTime;
 
+        if (target is Object && (Object)target == null)
+        {
+            // The target (a cutscene or encounter) was destroyed once done.
+            target = null;
+        }
+
         if (target != null)
         {
             float targetX = target.DirectCameraControl ? target.CameraTarget : ClampToBounds(cam, target.CameraTarget);
