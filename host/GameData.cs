@@ -51,7 +51,7 @@ public static partial class GameData
 		BuildEntities();
 		Set(LocalWizardPrefab, "_multiplayerColors", MultiplayerColors);
 		Set(LocalWizardPrefab.GetComponent<Positionable>(), "_limitHorizontal", true);
-		MagicButtonsPrefab.HeightPos = 3.5f;
+		MagicButtonsPrefab.HeightPos = 4f;
 
 		int index = 0;
 		foreach (SceneId scene in EpisodeScenes) Set(scene, "_networkIndex", index++);

@@ -118,6 +118,7 @@ public class LevelsTests
 		LevelInfoGui info = UnityEngine.Object.FindObjectOfType<LevelInfoGui>();
 		Assert.True(info.Active);
 		Assert.Equal("The Village", info.transform.Find("levelNameText").GetComponent<UILabel>().text);
+		Assert.Equal("Normal", info.transform.Find("difficultyButtonLabel").GetComponent<UILabel>().text);
 		int money = (int)(100 * Services.LogicData.GetLevelScoreMultipler(0));
 		Assert.Equal(money.ToString(), info.transform.Find("moneyRewardText").GetComponent<UILabel>().text);
 		UICamera.Click(info.transform.Find("Start").gameObject);
@@ -217,7 +218,8 @@ public class LevelsTests
 			Hit(goblin, 500f, null);
 		TalkToElder();
 
-		// Fire loaded while not oiled: the warning's condition does not hold.
+		// Fire loaded (its button on screen) while not oiled: the warning's condition does not hold.
+		Assert.True(Services.Camera.IsVisible(Services.MagicButtons.GetButtonForElement(Elements.Fire).Button.transform.position, -0.3f));
 		Input.PressKey(KeyCode.F);
 		Engine.Run(0.3f);
 		Assert.Null(Dialog);
