@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MagickaServer.Client;
 using MagickaServerUtil;
@@ -56,7 +57,11 @@ public class NetworkTests
 	// Registers an account through the Register screen; the Tavern is left on its Multiplayer screen.
 	static Tavern Register(string email = "mage@example.com", string password = "fireball")
 	{
-		Tavern tavern = OpenTavern();
+		return Register(OpenTavern(), email, password);
+	}
+
+	static Tavern Register(Tavern tavern, string email, string password)
+	{
 		Click(Screen<TavernLogin>(tavern, "login"), "CreateNew");
 		Engine.Run(0.5f);
 		TavernRegister register = Screen<TavernRegister>(tavern, "register");
@@ -127,7 +132,8 @@ public class NetworkTests
 		TavernMultiplayer multiplayer = Screen<TavernMultiplayer>(tavern, "multiplayer");
 		EnterNameGui enterName = UnityEngine.Object.FindObjectOfType<EnterNameGui>();
 		Assert.True(enterName.Active);
-		UICamera.Type("Merlin\n");
+		Program.Act("type Merlin");
+		Program.Act("key Return");
 		Engine.Run(1f);
 		Assert.Equal("Merlin", multiplayer.transform.Find("LoggedInAs").GetComponent<UILabel>().text);
 		Assert.Equal("Merlin", Services.LocalProfile.LastUsedNick);
@@ -199,7 +205,9 @@ public class NetworkTests
 		UICamera.Click(((List<GameObject>)GameData.Get(slotMenu, "allObjs"))[2]);
 		Assert.Equal(MagickaServerUtil.Data.SlotState.Closed, Services.NetworkManager.GetPlayerSlot(3).State);
 
-		Type(lobby, "Chat/Input", "hello\n");
+		UICamera.Click(lobby.transform.Find("Chat/Input").gameObject);
+		Program.Act("type hello");
+		Program.Act("key Return");
 		Engine.Run(0.2f);
 		Assert.Equal("[ff0000]Merlin:[-] hello", lobby.transform.Find("Chat/Text").GetComponent<UILabel>().text);
 
@@ -222,19 +230,10 @@ public class NetworkTests
 	[Fact]
 	public void J53_MasterServerTesterRegistersTwentyTimesAndHostsAreListed()
 	{
-		Engine.Reset();
 		List<string> log = new List<string>();
+		Boot.Start(null, 30f, "MasterServerTest");
 		Application.RegisterLogCallback((text, stack, type) => log.Add(text));
-		UnityMasterServer master = null;
-		Engine.RegisterScene("MasterServerTest", delegate
-		{
-			GameObject go = new GameObject("MasterServerTest");
-			go.SetActive(false);
-			master = go.AddComponent<UnityMasterServer>();
-			GameData.Set(go.AddComponent<MasterServerTester>(), "_coroutineScheduler", go.AddComponent<Coroutines.CoroutineScheduler>(), "_masterServer", master);
-			go.SetActive(true);
-		});
-		Application.LoadLevel("MasterServerTest");
+		UnityMasterServer master = UnityEngine.Object.FindObjectOfType<UnityMasterServer>();
 		Engine.Run(10f);
 		Assert.Equal(20, log.Count(l => l.EndsWith("UnityMasterServer.OnMasterServerEvent RegistrationSucceeded")));
 		Assert.EndsWith("Done!", log.Last(l => l.Contains("Unregister") || l.EndsWith("Done!")));
@@ -329,7 +328,7 @@ public class NetworkTests
 		Assert.Equal(new[] { "Merlin", "Morgana" }, players.Where(p => p.Active).Select(p => p.Buddy.Nick));
 
 		LevelMapNode village = UnityEngine.Object.FindObjectsOfType<LevelMapNode>().Single(n => n.SceneId == GameData.Village);
-		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition((WorldPosition)village.transform.position)));
+		Mouse.At("click", village.transform.position);
 		Engine.Step();
 		Boot.RunUntil(() => wizard.IsAtTarget, 10f);
 		Engine.Run(0.5f);
@@ -352,7 +351,7 @@ public class NetworkTests
 	{
 		Camera camera = Services.GuiRoot.GuiCamera;
 		Vector3 from = camera.WorldToScreenPoint(item.transform.position), to = camera.WorldToScreenPoint(target.transform.position);
-		UICamera.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y), 10);
+		Program.Act(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
 		Engine.Run(0.5f);
 	}
 
@@ -390,6 +389,30 @@ public class NetworkTests
 		DragTo(morgana, (Component)GameData.Get(manage, "_trashCanDropButton"));
 		Assert.Empty(Items(friends));
 		Assert.False(Services.LocalProfile.IsFriend(buddy));
+	}
+
+	[Fact]
+	public void J46_FacebookSyncFromManageFriendsAddsAFriendsRegisteredAccount()
+	{
+		// Alex Example, a Facebook friend of the game's sync, registered this Tavern account (the start's data says so).
+		Tavern tavern = Register("alex@example.com", "secret");
+		Guid alex = Services.PlayerAccount.BuddyId.Id;
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "Logout");
+		Engine.Run(1f);
+		Register(tavern, "mage@example.com", "fireball");
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "ManageFriends");
+		Engine.Run(1f);
+		TavernUserList friends = (TavernUserList)GameData.Get(Screen<TavernManageFriends>(tavern, "manageFriends"), "_friendList");
+		Assert.Empty(Items(friends));
+
+		UICamera.Click(friends.Grid.GetComponentInChildren<TavernFacebookListItem>().gameObject);
+		Engine.Run(2f);
+		Assert.Equal(1, Services.FacebookIntegration.Result);
+		TavernUserListItem friend = Items(friends).Single();
+		Assert.Equal("Alex Example", friend.Buddy.Nick);
+		Assert.Equal(alex, friend.Buddy.Id.Id);
+		Assert.True(friend.Buddy.FacebookFriend);
+		Assert.Null(friends.Grid.GetComponentInChildren<TavernFacebookListItem>());
 	}
 
 	static Network.SentRPC LastSent(NetworkPlayer peer, string name)

@@ -54,7 +54,7 @@ public class UIInput : MonoBehaviour
     public string text
     {
         get { return mText; }
-        set { mText = value ?? ""; if (maxChars > 0 && mText.Length > maxChars) mText = mText.Substring(0, maxChars); if (label != null) label.text = mText; }
+        set { Init(); mText = value ?? ""; if (maxChars > 0 && mText.Length > maxChars) mText = mText.Substring(0, maxChars); if (label != null) label.text = mText; }
     }
 
     public bool selected
@@ -68,8 +68,19 @@ public class UIInput : MonoBehaviour
     // Takes the focus back after a submit, so typing goes on.
     public void Reselect() { selected = true; }
 
-    void Awake() { if (label != null && string.IsNullOrEmpty(mText)) mText = label.text; }
-    void OnSelect(bool isSelected) { mSelected = isSelected; }
+    private string mDefaultText = "";
+    private bool mInit;
+
+    // The label's text before anything sets the field's text is its default: selecting the field clears it, leaving
+    // it empty shows it again.
+    void Init() { if (mInit || label == null) return; mInit = true; mDefaultText = label.text; if (mText.Length == 0) mText = label.text; }
+    void Awake() { Init(); }
+    void OnSelect(bool isSelected)
+    {
+        mSelected = isSelected;
+        if (isSelected && mText == mDefaultText) text = "";
+        else if (!isSelected && mText.Length == 0 && label != null) label.text = mDefaultText;
+    }
     void OnDisable() { if (mSelected) selected = false; }
 
     // Typed characters: '\b' erases, '\n' or '\r' submits.
