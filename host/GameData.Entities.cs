@@ -109,7 +109,7 @@ public static partial class GameData
 		for (int i = 0; i < elements.Length; i++)
 		{
 			GUIButton button = Child<GUIButton>(buttons.gameObject, elements[i].ToString(), "_debugKey", keys[i]);
-			Set(button, "_fadeObject", button.gameObject.AddComponent<UISprite>());
+			Set(button, "_fadeObject", button.gameObject.AddComponent<UISprite>(), "_disabled", Child(buttons.gameObject, elements[i] + "Disabled"));
 			button.transform.localPosition = new Vector3(-3f + i, -4f, 1f);
 			list[i] = Set(new MagicButtons.ElementButton(), "_button", button, "_element", elements[i]);
 		}

@@ -207,6 +207,7 @@ public static partial class GameData
 
 		// The oil puddle: standing in it oils the wizard.
 		GameObject puddle = Child(level, "OilPuddle");
+		puddle.layer = (int)UnityLayer.IgnoreRaycast;
 		puddle.transform.position = new Vector3(6f, 3f, 0f);
 		BoxCollider oil = puddle.AddComponent<BoxCollider>();
 		oil.isTrigger = true;
@@ -270,6 +271,7 @@ public static partial class GameData
 	static EncounterArea Ambush(GameObject level, CutsceneDialog dialog)
 	{
 		GameObject go = Child(level, "Ambush");
+		go.layer = (int)UnityLayer.IgnoreRaycast;
 		go.transform.position = new Vector3(22f, 3f, 0f);
 		go.AddComponent<NetworkView>();
 		BoxCollider trigger = go.AddComponent<BoxCollider>();

@@ -315,10 +315,11 @@ public class LevelsTests
 		Assert.True(end.activeSelf);
 		Assert.False(Services.LocalProfile.IsUnlocked(GameData.HealPotion));
 
-		// Done: the elder's gift.
+		// Done: the element buttons back, and the elder's gift.
 		ClickDialog("End");
 		Assert.Null(Dialog);
 		Assert.False(Services.WizardInput.InScriptedMovement);
+		Assert.True(Services.MagicButtons.GetButtonForElement(Elements.Fire).Button.gameObject.activeSelf);
 		Assert.True(Services.LocalProfile.IsUnlocked(GameData.HealPotion));
 	}
 
