@@ -454,6 +454,17 @@ public class LevelsTests
 		SceneId.ItemState state = Services.LocalProfile.GetLevelState(GameData.Castle);
 		Assert.Equal(3, SceneId.StarNumberForState(state, true));
 		Assert.Equal(0, SceneId.StarNumberForState(state, false));
+		// The Hard score went to the hard board only.
+		Assert.Single(Entries(GameData.Castle.HardLeaderboard));
+		Assert.Empty(Entries(GameData.Castle.Leaderboard));
+	}
+
+	static System.Collections.Generic.List<LeaderboardEntry> Entries(LeaderboardId board)
+	{
+		System.Collections.Generic.List<LeaderboardEntry> entries = null;
+		Services.Leaderboards.GetLeaderboardEntries(board, (ok, list) => entries = list, 5);
+		Assert.True(Boot.RunUntil(() => entries != null, 5f));
+		return entries;
 	}
 
 	[Fact]
