@@ -12,7 +12,7 @@ public class MagicTests
 	[Fact]
 	public void ElementsCombineIntoDamageListsThatHitATarget()
 	{
-		Boot.Start();
+		StartArena();
 		ElementOwner owner = Services.LogicData.Elements;
 		List<Element> stack = owner.GetElementsForTypes(new[] { Elements.Fire, Elements.Fire, Elements.Water });
 		List<QuickElement> damage = Element.Combine(10f, stack, DefaultLogicModifier.Global);
@@ -49,7 +49,7 @@ public class MagicTests
 	[Fact]
 	public void WeakTargetsTakeMoreAndStrongOnesLess()
 	{
-		Boot.Start();
+		StartArena();
 		Element fire = Services.LogicData.Elements.GetElementForType(Elements.Fire);
 		List<QuickElement> damage = Element.Combine(10f / fire.BaseDamage, fire, DefaultLogicModifier.Global);
 		Killable weak = Target("Weak", new WorldPosition(2f, 0f), 100f, Elements.Fire);

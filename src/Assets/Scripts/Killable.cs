@@ -1139,8 +1139,7 @@ public abstract class KillableBase : MonoBehaviour
             else if (!info.HasAttackImmunity(data.AttackId))
             {
                 modifier.OnDamageHook(attacker, data);
-                if (Services.LevelManager.LevelData != null)
-                    Services.LevelManager.LevelData.FireOnDamageEvent(-1, thisEntity.Entity, attacker, data);
+                Services.LevelManager.LevelData.FireOnDamageEvent(-1, thisEntity.Entity, attacker, data);
 
                 float totalModification = data.DamageMod * modifier.TotalResistanceModifier() *
                                           attModif.DamageDistanceModifier(transform.position);
