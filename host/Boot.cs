@@ -157,6 +157,7 @@ public static partial class Boot
 	{
 		LogicDataOwner logic = GameData.Prefab<LogicDataOwner>("LogicData",
 			"_startingLevel", GameData.StartLevel,
+			"_startMoney", GameData.StartMoney,
 			"_startingItems", GameData.StartingItems,
 			"_unlockedItems", GameData.UnlockedItems,
 			"_unlockedLevels", GameData.UnlockedLevels,

@@ -16,7 +16,7 @@ public static partial class GameData
 	public static EnemyBase Goblin, Archer, Shaman;
 	public static MoneyDrop Coin;
 	public static SimpleProjectile Arrow;
-	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, HunterCharm, FairyCharm, BatCharm;
+	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, HunterCharm, FairyCharm, BatCharm, CastingCharm, ShieldCharm, EquipCharm;
 	public static ItemIdUseMagic HealPotion;
 
 	static readonly string[] AnimationTypes = { "idle", "move", "attack", "cast", "castEnd", "quickcast", "die", "resurrect", "pain", "knockdown", "getup" };
@@ -52,7 +52,7 @@ public static partial class GameData
 		Set(FireStaff.ItemPrefab.gameObject.AddComponent<TimeAutocastModifying>(), "_magics", new IMagicInfo[] { Heal.Magic },
 			"_invocationElements", new[] { global::Elements.Life }, "_time", 1f, "_chance", 1f);
 		GuardRobe = Equip<ItemRobe>("GuardRobe");
-		Set(GuardRobe.ItemPrefab, "_robeMaterial", new Material(Shader.Find("Diffuse")) { name = "GuardRobe" });
+		Set(GuardRobe.ItemPrefab, "_robeMaterial", RobeMaterial("GuardRobe"));
 		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<ElementResistanceModifying>(), "_elements", new[] { global::Elements.Physical }, "_resistance", 0.5f);
 		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<TotalResistanceModifying>(), "_preventStatuses", new[] { StatusConditions.Burning });
 		Set(GuardRobe.ItemPrefab.gameObject.AddComponent<MaxHealthModifying>(), "_modifier", 1.5f);
@@ -68,10 +68,27 @@ public static partial class GameData
 		Set(FairyCharm.ItemPrefab, "_familiarPrefab", BuildFairy());
 		BatCharm = Equip<ItemFamiliar>("BatCharm");
 		Set(BatCharm.ItemPrefab, "_familiarPrefab", BuildBat());
+		CastingCharm = Equip<ItemFamiliar>("CastingCharm");
+		Set(CastingCharm.ItemPrefab, "_familiarPrefab", Set(Familiar<CastingFamiliar>("CastingFamiliar"), "_castVar", 0.5f,
+			"_magic", Heal.Magic, "_elements", new[] { global::Elements.Life }, "_fireTime", 5f));
+		ShieldCharm = Equip<ItemFamiliar>("ShieldCharm");
+		Set(ShieldCharm.ItemPrefab, "_familiarPrefab", Set(Familiar<ShieldFamiliar>("ShieldFamiliar"), "_hitElement", global::Elements.Physical,
+			"_hitDamage", 10f, "_huntProjectiles", true));
+		EquipCharm = Equip<ItemFamiliar>("EquipCharm");
+		Set(EquipCharm.ItemPrefab, "_familiarPrefab", Set(Familiar<EquipFamiliar>("EquipFamiliar"), "_equipWindowPrefab", EquipPrefab,
+			"_equipButtonPrefab", EquipButtonPrefab, "_changeEffect", QuickEffect("EquipChange"),
+			"_tabTypes", new[] { EquipableItem.ItemType.Staff, EquipableItem.ItemType.Robe }, "_tabNames", new[] { "equip_tab_staves", "equip_tab_robes" }));
+		// The familiars come with the game (the equipment window's familiar tab); the wizard starts in his boots.
+		UnlockedItems.AddRange(new ItemId[] { FairyCharm, BatCharm, CastingCharm, ShieldCharm, EquipCharm });
+		StartingItems.Add(SwiftBoots);
 
 		HealPotion = Asset<ItemIdUseMagic>("HealPotion", "_consumable", true, "_cost", 50, "_magic", Heal.Magic,
 			"_positionMode", ItemIdUseMagic.PositionMode.None);
 		Items.Add(HealPotion);
+
+		Market.Shop.AddStaff(FireStaff);
+		Market.Shop.AddRobe(GuardRobe);
+		Market.Shop.AddUseItem(HealPotion);
 	}
 
 	/// The statuses' rules (how long each lasts, how it slows, what it cancels) and the shields the elements cast.
@@ -228,24 +245,29 @@ public static partial class GameData
 
 	static FairyFamiliar BuildFairy()
 	{
-		GameObject go = Character("Fairy", UnityLayer.Flying);
-		FairyFamiliar fairy = Set(go.AddComponent<FairyFamiliar>(), "_graphics", CharacterGraphics("FairyGraphics"), "_magicToCast", Revive.Magic,
-			"_castDelay", 1f);
-		go.AddComponent<BaseEntity>();
-		Set(Get(go.AddComponent<Killable>(), "_info"), "_maxHealth", 50f);
-		go.AddComponent<SphereCollider>().radius = 0.2f;
-		return fairy;
+		return Set(Familiar<FairyFamiliar>("Fairy"), "_magicToCast", Revive.Magic, "_castDelay", 1f);
 	}
 
 	static ProjectileFamiliar BuildBat()
 	{
-		GameObject go = Character("Bat", UnityLayer.Flying);
-		ProjectileFamiliar bat = Set(go.AddComponent<ProjectileFamiliar>(), "_graphics", CharacterGraphics("BatGraphics"), "_projectilePrefab", Arrow,
-			"_attackData", new[] { new ProjectileFamiliar.AttackData() });
+		return Set(Familiar<ProjectileFamiliar>("Bat"), "_projectilePrefab", Arrow, "_attackData", new[] { new ProjectileFamiliar.AttackData() });
+	}
+
+	/// The material a robe gives the wizard's body (no art: a plain one named after the robe).
+	public static Material RobeMaterial(string name)
+	{
+		return new Material(Shader.Find("Diffuse")) { name = name };
+	}
+
+	/// A familiar that flies beside its owner: its graphics, health and body.
+	static T Familiar<T>(string name) where T : FlyingFamiliar
+	{
+		GameObject go = Character(name, UnityLayer.Flying);
+		T familiar = Set(go.AddComponent<T>(), "_graphics", CharacterGraphics(name + "Graphics"));
 		go.AddComponent<BaseEntity>();
 		Set(Get(go.AddComponent<Killable>(), "_info"), "_maxHealth", 50f);
 		go.AddComponent<SphereCollider>().radius = 0.2f;
-		return bat;
+		return familiar;
 	}
 
 	/// A piece of equipment: its item and the equipable prefab carrying its modifiers.

@@ -21,7 +21,7 @@ public static partial class GameData
 	public static HintMessageGui HintPrefab;
 	public static CounterVisualiserGui CounterPrefab;
 	public static readonly List<ItemIdMoney> GoldPacks = new List<ItemIdMoney>();
-	/// A town whose shop sells a staff, a robe (gold) and a staff for real money.
+	/// A town whose shop sells staves, robes, the magicks and use items (gold) and a staff for real money.
 	public static TownId Market;
 	public static ItemIdEquip ShopStaff, ShopRobe, StoreStaff;
 	/// A level whose scene the GUI tests build (HUD, pause).
@@ -41,7 +41,7 @@ public static partial class GameData
 		}
 
 		ShopStaff = Asset<ItemIdEquip>("staff_shop", "_cost", 300, "_image", "staff", "_itemPrefab", Prefab<ItemStaff>("staff_shop_prefab"));
-		ShopRobe = Asset<ItemIdEquip>("robe_shop", "_cost", 5000, "_image", "robe", "_itemPrefab", Prefab<ItemRobe>("robe_shop_prefab"));
+		ShopRobe = Asset<ItemIdEquip>("robe_shop", "_cost", 5000, "_image", "robe", "_itemPrefab", Prefab<ItemRobe>("robe_shop_prefab", "_robeMaterial", RobeMaterial("robe_shop")));
 		StoreStaff = Asset<ItemIdEquip>("staff_store", "_dlcBuyable", true, "_dlcStoreNamePdx", "imagicka_staff_store",
 			"_image", "staff_gold", "_itemPrefab", Prefab<ItemStaff>("staff_store_prefab"));
 		Items.AddRange(new ItemId[] { ShopStaff, ShopRobe, StoreStaff });
@@ -49,6 +49,9 @@ public static partial class GameData
 		shop.AddStaff(ShopStaff);
 		shop.AddRobe(ShopRobe);
 		shop.AddDlcItem(StoreStaff);
+		foreach (ItemId item in Items)
+			if (item is ItemIdMagic)
+				shop.AddMagic(item);
 		Market = Asset<TownId>("Market", "_shop", shop, "_permaId", "market");
 		Towns.Add(Market);
 		UnlockedTowns.Add(Market);
@@ -342,11 +345,21 @@ public static partial class GameData
 			"_magicPicture", GuiSprite(go, "Picture"), "_infoOrbContainer", orbs,
 			"_infoGraphics", Child<GraphicsPreviewGui>(go, "Preview"), "_tabs", tabs,
 			"_specialTabs", new[] { SpellbookGui.TabType.Achievements }, "_elementSprites", elementSprites,
-			"_elementItems", new ItemId[0], "_protipItems", new ItemId[0],
+			"_elementItems", SpellbookItems("element_", "water", "life", "shield", "cold", "thunder", "earth", "fire", "steam", "ice"),
+			"_protipItems", SpellbookItems("protip_", "opposites", "steam", "ice", "wet", "magicks"),
 			"_enemyStats", stats, "_weakImgHolder", weak.transform, "_resistImgHolder", resist.transform,
 			"_hpText", GuiText(stats.gameObject, "Hp", "spellbook_hp"));
 		GuiButton(go, "Back", go, "GUI_Back");
 		return book;
+	}
+
+	/// The spellbook's plain entries (elements, tips): items that only carry their texts.
+	static ItemId[] SpellbookItems(string prefix, params string[] names)
+	{
+		ItemId[] items = new ItemId[names.Length];
+		for (int i = 0; i < names.Length; i++)
+			items[i] = Asset<ItemIdNull>(prefix + names[i], "_image", prefix + names[i]);
+		return items;
 	}
 
 	static EquipGui BuildEquip()

@@ -24,6 +24,8 @@ public static partial class GameData
 		// The weakness scaling every element uses unless its info has its own.
 		if (ElementsData.DefaultModifiers == null)
 			Set(ElementsData, "_defaultModifiers", new ElementWeaknessInfo(1f, 2f, 0.25f, 0f));
+		// Life heals: its damage is negative, as the heal magick's life damage is.
+		Set(Get(ElementsData, "_lifeElement"), "_damage", -1f);
 
 		ExplosionSpell = Asset<ExplosionSpellInfo>("ExplosionSpell");
 		Set(Get(ExplosionSpell, "_data"), "_baseDamage", 20f, "_baseRadius", 1.5f);
@@ -58,44 +60,44 @@ public static partial class GameData
 			"_grabEffect", Effect("GrabEffect"), "_grabFizzleEffect", QuickEffect("GrabFizzle"));
 		Set(Get(grab, "_exploInfo"), "_baseDamage", 30f);
 
-		Thunderbolt = Magick<ThunderboltMagicInfo>("Thunderbolt", global::Elements.Water, global::Elements.Thunder, global::Elements.Thunder);
+		Thunderbolt = Magick<ThunderboltMagicInfo>("Thunderbolt", 500, global::Elements.Fire, global::Elements.Thunder, global::Elements.Thunder);
 		Set(MagicData(Thunderbolt), "_effect", QuickEffect("ThunderboltEffect"));
-		Explode = Magick<ExplodeMagicInfo>("Explode", global::Elements.Earth, global::Elements.Earth, global::Elements.Fire);
+		Explode = Magick<ExplodeMagicInfo>("Explode", 600, global::Elements.Earth, global::Elements.Earth, global::Elements.Fire);
 		Set(MagicData(Explode), "_attackData", new[] { Attack<ExplodeMagic.AttackData>("_baseDamage", 300f, "_damageType", global::Elements.Fire) },
 			"_explosionObject", Prefab<MagicExplosion>("MagicExplosion", "_chargeTime", 1f, "_traceRadius", 1.5f, "_fireTracesPerSecond", 0f));
-		Helbite = Magick<HelbiteMagicInfo>("Helbite", global::Elements.Cold, global::Elements.Earth, global::Elements.Cold);
+		Helbite = Magick<HelbiteMagicInfo>("Helbite", 600, global::Elements.Cold, global::Elements.Earth, global::Elements.Cold);
 		Set(MagicData(Helbite), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Cold, "_damage", 150f) });
-		Scourge = Magick<ScourgeMagicInfo>("Scourge", global::Elements.Life, global::Elements.Earth, global::Elements.Life);
+		Scourge = Magick<ScourgeMagicInfo>("Scourge", 600, global::Elements.Life, global::Elements.Earth, global::Elements.Life);
 		Set(MagicData(Scourge), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Fire, "_damage", 120f) });
-		Heal = Magick<SimpleCastMagicInfo>("Heal", global::Elements.Life, global::Elements.Life, global::Elements.Life);
+		Heal = Magick<SimpleCastMagicInfo>("Heal", 300, global::Elements.Life, global::Elements.Life, global::Elements.Life);
 		Set(MagicData(Heal), "_elementDamage", new[] { Attack<SimpleCastMagic.MagicInfo.AttackData>("_element", global::Elements.Life, "_damage", -200f) });
-		HelsTouch = Magick<HelsTouchMagicInfo>("HelsTouch", global::Elements.Life, global::Elements.Cold, global::Elements.Life);
+		HelsTouch = Magick<HelsTouchMagicInfo>("HelsTouch", 500, global::Elements.Life, global::Elements.Cold, global::Elements.Life);
 		Set(MagicData(HelsTouch), "_touchPrefab", Prefab<MagicTouch>("MagicTouch"), "_fizzleEffect", QuickEffect("HelsTouchFizzle"));
-		Meteor = Magick<MeteorMagicInfo>("Meteor", global::Elements.Fire, global::Elements.Earth, global::Elements.Fire, global::Elements.Earth);
+		Meteor = Magick<MeteorMagicInfo>("Meteor", 1200, global::Elements.Fire, global::Elements.Earth, global::Elements.Fire, global::Elements.Earth);
 		MagicMeteor meteor = Prefab<MagicMeteor>("MagicMeteor", "_shadowPrefab", Prefab<ShadowBlob>("MeteorShadow"),
 			"_explosionElements", new[] { global::Elements.Fire, global::Elements.Earth }, "_explosion", MeteorExplosionSpell);
 		Set(MagicData(Meteor), "_meteorPrefab", meteor);
-		Rain = Magick<WeatherMagicInfo>("Rain", global::Elements.Water, global::Elements.Steam);
+		Rain = Magick<WeatherMagicInfo>("Rain", 400, global::Elements.Water, global::Elements.Steam);
 		DamageWeather rain = Prefab<DamageWeather>("RainWeather", "_weatherEffect", Effect("RainEffect"), "_hitTime", 0.5f,
 			"_elementDamage", new[] { Attack<DamageWeather.AttackData>("_element", global::Elements.Water, "_damage", 5f) });
 		rain.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(Rain), "_lastingTime", 10f, "_weatherPrefab", rain);
-		MeteorShower = Magick<WeatherMagicInfo>("MeteorShower", global::Elements.Fire, global::Elements.Earth, global::Elements.Steam, global::Elements.Earth, global::Elements.Fire);
+		MeteorShower = Magick<WeatherMagicInfo>("MeteorShower", 2500, global::Elements.Earth, global::Elements.Fire, global::Elements.Steam);
 		MeteorWeather meteorWeather = Prefab<MeteorWeather>("MeteorWeather", "_meteorPrefab", meteor, "_startEffect", Effect("MeteorShowerEffect"));
 		meteorWeather.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(MeteorShower), "_weatherPrefab", meteorWeather);
-		Thunderstorm = Magick<WeatherMagicInfo>("Thunderstorm", global::Elements.Water, global::Elements.Steam, global::Elements.Thunder, global::Elements.Steam);
+		Thunderstorm = Magick<WeatherMagicInfo>("Thunderstorm", 2000, global::Elements.Fire, global::Elements.Thunder, global::Elements.Fire, global::Elements.Thunder);
 		ThunderWeather thunderWeather = Prefab<ThunderWeather>("ThunderWeather", "_startEffect", Effect("ThunderstormEffect"), "_boltEffect", QuickEffect("ThunderstormBolt"));
 		thunderWeather.gameObject.AddComponent<NetworkView>();
 		Set(MagicData(Thunderstorm), "_weatherPrefab", thunderWeather);
-		Nullify = Magick<NullifyMagicInfo>("Nullify", global::Elements.Shield, global::Elements.Earth);
+		Nullify = Magick<NullifyMagicInfo>("Nullify", 300, global::Elements.Shield, global::Elements.Earth);
 		Set(MagicData(Nullify), "_effect", QuickEffect("NullifyEffect"));
-		Revive = Magick<ReviveMagicInfo>("Revive", global::Elements.Life, global::Elements.Shield);
+		Revive = Magick<ReviveMagicInfo>("Revive", 400, global::Elements.Life, global::Elements.Shield);
 		Set(MagicData(Revive), "_lifePercent", 0.5f, "_invincibleTime", 1f,
 			"_successEffect", QuickEffect("ReviveSuccess"), "_failEffect", QuickEffect("ReviveFail"));
-		Summon = Magick<SummonMagicInfo>("Summon", global::Elements.Cold, global::Elements.Life, global::Elements.Shield, global::Elements.Cold);
+		Summon = Magick<SummonMagicInfo>("Summon", 800, global::Elements.Cold, global::Elements.Life, global::Elements.Shield, global::Elements.Cold);
 		Set(MagicData(Summon), "_enemyType", SummonedEntity(), "_summonEffect", QuickEffect("SummonEffect"), "_fizzleEffect", QuickEffect("SummonFizzle"));
-		Teleport = Magick<TeleportMagicInfo>("Teleport", global::Elements.Thunder, global::Elements.Shield, global::Elements.Thunder);
+		Teleport = Magick<TeleportMagicInfo>("Teleport", 500, global::Elements.Thunder, global::Elements.Shield, global::Elements.Thunder);
 		Set(MagicData(Teleport), "_effect", QuickEffect("TeleportEffect"));
 	}
 
@@ -160,12 +162,12 @@ public static partial class GameData
 		return info;
 	}
 
-	/// A magick: its info and the item naming the elements that cast it.
-	static ItemIdMagic Magick<T>(string name, params global::Elements[] elements) where T : IMagicInfo
+	/// A magick: its info and the item naming the elements that cast it, sold for the cost.
+	static ItemIdMagic Magick<T>(string name, int cost, params global::Elements[] elements) where T : IMagicInfo
 	{
 		T info = Asset<T>(name + "Magic");
 		Magics.Add(info);
-		ItemIdMagic item = Asset<ItemIdMagic>(name, "_elements", elements, "_magic", info);
+		ItemIdMagic item = Asset<ItemIdMagic>(name, "_elements", elements, "_magic", info, "_cost", cost);
 		Items.Add(item);
 		return item;
 	}

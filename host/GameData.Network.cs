@@ -58,7 +58,7 @@ public static partial class GameData
 		NatMenuGui nat = Popup<NatMenuGui>("NatMenu");
 		Set(nat, "_labelObject", Child<UILabel>(nat.gameObject, "Label"));
 		Set(multiplayer, "_loggedInAsLabel", Child<UILabel>(multiplayer.gameObject, "LoggedInAs"),
-			"_foundGamePrefab", found, "_enterNamePrefab", enterName, "_previewPrefab", preview, "_natMenuPrefab", nat,
+			"_foundGamePrefab", found, "_enterNamePrefab", enterName, "_previewPrefab", preview, "_natMenuPrefab", nat, "_shopPrefab", ItemShopPrefab,
 			"_natSymbol", Child<UISlicedSprite>(multiplayer.gameObject, "NatSymbol"),
 			"_facebookNewFriendIcon", Child(multiplayer.gameObject, "FacebookNewFriend"),
 			"_newVersionExists", newVersion, "_newVersionLabel", Child<UILabel>(newVersion, "Label"));

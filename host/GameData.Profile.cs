@@ -1,26 +1,35 @@
-// The profile part's data: items the profile keeps (equips, a consumable, a store bundle, an achievement),
-// the achievements prefab with its triggers and the cloud windows.
+// The profile part's data: items the profile keeps (equips, a consumable, a store bundle, the achievements),
+// the achievements prefab with one trigger of each kind and the cloud windows.
 using UnityEngine;
 
 public static partial class GameData
 {
-	public const int AchievementRawEventId = 4201;
+	/// The raw event the raw event achievement waits for: each level's intro timer raises it.
+	public const int AchievementRawEventId = 1;
 
 	public static ItemIdEquip ProfileRobe, DlcStaff;
 	public static ItemIdUseMagic ProfileCharm;
 	public static ItemIdSet DlcPack;
-	public static ItemIdAchievement RawEventAchievement;
+	public static ItemIdAchievement RawEventAchievement, CastMagickAchievement, UseItemAchievement, KillAchievement,
+		EncounterAchievement, PassiveAchievement, VillageAchievement;
 	public static SceneId ProfileLevel;
 
 	static partial void BuildProfile()
 	{
-		ProfileRobe = Asset<ItemIdEquip>("robe_profile", "_itemPrefab", Prefab<ItemRobe>("robe_profile_prefab"));
+		ProfileRobe = Asset<ItemIdEquip>("robe_profile", "_itemPrefab", Prefab<ItemRobe>("robe_profile_prefab", "_robeMaterial", RobeMaterial("robe_profile")));
 		DlcStaff = Asset<ItemIdEquip>("staff_dlc", "_itemPrefab", Prefab<ItemStaff>("staff_dlc_prefab"));
 		ProfileCharm = Asset<ItemIdUseMagic>("charm_profile", "_consumable", true);
 		DlcPack = Asset<ItemIdSet>("dlc_pack", "_dlcBuyable", true, "_dlcStoreNamePdx", "imagicka_dlc_pack",
 			"_itemsToUnlock", new ItemId[] { DlcStaff });
 		RawEventAchievement = Asset<ItemIdAchievement>("ach_raw_event");
-		Items.AddRange(new ItemId[] { ProfileRobe, DlcStaff, ProfileCharm, DlcPack, RawEventAchievement });
+		CastMagickAchievement = Asset<ItemIdAchievement>("ach_cast_thunderbolt");
+		UseItemAchievement = Asset<ItemIdAchievement>("ach_use_item");
+		KillAchievement = Asset<ItemIdAchievement>("ach_kill_enemy");
+		EncounterAchievement = Asset<ItemIdAchievement>("ach_win_encounter");
+		PassiveAchievement = Asset<ItemIdAchievement>("ach_passive", "_hidden", true);
+		VillageAchievement = Asset<ItemIdAchievement>("ach_village_cleared");
+		Items.AddRange(new ItemId[] { ProfileRobe, DlcStaff, ProfileCharm, DlcPack, RawEventAchievement, CastMagickAchievement,
+			UseItemAchievement, KillAchievement, EncounterAchievement, PassiveAchievement, VillageAchievement });
 
 		ProfileLevel = Scene("ProfileLevel", true);
 		AdditionalScenes.Add(ProfileLevel);
@@ -30,8 +39,18 @@ public static partial class GameData
 	public static AchievementListener AchievementsPrefab()
 	{
 		AchievementListener listener = Prefab<AchievementListener>("Achievements");
-		Child<AEvent_RawEvent>(listener.gameObject, "RawEvent",
-			"_achievement", RawEventAchievement, "_eventId", AchievementRawEventId);
+		GameObject go = listener.gameObject;
+		Child<AEvent_RawEvent>(go, "RawEvent", "_achievement", RawEventAchievement, "_eventId", AchievementRawEventId);
+		EntityMatcher player = Set(new EntityMatcher(), "_entityType", EntityType.Player, "_playerType", EntityMatcher.WizardType.Local);
+		Child<AEvent_CastMagic>(go, "CastMagic", "_achievement", CastMagickAchievement, "_caster", player,
+			"_magic", Set(new MagicMatcher(), "_magic", Thunderbolt.Magic));
+		Child<AEvent_ItemEvent>(go, "ItemEvent", "_achievement", UseItemAchievement, "_itemType", AEvent_ItemEvent.ItemType.UseItem);
+		Child<AEvent_KilledEntity>(go, "KilledEntity", "_achievement", KillAchievement, "_killerMatch", player,
+			"_death", Set(new DeathMatcher(), "_useAttackMatch", false));
+		AEvent_LevelListener encounter = Child<AEvent_LevelListener>(go, "LevelListener", "_achievement", EncounterAchievement);
+		Set(encounter, "_listener", Set(encounter.gameObject.AddComponent<EncounterListener>(), "_fireOnStart", false, "_fireOnEnd", true));
+		Child<AEvent_PassivePlayer>(go, "PassivePlayer", "_achievement", PassiveAchievement);
+		Child<AEvent_StageComplete>(go, "StageComplete", "_achievement", VillageAchievement, "_scenes", new[] { Village });
 		return listener;
 	}
 

@@ -17,6 +17,8 @@ public static partial class GameData
 	public static readonly List<SceneId> UnlockedLevels = new List<SceneId>();
 	public static readonly List<TownId> UnlockedTowns = new List<TownId>();
 
+	/// The gold a new profile starts with: enough for a magick or a staff from the Market, not for its dearest robe.
+	public const int StartMoney = 1000;
 	public static SceneId Splash, MainMenu, WorldMap, Tutorial, StartLevel;
 	public static PlayerElementsData ElementsData;
 	public static PlayerStatusData StatusData;

@@ -779,8 +779,8 @@ public class Profile : IBuddyProvider, IPeerProfile, IProfile, IServerProfile
         }
         else if (item is ItemIdUse) // Pets etc.
         {
-            this.ActivateUseItem((ItemIdUse)item);
             this.unlockedItems.Add(item);
+            this.ActivateUseItem((ItemIdUse)item);
         }
         else if (item is ItemIdSet && unlocked)
         {

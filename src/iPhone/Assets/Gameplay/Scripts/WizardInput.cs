@@ -813,6 +813,7 @@ public class WizardInput : MonoBehaviour
         WorldPosition clickPosition = wizard.Position;
 
         bool result = item.Invoke(wizard.ActualEntity, clickPosition);
+        Services.LevelManager.LevelData.FireRawEvent(LevelData.DefaultEventId, item);
 
         if (!result)
         {
