@@ -313,6 +313,56 @@ public class MagicTests
 		Assert.Single(All<ThunderWeather>());
 	}
 
+	// The magicks the Market sells load from the element keys (no opposed pair, at most four, steam made last)
+	// and a tap casts them.
+	[Fact]
+	public void TheMarketsMagicksCastFromTheirElementKeys()
+	{
+		Engine.RethrowExceptions = true;
+		Arena.Start(() => GameData.Scene("magic_arena", true), null, profile =>
+		{
+			foreach (ItemId magick in GameData.Market.Shop.GetMagics())
+				profile.UnlockItem(magick);
+		});
+		Services.WizardInput.StopScriptedMovement();
+		IEntity wizard = Services.GetLocalWizard().ActualEntity;
+		Killable target = Target("Target", Ahead(wizard, 2f), 1000f);
+
+		CastByKeys(GameData.Thunderbolt, target.transform.position);
+		Assert.Equal(300f, target.Health, 2);
+		CastByKeys(GameData.Thunderstorm, target.transform.position);
+		Assert.Single(All<ThunderWeather>());
+		// Rain makes the wizard wet: thunder would hurt him now, so the other weathers come after.
+		CastByKeys(GameData.Rain, target.transform.position);
+		Assert.Single(All<DamageWeather>());
+		// The rain hurts the wizard too; life tapped on him heals him.
+		float health = wizard.CurrentHealth;
+		Input.PressKey(KeyCode.W);
+		Engine.Step();
+		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition(new WorldPosition(wizard.Position.X, wizard.Position.Y + 0.35f))));
+		Engine.Run(0.5f);
+		Assert.True(wizard.CurrentHealth > health, wizard.CurrentHealth + " from " + health);
+		CastByKeys(GameData.MeteorShower, target.transform.position);
+		Assert.Single(All<MeteorWeather>());
+	}
+
+	static readonly Dictionary<Elements, KeyCode> Keys = new Dictionary<Elements, KeyCode> { { Elements.Water, KeyCode.Q },
+		{ Elements.Life, KeyCode.W }, { Elements.Shield, KeyCode.E }, { Elements.Cold, KeyCode.R }, { Elements.Thunder, KeyCode.A },
+		{ Elements.Earth, KeyCode.D }, { Elements.Fire, KeyCode.F } };
+
+	/// Presses the keys of the magick's elements (steam as water and fire), then taps the point.
+	static void CastByKeys(ItemIdMagic magick, Vector3 at)
+	{
+		for (int i = 0; i < magick.NumElements; i++)
+			foreach (KeyCode key in magick.GetElement(i) == Elements.Steam ? new[] { KeyCode.Q, KeyCode.F } : new[] { Keys[magick.GetElement(i)] })
+			{
+				Input.PressKey(key);
+				Engine.Run(0.2f);
+			}
+		Input.ClickMouse(ScreenPosition.ToPixelPosition(Services.Camera.ToScreenPosition(at)));
+		Engine.Run(4f);
+	}
+
 	// ---------------------------------------------------------------- J31 utility magicks
 
 	[Fact]
