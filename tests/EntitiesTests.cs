@@ -177,6 +177,7 @@ public class EntitiesTests
 
 		goblin.DoHit(wizard, Hit(Elements.Physical, 100f));
 		Assert.True(Services.LocalProfile.IsUnlocked(GameData.GoblinItem));
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.KillAchievement));
 	}
 
 	[Fact]
@@ -286,6 +287,7 @@ public class EntitiesTests
 		Engine.Run(1f);
 		Assert.True(me.CurrentHealth > 500f, "health " + me.CurrentHealth);
 		Assert.Equal(1, GameData.HealPotion.ConsumeCount);
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.UseItemAchievement));
 
 		Engine.Run(5f);
 		UICamera.Click(button);
@@ -344,6 +346,7 @@ public class EntitiesTests
 		goblin.DoHit(other, Hit(Elements.Physical, 100f));
 		Assert.True(goblin.IsDead);
 		Assert.False(Services.LocalProfile.IsUnlocked(GameData.GoblinItem));
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.KillAchievement));
 	}
 
 	[Fact]
@@ -356,5 +359,20 @@ public class EntitiesTests
 		});
 		EnemyBase goblin = Spawn(wizard.transform.position.x + 4f, wizard.transform.position.y);
 		Assert.True(Boot.RunUntil(() => ((IEntity)goblin).CurrentHealth < 60f, 5f));
+	}
+
+	[Fact]
+	public void CastingFamiliarHealsItsHurtOwnerAndShieldFamiliarStrikesNearEnemies()
+	{
+		LocalWizard wizard = StartArena(profile => profile.ActivateEquip(GameData.CastingCharm));
+		IEntity me = wizard;
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CastingFamiliar>());
+		me.DoHit(null, Hit(Elements.Physical, 600f));
+		float health = me.CurrentHealth;
+		Assert.True(Boot.RunUntil(() => me.CurrentHealth > health, 6f));
+
+		wizard = StartArena(profile => profile.ActivateEquip(GameData.ShieldCharm));
+		EnemyBase goblin = Spawn(wizard.transform.position.x + 1f, wizard.transform.position.y);
+		Assert.True(Boot.RunUntil(() => ((IEntity)goblin).CurrentHealth < 60f, 6f));
 	}
 }

@@ -281,6 +281,14 @@ public class GuiTests
 		Assert.Equal("700", Text(shop, "Money"));
 		Assert.True(entry.Find("Owned").GetComponent<UICheckbox>().isChecked);
 		Assert.False(shop.transform.Find("Buy").gameObject.activeSelf);
+
+		// A bought potion is ready on the HUD's use-item button.
+		Click(shop, "UseItems");
+		Assert.Equal(Fetch(GameData.HealPotion.ItemName), Text(entry, "Name"));
+		Click(shop, "Buy");
+		Click(shop, "Confirm/Ok");
+		Assert.Equal(650, profile.Money);
+		Assert.Contains(GameData.HealPotion, profile.GetActiveUseItems());
 	}
 
 	[Fact]
@@ -507,6 +515,11 @@ public class GuiTests
 		Assert.Equal(new[] { Fetch(GameData.GoblinItem.ItemName) }, Entries(list).Select(e => Text(e, "Name")).ToArray());
 		Assert.Equal(Fetch("spellbook_hp", "60"), Text(book, "EnemyStats/Hp"));
 
+		Click(book, "Elements");
+		Assert.Equal(Fetch("element_water_name"), Text(Entries(list).First(), "Name"));
+		Click(book, "Protips");
+		Assert.Equal(Fetch("protip_opposites_info"), Text(book, "Description"));
+
 		Click(book, "Back");
 		UICamera.Click(GameObject.Find("AchieveButton(Clone)"));
 		Engine.Run(3);
@@ -548,6 +561,14 @@ public class GuiTests
 		Assert.True(equip.GetComponentInChildren<WizardPreview>().HasEquip(GameData.ShopStaff.ItemPrefab));
 		Assert.True(equip.HasChanged);
 		Assert.Equal(Fetch(GameData.ShopStaff.ItemDesc), Text(equip, "Description"));
+
+		// A robe gives the preview wizard its material.
+		profile.UnlockItem(GameData.ShopRobe);
+		Click(equip, "Robes");
+		UICamera.Click(Entries(list).First(e => Text(e, "Name") == Fetch(GameData.ShopRobe.ItemName)).gameObject);
+		Engine.Run(3);
+		Assert.True(profile.IsEquipActive(EquipableItem.ItemType.Robe, GameData.ShopRobe));
+		Assert.Equal("robe_shop", equip.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterial.name);
 
 		Click(equip, "Close");
 		Assert.False(equip.Active);
