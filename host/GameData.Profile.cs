@@ -12,7 +12,6 @@ public static partial class GameData
 	public static ItemIdSet DlcPack;
 	public static ItemIdAchievement RawEventAchievement, CastMagickAchievement, UseItemAchievement, KillAchievement,
 		EncounterAchievement, PassiveAchievement, VillageAchievement;
-	public static SceneId ProfileLevel;
 
 	static partial void BuildProfile()
 	{
@@ -30,9 +29,6 @@ public static partial class GameData
 		VillageAchievement = Asset<ItemIdAchievement>("ach_village_cleared");
 		Items.AddRange(new ItemId[] { ProfileRobe, DlcStaff, ProfileCharm, DlcPack, RawEventAchievement, CastMagickAchievement,
 			UseItemAchievement, KillAchievement, EncounterAchievement, PassiveAchievement, VillageAchievement });
-
-		ProfileLevel = Scene("ProfileLevel", true);
-		AdditionalScenes.Add(ProfileLevel);
 	}
 
 	/// The achievements prefab: the listener with one trigger per achievement as children.
