@@ -138,6 +138,13 @@ public class NetworkTests
 		Assert.True(Services.NetworkManager.ConnectionTestDone);
 		Assert.Equal("NATstatus" + NATHealth.Unknown, multiplayer.transform.Find("NatSymbol").GetComponent<UISlicedSprite>().spriteName);
 
+		// The wizard's preview opens the shop.
+		UICamera.Click(multiplayer.GetComponentInChildren<TavernLobbyPreview>().gameObject);
+		Engine.Run(1f);
+		Assert.True(UnityEngine.Object.FindObjectOfType<ItemShop>().Active);
+		UnityEngine.Object.FindObjectOfType<ItemShop>().Deactivate();
+		Engine.Run(1f);
+
 		Click(multiplayer, "QuickPlay");
 		Engine.Run(2f);
 		Assert.Equal(TavernState.Lobby, tavern.State);
