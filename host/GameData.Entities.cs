@@ -1,7 +1,7 @@
 // The entities part of the game data: the player's wizard (its prefab with the entity components, its input and
 // graphics, the remote stand-in of a networked wizard), the element buttons with their keys, a goblin enemy with its
-// bestiary item and coin loot, equipment with modifiers, a fairy familiar and a use item. Built after the effects,
-// which the characters link.
+// bestiary item and coin loot, equipment with modifiers (the Market sells the staff and robe), the familiars and a
+// use item. Built after the effects, which the characters link, and the views (the Market, the equip window).
 using UnityEngine;
 
 public static partial class GameData
