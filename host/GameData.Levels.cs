@@ -13,7 +13,7 @@ public static partial class GameData
 
 	static partial void BuildLevels()
 	{
-		RewardRobe = Asset<ItemIdEquip>("robe_reward", "_itemPrefab", Prefab<ItemRobe>("robe_reward_prefab"));
+		RewardRobe = Asset<ItemIdEquip>("robe_reward", "_itemPrefab", Prefab<ItemRobe>("robe_reward_prefab", "_robeMaterial", RobeMaterial("robe_reward")));
 		OnceCharm = Asset<ItemIdEquip>("charm_once", "_itemPrefab", Prefab<ItemDummy>("charm_once_prefab"), "_consumable", true);
 		Items.Add(RewardRobe);
 		Items.Add(OnceCharm);
@@ -155,6 +155,8 @@ public static partial class GameData
 	public static void BuildTutorialScene()
 	{
 		GameObject level = LevelRoot(30f);
+		// The tutorial lends the wizard its charms: he cannot die while learning, and his blows wet and hurt more.
+		Set(level.GetComponent<LevelData>(), "_additionalEquips", new EquipableItem[] { LifeCharm.ItemPrefab, HunterCharm.ItemPrefab });
 		Transform signpost = Child(level, "Signpost").transform;
 		signpost.position = new Vector3(5f, 2f, 0f);
 		LevelCounter progress = Child<LevelCounter>(level, "Progress");

@@ -375,4 +375,19 @@ public class EntitiesTests
 		EnemyBase goblin = Spawn(wizard.transform.position.x + 1f, wizard.transform.position.y);
 		Assert.True(Boot.RunUntil(() => ((IEntity)goblin).CurrentHealth < 60f, 6f));
 	}
+
+	[Fact]
+	public void TheTutorialLendsTheWizardItsCharms()
+	{
+		Boot.Start();
+		Services.LoadScene(GameData.Tutorial);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
+		Engine.Run(0.5f);
+		IEntity me = Services.GetLocalWizard().ActualEntity;
+		EnemyBase goblin = Spawn(me.Position.X + 1f, me.Position.Y);
+		goblin.DoHit(me, new HitData(me.LogicModifier, me.Position, Element.Combine(10f, Services.LogicData.Elements.GetElementForType(Elements.Physical), me.LogicModifier), HitData.HitMode.Normal));
+		Assert.True(goblin.GetComponent<StatusableBase>().HasStatus(StatusConditions.Wet));
+		me.DoHit(goblin, Hit(Elements.Physical, 5000f));
+		Assert.False(((LocalWizard)Services.GetLocalWizard()).IsDead);
+	}
 }
