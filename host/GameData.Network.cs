@@ -59,7 +59,7 @@ public static partial class GameData
 		Set(nat, "_labelObject", Child<UILabel>(nat.gameObject, "Label"));
 		FacebookWindowGUI facebook = FacebookWindow();
 		Set(multiplayer, "_loggedInAsLabel", Child<UILabel>(multiplayer.gameObject, "LoggedInAs"), "_facebookWindowPrefab", facebook,
-			"_foundGamePrefab", found, "_enterNamePrefab", enterName, "_previewPrefab", preview, "_natMenuPrefab", nat,
+			"_foundGamePrefab", found, "_enterNamePrefab", enterName, "_previewPrefab", preview, "_natMenuPrefab", nat, "_shopPrefab", ItemShopPrefab,
 			"_natSymbol", Child<UISlicedSprite>(multiplayer.gameObject, "NatSymbol"),
 			"_facebookNewFriendIcon", Child(multiplayer.gameObject, "FacebookNewFriend"),
 			"_newVersionExists", newVersion, "_newVersionLabel", Child<UILabel>(newVersion, "Label"));

@@ -177,6 +177,7 @@ public class EntitiesTests
 
 		goblin.DoHit(wizard, Hit(Elements.Physical, 100f));
 		Assert.True(Services.LocalProfile.IsUnlocked(GameData.GoblinItem));
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.KillAchievement));
 	}
 
 	[Fact]
@@ -286,6 +287,7 @@ public class EntitiesTests
 		Engine.Run(1f);
 		Assert.True(me.CurrentHealth > 500f, "health " + me.CurrentHealth);
 		Assert.Equal(1, GameData.HealPotion.ConsumeCount);
+		Assert.True(Services.LocalProfile.IsUnlocked(GameData.UseItemAchievement));
 
 		Engine.Run(5f);
 		UICamera.Click(button);
@@ -344,6 +346,7 @@ public class EntitiesTests
 		goblin.DoHit(other, Hit(Elements.Physical, 100f));
 		Assert.True(goblin.IsDead);
 		Assert.False(Services.LocalProfile.IsUnlocked(GameData.GoblinItem));
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.KillAchievement));
 	}
 
 	[Fact]
@@ -356,5 +359,35 @@ public class EntitiesTests
 		});
 		EnemyBase goblin = Spawn(wizard.transform.position.x + 4f, wizard.transform.position.y);
 		Assert.True(Boot.RunUntil(() => ((IEntity)goblin).CurrentHealth < 60f, 5f));
+	}
+
+	[Fact]
+	public void CastingFamiliarHealsItsHurtOwnerAndShieldFamiliarStrikesNearEnemies()
+	{
+		LocalWizard wizard = StartArena(profile => profile.ActivateEquip(GameData.CastingCharm));
+		IEntity me = wizard;
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CastingFamiliar>());
+		me.DoHit(null, Hit(Elements.Physical, 600f));
+		float health = me.CurrentHealth;
+		Assert.True(Boot.RunUntil(() => me.CurrentHealth > health, 6f));
+
+		wizard = StartArena(profile => profile.ActivateEquip(GameData.ShieldCharm));
+		EnemyBase goblin = Spawn(wizard.transform.position.x + 1f, wizard.transform.position.y);
+		Assert.True(Boot.RunUntil(() => ((IEntity)goblin).CurrentHealth < 60f, 6f));
+	}
+
+	[Fact]
+	public void TheTutorialLendsTheWizardItsCharms()
+	{
+		Boot.Start();
+		Services.LoadScene(GameData.Tutorial);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
+		Engine.Run(0.5f);
+		IEntity me = Services.GetLocalWizard().ActualEntity;
+		EnemyBase goblin = Spawn(me.Position.X + 1f, me.Position.Y);
+		goblin.DoHit(me, new HitData(me.LogicModifier, me.Position, Element.Combine(10f, Services.LogicData.Elements.GetElementForType(Elements.Physical), me.LogicModifier), HitData.HitMode.Normal));
+		Assert.True(goblin.GetComponent<StatusableBase>().HasStatus(StatusConditions.Wet));
+		me.DoHit(goblin, Hit(Elements.Physical, 5000f));
+		Assert.False(((LocalWizard)Services.GetLocalWizard()).IsDead);
 	}
 }

@@ -203,19 +203,11 @@ public class ProfileTests
 	public void J42_RawEventTrigger_UnlocksAchievementInProfileAndSteam()
 	{
 		Boot.Start(NewFolder());
-		Engine.RegisterScene(GameData.ProfileLevel.name, delegate
-		{
-			GameObject level = new GameObject("Level");
-			level.AddComponent<LevelData>();
-			GameData.Set(new GameObject("Timer").AddComponent<TimedLevelEvent>(),
-				"_eventId", GameData.AchievementRawEventId, "_time", 0.5f, "_fireCount", 1);
-		});
-		bool achieved;
-		Steamworks.SteamInterface.Stats.GetAchievement(GameData.RawEventAchievement.Id, out achieved);
-		Assert.False(achieved);
-
-		Services.LoadScene(GameData.ProfileLevel);
+		Assert.False(Services.LocalProfile.IsUnlocked(GameData.RawEventAchievement));
+		// The start's level raises the achievement's raw event in its intro.
+		Services.LoadScene(GameData.Village);
 		Until(() => Services.LocalProfile.IsUnlocked(GameData.RawEventAchievement));
+		bool achieved;
 		Steamworks.SteamInterface.Stats.GetAchievement(GameData.RawEventAchievement.Id, out achieved);
 		Assert.True(achieved);
 	}
