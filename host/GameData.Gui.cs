@@ -24,14 +24,10 @@ public static partial class GameData
 	/// A town whose shop sells staves, robes, the magicks and use items (gold) and a staff for real money.
 	public static TownId Market;
 	public static ItemIdEquip ShopStaff, ShopRobe, StoreStaff;
-	/// A level whose scene the GUI tests build (HUD, pause).
-	public static SceneId GuiLevel;
 
 	static partial void BuildGui()
 	{
 		GoldPacks.Clear();
-		GuiLevel = Scene("GuiLevel", true);
-		AdditionalScenes.Add(GuiLevel);
 		foreach (int gold in new[] { 1000, 5000 })
 		{
 			ItemIdMoney pack = Asset<ItemIdMoney>("gold_" + gold, "_money", gold, "_dlcBuyable", true, "_image", "gold",

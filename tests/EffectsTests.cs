@@ -149,19 +149,14 @@ public class EffectsTests
 	/// Boots, loads a level and runs until the player's wizard stands in it, then spawns a goblin there.
 	static EnemyBase StartArena()
 	{
-		Boot.Start();
+		Arena.Start();
 		Engine.RethrowExceptions = true;
-		SceneId scene = GameData.Scene("fx_arena", true);
-		Engine.RegisterScene("fx_arena", () =>
-			GameData.Set(new GameObject("Level").AddComponent<LevelData>(), "_levelLength", 20f));
-		Services.LoadScene(scene);
-		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
 		return Spawn();
 	}
 
 	static EnemyBase Spawn()
 	{
-		EnemyBase goblin = (EnemyBase)UnityEngine.Object.Instantiate(GameData.Goblin, (Vector3)new WorldPosition(3f, 0.5f), Quaternion.identity);
+		EnemyBase goblin = (EnemyBase)UnityEngine.Object.Instantiate(GameData.Goblin, (Vector3)new WorldPosition(15f, 0.5f), Quaternion.identity);
 		Engine.Step();
 		return goblin;
 	}

@@ -10,7 +10,7 @@ public class EntitiesTests
 	static LocalWizard StartArena(Action<IProfile> profile = null)
 	{
 		Engine.RethrowExceptions = true;
-		LocalWizard wizard = Arena.Start(() => GameData.Scene("entities_arena", true), null, profile);
+		LocalWizard wizard = Arena.Start(null, profile);
 		Services.WizardInput.StopScriptedMovement();
 		return wizard;
 	}

@@ -202,7 +202,7 @@ public class GuiTests
 	public void PastTheTutorialStartOpensTheMapAndReleaseBuildsHideDebugButtons()
 	{
 		Boot.Start();
-		Services.LocalProfile.StartLevel = GameData.GuiLevel;
+		Services.LocalProfile.StartLevel = GameData.Village;
 		ClickMenu("Start");
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.WorldMap, 10f));
 
@@ -346,7 +346,7 @@ public class GuiTests
 
 	static LocalWizard StartLevel(Action contents = null, Action<IProfile> before = null)
 	{
-		return Arena.Start(() => GameData.GuiLevel, contents, before);
+		return Arena.Start(contents, before);
 	}
 
 	// J9
@@ -425,10 +425,10 @@ public class GuiTests
 		Assert.True(hud.SignMsgGui.gameObject.activeSelf);
 		Assert.Equal(Fetch("sign_welcome"), Text(hud.SignMsgGui, "Text"));
 
+		// Queued after the toast of the achievement for entering a level.
 		hud.ItemMsgGui.ShowItem(GameData.GoblinItem);
-		Engine.Run(3);
-		Assert.Equal(Fetch("hud_unlocked_spellbook", Fetch(GameData.GoblinItem.ItemName)),
-			Text(hud.ItemMsgGui, "Text"));
+		string toast = Fetch("hud_unlocked_spellbook", Fetch(GameData.GoblinItem.ItemName));
+		Assert.True(Boot.RunUntil(() => Text(hud.ItemMsgGui, "Text") == toast, 10f));
 		Click(hud.ItemMsgGui, "ClickBox");
 		Assert.True(PauseableBehaviour.Paused);
 		Assert.True(Boot.RunUntil(() => Shown<SpellbookGui>() != null, 2f));

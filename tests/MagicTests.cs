@@ -318,7 +318,7 @@ public class MagicTests
 	public void TheMarketsMagicksCastFromTheirElementKeys()
 	{
 		Engine.RethrowExceptions = true;
-		Arena.Start(() => GameData.Scene("magic_arena", true), null, profile =>
+		Arena.Start(null, profile =>
 		{
 			foreach (ItemId magick in GameData.Market.Shop.GetMagics())
 				profile.UnlockItem(magick);
@@ -407,7 +407,7 @@ public class MagicTests
 	static IEntity StartArena()
 	{
 		Engine.RethrowExceptions = true;
-		LocalWizard wizard = Arena.Start(() => GameData.Scene("magic_arena", true));
+		LocalWizard wizard = Arena.Start();
 		Services.WizardInput.StopScriptedMovement();
 		return ((IWizard)wizard).ActualEntity;
 	}

@@ -13,26 +13,17 @@ static class Mouse
 
 static class Arena
 {
-	/// Boots, then plays the level scene (its LevelData, walkable ground and the given contents) until the
-	/// player's wizard stands in it; returns the wizard.
-	public static LocalWizard Start(System.Func<SceneId> level, System.Action contents = null, System.Action<IProfile> before = null)
+	/// Boots, then plays the start's plain level (the forest) until the player's wizard stands in it, adds the
+	/// given contents to the running level, and returns the wizard.
+	public static LocalWizard Start(System.Action contents = null, System.Action<IProfile> before = null)
 	{
 		Boot.Start();
-		SceneId scene = level();
 		if (before != null)
 			before(Services.LocalProfile);
-		UnityEngine.Engine.RegisterScene(scene.SceneName, () =>
-		{
-			GameData.Set(new UnityEngine.GameObject("Level").AddComponent<LevelData>(), "_levelLength", 30f);
-			UnityEngine.GameObject ground = new UnityEngine.GameObject("Ground");
-			ground.layer = (int)UnityLayer.Walkable;
-			ground.AddComponent<UnityEngine.BoxCollider>().size = new UnityEngine.Vector3(100f, 20f, 1f);
-			ground.transform.position = new UnityEngine.Vector3(10f, 3f, 20f);
-			if (contents != null)
-				contents();
-		});
-		Services.LoadScene(scene);
+		Services.LoadScene(GameData.Forest);
 		Xunit.Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.GetLocalWizard() != null));
+		if (contents != null)
+			contents();
 		UnityEngine.Engine.Run(0.5f);
 		return (LocalWizard)Services.GetLocalWizard();
 	}
