@@ -66,7 +66,7 @@ public static class Program
 				Input.SetMouse(to, false);
 				break;
 			case "press":
-				GameObject target = GameObject.Find(arg);
+				GameObject target = Find(arg);
 				if (target == null)
 					Console.WriteLine("[host] no object " + arg);
 				else
@@ -123,22 +123,17 @@ public static class Program
 			if (t == null)
 				texts.Append("\n  " + Path(label.transform) + "=\"" + label.text + "\"");
 		}
-		// Widgets of one path are printed once with their count: `press` reaches the first of them.
-		List<string> widgets = new List<string>();
-		List<int> counts = new List<int>();
+		// Widgets sharing a path are told apart by their number: PATH#2 is the second (`press` takes it so).
+		Console.Write("[look] screen " + Screen.width + "x" + Screen.height + ", widgets:");
 		foreach (GameObject go in shown)
 		{
 			UIInput input = go.GetComponent<UIInput>();
 			UILabel label = input != null ? null : go.GetComponentInChildren<UILabel>();
 			string text = input != null ? input.text : label != null ? label.text : "";
-			string entry = Path(go.transform) + (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : "");
-			int i = widgets.IndexOf(entry);
-			if (i < 0) { widgets.Add(entry); counts.Add(1); }
-			else counts[i]++;
+			List<GameObject> same = WithPath(Path(go.transform));
+			Console.Write("\n  " + Path(go.transform) + (same.Count > 1 ? "#" + (same.IndexOf(go) + 1) : "")
+				+ (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : ""));
 		}
-		Console.Write("[look] screen " + Screen.width + "x" + Screen.height + ", widgets:");
-		for (int i = 0; i < widgets.Count; i++)
-			Console.Write("\n  " + widgets[i] + (counts[i] > 1 ? " (x" + counts[i] + ")" : ""));
 		Console.WriteLine();
 		if (texts.Length > 0)
 			Console.WriteLine("[look] texts:" + texts);
@@ -157,6 +152,25 @@ public static class Program
 				entity != null ? " " + Mathf.CeilToInt(entity.CurrentHealth) + "hp" : "", p.x, p.y, Math.Round(at.x, 1) + 0.0, Math.Round(at.y, 1) + 0.0));
 		}
 		Console.WriteLine("[look] in view:" + (world.Length > 0 ? world.ToString() : " nothing"));
+	}
+
+	/// The object of the path, or with PATH#N the N-th active object of that path.
+	static GameObject Find(string path)
+	{
+		int hash = path.LastIndexOf('#'), n;
+		if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n))
+			return GameObject.Find(path);
+		List<GameObject> same = WithPath(path.Substring(0, hash));
+		return n >= 1 && n <= same.Count ? same[n - 1] : null;
+	}
+
+	static List<GameObject> WithPath(string path)
+	{
+		List<GameObject> same = new List<GameObject>();
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+			if (t.gameObject.activeInHierarchy && Path(t) == path)
+				same.Add(t.gameObject);
+		return same;
 	}
 
 	static string Path(Transform t)
