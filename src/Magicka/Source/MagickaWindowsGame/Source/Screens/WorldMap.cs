@@ -1028,7 +1028,7 @@ public class WorldMap : MonoBehaviour
     {
         if (!Services.LocalProfile.Save())
         {
-            Services.MessageHandler.ShowMessage("store_cantsave", null);
+            Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("store_cantsave"), null);
         }
         else if (Services.NetworkManager.NetworkInUse)
         {
