@@ -215,7 +215,16 @@ public class ProfileTests
 	static string LastBatch(string file, string containing)
 	{
 		Until(() => File.Exists(file) && File.ReadAllLines(file).Last().Contains(containing));
+		StatsSent();
 		return File.ReadAllLines(file).Last();
+	}
+
+	// The statistics go on a thread of their own, which takes the entries it sends out of the queue.
+	static void StatsSent()
+	{
+		System.Threading.Thread sending = (System.Threading.Thread)GameData.Get(Services.StatsOwner, "workThread");
+		if (sending != null)
+			sending.Join();
 	}
 
 	[Fact]
@@ -224,6 +233,8 @@ public class ProfileTests
 		string folder = NewFolder();
 		Boot.Start(folder);
 		string sent = Path.Combine(folder, "MagickaServer", "statistics.log");
+		Until(() => !((Stats.StatsStore)GameData.Get(Services.StatsOwner, "store")).HasData); // the start's own batch, if any
+		StatsSent();
 		Services.StatsOwner.SendData(new Stats.KeyValueData("start_tutorial"));
 		Engine.Step();
 		Assert.True(File.Exists(Path.Combine(folder, "Stats")));
