@@ -38,6 +38,7 @@ public static partial class Boot
 				store.AddOffer(item.DlcStoreNamePdx, "USD", prices[1], "EUR", prices[2], "GBP", prices[3]);
 			}
 			store.Start();
+			PointAt(store, "IMAGICKA_STORE_SERVER");
 		}
 		if (facebook == null && NotGiven("IMAGICKA_FACEBOOK_SERVER"))
 		{
@@ -45,12 +46,13 @@ public static partial class Boot
 			foreach (string[] friend in FacebookFriendAccounts)
 				facebook.RegisteredElsewhere(friend[0], friend[1]);
 			facebook.Start();
+			PointAt(facebook, "IMAGICKA_FACEBOOK_SERVER");
 		}
 		if (community == null && NotGiven("IMAGICKA_STEAM_COMMUNITY"))
+		{
 			(community = new SteamCommunity()).Start();
-		PointAt(store, "IMAGICKA_STORE_SERVER");
-		PointAt(facebook, "IMAGICKA_FACEBOOK_SERVER");
-		PointAt(community, "IMAGICKA_STEAM_COMMUNITY");
+			PointAt(community, "IMAGICKA_STEAM_COMMUNITY");
+		}
 	}
 
 	static bool NotGiven(string setting)
@@ -58,11 +60,9 @@ public static partial class Boot
 		return string.IsNullOrEmpty(Environment.GetEnvironmentVariable(setting));
 	}
 
-	// Points the setting at the server started here, unless the setting is given.
+	// Points the setting at the server started here.
 	static void PointAt(LocalWebServer server, string setting)
 	{
-		if (server == null || !NotGiven(setting))
-			return;
 		Environment.SetEnvironmentVariable(setting, server.Url);
 		Console.WriteLine("[host] " + server.GetType().Name + " at " + server.Url + " (" + setting + ")");
 	}

@@ -112,7 +112,7 @@ namespace UnityEngine
 		}
 
 		internal bool Running { get { return _enabled; } }
-		internal void Start() { if (!_enabled) _eventsFrom = _time > 0f ? _time : -1f; _enabled = true; _weight = 1f; _moves++; }
+		internal void Start() { if (!_enabled) SetTime(_time); _enabled = true; _weight = 1f; _moves++; }
 		internal void Stop() { _enabled = false; _time = 0f; }
 		// Events after the new time are sent again when it is passed, as when Unity's clip is wound back.
 		internal void SetTime(float t) { _time = t; _eventsFrom = t > 0f ? t : -1f; _moves++; }
