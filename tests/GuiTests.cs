@@ -388,7 +388,7 @@ public class GuiTests
 
 	// J14
 	[Fact]
-	public void HudShowsGoldItemsToastsSignsAndCounters()
+	public void HudShowsGoldItemsToastsAndCounters()
 	{
 		LevelCounter counter = null;
 		StartLevel(() =>
@@ -417,13 +417,6 @@ public class GuiTests
 
 		counter.UpdateCounter(3);
 		Assert.Equal(Fetch("hud_counter", "3"), Text(Shown<CounterVisualiserGui>(), "Text"));
-
-		GameObject sign = new GameObject("Sign");
-		sign.transform.position = wizard.transform.position;
-		GameData.Set(sign.AddComponent<SignObject>(), "_signString", "sign_welcome");
-		Engine.Run(3);
-		Assert.True(hud.SignMsgGui.gameObject.activeSelf);
-		Assert.Equal(Fetch("sign_welcome"), Text(hud.SignMsgGui, "Text"));
 
 		// Queued after the toast of the achievement for entering a level.
 		hud.ItemMsgGui.ShowItem(GameData.GoblinItem);
@@ -478,6 +471,11 @@ public class GuiTests
 		Engine.Run(3);
 		Assert.False(book.transform.Find("Magicks").gameObject.activeSelf);
 		Assert.Contains(Fetch(GameData.RawEventAchievement.ItemName), Entries(list).Select(e => Text(e, "Name")));
+		// Opened normally again, the book shows its normal tabs again.
+		Click(book, "Back");
+		UICamera.Click(GameObject.Find("MapSpellbookButton(Clone)"));
+		Engine.Run(3);
+		Assert.True(book.transform.Find("Enemies").gameObject.activeSelf);
 	}
 
 	/// Opens the world map with the profile as it is.

@@ -576,6 +576,10 @@ public class SpellbookGui : MonoBehaviour
 		}
 		else
 		{
+			foreach (TabData tabData in _tabs)
+			{
+				tabData.Show(show: true);
+			}
 			TabType[] specialTabs = _specialTabs;
 			for (int i = 0; i < specialTabs.Length; i++)
 			{
