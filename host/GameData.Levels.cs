@@ -154,13 +154,13 @@ public static partial class GameData
 	}
 
 	/// The tutorial scene: a plain level whose tutorial shows its topic list; the "moving" topic shows its
-	/// text with Back and Quit and points at a signpost, and ticks the topic.
+	/// text with Back and Quit and points at a signpost, whose message shows near it, and ticks the topic.
 	public static void BuildTutorialScene()
 	{
 		GameObject level = LevelRoot(30f);
 		// The tutorial lends the wizard its charms: he cannot die while learning, and his blows wet and hurt more.
 		Set(level.GetComponent<LevelData>(), "_additionalEquips", new EquipableItem[] { LifeCharm.ItemPrefab, HunterCharm.ItemPrefab });
-		Transform signpost = Child(level, "Signpost").transform;
+		Transform signpost = Child<SignObject>(level, "Signpost", "_signString", "tutorial_sign").transform;
 		signpost.position = new Vector3(5f, 2f, 0f);
 		LevelCounter progress = Child<LevelCounter>(level, "Progress");
 		Child<TutorialObject>(level, "Tutorial", "_tutorialGuiPrefab", TutorialGuiPrefab(),

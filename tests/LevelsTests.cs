@@ -350,6 +350,10 @@ public class LevelsTests
 		Assert.True(list.gameObject.activeSelf);
 		Assert.True(list.GetComponentsInChildren<UICheckbox>()[0].isChecked);
 		Assert.True(Services.LocalProfile.GetAdditionalData().GetTutorialProgress(1));
+		// Walking up to the signpost shows its message on the HUD.
+		Mouse.At("click", GameObject.Find("Signpost").transform.position);
+		Assert.True(Boot.RunUntil(() => Services.HudGui.SignMsgGui.gameObject.activeSelf, 5f));
+		Assert.Equal("Well walked, wizard! Now learn the elements.", Services.HudGui.SignMsgGui.transform.Find("Text").GetComponent<UILabel>().text);
 
 		// The "elements" topic: the hand goes through the buttons, fire then earth, as they are loaded.
 		UICamera.Click(topics[1].transform.parent.gameObject);
