@@ -15,8 +15,8 @@ public static partial class Boot
 
 	/// Starts the game as a player does: a fresh engine, the data folder, the boot scene, then frames
 	/// until the main menu is shown (or the given time ran out). The splash comes first once the settings
-	/// exist; on a first run the main menu scene (its Services make the settings), as the language scene the
-	/// splash would open then has no code here. A scene named is played alone, as Unity plays one scene.
+	/// load; on a first run, or when the settings file can't be read, the main menu scene (its Services make
+	/// the settings), as the language scene the splash would open then has no code here. A scene named is played alone, as Unity plays one scene.
 	public static void Start(string dataFolder = null, float maxSeconds = 30f, string scene = null)
 	{
 		Engine.Reset();
@@ -28,7 +28,7 @@ public static partial class Boot
 		GameData.Build();
 		StartServers();
 		RegisterScenes();
-		Application.LoadLevel(scene ?? (File.Exists(Path.Combine(dataFolder, GameSettings.SettingsFileName)) ? SplashScene : FirstScene));
+		Application.LoadLevel(scene ?? (new GameSettings(Path.Combine(dataFolder, GameSettings.SettingsFileName)).Load() ? SplashScene : FirstScene));
 		Engine.Step();
 		if (scene == null)
 			RunUntil(() => Application.loadedLevelName == "MainMenu" && global::Services.State == GlobalState.MainMenu, maxSeconds);

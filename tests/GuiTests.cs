@@ -88,6 +88,14 @@ public class GuiTests
 
 		Boot.Start(folder);
 		changed();
+
+		// A settings file that can't be read is refused: the menu comes up and the defaults are written again.
+		string file = Path.Combine(folder, GameSettings.SettingsFileName);
+		File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+		Boot.Start(folder);
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.False(Services.GameSettings.MuteMusic);
+		Assert.True(new GameSettings(file).Load());
 	}
 
 	// J6
