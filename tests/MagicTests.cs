@@ -220,13 +220,21 @@ public class MagicTests
 		Assert.Equal(MagicContinueMode.Continue, data.mode);
 		Assert.True(goblin.IsGrabbed);
 
-		// Drag it up, then let it fall: it lands, the slam hurts it and the grab ends.
-		bool holding = true;
-		for (int i = 0; i < 150 && holding; i++)
+		// Lift it: while held it stays up, above where it stood.
+		float feet = goblin.transform.position.y;
+		for (int i = 0; i < 30; i++)
 		{
 			Engine.Step();
-			at.y = Mathf.Min(at.y + 0.2f, enemy.Position.Y + 3f);
-			holding = grab.Update(wizard, at, data);
+			Assert.True(grab.Update(wizard, at + Vector3.up, data));
+		}
+		Assert.True(goblin.transform.position.y > feet + 1.5f);
+
+		// Drag it down onto the ground: it lands, the slam hurts it and the grab ends.
+		bool holding = true;
+		for (int i = 0; i < 30 && holding; i++)
+		{
+			Engine.Step();
+			holding = grab.Update(wizard, at - Vector3.up, data);
 		}
 		Assert.False(holding);
 		grab.Stop(wizard, data);

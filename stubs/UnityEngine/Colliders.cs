@@ -205,10 +205,27 @@ namespace UnityEngine
 
 	public partial class Joint : Component
 	{
-		private Vector3 _axis = Vector3.right;
-		public Rigidbody connectedBody { get; set; }
+		private Vector3 _axis = Vector3.right, _connectedAnchor;
+		private Rigidbody _connectedBody;
+		/// Setting it keeps the anchor where it is now on that body, as Unity's auto-configured connected anchor.
+		public Rigidbody connectedBody
+		{
+			get { return _connectedBody; }
+			set { _connectedBody = value; if (value != null) _connectedAnchor = value.transform.InverseTransformPoint(transform.TransformPoint(anchor)); }
+		}
 		public Vector3 axis { get { return _axis; } set { _axis = value; } }
 		public Vector3 anchor { get; set; }
+
+		// Each fixed step, after the bodies moved: the jointed body is moved so its anchor is back on the connected
+		// body, and takes that move into its velocity (it is carried along). No solver beyond that.
+		internal void Follow(float dt)
+		{
+			Rigidbody body = rigidbody;
+			if (body == null || body.isKinematic || _connectedBody == null) return;
+			Vector3 move = _connectedBody.transform.TransformPoint(_connectedAnchor) - transform.TransformPoint(anchor);
+			transform.position += move;
+			body.velocity += move / dt;
+		}
 	}
 
 	public partial class HingeJoint : Joint

@@ -243,13 +243,18 @@ namespace UnityEngine
 			return (q - s).sqrMagnitude <= r * r;
 		}
 
-		// Each fixed step: move free rigidbodies, then tell both sides of each touching pair (enter, stay, exit).
+		// Each fixed step: move free rigidbodies, carry jointed ones along, then tell both sides of each touching pair (enter, stay, exit).
 		static partial void OnStep(float dt)
 		{
 			foreach (Object o in Object.FindObjectsOfType(typeof(Rigidbody)))
 			{
 				Rigidbody rb = (Rigidbody)o;
 				if (rb != null && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
+			}
+			foreach (Object o in Object.FindObjectsOfType(typeof(Joint)))
+			{
+				Joint j = (Joint)o;
+				if (j != null && j.gameObject.activeInHierarchy) j.Follow(dt);
 			}
 
 			List<Collider> all = ActiveColliders(AllLayers);
