@@ -222,9 +222,10 @@ public static partial class GameData
 		return Child<GuiRotationIndicator>(owner.gameObject, "Indicator");
 	}
 
+	// The four players' places in a row across the screen, in GUI units (the screen is ten high).
 	static List<Vector2> PreviewPositions()
 	{
-		return new List<Vector2> { new Vector2(-300f, 0f), new Vector2(-100f, 0f), new Vector2(100f, 0f), new Vector2(300f, 0f) };
+		return new List<Vector2> { new Vector2(-4.5f, 0f), new Vector2(-1.5f, 0f), new Vector2(1.5f, 0f), new Vector2(4.5f, 0f) };
 	}
 
 	// A player's wizard shown in the lobby: the preview (renderer and graphics), its name and background.
@@ -232,7 +233,7 @@ public static partial class GameData
 	{
 		TavernLobbyPreview preview = Prefab<TavernLobbyPreview>("LobbyPreview");
 		GameObject go = preview.gameObject;
-		go.AddComponent<BoxCollider>();
+		go.AddComponent<BoxCollider>().center = new Vector3(0f, 0f, 1f); // in front of the GUI camera
 		GameObject wizard = Child(go, "Wizard");
 		GameObject graphics = Child<Animation>(wizard, "Graphics").gameObject;
 		Child<SkinnedMeshRenderer>(graphics, "Mesh").sharedMaterial = new Material(Shader.Find("Diffuse"));
@@ -278,6 +279,14 @@ public static partial class GameData
 		TavernLobbyPlayerAction action = Prefab<TavernLobbyPlayerAction>("PlayerAction");
 		Set(action, "_addAsFriendCheckbox", Check(action, "AddAsFriend"), "_kickCheckbox", Check(action, "Kick"), "_banCheckbox", Check(action, "Ban"));
 		Buttons(action, "DoPlayerAction", "CancelPlayerAction");
+		// A column under the clicked preview, in front of the GUI camera.
+		string[] rows = { "AddAsFriend", "Kick", "Ban", "DoPlayerAction", "CancelPlayerAction" };
+		for (int i = 0; i < rows.Length; i++)
+		{
+			Transform row = action.transform.Find(rows[i]);
+			row.localPosition = new Vector3(0f, -0.5f * (i + 1), 1f);
+			row.GetComponent<BoxCollider>().size = new Vector3(1.5f, 0.4f, 1f);
+		}
 		return action;
 	}
 
@@ -285,6 +294,7 @@ public static partial class GameData
 	{
 		UICheckbox check = Child<UICheckbox>(owner.gameObject, name);
 		check.startsChecked = false;
+		check.gameObject.AddComponent<BoxCollider>();
 		return check;
 	}
 

@@ -97,7 +97,7 @@ public static class Program
 		return new Vector3(float.Parse(n[index], CultureInfo.InvariantCulture), float.Parse(n[index + 1], CultureInfo.InvariantCulture), 0f);
 	}
 
-	/// Prints what the screen shows: the widgets a click or `press` reaches (their paths and texts), the texts
+	/// Prints what the screen shows: the widgets a click or `press` reaches (their paths, texts and points), the texts
 	/// shown beside them, then the characters, pick-ups, map nodes, element buttons and spells in view with the screen point
 	/// a click hits.
 	static void Look()
@@ -131,8 +131,13 @@ public static class Program
 			UILabel label = input != null ? null : go.GetComponentInChildren<UILabel>();
 			string text = input != null ? input.text : label != null ? label.text : "";
 			List<GameObject> same = WithPath(Path(go.transform));
+			// The point a click hits: the collider's centre as the GUI camera sees it.
+			Collider box = go.GetComponent<Collider>();
+			UICamera gui = UICamera.FindCameraForLayer(go.layer);
+			Vector3 at = gui == null ? Vector3.zero : gui.cachedCamera.WorldToScreenPoint(box != null ? box.bounds.center : go.transform.position);
 			Console.Write("\n  " + Path(go.transform) + (same.Count > 1 ? "#" + (same.IndexOf(go) + 1) : "")
-				+ (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : ""));
+				+ (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : "")
+				+ string.Format(CultureInfo.InvariantCulture, " at {0:0} {1:0}", at.x, at.y));
 		}
 		Console.WriteLine();
 		if (texts.Length > 0)
