@@ -1,6 +1,6 @@
 // The start: boots the game as Unity would, runs the frame loop and feeds the player's typed input.
 // One action a line (README lists them): key NAME, click X Y, hold X Y, release, drag X1 Y1 X2 Y2,
-// press PATH (a widget, e.g. MainMenu/Start), type TEXT, look, wait SECONDS, quit.
+// press PATH (a widget, e.g. MainMenu/Start), type TEXT, look, join NICK, wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -78,6 +78,10 @@ public static class Program
 			case "look":
 				Look();
 				break;
+			case "join":
+				try { Join(arg, Guid.NewGuid()); }
+				catch (InvalidOperationException e) { Console.WriteLine("[host] " + e.Message); }
+				break;
 			case "wait":
 				Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
 				break;
@@ -89,6 +93,25 @@ public static class Program
 				return false;
 		}
 		return true;
+	}
+
+	/// A player on another machine joins the game hosted here: its connection, then the handshake messages its game
+	/// sends (version and database checksum, buddy id and nick, its profile), as that machine's profile has them.
+	public static NetworkPlayer Join(string nick, Guid id, string version = null, long checksum = 0)
+	{
+		NetworkPlayer peer = Network.ConnectRemotePlayer();
+		Engine.Run(0.1f);
+		NetworkView view = (NetworkView)GameData.Get(Services.NetworkManager, "_mainNetworkView");
+		Network.ReceiveRPC(peer, view, "RPC_NetworkManager_SendVersionInfo", version ?? Services.GameVersion, Services.BuildNumber,
+			BitConverter.GetBytes(checksum != 0 ? checksum : Services.StaticDatabase.GetChecksum()));
+		Network.ReceiveRPC(peer, view, "RPC_NetworkManager_SendBuddyInfo", nick, id.ToByteArray());
+		Profile profile = new Profile(System.IO.Path.Combine(Application.persistentDataPath, nick));
+		profile.Clear();
+		profile.SetBuddyId(new MagickaServerUtil.AccountId(id));
+		profile.ChangeBuddyNick(nick);
+		Network.ReceiveRPC(peer, view, "RPC_NetworkManager_SendProfileData", profile.PeerSerialize());
+		Engine.Run(0.1f);
+		return peer;
 	}
 
 	static Vector3 Point(string arg, int index)
@@ -128,7 +151,7 @@ public static class Program
 		foreach (GameObject go in shown)
 		{
 			UIInput input = go.GetComponent<UIInput>();
-			UILabel label = input != null ? null : go.GetComponentInChildren<UILabel>();
+			UILabel label = input != null ? null : Array.Find(go.GetComponentsInChildren<UILabel>(), l => !string.IsNullOrEmpty(l.text));
 			string text = input != null ? input.text : label != null ? label.text : "";
 			List<GameObject> same = WithPath(Path(go.transform));
 			// The point a click hits: the collider's centre as the GUI camera sees it.

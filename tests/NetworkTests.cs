@@ -177,24 +177,6 @@ public class NetworkTests
 	static NetworkView MainView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_mainNetworkView"); } }
 	static NetworkView LoadView { get { return (NetworkView)GameData.Get(Services.NetworkManager, "_loadSceneNetworkView"); } }
 
-	// A player on another machine joins the server here: its connection, then the handshake messages its game
-	// sends (version and database checksum, buddy id and nick, its profile), as that machine's profile has them.
-	static NetworkPlayer RemoteJoin(string nick, Guid id, string version = null, long checksum = 0)
-	{
-		NetworkPlayer peer = Network.ConnectRemotePlayer();
-		Engine.Run(0.1f);
-		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendVersionInfo", version ?? Services.GameVersion, Services.BuildNumber,
-			BitConverter.GetBytes(checksum != 0 ? checksum : Services.StaticDatabase.GetChecksum()));
-		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendBuddyInfo", nick, id.ToByteArray());
-		Profile profile = new Profile(System.IO.Path.Combine(Application.persistentDataPath, nick));
-		profile.Clear();
-		profile.SetBuddyId(new AccountId(id));
-		profile.ChangeBuddyNick(nick);
-		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendProfileData", profile.PeerSerialize());
-		Engine.Run(0.1f);
-		return peer;
-	}
-
 	static IEnumerable<string> SentTo(NetworkPlayer peer)
 	{
 		return Network.SentToOthers.Where(m => m.mode != null || m.target == peer).Select(m => m.name);
@@ -218,7 +200,7 @@ public class NetworkTests
 		Engine.Run(0.2f);
 		Assert.Equal("[ff0000]Merlin:[-] hello", lobby.transform.Find("Chat/Text").GetComponent<UILabel>().text);
 
-		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
 		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
 		Assert.Equal("Morgana", data.GetPlayerPreviews()[1].Buddy.Nick);
 		Assert.False(data.GetSlotActions()[1].gameObject.activeInHierarchy);
@@ -266,7 +248,7 @@ public class NetworkTests
 		HostLobby();
 		NetworkManager manager = Services.NetworkManager;
 		Guid morgana = Guid.NewGuid();
-		NetworkPlayer peer = RemoteJoin("Morgana", morgana);
+		NetworkPlayer peer = Program.Join("Morgana", morgana);
 		Assert.Equal(new[] { "RPC_NetworkManager_GameVersionAccepted", "RPC_NetworkManager_UserAccepted", "RPC_NetworkManager_JoinComplete" }, SentTo(peer));
 		Assert.Equal(1, manager.GetUserId(peer).Index);
 		Assert.Equal("Morgana", manager.GetProfile(1).Buddy.Nick);
@@ -316,7 +298,7 @@ public class NetworkTests
 	public void J52_MultiplayerWorldMapSharedWizardPlayersAndStartWaitingForAll()
 	{
 		Tavern tavern = HostLobby();
-		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
 		Click(Screen<TavernLobby>(tavern, "lobby"), "Play");
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "lobbyClientReady", "");
 		Engine.Run(2f);
@@ -371,8 +353,8 @@ public class NetworkTests
 	public void J49_ManageFriendsDragBetweenRecentFriendsBlockedAndTrash()
 	{
 		Tavern tavern = HostLobby();
-		RemoteJoin("Morgana", Guid.NewGuid());
-		RemoteJoin("Mordred", Guid.NewGuid());
+		Program.Join("Morgana", Guid.NewGuid());
+		Program.Join("Mordred", Guid.NewGuid());
 		Services.Back();
 		Engine.Run(1f);
 		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "ManageFriends");
@@ -431,12 +413,12 @@ public class NetworkTests
 	public void Handshake_VersionOrChecksumMismatchRefusedInReleaseBuildOnly()
 	{
 		HostLobby();
-		NetworkPlayer debugPeer = RemoteJoin("Oldtimer", Guid.NewGuid(), "0.9");
+		NetworkPlayer debugPeer = Program.Join("Oldtimer", Guid.NewGuid(), "0.9");
 		Assert.Equal(1, Services.NetworkManager.ConnectedUserCount);
 
 		GameData.SetField(Boot.Services, "releaseBuild", true);
-		NetworkPlayer old = RemoteJoin("Oldie", Guid.NewGuid(), "0.9");
-		NetworkPlayer modded = RemoteJoin("Modder", Guid.NewGuid(), null, 12345L);
+		NetworkPlayer old = Program.Join("Oldie", Guid.NewGuid(), "0.9");
+		NetworkPlayer modded = Program.Join("Modder", Guid.NewGuid(), null, 12345L);
 		foreach (NetworkPlayer peer in new[] { old, modded })
 		{
 			Assert.Equal((int)Error.GameVersion, LastSent(peer, "RPC_NetworkManager_ServerError").args[0]);
@@ -456,16 +438,16 @@ public class NetworkTests
 		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
 		TavernLobbyData data = (TavernLobbyData)GameData.Get(lobby, "_lobbyData");
 
-		NetworkPlayer stranger = RemoteJoin("Stranger", Guid.NewGuid());
+		NetworkPlayer stranger = Program.Join("Stranger", Guid.NewGuid());
 		Assert.Equal((int)Error.ServerIsFull, LastSent(stranger, "RPC_NetworkManager_ServerError").args[0]);
 
 		UICamera.Click(((List<GameObject>)GameData.Get(data.GetSlotActions()[1], "allObjs"))[1]);
 		Assert.Equal(MagickaServerUtil.Data.SlotState.Friend, Services.NetworkManager.GetPlayerSlot(1).State);
-		stranger = RemoteJoin("Stranger", Guid.NewGuid());
+		stranger = Program.Join("Stranger", Guid.NewGuid());
 		Assert.Equal((int)Error.ServerIsFull, LastSent(stranger, "RPC_NetworkManager_ServerError").args[0]);
 		Guid morganaId = Guid.NewGuid();
 		Services.LocalProfile.AddToFriends(MagickaServer.Client.Implementation.Buddy.CreateBuddy(new AccountId(morganaId), "Morgana", false, false, null));
-		NetworkPlayer morgana = RemoteJoin("Morgana", morganaId);
+		NetworkPlayer morgana = Program.Join("Morgana", morganaId);
 		Assert.Equal(1, Services.NetworkManager.GetUserId(morgana).Index);
 		Assert.True(Services.NetworkManager.GetPlayerSlot(1).IsOccupied);
 
@@ -493,7 +475,7 @@ public class NetworkTests
 	public void Lobby_PlayerMenuClickedOnScreenBefriendsAndKicks()
 	{
 		Tavern tavern = HostLobby();
-		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
 		TavernLobbyPreview morgana = ((TavernLobbyData)GameData.Get(Screen<TavernLobby>(tavern, "lobby"), "_lobbyData")).GetPlayerPreviews()[1];
 		ClickOn(morgana);
 		TavernLobbyPlayerAction action = UnityEngine.Object.FindObjectOfType<TavernLobbyPlayerAction>();
@@ -518,7 +500,7 @@ public class NetworkTests
 		Services.LoadScene(GameData.Village, false);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level, 10f));
 
-		NetworkPlayer peer = RemoteJoin("Morgana", Guid.NewGuid());
+		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
 		Assert.Equal((int)NetworkStateClient.JoiningState.Waiting, LastSent(peer, "RPC_NetworkManager_JoinComplete").args[0]);
 		Assert.Equal(0, Services.NetworkManager.ConnectedUserCount);
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "multiWaitRequest", "");
