@@ -1,7 +1,7 @@
 // The entities part of the game data: the player's wizard (its prefab with the entity components, its input and
 // graphics, the remote stand-in of a networked wizard), the element buttons with their keys, a goblin enemy with its
-// bestiary item and coin loot, equipment with modifiers (the Market sells the staff and robe), the familiars and a
-// use item. Built after the effects, which the characters link, and the views (the Market, the equip window).
+// bestiary item and coin loot, equipment with modifiers (the Market sells the staff and robe), the familiars and the
+// use items. Built after the effects, which the characters link, and the views (the Market, the equip window).
 using UnityEngine;
 
 public static partial class GameData
@@ -17,7 +17,7 @@ public static partial class GameData
 	public static MoneyDrop Coin;
 	public static SimpleProjectile Arrow;
 	public static ItemIdEquip FireStaff, GuardRobe, SwiftBoots, LifeCharm, HunterCharm, FairyCharm, BatCharm, CastingCharm, ShieldCharm, EquipCharm;
-	public static ItemIdUseMagic HealPotion;
+	public static ItemIdUseMagic HealPotion, FrostScroll;
 
 	static readonly string[] AnimationTypes = { "idle", "move", "attack", "cast", "castEnd", "quickcast", "die", "resurrect", "pain", "knockdown", "getup" };
 
@@ -85,10 +85,16 @@ public static partial class GameData
 		HealPotion = Asset<ItemIdUseMagic>("HealPotion", "_consumable", true, "_cost", 50, "_magic", Heal.Magic,
 			"_positionMode", ItemIdUseMagic.PositionMode.None);
 		Items.Add(HealPotion);
+		FrostScroll = Asset<ItemIdUseMagic>("FrostScroll", "_consumable", true, "_cost", 100, "_magic", Helbite.Magic);
+		Items.Add(FrostScroll);
+		// The village's lucky charm is a fairy for one level, sold by the Market too.
+		Set(OnceCharm.ItemPrefab, "_familiarPrefab", Get(FairyCharm.ItemPrefab, "_familiarPrefab"));
 
 		Market.Shop.AddStaff(FireStaff);
 		Market.Shop.AddRobe(GuardRobe);
 		Market.Shop.AddUseItem(HealPotion);
+		Market.Shop.AddUseItem(FrostScroll);
+		Market.Shop.AddUseItem(OnceCharm);
 	}
 
 	/// The statuses' rules (how long each lasts, how it slows, what it cancels) and the shields the elements cast.

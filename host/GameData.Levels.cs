@@ -14,7 +14,7 @@ public static partial class GameData
 	static partial void BuildLevels()
 	{
 		RewardRobe = Asset<ItemIdEquip>("robe_reward", "_itemPrefab", Prefab<ItemRobe>("robe_reward_prefab", "_robeMaterial", RobeMaterial("robe_reward")));
-		OnceCharm = Asset<ItemIdEquip>("charm_once", "_itemPrefab", Prefab<ItemDummy>("charm_once_prefab"), "_consumable", true);
+		OnceCharm = Asset<ItemIdEquip>("charm_once", "_itemPrefab", Prefab<ItemFamiliar>("charm_once_prefab"), "_consumable", true, "_cost", 150);
 		Items.Add(RewardRobe);
 		Items.Add(OnceCharm);
 		Town = Asset<TownId>("ep1_town");

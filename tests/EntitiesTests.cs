@@ -298,6 +298,30 @@ public class EntitiesTests
 	}
 
 	[Fact]
+	public void UseItemWheelOpensWithTwoItemsAndUsesThePickedOne()
+	{
+		LocalWizard wizard = StartArena(profile =>
+		{
+			profile.AddConsumable(GameData.HealPotion, 2);
+			profile.AddConsumable(GameData.FrostScroll, 1);
+		});
+		EnemyBase goblin = Spawn(wizard.transform.position.x + 1f, wizard.transform.position.y);
+		UseItemGui gui = Services.HudGui.UseItemGui;
+		UICamera.Click(((Component)GameData.Get(gui, "_image")).gameObject);
+		Engine.Run(0.5f);
+		Assert.True(gui.IsOpen);
+		Transform wheel = gui.transform.Find("Wheel");
+		Assert.Equal("1", wheel.GetChild(1).GetComponentInChildren<UILabel>().text);
+
+		UICamera.Click(wheel.GetChild(1).gameObject);
+		Engine.Run(1f);
+		Assert.Equal(0, GameData.FrostScroll.ConsumeCount);
+		Assert.Equal(2, GameData.HealPotion.ConsumeCount);
+		Assert.True(((IEntity)goblin).CurrentHealth <= 0f, "goblin " + ((IEntity)goblin).CurrentHealth);
+		Assert.False(gui.IsOpen);
+	}
+
+	[Fact]
 	public void FairyFollowsItsOwnerAndRevivesHimWhenHeDies()
 	{
 		LocalWizard wizard = StartArena(profile =>

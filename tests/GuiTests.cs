@@ -526,4 +526,34 @@ public class GuiTests
 		Click(equip, "Close");
 		Assert.False(equip.Active);
 	}
+
+	// J23: a consumable charm got with a count is worn from the familiars tab and used up at the level's end.
+	[Fact]
+	public void ConsumableCharmIsWornFromItsTabAndUsedUpAtTheLevelsEnd()
+	{
+		Boot.Start();
+		IProfile profile = Services.LocalProfile;
+		profile.AddConsumable(GameData.OnceCharm, 1);
+		string charm = Fetch(GameData.OnceCharm.ItemName);
+		Func<Transform[]> familiars = () =>
+		{
+			OpenMap();
+			UICamera.Click(GameObject.Find("EquipButton(Clone)"));
+			Engine.Run(3);
+			Click(Shown<EquipGui>(), "Familiars");
+			return Entries(Shown<EquipGui>().transform.Find("ListPanel/List"));
+		};
+		UICamera.Click(familiars().First(e => Text(e, "Name") == charm).gameObject);
+		Engine.Run(3);
+		Assert.Contains(GameData.OnceCharm, profile.GetActiveEquips());
+
+		Services.LoadScene(GameData.Forest);
+		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level && Services.HaveAllFinishedSetup, 10f));
+		Engine.Run(1f);
+		Services.LevelManager.LevelData.FireRawEvent(2);
+		Assert.True(Boot.RunUntil(() => Services.LevelManager.HasEnded, 3f));
+		Assert.Equal(0, GameData.OnceCharm.ConsumeCount);
+		Assert.DoesNotContain(charm, familiars().Select(e => Text(e, "Name")));
+		Assert.DoesNotContain(GameData.OnceCharm, profile.GetActiveEquips());
+	}
 }

@@ -44,7 +44,10 @@ public class UnlockItemAction : MonoBehaviour
 				for (int i = 0; i < items.Length; i++)
 				{
 					ItemId item = items[i];
-					Services.LocalProfile.UnlockItem(item);
+					if (item.IsConsumable)
+						Services.LocalProfile.AddConsumable(item, 1);
+					else
+						Services.LocalProfile.UnlockItem(item);
 					if (this._showMessage)
 					{
 						Services.HudGui.ItemMsgGui.ShowItem(item, false);
