@@ -16,7 +16,8 @@ public static partial class Boot
 	/// Starts the game as a player does: a fresh engine, the data folder, the boot scene, then frames
 	/// until the main menu is shown (or the given time ran out). The splash comes first once the settings
 	/// load; on a first run, or when the settings file can't be read, the main menu scene (its Services make
-	/// the settings), as the language scene the splash would open then has no code here. A scene named is played alone, as Unity plays one scene.
+	/// the settings), as the language scene the splash would open then has no code here. A scene named is
+	/// played alone, as Unity plays one scene.
 	public static void Start(string dataFolder = null, float maxSeconds = 30f, string scene = null)
 	{
 		Engine.Reset();

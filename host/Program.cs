@@ -154,10 +154,7 @@ public static class Program
 			UILabel label = input != null ? null : Array.Find(go.GetComponentsInChildren<UILabel>(), l => !string.IsNullOrEmpty(l.text));
 			string text = input != null ? input.text : label != null ? label.text : "";
 			List<GameObject> same = WithPath(Path(go.transform));
-			// The point a click hits: the collider's centre as the GUI camera sees it.
-			Collider box = go.GetComponent<Collider>();
-			UICamera gui = UICamera.FindCameraForLayer(go.layer);
-			Vector3 at = gui == null ? Vector3.zero : gui.cachedCamera.WorldToScreenPoint(box != null ? box.bounds.center : go.transform.position);
+			Vector3 at = ScreenPoint(go);
 			Console.Write("\n  " + Path(go.transform) + (same.Count > 1 ? "#" + (same.IndexOf(go) + 1) : "")
 				+ (string.IsNullOrEmpty(text) ? "" : "=\"" + text + "\"") + (UICamera.selectedObject == go ? " (selected)" : "")
 				+ string.Format(CultureInfo.InvariantCulture, " at {0:0} {1:0}", at.x, at.y));
@@ -180,6 +177,14 @@ public static class Program
 				entity != null ? " " + Mathf.CeilToInt(entity.CurrentHealth) + "hp" : "", p.x, p.y, Math.Round(at.x, 1) + 0.0, Math.Round(at.y, 1) + 0.0));
 		}
 		Console.WriteLine("[look] in view:" + (world.Length > 0 ? world.ToString() : " nothing"));
+	}
+
+	/// The point on the screen a click hits the widget: its collider's centre as the GUI camera sees it.
+	public static Vector3 ScreenPoint(GameObject widget)
+	{
+		Collider box = widget.GetComponent<Collider>();
+		UICamera gui = UICamera.FindCameraForLayer(widget.layer);
+		return gui == null ? Vector3.zero : gui.cachedCamera.WorldToScreenPoint(box != null ? box.bounds.center : widget.transform.position);
 	}
 
 	/// The object of the path, or with PATH#N the N-th active object of that path.

@@ -466,7 +466,7 @@ public class NetworkTests
 	// Clicks the GUI widget at its point on the screen, as `look` prints it.
 	static void ClickOn(Component widget)
 	{
-		Vector3 p = Services.GuiRoot.GuiCamera.WorldToScreenPoint(widget.transform.position);
+		Vector3 p = Program.ScreenPoint(widget.gameObject);
 		Program.Act(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", p.x, p.y));
 		Engine.Run(0.5f);
 	}
