@@ -188,7 +188,8 @@ public static partial class Boot
 		UIPanel panel = GameData.Child<UIPanel>(camera.gameObject, "Panel");
 		GameData.Set(root, "_guiCamera", camera, "_rootPanel", panel);
 		foreach (string anchor in new[] { "left", "right", "top", "bottom", "center", "topLeft", "topRight", "bottomLeft", "bottomRight" })
-			GameData.Set(root, "_" + anchor + "Anchor", GameData.Child<UIAnchor>(panel.gameObject, anchor));
+			GameData.Set(root, "_" + anchor + "Anchor", GameData.Child<UIAnchor>(panel.gameObject, anchor,
+				"side", Enum.Parse(typeof(UIAnchor.Side), anchor, true)));
 		return root;
 	}
 

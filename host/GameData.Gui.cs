@@ -79,6 +79,10 @@ public static partial class GameData
 
 	// ---------------- Widgets ----------------
 
+	/// Half the GUI camera's height in GUI units (its orthographic size): a window hung on the bottom anchor
+	/// stands this far up its prefab, so that its middle is the screen's.
+	public const float GuiHalfHeight = 5f;
+
 	/// A widget that takes clicks: a sprite with a collider.
 	static GameObject GuiClickable(GameObject go)
 	{
@@ -268,6 +272,7 @@ public static partial class GameData
 		GuiButton(go, "MailSelectedLog", go, "GUI_DumpSelectedLog");
 		GuiButton(go, "RestorePurchases", go, "GUI_TestStoreTransactions");
 		GuiButton(go, "Close", go, "GUI_Close");
+		go.transform.position = new Vector3(0f, GuiHalfHeight, 0f);
 		return menu;
 	}
 

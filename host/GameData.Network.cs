@@ -31,6 +31,7 @@ public static partial class GameData
 			"_backButtonRoot", back,
 			"_backButtonLabel", Child<UILabel>(back, "Label"),
 			"_backButtonSprite", Child<UISlicedSprite>(back, "Sprite"));
+		tavern.transform.position = new Vector3(0f, GuiHalfHeight, 0f);
 
 		TavernLogin login = Screen<TavernLogin>("Login");
 		Set(login, "_showDebug", false, "_username", Input(login, "Username"), "_password", Input(login, "Password"),

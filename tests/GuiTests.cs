@@ -435,6 +435,26 @@ public class GuiTests
 		Assert.True(Boot.RunUntil(() => Shown<SpellbookGui>() != null, 2f));
 	}
 
+	// J14: the HUD's buttons keep to their sides of the screen and leave its middle to the level.
+	[Fact]
+	public void HudButtonsKeepToTheirSidesAndTheMiddleIsTheLevels()
+	{
+		LocalWizard wizard = StartLevel();
+		GameObject book = GameObject.Find("SpellbookButton(Clone)");
+		Vector3 bookAt = Program.ScreenPoint(book), backAt = Program.ScreenPoint(Shown<BackButtonGui>().gameObject);
+		Assert.True(bookAt.x > Screen.width * 0.75f && bookAt.y > Screen.height * 0.75f, "spellbook button at " + bookAt);
+		Assert.True(backAt.x < Screen.width * 0.25f && backAt.y > Screen.height * 0.75f, "back button at " + backAt);
+
+		float y = wizard.transform.position.y;
+		Mouse.OnScreen("click", new Vector3(Screen.width / 2f, Screen.height / 2f));
+		Engine.Run(2f);
+		Assert.False(PauseableBehaviour.Paused);
+		Assert.True(wizard.transform.position.y > y + 1f, "the wizard stayed at " + wizard.transform.position);
+
+		Mouse.ClickOn(book.transform);
+		Assert.True(Boot.RunUntil(() => Shown<SpellbookGui>() != null, 2f));
+	}
+
 	static Transform[] Entries(Component list)
 	{
 		return list.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();

@@ -463,30 +463,22 @@ public class NetworkTests
 		Assert.True(data.GetSlotActions()[1].gameObject.activeInHierarchy);
 	}
 
-	// Clicks the GUI widget at its point on the screen, as `look` prints it.
-	static void ClickOn(Component widget)
-	{
-		Vector3 p = Program.ScreenPoint(widget.gameObject);
-		Program.Act(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", p.x, p.y));
-		Engine.Run(0.5f);
-	}
-
 	[Fact]
 	public void Lobby_PlayerMenuClickedOnScreenBefriendsAndKicks()
 	{
 		Tavern tavern = HostLobby();
 		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
 		TavernLobbyPreview morgana = ((TavernLobbyData)GameData.Get(Screen<TavernLobby>(tavern, "lobby"), "_lobbyData")).GetPlayerPreviews()[1];
-		ClickOn(morgana);
+		Mouse.ClickOn(morgana);
 		TavernLobbyPlayerAction action = UnityEngine.Object.FindObjectOfType<TavernLobbyPlayerAction>();
 		Assert.NotNull(action);
-		ClickOn(action.transform.Find("AddAsFriend"));
-		ClickOn(action.transform.Find("DoPlayerAction"));
+		Mouse.ClickOn(action.transform.Find("AddAsFriend"));
+		Mouse.ClickOn(action.transform.Find("DoPlayerAction"));
 		Assert.True(Services.LocalProfile.IsFriend(morgana.Buddy));
 
-		ClickOn(morgana);
-		ClickOn(action.transform.Find("Kick"));
-		ClickOn(action.transform.Find("DoPlayerAction"));
+		Mouse.ClickOn(morgana);
+		Mouse.ClickOn(action.transform.Find("Kick"));
+		Mouse.ClickOn(action.transform.Find("DoPlayerAction"));
 		Assert.Equal((int)Error.YouHaveBeenKicked, LastSent(peer, "RPC_NetworkManager_ServerError").args[0]);
 		Assert.False(morgana.Active);
 	}

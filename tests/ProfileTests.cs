@@ -214,7 +214,8 @@ public class ProfileTests
 
 	static string LastBatch(string file, string containing)
 	{
-		Until(() => File.Exists(file) && File.ReadAllLines(file).Last().Contains(containing));
+		// The file may be there and still empty while the sending thread writes it.
+		Until(() => File.Exists(file) && (File.ReadAllLines(file).LastOrDefault() ?? "").Contains(containing));
 		StatsSent();
 		return File.ReadAllLines(file).Last();
 	}

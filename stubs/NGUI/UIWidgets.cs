@@ -211,4 +211,20 @@ public class UIPanel : MonoBehaviour
     }
 }
 
-public class UIAnchor : MonoBehaviour { }
+// Keeps its object at its side of the screen (a side, a corner or the centre) as the GUI camera above it sees it.
+public class UIAnchor : MonoBehaviour
+{
+    public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
+
+    public Side side = Side.Center;
+
+    void Update()
+    {
+        Camera cam = NGUITools.FindCameraForLayer(gameObject.layer, transform);
+        if (cam == null) return;
+        string name = side.ToString();
+        float x = name.EndsWith("Left") ? 0f : name.EndsWith("Right") ? 1f : 0.5f;
+        float y = name.StartsWith("Top") ? 1f : name.StartsWith("Bottom") ? 0f : 0.5f;
+        transform.position = cam.ViewportToWorldPoint(new Vector3(x, y, cam.WorldToViewportPoint(transform.position).z));
+    }
+}
