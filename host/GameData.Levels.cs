@@ -427,10 +427,11 @@ public static partial class GameData
 				"_checkbox", Child(root, "Check"), "_hardCheck", Child(root, "HardCheck")));
 		}
 		UIGrid rewards = Child<UIGrid>(go, "Rewards");
+		LevelRewardGui reward = Child<LevelRewardGui>(rewards.gameObject, "Reward");
 		Set(gui, "_window", Set(go.AddComponent<AnimationActivator>(), "_anim", animation),
 			"_rewardsHolder", rewards,
-			"_rewardPrototype", Child<LevelRewardGui>(rewards.gameObject, "Reward",
-				"_itemName", Child<ConfigText>(rewards.gameObject, "RewardName"), "_itemImage", Child<ConfigSprite>(rewards.gameObject, "RewardImage")),
+			"_rewardPrototype", Set(reward,
+				"_itemName", Child<ConfigText>(reward.gameObject, "RewardName"), "_itemImage", Child<ConfigSprite>(reward.gameObject, "RewardImage")),
 			"_stars", starData, "_secretRewardText", "level_secret_reward", "_survivalTextString", "level_survival");
 		GameObject okButton = LevelButton(go, "Start", go, "GUI_StartClicked");
 		GameObject cancelButton = LevelButton(go, "Cancel", go, "GUI_CancelClicked");
