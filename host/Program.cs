@@ -42,20 +42,25 @@ public static class Program
 		switch (words.Length > 0 ? words[0] : "")
 		{
 			case "key":
-				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+				try { Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); }
+				catch (ArgumentException e) { Console.WriteLine("[host] " + e.Message); }
 				break;
 			case "click":
-				Input.ClickMouse(Point(arg, 0));
+				try { Input.ClickMouse(Point(arg, 0)); }
+				catch (FormatException e) { Console.WriteLine("[host] " + e.Message); }
 				break;
 			case "hold":
-				Input.SetMouse(Point(arg, 0), true);
+				try { Input.SetMouse(Point(arg, 0), true); }
+				catch (FormatException e) { Console.WriteLine("[host] " + e.Message); }
 				break;
 			case "release":
 				Input.SetMouse(Input.mousePosition, false);
 				break;
 			case "drag":
 				// The mouse goes down at the first point, moves to the second over ten frames and is let go there.
-				Vector3 from = Point(arg, 0), to = Point(arg, 2);
+				Vector3 from, to;
+				try { from = Point(arg, 0); to = Point(arg, 2); }
+				catch (FormatException e) { Console.WriteLine("[host] " + e.Message); break; }
 				Input.SetMouse(from, true);
 				Engine.Step();
 				for (int i = 1; i <= 10; i++)
@@ -83,7 +88,11 @@ public static class Program
 				catch (InvalidOperationException e) { Console.WriteLine("[host] " + e.Message); }
 				break;
 			case "wait":
-				Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+				float seconds;
+				if (float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+					Engine.Run(seconds);
+				else
+					Console.WriteLine("[host] not a number of seconds: " + arg);
 				break;
 			case "quit":
 				Application.Quit();
@@ -117,6 +126,8 @@ public static class Program
 	static Vector3 Point(string arg, int index)
 	{
 		string[] n = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (n.Length < index + 2)
+			throw new FormatException("too few coordinates: " + arg);
 		return new Vector3(float.Parse(n[index], CultureInfo.InvariantCulture), float.Parse(n[index + 1], CultureInfo.InvariantCulture), 0f);
 	}
 
