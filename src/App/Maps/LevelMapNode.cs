@@ -112,8 +112,13 @@ public class LevelMapNode : MapNode
         {
             UnityEngine.Object.Destroy(this.proxEffect);
         }
+        if (this.star != null)
+        {
+            UnityEngine.Object.Destroy(this.star);
+        }
         this.effect = null;
         this.dot = null;
+        this.star = null;
     }
 
     private void CreateDot(ref GameObject target, GameObject prefab)
@@ -150,7 +155,7 @@ public class LevelMapNode : MapNode
 
     private void FixedUpdate()
     {
-        if (this.trackingTarget != null)
+        if (this.trackingTarget != null && this.dot != null)
         {
             Vector3 vector = this.trackingTarget.position - this.dot.transform.position;
             vector.z = 0f;
