@@ -89,6 +89,7 @@ public class ColorRotationEffect : BaseEffect
 		trackingTarget = effectParams.owner.transform;
 
 		fadingIn = true;
+		fadingOut = false;
 		fadeTimer = 0;
 		isDone = false;
 		if (_useEffectOffset)
