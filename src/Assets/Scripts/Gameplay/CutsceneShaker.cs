@@ -32,6 +32,7 @@ public class CutsceneShaker : PauseableUpdateBehaviour
     protected override void DoFixedUpdate()
     {
         transform.position -= prevOffset;
+        prevOffset = Vector3.zero;
 
         if (this.shakeTimer <= 0f)
         {
