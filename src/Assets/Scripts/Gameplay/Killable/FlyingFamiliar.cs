@@ -138,8 +138,8 @@ public abstract class FlyingFamiliar : FamiliarBase
 			Vector3 w = _xAxis * a + _yAxis * b;
 			
 			// Fix distance
-			currentOffset.x *= _wantedDistance.x;
-			currentOffset.z *= _wantedDistance.y;
+			w.x *= _wantedDistance.x;
+			w.z *= _wantedDistance.y;
 			
 			// Set new wandering direction
 			currentOffset = w;
