@@ -42,7 +42,7 @@ public class MoveableFly : MoveableBase
 
 	private void UpdateMovement (float multiplier)
 	{
-        if (statusable.IsFrozen || !isMoving) return;
+        if ((statusable != null && statusable.IsFrozen) || !isMoving) return;
 		WorldPosition _position = positionable.Position;
         float sqrdist = WorldPosition.DistanceSquared(_position, targetPoint);
         if (sqrdist <= 0.1f)
