@@ -57,7 +57,7 @@ public class SpriteAnimEffect : BaseEffect
 
     private Vector2 GetOffset(int x)
     {
-        float yFix = 1f - _rows * texScaleY;
+        float yFix = 1f - texScaleY;
 
         return new Vector2((x % _cols) * texScaleX, yFix - (x / _cols) * texScaleY);
     }
@@ -144,6 +144,12 @@ public class SpriteAnimEffect : BaseEffect
 
         Vector2[] uv = new Vector2[4];
 
+        Vector2 startOffset = GetOffset(currFrame);
+        uv[0] = new Vector2(startOffset.x, startOffset.y + texScaleY);
+        uv[1] = new Vector2(startOffset.x + texScaleX, startOffset.y + texScaleY);
+        uv[2] = new Vector2(startOffset.x, startOffset.y);
+        uv[3] = new Vector2(startOffset.x + texScaleX, startOffset.y);
+
         int[] triangles = new int[6];
 
         // Bottom left triangle
@@ -188,7 +194,7 @@ public class SpriteAnimEffect : BaseEffect
     {
         if (_frameSpeed > 0f)
         {
-            frameTimer -= _frameSpeed * Time.deltaTime;
+            frameTimer -= Time.deltaTime;
 
             if (frameTimer < 0f)
             {
