@@ -92,7 +92,7 @@ public class ProximityStatusInflictModifying : ModifyingBase
         {
             IEntity entity = baseEntity.Entity;
             float num2 = WorldPosition.DistanceSquared(entity.Position, position);
-            if ((double)num2 < (double)num1 && (this._targetType == ProximityStatusInflictModifying.TargetType.Other && entity.Type != type || entity != this.entity))
+            if ((double)num2 < (double)num1 && (this._targetType != ProximityStatusInflictModifying.TargetType.Other || entity.Type != type) && entity != this.entity)
                 entity.DoHit((IEntity)this.entity, this.hitData);
         }
     }
