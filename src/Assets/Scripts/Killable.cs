@@ -1017,11 +1017,15 @@ public abstract class KillableBase : MonoBehaviour
                 // okay so.
                 // we're only going to turn on the invincibility effect
                 // when the cooldown is 0.05 seconds or more.
-                if (hitTimer > 0.05f && info.HitEffects.InvincibilityEffect != null)
+                if (hitTimer > 0.05f && info.HitEffects != null && info.HitEffects.InvincibilityEffect != null)
                 {
                     invincibilityEffect = Services.Factory.CreateEffect(
                         info.HitEffects.InvincibilityEffect,
                         thisEntity.Entity.Graphics.EffectData);
+                }
+
+                if (hitTimer > 0f)
+                {
                     enabled = true;
                 }
 
