@@ -203,6 +203,7 @@ public class ExplosionSpell : IMagic
 		this.DoExplode(null, logicModifier, position, elements, Element.Combine(this.realDamage, elements, (caster != null) ? caster.LogicModifier : DefaultLogicModifier.Global), this.spellInfo.UseBigExplosion(this.realRadius), false);
 		this.realRadius = this.spellInfo.BaseRadius;
 		this.realDamage = this.spellInfo.BaseDamage;
+		this.doDamage = true;
 		return new IMagic.InvokationData
 		{
 			mode = MagicContinueMode.None,
