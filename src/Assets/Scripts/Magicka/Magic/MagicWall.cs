@@ -251,7 +251,7 @@ public class MagicWall : MagicObject, IEntity
     {
         WorldPosition position = (WorldPosition)transform.position;
 
-        ILogicModifier modifier = caster.Entity.LogicModifier;
+        ILogicModifier modifier = caster != null ? caster.Entity.LogicModifier : DefaultLogicModifier.Global;
         PlaceAt(position, triggerRadius, elements, magic.AttackId, timeMod, modifier, addStatus);
         CreateEffects(effects);
 
