@@ -105,14 +105,14 @@ public class MapWizard : MonoBehaviour
             networkInUse);
         if (otherWizards.Count > 0)
         {
-            int index = 0;
-            for (int i = 0; i < 4; i++)
+            for (int index = 0; index < otherWizards.Count; index++)
             {
-                if (i == Services.LocalWizardIndex || index >= otherWizards.Count || Services.GetProfile(i) == null)
+                int i = wizardLookup[index];
+                if (i == Services.LocalWizardIndex || Services.GetProfile(i) == null)
                 {
                     continue;
                 }
-                otherWizards[index++].ApplyEquips(Services.GetProfile(i).GetActiveEquips(), i, networkInUse);
+                otherWizards[index].ApplyEquips(Services.GetProfile(i).GetActiveEquips(), i, networkInUse);
             }
         }
     }
@@ -146,6 +146,7 @@ public class MapWizard : MonoBehaviour
             Vector3 position = _wizardPreview.transform.position;
             int index = otherWizards.Count;
             WizardPreview newWizard = (WizardPreview)Instantiate(savePrefab);
+            NGUITools.SetActive(newWizard.gameObject, true);
             newWizard.transform.position = position + _wizardOffsets[index++];
             newWizard.transform.parent = savePrefab.transform.parent;
             newWizard.transform.localScale = savePrefab.transform.localScale;
