@@ -65,7 +65,7 @@ public class ScoreboardGui : MonoBehaviour
             SavedScoreboard saved = new SavedScoreboard();
             saved.entries = new List<LeaderboardEntry>(entries);
             saved.time = Time.realtimeSinceStartup;
-            savedScores.Add(board, saved);
+            savedScores[board] = saved;
             NGUITools.SetActive(_loadRoot.gameObject, false);
             NGUITools.SetActive(_listRoot.gameObject, true);
             PopulateList(entries);
