@@ -105,7 +105,7 @@ public class AttackMatcher
 
         foreach (var qe in elements)
         {
-            if (CountElements(qe.ElementType) != 0)
+            if (qe.Count != 0 && CountElements(qe.ElementType) != 0)
             {
                 return true;
             }
