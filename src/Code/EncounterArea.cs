@@ -619,6 +619,7 @@ public class EncounterArea : PauseableUpdateBehaviour, ICameraMovementTarget
                     }
                     else
                     {
+                        state = State.OutroCutscene;
                         if (endEncounterRpc != null)
                         {
                             endEncounterRpc.Call(RPCMode.AllBuffered);
