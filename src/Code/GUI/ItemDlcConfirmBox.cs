@@ -78,6 +78,7 @@ public class ItemDlcConfirmBox : ConfirmBoxGui
         string priceText;
         if (Services.MoneyStore.GetLocalisedItemPrice(item, out priceText))
         {
+            NGUITools.SetActive(_itemCost.gameObject, true);
             _itemCost.RealString = priceText;
         }
         else
