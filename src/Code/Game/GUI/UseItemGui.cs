@@ -362,6 +362,8 @@ public class UseItemGui : MonoBehaviour
                 else
                 {
                     NGUITools.SetActive(_count.gameObject, false);
+                    itemLookup.Clear();
+                    itemLookup.Add(_image.gameObject, onlyItem);
                 }
             }
             else
