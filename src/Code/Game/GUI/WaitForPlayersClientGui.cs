@@ -65,6 +65,8 @@ public class WaitForPlayersClientGui : MonoBehaviour
     public void Activate(float startTime, float waitTime)
     {
         _text.String = _prepareStr;
+        disable = false;
+        NGUITools.SetActive(_clickBox.gameObject, true);
         this.startTime = startTime;
         endTime = waitTime;
         enabled = true;
