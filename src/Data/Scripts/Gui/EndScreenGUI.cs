@@ -291,7 +291,10 @@ public class EndScreenGUI : MonoBehaviour
             int gold = (int)(currentGold);
             int start = Math.Min(gold, targetGold);
 
-            _goldCounter.text = start.ToString(Services.PresentationCulture);
+            if (_goldCounter != null)
+            {
+                _goldCounter.text = start.ToString(Services.PresentationCulture);
+            }
 
             if (gold >= targetGold)
             {
