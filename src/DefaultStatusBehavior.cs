@@ -83,7 +83,7 @@ public class DefaultStatusBehavior
                     return true;
             }
 
-        if (effectPrefab)
+        if (effectPrefab || status.HasSpeed || status.WillStop)
         {
             effects.Add(new EffectHolder(effectPrefab, entity, statusHolder));
 
