@@ -41,7 +41,7 @@ public class Droppable : MonoBehaviour
         {
             if (UnityEngine.Random.value <= itemSet.Chance)
             {
-                int num = UnityEngine.Random.Range(itemSet.MinNum, itemSet.MaxNum);
+                int num = UnityEngine.Random.Range(itemSet.MinNum, itemSet.MaxNum + 1);
                 while (num-- > 0)
                     CreateItem(itemSet.Item);
                 return;
