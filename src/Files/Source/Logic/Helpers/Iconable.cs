@@ -142,8 +142,11 @@ public class Iconable : MonoBehaviour
 
 	private void HideIcon()
 	{
-		this.icon.transform.localScale = this.baseScale;
-		NGUITools.SetActive(this.icon.gameObject, false);
+		if (this.icon != null)
+		{
+			this.icon.transform.localScale = this.baseScale;
+			NGUITools.SetActive(this.icon.gameObject, false);
+		}
 		if (this.deadIcon != null)
 		{
 			NGUITools.SetActive(this.deadIcon.gameObject, false);
