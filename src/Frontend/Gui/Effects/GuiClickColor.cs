@@ -88,6 +88,9 @@ public class GuiClickColor : MonoBehaviour
 
     private void OnClick()
     {
+        if (enabled) {
+            Clear();
+        }
         enabled = true;
         timer = _fadeTime;
         Setup();
