@@ -201,6 +201,12 @@ public class GuiDragItem : MonoBehaviour
     {
         if (!pressed)
         {
+            foreach (RaycastHit prevHit in previousHits) {
+                if (prevHit.collider != null) {
+                    prevHit.collider.SendMessage("DragHover", new GuiHoverResults(false, this), SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            previousHits = new RaycastHit[0];
             if (dragObject != null) {
                 // OnDrop
                 Ray ray = UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos);
