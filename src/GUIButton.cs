@@ -132,7 +132,7 @@ public class GUIButton : MonoBehaviour
                     NGUITools.SetActive(_disabled.gameObject, false);
                 }
             }
-            else if (_fadeObject == null)
+            else if (_fadeObject == null || value)
                 NGUITools.SetActive(gameObject, value);
             if (_keyText != null)
                 NGUITools.SetActive(_keyText.gameObject, value);
@@ -251,7 +251,7 @@ public class GUIButton : MonoBehaviour
             var extends = renderer.bounds.extents;
             extends.x *= 1.25f;
             extends.y = extends.z = 0f;
-            var offset = Camera2d.ToScreenPosition(transform.position + extends);
+            WorldPosition offset = transform.position + extends;
             btnRadius = Mathf.Abs(offset.X - btnPos.X);
         }
 
