@@ -30,6 +30,13 @@ namespace UnityEngine
 		public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m._props) _props[kv.Key] = kv.Value; }
 	}
 
+	// Values a renderer draws with over its shared material's, without copying the material.
+	public class MaterialPropertyBlock
+	{
+		internal Dictionary<string, object> props = new Dictionary<string, object>();
+		public void SetColor(string name, Color c) { props[name] = c; }
+	}
+
 	public partial class Texture : Object
 	{
 		public virtual int width { get; set; }
@@ -71,6 +78,10 @@ namespace UnityEngine
 		private int _instancedBy;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
+
+		private Dictionary<string, object> _block = new Dictionary<string, object>();
+		public void GetPropertyBlock(MaterialPropertyBlock block) { block.props = new Dictionary<string, object>(_block); }
+		public void SetPropertyBlock(MaterialPropertyBlock block) { _block = new Dictionary<string, object>(block.props); }
 
 		// A renderer that has never been given a material shows the default one.
 		public Material sharedMaterial

@@ -33,7 +33,10 @@ public class FloatingNumbers : MonoBehaviour
             if (show)
             {
                 digit.sharedMaterial = _digitMaterials[text[i] - '0'];
-                digit.material.color = color;
+                MaterialPropertyBlock block = new MaterialPropertyBlock();
+                digit.GetPropertyBlock(block);
+                block.SetColor("_Color", color);
+                digit.SetPropertyBlock(block);
                 digit.transform.localPosition = new Vector3(i * _digitWidth, 0f, 0f);
             }
         }
