@@ -53,6 +53,7 @@ public class MultiProjectileSpell : IMagic
     private struct State
     {
         public float chargeTimer;
+        public float chargeTotal;
         public Vector3 lastPos;
         public Vector3 startPos;
         public List<Element> elements;
@@ -137,7 +138,8 @@ public class MultiProjectileSpell : IMagic
         caster.Caster.StartCast(spellInfo.CastMode);
         state.elements = elements;
         state.lastPos = position;
-        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTotal = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTimer = state.chargeTotal;
 
         List<QuickElement> qckElements = Element.Combine(1f, elements, DefaultLogicModifier.Global);
         state.chargeEffect = CreateChargeEffect(qckElements, caster);
@@ -226,7 +228,7 @@ public class MultiProjectileSpell : IMagic
         if (!data.network)
         {
             float chargeMu = Mathf.Clamp(
-                (spellInfo.ChargeTime - state.chargeTimer) / spellInfo.ChargeTime,
+                state.chargeTotal > 0f ? (state.chargeTotal - state.chargeTimer) / state.chargeTotal : 1f,
                 0f,
                 1f);
 
