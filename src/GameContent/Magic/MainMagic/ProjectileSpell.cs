@@ -159,13 +159,14 @@ public class ProjectileSpell : IMagic
         if (!data.network)
         {
             ILogicModifier logicModifier = caster.LogicModifier;
-            float mu = (spellInfo.ChargeTime - state.chargeTimer) / (spellInfo.ChargeTime);
+            float chargeTime = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, state.elements));
+            float mu = chargeTime > 0f ? Mathf.Clamp01((chargeTime - state.chargeTimer) / chargeTime) : 1f;
             float power = Mathf.Clamp(spellInfo.StartPower + (spellInfo.MaxPower - spellInfo.StartPower) * mu,
                 spellInfo.StartPower, spellInfo.MaxPower);
 
             power *= (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements);
 
-            List<QuickElement> qckElements = Element.Combine(spellInfo.BaseDamage * power * (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Damage, state.elements), state.elements, caster.LogicModifier);
+            List<QuickElement> qckElements = Element.Combine(spellInfo.BaseDamage * power, state.elements, caster.LogicModifier);
             MagicBall magicBall = MagicBall.MakeBall(spellInfo.BallObject, logicModifier, caster.Caster.CastPosition, qckElements, state.lastPos, mu, false);
             magicBall.SetHitData(logicModifier, qckElements, SpawnerObject.AttackId, (StatusConditions)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.AddStatus, state.elements));
             mu *= (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Radius, state.elements);
