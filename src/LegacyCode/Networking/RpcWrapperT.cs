@@ -27,6 +27,6 @@ public class RpcWrapper : RpcWrapperBase
 	}
 	public void CallLocalOnly()
 	{
-		base.TargetMethod.DynamicInvoke(new object[0]);
+		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<NetworkMessageInfo> ? new object[] { default(NetworkMessageInfo) } : new object[0]);
 	}
 }
