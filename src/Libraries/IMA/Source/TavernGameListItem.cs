@@ -71,7 +71,7 @@ public class TavernGameListItem : MonoBehaviour
                 if (i < hostBuddy.Host.PeerCount)
                 {
                     isBuddy = Utility.IsFacebookFriend(hostBuddy.Host.GetPeerId(i).Id);
-                    name = Utility.IsFacebookFriend(hostBuddy.Id.Id) ? Utility.FacebookColorS + hostBuddy.Nick + "[-]" : hostBuddy.Host.GetPeerName(i);
+                    name = isBuddy ? Utility.FacebookColorS + hostBuddy.Host.GetPeerName(i) + "[-]" : hostBuddy.Host.GetPeerName(i);
                 }
                 parent.GameInfo.ShowGameInfo(i, _buddyIcons[i].spriteName, name, isBuddy);
             }
