@@ -457,8 +457,8 @@ public class Tavern : MonoBehaviour
         }
 
         currentScreen = nextScreen;
-        State = nextState;
-        nextState               = TavernState.None;
+        State = this.nextState;
+        this.nextState          = TavernState.None;
         nextScreen              = null;
     }
 
