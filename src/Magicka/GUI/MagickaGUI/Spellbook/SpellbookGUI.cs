@@ -270,11 +270,13 @@ public class SpellbookGui : MonoBehaviour
 		position.y -= (relativeSize.y + 0.5f) * _magicDescription.transform.lossyScale.y;
 		_enemyStats.transform.position = position;
 		List<Element> weakElements = Services.LogicData.Elements.GetElementsForTypes(item.GetWeak());
+		NGUITools.SetActive(_weakImgHolder.gameObject, true);
 		if (!SetupOrbs(weakElements, weakImgs))
 		{
 			NGUITools.SetActive(_weakImgHolder.gameObject, false);
 		}
 		List<Element> immuneElements = Services.LogicData.Elements.GetElementsForTypes(item.GetImmune());
+		NGUITools.SetActive(_resistImgHolder.gameObject, true);
 		if (!SetupOrbs(immuneElements, resistImgs))
 		{
 			NGUITools.SetActive(_resistImgHolder.gameObject, false);
