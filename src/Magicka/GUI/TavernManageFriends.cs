@@ -176,6 +176,10 @@ public class TavernManageFriends : TavernScreen
 	protected override void IntroStarted(TavernScreen previousState)
 	{
 		showingBlacklist = false;
+		_blockedIcon.spriteName = "blockFriend";
+		_blockedDropButton.OnItemDropped -= MoveToFriendlist;
+		_blockedDropButton.OnItemDropped -= MoveToBlacklist;
+		_blockedDropButton.OnItemDropped += MoveToBlacklist;
 		UpdateLists();
 		returnState = previousState.StateType;
 		_blockedLabel.text = Services.TextFetcher.Fetch("Tavern_ManageFriends_BlockedList");
@@ -189,6 +193,7 @@ public class TavernManageFriends : TavernScreen
 		}
 		Show();
 		NGUITools.SetActive(_blackList.gameObject, false);
+		NGUITools.SetActive(_friendList.gameObject, true);
 	}
 
 	public override void Back()
