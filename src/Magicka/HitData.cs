@@ -183,7 +183,12 @@ public struct HitData
         this.damageModAbs = modifier.TotalDamageAbsoluteModifier();
 
         if (basePushback < 0f)
+        {
             this.pushback = 0f;
+
+            foreach (QuickElement quickElement in dmg)
+                this.damageType |= quickElement.ElementType;
+        }
         else
         {
             int numPushbacks = 0;
