@@ -326,17 +326,10 @@ public class LevelInfoGui : MonoBehaviour
     Services.PushBackAction(Deactivate);
     NGUITools.SetActive(_window.gameObject, true);
 
-    if (Services.NetworkManager.IsClient)
-    {
-      NGUITools.SetActive(_okButton, false);
-      NGUITools.SetActive(_cancelButton, false);
-      NGUITools.SetActive(_difficultyRoot, false);
-    }
-
-    if (level.HideDifficulty)
-    {
-      NGUITools.SetActive(_difficultyRoot, false);
-    }
+    bool isClient = Services.NetworkManager.IsClient;
+    NGUITools.SetActive(_okButton, !isClient);
+    NGUITools.SetActive(_cancelButton, !isClient);
+    NGUITools.SetActive(_difficultyRoot, !isClient && !level.HideDifficulty);
     
     SetupInfo(level);
 
