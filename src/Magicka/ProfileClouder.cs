@@ -160,6 +160,7 @@ public class ProfileClouder
         if (!done || !ok)
         {
             Debug.Log("Could not get the cloud profile.");
+            active = false;
             jobs--;
             SetIndicator(GuiCloudIndicator.IndicatorMode.Failure);
             yield break;
