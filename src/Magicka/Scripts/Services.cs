@@ -1105,7 +1105,7 @@ public class Services : MonoBehaviour
 		HideLoadingScreen();
 
 		// Set current state
-		if (currentScene.IsLevelScene)
+		if (currentScene != null && currentScene.IsLevelScene)
 			State = GlobalState.Level;
 		else if (currentScene == StaticDatabase.WorldMapScene)
 			State = GlobalState.WorldMap;
