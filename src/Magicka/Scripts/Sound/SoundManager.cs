@@ -212,6 +212,7 @@ public class SoundManager : MonoBehaviour
         sound.source.pitch = 1f;
         sound.source.mute = soundMuted;
         sound.source.transform.position = position;
+        sound.paused = !play;
         sounds.Add(sound);
         if (play)
         {
