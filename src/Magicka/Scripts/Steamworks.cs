@@ -22,7 +22,10 @@ public class Steamworks : MonoBehaviour
         }
 
         steamInterface = Steam.Initialize();
-        Debug.Log("Steam initialized, user " + steamInterface.User.GetSteamID());
+        if (steamInterface != null)
+        {
+            Debug.Log("Steam initialized, user " + steamInterface.User.GetSteamID());
+        }
     }
 
     private void Update()
