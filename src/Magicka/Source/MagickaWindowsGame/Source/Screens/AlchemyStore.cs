@@ -62,7 +62,10 @@ public class AlchemyStore : MonoBehaviour, IAlchemyStore
     public void Deactivate()
     {
         Services.PopBackAction(Deactivate);
-        StopListening();
+        if (!buying)
+        {
+            StopListening();
+        }
         _window.PlayOut();
 
         Action<bool> callback = onClose;
