@@ -592,7 +592,7 @@ public class WorldMap : MonoBehaviour
         {
             if (_maps[i] == null)
             {
-                return;
+                continue;
             }
 
             if (String.Compare(_maps[i].name, p1EpisodeName, StringComparison.OrdinalIgnoreCase) == 0)
