@@ -32,7 +32,7 @@ public class OnScreenLevelEvent : PauseableUpdateBehaviour
                 isOnScreen = true;
                 fireCounter++;
                 Services.LevelManager.LevelData.FireRawEvent(_eventId);
-                if (fireCounter > 0 && fireCounter >= _fireCount)
+                if (_fireCount > 0 && fireCounter >= _fireCount)
                     Destroy(gameObject);
             }
         }
