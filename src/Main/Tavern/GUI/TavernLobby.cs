@@ -149,6 +149,8 @@ public class TavernLobby : TavernScreen
         Services.NetworkManager.UnregisterSimpleEvent("lobbyClientReady", this.NetworkClientReady);
         Services.NetworkManager.UnregisterSimpleEvent("lobbyNewClient", this.NetworkNewClient);
 
+        this.isWaiting = false;
+
         if ((this.waitForPlayersClientObj != null) && this.waitForPlayersClientObj.Active)
         {
             this.waitForPlayersClientObj.Deactivate();
