@@ -144,6 +144,7 @@ public class DeadObject : MonoBehaviour
 
     private void DoRemove()
     {
+        allObjects.Remove(this);
         DeadObjectRemover rem = this.gameObject.AddComponent<DeadObjectRemover>();
         rem.Initialize(this);
 
@@ -157,7 +158,7 @@ public class DeadObject : MonoBehaviour
 	public static void RemoveAll()
 	{
 		// Remove all the entities
-		foreach (DeadObject obj in allObjects)
+		foreach (DeadObject obj in allObjects.ToArray())
 			obj.DoRemove();
 	}
 }
