@@ -204,7 +204,7 @@ public class MagicAttackAction : EnemyActionBase
             {
                 Element element = elements.GetElementForType(e);
 
-                if (element.HasDanger && statusable.HasStatus(element.DangerType))
+                if (element.HasDanger && statusable != null && statusable.HasStatus(element.DangerType))
                 {
                     safe = false;
                     break;
@@ -471,7 +471,7 @@ public class MagicAttackAction : EnemyActionBase
     /// </summary>
     public override bool CanBeStopped
     {
-        get { return !float.IsInfinity(fireTimer); }
+        get { return currentMagic == null || !float.IsInfinity(fireTimer); }
     }
 
     public override bool CanBeNullified
