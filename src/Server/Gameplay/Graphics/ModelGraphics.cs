@@ -491,8 +491,16 @@ public class ModelGraphics : BaseGraphics
         if (data != null && data.IsValid)
         {
             AnimationVariation anim = data.GetAnim(variation);
-            anim.OnDone = onDone;
+            AnimationFunc previousOnDone = null;
+            if (currentAnimationVariation != null)
+            {
+                previousOnDone = currentAnimationVariation.OnDone;
+                currentAnimationVariation.OnDone = null;
+            }
             PlayAnimation(anim);
+            anim.OnDone = onDone;
+            if (previousOnDone != null)
+                previousOnDone();
         }
         else if (onDone != null)
             onDone();
