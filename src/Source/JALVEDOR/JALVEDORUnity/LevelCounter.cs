@@ -71,7 +71,7 @@ public class LevelCounter : MonoBehaviour
         if (netView != null && Services.NetworkManager.NetworkInUse)
         {
             netView.group = 3;
-            onUpdateRpc = new RpcWrapper<int>(networkView, LevelCounter_OnUpdated);
+            onUpdateRpc = new RpcWrapper<int>(netView, LevelCounter_OnUpdated);
         }
     }
 
