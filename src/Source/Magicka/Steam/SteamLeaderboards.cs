@@ -124,7 +124,7 @@ public class SteamLeaderboards : ILeaderboards
 
     public void UploadLeaderboards(LeaderboardId board, int value)
     {
-        if (currentGetLeaderboardCallback == null)
+        if (currentGetLeaderboardCallback == null && !leaderboardFindFlag)
         {
             Debug.Log("Starting steam leaderboard upload to " + SteamName(board));
             currentGetLeaderboardCallback = (result, fail) => DoUploadLeaderboards(result, fail, board, value);
@@ -241,7 +241,7 @@ public class SteamLeaderboards : ILeaderboards
 
     public INetworkJob GetLeaderboardEntries(LeaderboardId board, GetLeaderboardEntriesFunc onDone, int num)
     {
-        if (currentGetLeaderboardCallback == null || leaderboardFindFlag)
+        if (currentGetLeaderboardCallback == null && !leaderboardFindFlag)
         {
             return new LeaderboardEntryJob(steamInterface, coroutineManager, board, num, onDone);
         }
