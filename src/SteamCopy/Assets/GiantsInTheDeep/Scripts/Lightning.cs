@@ -137,6 +137,7 @@ public class Lightning : MonoBehaviour
 
         if (mesh == null || mesh.vertexCount != vertices.Length)
         {
+            if (mesh != null) Destroy(mesh);
             mesh = new Mesh();
 
             if (meshFilter == null)
