@@ -15,7 +15,7 @@ public class SolidFreeze : BaseEffect
 
 	private readonly Vector3 SpriteOffset = new Vector3(0f, 0f, -0.01f);
 
-    private IceSprite[] sprites;
+    private IceSprite[] sprites = new IceSprite[0];
 	private Transform trackTransform;
 
 	private EffectColor changeColor;
