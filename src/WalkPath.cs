@@ -42,9 +42,20 @@ public class WalkPath : IWalkPath
         if (Count < 2)
             throw new System.Exception("Needs at least two points in a path.");
 
-        float t = distanceFromStart / Length;
+        float remaining = distanceFromStart;
+        int i = 0;
+        for (; i < Count - 2; i++)
+        {
+            float segment = WorldPosition.Distance(points[i], points[i + 1]);
+            if (remaining <= segment)
+                break;
+            remaining -= segment;
+        }
 
-        return WorldPosition.Lerp(points[0], points[1], t);
+        float segmentLength = WorldPosition.Distance(points[i], points[i + 1]);
+        float t = segmentLength > 0f ? remaining / segmentLength : 0f;
+
+        return WorldPosition.Lerp(points[i], points[i + 1], t);
     }
 
     public WorldPosition GetWaypoint(int index)
