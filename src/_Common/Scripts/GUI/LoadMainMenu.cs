@@ -15,9 +15,9 @@ public class LoadMainMenu : MonoBehaviour
     {
       target += (loader.progress - target) * 0.25f * Time.deltaTime;
 
-      Quaternion r = _rotator.localRotation;
+      Vector3 r = _rotator.localEulerAngles;
       r.z = target * 360f;
-      _rotator.localRotation = r;
+      _rotator.localEulerAngles = r;
 
       yield return null;
     }
