@@ -41,9 +41,9 @@ public class LoadScreenGui : MonoBehaviour
     }
     else
     {
+      NGUITools.SetActive(gameObject, true);
       if (OnAnimationDone != null)
       {
-        NGUITools.SetActive(gameObject, true);
         OnAnimationDone(true);
       }
     }
@@ -79,6 +79,7 @@ public class LoadScreenGui : MonoBehaviour
     else
     {
       NGUITools.SetActive(gameObject, false);
+      isActive = false;
       if (OnAnimationDone != null) OnAnimationDone(false);
     }
   }
