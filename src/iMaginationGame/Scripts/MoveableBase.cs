@@ -128,7 +128,7 @@ public abstract class MoveableBase : PauseableUpdateBehaviour {
 	}
 
 	private void UpdateMovement() {
-		if (!statusable.IsFrozen && isMoving) {
+		if ((statusable == null || !statusable.IsFrozen) && isMoving) {
 			WorldPosition pos = positionable.Position;
 			float distanceSquared = WorldPosition.DistanceSquared(pos, targetPoint);
 
