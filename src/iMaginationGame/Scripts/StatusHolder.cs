@@ -32,7 +32,7 @@ public class StatusHolder {
 
 		if (update) {
 			updateTimer -= dt;
-			if (updateTimer <= 0.0f) {
+			if (updateTimer <= 0.0f && timer > 0.0f) {
 				updateTimer = status.UpdateTime;
 				return ReturnMode.Update;
 			}
