@@ -163,7 +163,7 @@ public class TavernRegister : TavernScreen
 		{
 			return false;
 		}
-		Regex regex = new Regex("^[A-Z0-9._%+-]+@[A-Z0-9.-]+\\.[A-Z]{2,4}$", RegexOptions.IgnoreCase);
+		Regex regex = new Regex("^[A-Z0-9._%+-]+@[A-Z0-9.-]+\\.[A-Z]{2,}$", RegexOptions.IgnoreCase);
 		if (!regex.IsMatch(email))
 		{
 			Debug.Log("Regex fail");

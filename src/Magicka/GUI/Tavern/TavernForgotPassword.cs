@@ -123,7 +123,7 @@ public class TavernForgotPassword : TavernScreen
             return false;
 
         const string MatchEmailPattern =
-            @"^[A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,4}$";
+            @"^[A-Z0-9._%+-]+@[A-Z0-9.-]+\.[A-Z]{2,}$";
 
         Regex regex = new Regex(MatchEmailPattern, RegexOptions.IgnoreCase);
 
