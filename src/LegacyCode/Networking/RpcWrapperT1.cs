@@ -33,7 +33,11 @@ public class RpcWrapper<T1> : RpcWrapperBase
 	}
 	public void CallLocalOnly(T1 arg1)
 	{
-		base.TargetMethod.DynamicInvoke(new object[]
+		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<T1, NetworkMessageInfo> ? new object[]
+		{
+			arg1,
+			default(NetworkMessageInfo)
+		} : new object[]
 		{
 			arg1
 		});
