@@ -121,6 +121,8 @@ public class LevelsTests
 		Assert.Equal("Normal", info.transform.Find("difficultyButtonLabel").GetComponent<UILabel>().text);
 		int money = (int)(100 * Services.LogicData.GetLevelScoreMultipler(0));
 		Assert.Equal(money.ToString(), info.transform.Find("moneyRewardText").GetComponent<UILabel>().text);
+		Assert.Contains(info.GetComponentsInChildren<UILabel>(), label => label.text == "Village Robe");
+		Assert.Contains(info.GetComponentsInChildren<ConfigSprite>(), image => image.Sprite == GameData.RewardRobe.Image);
 		UICamera.Click(info.transform.Find("Start").gameObject);
 		Assert.True(Boot.RunUntil(() => Services.State == GlobalState.Level, 10f));
 		Assert.Equal("ep1_village", Application.loadedLevelName);

@@ -207,8 +207,17 @@ public class NetworkTests
 
 		Click(lobby, "Play");
 		Engine.Run(1f);
+		Assert.True(UnityEngine.Object.FindObjectOfType<WaitForPlayersGui>().Active);
+		// Left during the countdown, the lobby hosted anew counts down again.
+		Services.Back();
+		Engine.Run(1f);
+		Click(Screen<TavernMultiplayer>(tavern, "multiplayer"), "QuickPlay");
+		Engine.Run(2f);
+		peer = Program.Join("Morgana", Guid.NewGuid());
+		Click(lobby, "Play");
+		Engine.Run(1f);
 		WaitForPlayersGui wait = UnityEngine.Object.FindObjectOfType<WaitForPlayersGui>();
-		Assert.True(wait.Active);
+		Assert.True(wait && wait.Active);
 		Assert.Contains("RPC_NetworkManager_SendSimpleEvent", SentTo(peer));
 		Network.ReceiveRPC(peer, MainView, "RPC_NetworkManager_SendSimpleEvent", "lobbyClientReady", "");
 		Engine.Run(0.5f);

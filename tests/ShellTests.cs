@@ -28,6 +28,10 @@ public class ShellTests
 		Assert.NotNull(Services.ProfileClouder);
 		Assert.NotNull(Services.MoneyStore);
 		Assert.True(Object.FindObjectOfType<MainMenuGui>());
+		// A mistyped action is told, and the game goes on.
+		foreach (string typo in new[] { "key Nonsense", "click 12", "wait x" })
+			Assert.True(Program.Act(typo));
+		Assert.Equal(GlobalState.MainMenu, Services.State);
 
 		// Once the settings exist, the splash comes first and the loader scene leads on to the menu.
 		Boot.Start(Application.persistentDataPath, 0f);
