@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// Effects (J39): effects the Factory starts on a goblin standing in a level follow it, stop and remove
+/// Effects: effects the Factory starts on a goblin standing in a level follow it, stop and remove
 /// themselves; the graphics quality swaps in dummy effects; tints layer on its material; its gib death throws
 /// gibs that land and splat; its hit numbers show and add up.
 public class EffectsTests

@@ -51,7 +51,6 @@ public class GuiTests
 		return results;
 	}
 
-	// J5
 	[Fact]
 	public void OptionsChangeSettingsThatPersistAcrossRuns()
 	{
@@ -98,7 +97,6 @@ public class GuiTests
 		Assert.True(new GameSettings(file).Load());
 	}
 
-	// J6
 	[Fact]
 	public void DebugToolsListViewAndMailLogs()
 	{
@@ -145,7 +143,6 @@ public class GuiTests
 		Assert.StartsWith("Current log mailed at ", Text(Shown<MessageGui>(), "Text"));
 	}
 
-	// J7
 	[Fact]
 	public void MessagesQueueAndCloseWithOkOrBack()
 	{
@@ -175,7 +172,6 @@ public class GuiTests
 		Assert.Contains("OpenURL: http://localhost/help", File.ReadAllText(Services.DebugLogListener.CurrentFileName));
 	}
 
-	// J8
 	[Fact]
 	public void MainMenuButtonsOpenTheirWindowsAndStartTheTutorial()
 	{
@@ -223,7 +219,6 @@ public class GuiTests
 		Assert.True(Engine.Quit);
 	}
 
-	// J12
 	[Fact]
 	public void ShopSellsForGoldAndUnlocksTheItem()
 	{
@@ -291,7 +286,6 @@ public class GuiTests
 		Assert.True(shop.transform.Find("Buy").gameObject.activeSelf);
 	}
 
-	// J13
 	[Fact]
 	public void AlchemyStoreOnTheMapLeavesAnUnpaidPurchaseWithoutGold()
 	{
@@ -319,7 +313,6 @@ public class GuiTests
 		Assert.Equal(money, profile.Money);
 	}
 
-	// J15
 	[Fact]
 	public void FirstVisitHintShowsOnceAndIndicatorBlinksUntilClicked()
 	{
@@ -357,7 +350,6 @@ public class GuiTests
 		return Arena.Start(contents, before);
 	}
 
-	// J9
 	[Fact]
 	public void PauseMenuPausesResumesAndQuitsToTheMap()
 	{
@@ -394,7 +386,6 @@ public class GuiTests
 		PauseGui.OnPause -= onPause;
 	}
 
-	// J14
 	[Fact]
 	public void HudShowsGoldItemsToastsAndCounters()
 	{
@@ -435,7 +426,7 @@ public class GuiTests
 		Assert.True(Boot.RunUntil(() => Shown<SpellbookGui>() != null, 2f));
 	}
 
-	// J14: the HUD's buttons keep to their sides of the screen and leave its middle to the level.
+	// the HUD's buttons keep to their sides of the screen and leave its middle to the level.
 	[Fact]
 	public void HudButtonsKeepToTheirSidesAndTheMiddleIsTheLevels()
 	{
@@ -460,7 +451,6 @@ public class GuiTests
 		return list.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
 	}
 
-	// J10
 	[Fact]
 	public void SpellbookListsOnlyUnlockedEntriesPerTab()
 	{
@@ -514,7 +504,6 @@ public class GuiTests
 		Engine.Run(0.5f);
 	}
 
-	// J11
 	[Fact]
 	public void EquipWindowEquipsAnUnlockedStaff()
 	{
@@ -553,7 +542,7 @@ public class GuiTests
 		Assert.False(equip.Active);
 	}
 
-	// J23: a consumable charm got with a count is worn from the familiars tab and used up at the level's end.
+	// a consumable charm got with a count is worn from the familiars tab and used up at the level's end.
 	[Fact]
 	public void ConsumableCharmIsWornFromItsTabAndUsedUpAtTheLevelsEnd()
 	{

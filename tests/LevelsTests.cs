@@ -96,7 +96,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J16_WorldMapNodeClickWalksAndStartsLevel()
+	public void WorldMapNodeClickWalksAndStartsLevel()
 	{
 		OpenWorldMap();
 		LevelMapNode village = Node(GameData.Village);
@@ -130,7 +130,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J17_EpisodeSwitchThroughMapView()
+	public void EpisodeSwitchThroughMapView()
 	{
 		Boot.Start();
 		Services.LocalProfile.UnlockLevel(GameData.Castle);
@@ -156,7 +156,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J18_LevelSetupAndBounds()
+	public void LevelSetupAndBounds()
 	{
 		Boot.Start();
 		LoadLevel(GameData.Forest);
@@ -181,7 +181,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J19_VillageScriptSpawnsCountsScoresAndDrops()
+	public void VillageScriptSpawnsCountsScoresAndDrops()
 	{
 		Boot.Start();
 		LoadLevel(GameData.Village);
@@ -242,7 +242,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J20_EncounterBoundsCutscenesWavesCheckpoint()
+	public void EncounterBoundsCutscenesWavesCheckpoint()
 	{
 		Boot.Start();
 		LoadLevel(GameData.Village);
@@ -299,7 +299,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J21_DialogPagesThroughItsTextsAndFiresDone()
+	public void DialogPagesThroughItsTextsAndFiresDone()
 	{
 		Boot.Start();
 		LoadLevel(GameData.Village);
@@ -326,7 +326,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J22_TutorialTopicsPointerAndQuit()
+	public void TutorialTopicsPointerAndQuit()
 	{
 		Boot.Start();
 		LoadLevel(GameData.Tutorial);
@@ -381,7 +381,7 @@ public class LevelsTests
 	}
 
 	[Fact]
-	public void J23_FinishLevelRewardsStarsLeaderboardAndEndScreen()
+	public void FinishLevelRewardsStarsLeaderboardAndEndScreen()
 	{
 		Boot.Start();
 		Services.LocalProfile.AddConsumable(GameData.OnceCharm, 2);

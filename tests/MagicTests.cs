@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// Spells, magicks and elements (J25-J31): the player's wizard casts the magics the MagicOwner made from the
+/// Spells, magicks and elements: the player's wizard casts the magics the MagicOwner made from the
 /// game data at targets standing in a level, the loop runs, and the targets' health tells what hit them.
 public class MagicTests
 {
-	// ---------------------------------------------------------------- J25 elements and damage
+	// ---------------------------------------------------------------- elements and damage
 
 	[Fact]
 	public void ElementsCombineIntoDamageListsThatHitATarget()
@@ -61,7 +61,7 @@ public class MagicTests
 		Assert.Equal(100f - 10f * fire.StrongMod, strong.Health, 3);
 	}
 
-	// ---------------------------------------------------------------- J26 streams
+	// ---------------------------------------------------------------- streams
 
 	[Fact]
 	public void StreamsHitEntitiesOnTheirLineWhileHeld()
@@ -114,7 +114,7 @@ public class MagicTests
 		Assert.True(target.Health < 1000f);
 	}
 
-	// ---------------------------------------------------------------- J27 projectiles and explosions
+	// ---------------------------------------------------------------- projectiles and explosions
 
 	[Fact]
 	public void ChargedProjectileFliesAndExplodesAndSpreadShotsSplit()
@@ -137,7 +137,7 @@ public class MagicTests
 		Assert.True(hit.Health < before);
 	}
 
-	// ---------------------------------------------------------------- J28 mines and walls
+	// ---------------------------------------------------------------- mines and walls
 
 	[Fact]
 	public void MinesArmAndExplodeOnContactAndWallsBlockAndDecay()
@@ -187,7 +187,7 @@ public class MagicTests
 		Assert.Equal(Services.LogicData.MaxWalls, All<MagicWall>().Length);
 	}
 
-	// ---------------------------------------------------------------- J29 self-cast and grab
+	// ---------------------------------------------------------------- self-cast and grab
 
 	[Fact]
 	public void SelfCastHitsOnlyTheCastersOwnWizard()
@@ -242,7 +242,7 @@ public class MagicTests
 		Assert.False(goblin.IsGrabbed);
 	}
 
-	// ---------------------------------------------------------------- J30 offensive magicks
+	// ---------------------------------------------------------------- offensive magicks
 
 	[Fact]
 	public void TargetedMagicksStrikeAfterTheirCastingTime()
@@ -370,7 +370,7 @@ public class MagicTests
 		Engine.Run(4f);
 	}
 
-	// ---------------------------------------------------------------- J31 utility magicks
+	// ---------------------------------------------------------------- utility magicks
 
 	[Fact]
 	public void NullifyReviveSummonAndTeleport()

@@ -82,7 +82,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J47_RegisterLogoutLoginAndForgottenPassword()
+	public void RegisterLogoutLoginAndForgottenPassword()
 	{
 		Tavern tavern = Register();
 		Assert.Equal(TavernState.Multiplayer, tavern.State);
@@ -126,7 +126,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J48_MultiplayerMenuNickNatQuickPlayHostsAndCreateGame()
+	public void MultiplayerMenuNickNatQuickPlayHostsAndCreateGame()
 	{
 		Tavern tavern = Register();
 		TavernMultiplayer multiplayer = Screen<TavernMultiplayer>(tavern, "multiplayer");
@@ -183,7 +183,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J50_LobbyChatSlotReadyCountdownStart()
+	public void LobbyChatSlotReadyCountdownStart()
 	{
 		Tavern tavern = HostLobby();
 		TavernLobby lobby = Screen<TavernLobby>(tavern, "lobby");
@@ -226,7 +226,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J53_MasterServerTesterRegistersTwentyTimesAndHostsAreListed()
+	public void MasterServerTesterRegistersTwentyTimesAndHostsAreListed()
 	{
 		List<string> log = new List<string>();
 		Boot.Start(null, 30f, "MasterServerTest");
@@ -252,7 +252,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J51_HostedSessionHandshakeEventsSceneLoadSyncPointWizards()
+	public void HostedSessionHandshakeEventsSceneLoadSyncPointWizards()
 	{
 		HostLobby();
 		NetworkManager manager = Services.NetworkManager;
@@ -304,7 +304,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J52_MultiplayerWorldMapSharedWizardPlayersAndStartWaitingForAll()
+	public void MultiplayerWorldMapSharedWizardPlayersAndStartWaitingForAll()
 	{
 		Tavern tavern = HostLobby();
 		NetworkPlayer peer = Program.Join("Morgana", Guid.NewGuid());
@@ -359,7 +359,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J49_ManageFriendsDragBetweenRecentFriendsBlockedAndTrash()
+	public void ManageFriendsDragBetweenRecentFriendsBlockedAndTrash()
 	{
 		Tavern tavern = HostLobby();
 		Program.Join("Morgana", Guid.NewGuid());
@@ -390,7 +390,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J46_FacebookSyncFromManageFriendsAddsAFriendsRegisteredAccount()
+	public void FacebookSyncFromManageFriendsAddsAFriendsRegisteredAccount()
 	{
 		// Alex Example, a Facebook friend of the game's sync, registered this Tavern account (the start's data says so).
 		Tavern tavern = Register("alex@example.com", "secret");
@@ -493,7 +493,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J52_PlayerJoiningMidLevelWaitsAndJoinsTheWorldMapAfter()
+	public void PlayerJoiningMidLevelWaitsAndJoinsTheWorldMapAfter()
 	{
 		Tavern tavern = HostLobby();
 		Click(Screen<TavernLobby>(tavern, "lobby"), "Play");
@@ -547,7 +547,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J48_BrowseJoinAFriendsGameReadyStartAsClientAndRejoin()
+	public void BrowseJoinAFriendsGameReadyStartAsClientAndRejoin()
 	{
 		Tavern tavern = SignedIn();
 		Guid morganaId = Guid.NewGuid();
@@ -627,7 +627,7 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void J52_QuickPlayJoinsMidLevelIntoTheWaitingRoom()
+	public void QuickPlayJoinsMidLevelIntoTheWaitingRoom()
 	{
 		Tavern tavern = SignedIn();
 		Profile hostProfile;

@@ -71,7 +71,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J40_ProfileKeepsProgressAcrossRestart()
+	public void ProfileKeepsProgressAcrossRestart()
 	{
 		string folder = NewFolder();
 		Boot.Start(folder);
@@ -167,7 +167,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J41_CloudSave_UpAndDown()
+	public void CloudSave_UpAndDown()
 	{
 		string folder = NewFolder();
 		Boot.Start(folder);
@@ -200,7 +200,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J42_RawEventTrigger_UnlocksAchievementInProfileAndSteam()
+	public void RawEventTrigger_UnlocksAchievementInProfileAndSteam()
 	{
 		Boot.Start(NewFolder());
 		Assert.False(Services.LocalProfile.IsUnlocked(GameData.RawEventAchievement));
@@ -229,7 +229,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J43_Statistics_QueuedSavedAndSentAsJson()
+	public void Statistics_QueuedSavedAndSentAsJson()
 	{
 		string folder = NewFolder();
 		Boot.Start(folder);
@@ -259,7 +259,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J44_Leaderboard_KeepsBestAndScoreboardListsEntries()
+	public void Leaderboard_KeepsBestAndScoreboardListsEntries()
 	{
 		// The start's Steam community server names the Steam user (Steam of the tests before ends with their program).
 		Application.Quit();
@@ -298,7 +298,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J45_Store_ShowsPrices_AndUnpaidPurchaseUnlocksNothing()
+	public void Store_ShowsPrices_AndUnpaidPurchaseUnlocksNothing()
 	{
 		// The start's store server offers the real-money items; Steam never authorizes a payment.
 		Boot.Start(NewFolder());
@@ -323,7 +323,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void J46_FacebookSync_FailsWhenTheServerIsDown()
+	public void FacebookSync_FailsWhenTheServerIsDown()
 	{
 		Boot.Start(NewFolder());
 		string server = Environment.GetEnvironmentVariable("IMAGICKA_FACEBOOK_SERVER");
