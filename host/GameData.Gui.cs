@@ -136,7 +136,7 @@ public static partial class GameData
 	{
 		UIPanel panel = Child<UIPanel>(parent, name + "Panel", "clipRange", new Vector4(0f, 0f, 400f, 300f));
 		GameObject list = Child(panel.gameObject, name);
-		T layout = list.GetComponent<T>() != null ? list.GetComponent<T>() : list.AddComponent<T>();
+		T layout = list.GetComponent<T>() ?? list.AddComponent<T>();
 		list.AddComponent<UIDragPanelContents>();
 		return layout;
 	}
