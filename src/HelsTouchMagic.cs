@@ -160,27 +160,27 @@ public class HelsTouchMagic : IMagic
 
 	private void CreateAndSendExplosion(ILogicModifier modifier, Vector3 pos, float time, Vector2[] positions)
 	{
-		int num = 3 + positions.Length * 2;
-		byte[] array = new byte[4 * num];
-		float[] array2 = new float[num];
-		array2[0] = pos.x;
-		array2[1] = pos.y;
-		array2[2] = time;
-		float num2 = 0f;
-		int num3 = 3;
-		int num4 = 0;
-		while (num3 < num)
+		int floatCount = 3 + positions.Length * 2;
+		byte[] sentData = new byte[4 * floatCount];
+		float[] values = new float[floatCount];
+		values[0] = pos.x;
+		values[1] = pos.y;
+		values[2] = time;
+		float timeOffset = 0f;
+		int valueIndex = 3;
+		int touchIndex = 0;
+		while (valueIndex < floatCount)
 		{
-			Vector2 vector = positions[num4];
-			array2[num3] = vector.x;
-			array2[num3 + 1] = vector.y;
-			this.CreateExplosion((Vector3)(WorldPosition)vector, time, num2, modifier, false);
-			num2 += this.info.TimeDiff;
-			num3 += 2;
-			num4++;
+			Vector2 touchPos = positions[touchIndex];
+			values[valueIndex] = touchPos.x;
+			values[valueIndex + 1] = touchPos.y;
+			this.CreateExplosion((Vector3)(WorldPosition)touchPos, time, timeOffset, modifier, false);
+			timeOffset += this.info.TimeDiff;
+			valueIndex += 2;
+			touchIndex++;
 		}
-		Buffer.BlockCopy(array2, 0, array, 0, 4 * num);
-		this.SendRawEvent(array);
+		Buffer.BlockCopy(values, 0, sentData, 0, 4 * floatCount);
+		this.SendRawEvent(sentData);
 		Services.Factory.CreateQuickEffect(this.info.AdditionalEffect, pos, 1f, null);
 	}
 
@@ -192,55 +192,55 @@ public class HelsTouchMagic : IMagic
 			base.SendData(0, pos.x, pos.y);
 			return;
 		}
-		float num = this.info.LastingTime * (float)modifier.MagicModifier(this.SpawnerObject, MagicModifierType.Duration, null);
+		float lastingTime = this.info.LastingTime * (float)modifier.MagicModifier(this.SpawnerObject, MagicModifierType.Duration, null);
 		Rect levelBounds = Services.LevelManager.LevelBounds;
 		float minDistance = this.info.MinDistance;
-		float num3 = minDistance * minDistance;
-		Vector2[] array = new Vector2[this.info.NumTouches];
+		float minDistanceSq = minDistance * minDistance;
+		Vector2[] touchPositions = new Vector2[this.info.NumTouches];
 		for (int i = 0; i < this.info.NumTouches; i++)
 		{
-			Vector2 vector = Vector2.zero;
-			bool flag = true;
-			while (flag)
+			Vector2 touchPos = Vector2.zero;
+			bool searching = true;
+			while (searching)
 			{
-				vector.x = UnityEngine.Random.Range(levelBounds.xMin, levelBounds.xMax);
-				vector.y = UnityEngine.Random.Range(levelBounds.yMin, levelBounds.yMax);
-				bool flag2 = LevelHole.IsInHole(vector);
-				if (!flag2)
+				touchPos.x = UnityEngine.Random.Range(levelBounds.xMin, levelBounds.xMax);
+				touchPos.y = UnityEngine.Random.Range(levelBounds.yMin, levelBounds.yMax);
+				bool rejected = LevelHole.IsInHole(touchPos);
+				if (!rejected)
 				{
 					for (int j = 0; j < i; j++)
 					{
-						if ((vector - array[j]).sqrMagnitude < num3)
+						if ((touchPos - touchPositions[j]).sqrMagnitude < minDistanceSq)
 						{
-							flag2 = true;
+							rejected = true;
 							break;
 						}
 					}
 				}
-				if (!flag2)
+				if (!rejected)
 				{
-					flag = false;
+					searching = false;
 				}
 			}
-			array[i] = vector;
+			touchPositions[i] = touchPos;
 		}
-		this.CreateAndSendExplosion(modifier, pos, num, array);
+		this.CreateAndSendExplosion(modifier, pos, lastingTime, touchPositions);
 	}
 
 	public override IMagic.InvokationData DoInvoke(IEntity caster, Vector3 position, List<Element> elements, bool network, int magicId)
 	{
-		HelsTouchMagic.State item = new HelsTouchMagic.State();
+		HelsTouchMagic.State state = new HelsTouchMagic.State();
 		caster.Caster.StartCast(this.info.CastMode);
-		item.timer = this.info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(this.SpawnerObject, MagicModifierType.Chargetime, null));
-		int num = magicId;
+		state.timer = this.info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(this.SpawnerObject, MagicModifierType.Chargetime, null));
+		int stateId = magicId;
 		if (!network)
 		{
-			num = MagicUtility.GetFreeStateId<HelsTouchMagic.State>(this.currentStates);
+			stateId = MagicUtility.GetFreeStateId<HelsTouchMagic.State>(this.currentStates);
 		}
-		this.currentStates.Add(num, item);
+		this.currentStates.Add(stateId, state);
 		return new IMagic.InvokationData
 		{
-			magicId = num,
+			magicId = stateId,
 			network = network,
 			mode = MagicContinueMode.AlwaysContinue
 		};
@@ -248,14 +248,14 @@ public class HelsTouchMagic : IMagic
 
 	public override bool DoUpdate(IEntity caster, Vector3 position, IMagic.InvokationData data)
 	{
-		HelsTouchMagic.State value = this.currentStates[data.magicId];
-		value.timer -= data.dt;
-		if (value.timer <= 0f && !data.network)
+		HelsTouchMagic.State state = this.currentStates[data.magicId];
+		state.timer -= data.dt;
+		if (state.timer <= 0f && !data.network)
 		{
 			this.Fire(caster.LogicModifier, caster.Position);
 			return false;
 		}
-		this.currentStates[data.magicId] = value;
+		this.currentStates[data.magicId] = state;
 		return true;
 	}
 
@@ -276,18 +276,18 @@ public class HelsTouchMagic : IMagic
 
 	public override void ReceiveRawEvent(byte[] data)
 	{
-		int num = 3 + this.info.NumTouches * 2;
-		float[] array = new float[num];
-		Buffer.BlockCopy(data, 0, array, 0, 4 * num);
-		float num2 = array[2];
-		float num3 = 0f;
-		for (int i = 3; i < num; i += 2)
+		int floatCount = 3 + this.info.NumTouches * 2;
+		float[] values = new float[floatCount];
+		Buffer.BlockCopy(data, 0, values, 0, 4 * floatCount);
+		float time = values[2];
+		float timeOffset = 0f;
+		for (int i = 3; i < floatCount; i += 2)
 		{
-			Vector2 exploPos = new Vector2(array[i], array[i + 1]);
-			this.CreateExplosion((Vector3)(WorldPosition)exploPos, num2, num3, DefaultLogicModifier.Global, true);
-			num3 += this.info.TimeDiff;
+			Vector2 exploPos = new Vector2(values[i], values[i + 1]);
+			this.CreateExplosion((Vector3)(WorldPosition)exploPos, time, timeOffset, DefaultLogicModifier.Global, true);
+			timeOffset += this.info.TimeDiff;
 		}
-		WorldPosition worldPosition = new WorldPosition(array[0], array[1]);
+		WorldPosition worldPosition = new WorldPosition(values[0], values[1]);
 		Services.Factory.CreateQuickEffect(this.info.AdditionalEffect, worldPosition, 1f, null);
 	}
 
