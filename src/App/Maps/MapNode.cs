@@ -104,8 +104,8 @@ public class MapNode : MonoBehaviour
     private bool GotClick(IList<TouchData> data)
     {
         ScreenPosition screenPosition = Services.Camera.ToScreenPosition(base.transform.position);
-        bool flag = false;
-        float num = 1000000f;
+        bool found = false;
+        float minDistanceSq = 1000000f;
         for (int i = 0; i < data.Count; i++)
         {
             if (data[i].Phase == TouchPhase.Began)
@@ -114,20 +114,20 @@ public class MapNode : MonoBehaviour
                 {
                     continue;
                 }
-                ScreenPosition screenPosition2 = screenPosition - data[i].Position;
-                float num2 = screenPosition2.X * screenPosition2.X + screenPosition2.Y * screenPosition2.Y;
-                if (num2 < num)
+                ScreenPosition offset = screenPosition - data[i].Position;
+                float distanceSq = offset.X * offset.X + offset.Y * offset.Y;
+                if (distanceSq < minDistanceSq)
                 {
-                    num = num2;
-                    flag = true;
+                    minDistanceSq = distanceSq;
+                    found = true;
                 }
             }
         }
-        if (!flag)
+        if (!found)
         {
             return false;
         }
-        if (Mathf.Sqrt(num) < this._clickRadius)
+        if (Mathf.Sqrt(minDistanceSq) < this._clickRadius)
         {
             if (this.OnClick != null)
             {
@@ -140,8 +140,8 @@ public class MapNode : MonoBehaviour
 
     private static float HFunction(MapNode a, MapNode b)
     {
-        Vector3 vector = b.transform.position - a.transform.position;
-        return 10f * (Mathf.Abs(vector.x) + Mathf.Abs(vector.y));
+        Vector3 difference = b.transform.position - a.transform.position;
+        return 10f * (Mathf.Abs(difference.x) + Mathf.Abs(difference.y));
     }
 
     private static float GFunction(MapNode a, MapNode b)
@@ -151,85 +151,85 @@ public class MapNode : MonoBehaviour
 
     public static List<Vector3> GetPath(MapNode from, MapNode to)
     {
-        List<MapNode.NodeData> list = new List<MapNode.NodeData>();
-        List<MapNode.NodeData> list2 = new List<MapNode.NodeData>();
-        list2.Add(new MapNode.NodeData(from, null, MapNode.HFunction(from, to), 0f));
+        List<MapNode.NodeData> closed = new List<MapNode.NodeData>();
+        List<MapNode.NodeData> open = new List<MapNode.NodeData>();
+        open.Add(new MapNode.NodeData(from, null, MapNode.HFunction(from, to), 0f));
         for (;;)
         {
-            MapNode.NodeData nodeData = list2[0];
-            float f = nodeData.f;
-            for (int i = list2.Count - 1; i >= 1; i--)
+            MapNode.NodeData current = open[0];
+            float f = current.f;
+            for (int i = open.Count - 1; i >= 1; i--)
             {
-                if (list2[i].f < f)
+                if (open[i].f < f)
                 {
-                    nodeData = list2[i];
-                    f = nodeData.f;
+                    current = open[i];
+                    f = current.f;
                 }
             }
-            list2.Remove(nodeData);
-            list.Add(nodeData);
-            foreach (MapNode mapNode in nodeData.node.allConnections)
+            open.Remove(current);
+            closed.Add(current);
+            foreach (MapNode mapNode in current.node.allConnections)
             {
-                bool flag = false;
-                foreach (MapNode.NodeData nodeData2 in list)
+                bool isClosed = false;
+                foreach (MapNode.NodeData done in closed)
                 {
-                    if (nodeData2.node == mapNode)
+                    if (done.node == mapNode)
                     {
-                        flag = true;
+                        isClosed = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!isClosed)
                 {
-                    MapNode.NodeData nodeData3 = null;
-                    foreach (MapNode.NodeData nodeData4 in list2)
+                    MapNode.NodeData known = null;
+                    foreach (MapNode.NodeData openData in open)
                     {
-                        if (nodeData4.node == mapNode)
+                        if (openData.node == mapNode)
                         {
-                            nodeData3 = nodeData4;
+                            known = openData;
                             break;
                         }
                     }
-                    if (nodeData3 != null)
+                    if (known != null)
                     {
-                        float num = nodeData.g + MapNode.GFunction(nodeData.node, mapNode);
-                        if (num < nodeData3.g)
+                        float g = current.g + MapNode.GFunction(current.node, mapNode);
+                        if (g < known.g)
                         {
-                            nodeData3.from = nodeData;
-                            nodeData3.g = num;
-                            nodeData3.f = nodeData3.g + nodeData3.h;
+                            known.from = current;
+                            known.g = g;
+                            known.f = known.g + known.h;
                         }
                     }
                     else
                     {
-                        list2.Add(new MapNode.NodeData(mapNode, nodeData, MapNode.HFunction(mapNode, to), nodeData.g + MapNode.GFunction(nodeData.node, mapNode)));
+                        open.Add(new MapNode.NodeData(mapNode, current, MapNode.HFunction(mapNode, to), current.g + MapNode.GFunction(current.node, mapNode)));
                     }
                 }
             }
-            MapNode.NodeData nodeData5 = null;
-            foreach (MapNode.NodeData nodeData6 in list)
+            MapNode.NodeData goal = null;
+            foreach (MapNode.NodeData closedData in closed)
             {
-                if (nodeData6.node == to)
+                if (closedData.node == to)
                 {
-                    nodeData5 = nodeData6;
+                    goal = closedData;
                     break;
                 }
             }
-            if (nodeData5 != null)
+            if (goal != null)
             {
-                List<Vector3> list3 = new List<Vector3>();
-                MapNode.NodeData nodeData7 = nodeData5.from;
-                list3.Add(nodeData5.node.transform.position);
-                while (nodeData7 != null)
+                List<Vector3> path = new List<Vector3>();
+                MapNode.NodeData previous = goal.from;
+                path.Add(goal.node.transform.position);
+                while (previous != null)
                 {
-                    nodeData5 = nodeData7;
-                    list3.Add(nodeData5.node.transform.position);
-                    nodeData7 = nodeData5.from;
+                    goal = previous;
+                    path.Add(goal.node.transform.position);
+                    previous = goal.from;
                 }
-                list3.Reverse();
-                return list3;
+                path.Reverse();
+                return path;
             }
-            if (list2.Count == 0)
+            if (open.Count == 0)
             {
                 return null;
             }
