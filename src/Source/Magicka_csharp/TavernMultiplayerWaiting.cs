@@ -126,39 +126,39 @@ public class TavernMultiplayerWaiting : TavernScreen
 		{
 			using (BinaryReader binaryReader = new BinaryReader(input))
 			{
-				int num = binaryReader.ReadByte();
-				while (num-- > 0)
+				int count = binaryReader.ReadByte();
+				while (count-- > 0)
 				{
-					int num2 = binaryReader.ReadByte();
-					float num3 = binaryReader.ReadSingle();
-					byte b = binaryReader.ReadByte();
-					if (num2 < 0 || num2 >= playerPreviews.Length)
+					int player = binaryReader.ReadByte();
+					float progress = binaryReader.ReadSingle();
+					byte dead = binaryReader.ReadByte();
+					if (player < 0 || player >= playerPreviews.Length)
 					{
 						continue;
 					}
-					WizardPreview wizard = playerPreviews[num2].Wizard;
-					Vector3 vector = _stagePreviewStart.position + (_stagePreviewEnd.position - _stagePreviewStart.position) * num3;
-					vector.z = wizard.transform.position.z;
+					WizardPreview wizard = playerPreviews[player].Wizard;
+					Vector3 target = _stagePreviewStart.position + (_stagePreviewEnd.position - _stagePreviewStart.position) * progress;
+					target.z = wizard.transform.position.z;
 					if (firstUpdate)
 					{
 						Vector3 localScale = wizard.transform.localScale;
 						localScale *= 0.25f;
 						wizard.transform.localScale = localScale;
-						wizard.transform.position = vector;
+						wizard.transform.position = target;
 					}
-					hasTarget[num2] = true;
-					playerTargets[num2] = vector;
-					if (b == 1)
+					hasTarget[player] = true;
+					playerTargets[player] = target;
+					if (dead == 1)
 					{
-						if (wizardStates[num2] != WizardState.Dead)
+						if (wizardStates[player] != WizardState.Dead)
 						{
-							wizardStates[num2] = WizardState.Dead;
+							wizardStates[player] = WizardState.Dead;
 							wizard.PlayAnimation(BaseGraphics.AnimationType.Die);
 						}
 					}
-					else if (wizardStates[num2] == WizardState.Dead)
+					else if (wizardStates[player] == WizardState.Dead)
 					{
-						wizardStates[num2] = WizardState.Idle;
+						wizardStates[player] = WizardState.Idle;
 					}
 				}
 			}
@@ -210,8 +210,8 @@ public class TavernMultiplayerWaiting : TavernScreen
 				continue;
 			}
 			WizardPreview wizard = playerPreviews[i].Wizard;
-			Vector3 vector = playerTargets[i] - wizard.transform.position;
-			if (vector.sqrMagnitude < 0.005625f)
+			Vector3 toTarget = playerTargets[i] - wizard.transform.position;
+			if (toTarget.sqrMagnitude < 0.005625f)
 			{
 				wizard.PlayAnimation(BaseGraphics.AnimationType.Cast, 2);
 				hasTarget[i] = false;
@@ -223,18 +223,18 @@ public class TavernMultiplayerWaiting : TavernScreen
 				wizardStates[i] = WizardState.Moving;
 				wizard.PlayAnimation(BaseGraphics.AnimationType.Move);
 			}
-			if (Mathf.Sign(vector.x) == Mathf.Sign(wizard.transform.localScale.x))
+			if (Mathf.Sign(toTarget.x) == Mathf.Sign(wizard.transform.localScale.x))
 			{
 				Vector3 localScale = wizard.transform.localScale;
 				localScale.x = 0f - localScale.x;
 				wizard.transform.localScale = localScale;
 			}
-			if (vector.magnitude > 0.25f)
+			if (toTarget.magnitude > 0.25f)
 			{
-				vector.Normalize();
+				toTarget.Normalize();
 			}
-			vector *= 1f * Time.deltaTime;
-			wizard.transform.position += vector;
+			toTarget *= 1f * Time.deltaTime;
+			wizard.transform.position += toTarget;
 		}
 	}
 }
