@@ -59,19 +59,19 @@ public class ProximityStatusInflictModifying : ModifyingBase
         base.enabled = entity.NetworkEntity.IsOwner;
         if (base.enabled)
         {
-            List<Element> list1 = new List<Element>();
-            List<float> list2 = new List<float>();
+            List<Element> elementList = new List<Element>();
+            List<float> strengths = new List<float>();
             if (_damageData != null)
             {
                 ElementOwner elements = Services.LogicData.Elements;
                 for (int index = 0; index < _damageData.Length; ++index)
                 {
                     Element elementForType = elements.GetElementForType(_damageData[index].DamageType);
-                    list1.Add(elementForType);
-                    list2.Add(_damageData[index].BaseDamage / elementForType.BaseDamage);
+                    elementList.Add(elementForType);
+                    strengths.Add(_damageData[index].BaseDamage / elementForType.BaseDamage);
                 }
             }
-            hitData = new HitData(DefaultLogicModifier.Global, Vector3.zero, Element.Combine(list2, list1, (ILogicModifier)DefaultLogicModifier.Global), HitData.HitMode.Normal, 0.0f, null);
+            hitData = new HitData(DefaultLogicModifier.Global, Vector3.zero, Element.Combine(strengths, elementList, DefaultLogicModifier.Global), HitData.HitMode.Normal, 0.0f, null);
             this.hitData.AdditionalStatus = this.allStatuses;
         }
         return 0.0f;
@@ -84,16 +84,16 @@ public class ProximityStatusInflictModifying : ModifyingBase
 
     private void DoInflict()
     {
-        float num1 = this._radius * this._radius;
+        float radiusSq = this._radius * this._radius;
         WorldPosition position = this.entity.Position;
         this.hitData.Position = (Vector3)position;
         EntityType type = this.entity.Type;
-        foreach (BaseEntity baseEntity in BaseEntity.AllEntities())
+        foreach (BaseEntity other in BaseEntity.AllEntities())
         {
-            IEntity entity = baseEntity.Entity;
-            float num2 = WorldPosition.DistanceSquared(entity.Position, position);
-            if ((double)num2 < (double)num1 && (this._targetType != ProximityStatusInflictModifying.TargetType.Other || entity.Type != type) && entity != this.entity)
-                entity.DoHit((IEntity)this.entity, this.hitData);
+            IEntity target = other.Entity;
+            float distanceSq = WorldPosition.DistanceSquared(target.Position, position);
+            if (distanceSq < radiusSq && (this._targetType != ProximityStatusInflictModifying.TargetType.Other || target.Type != type) && target != this.entity)
+                target.DoHit(this.entity, this.hitData);
         }
     }
 
@@ -110,7 +110,7 @@ public class ProximityStatusInflictModifying : ModifyingBase
         if (this.entity.IsDead)
             return;
         this.timer -= Time.deltaTime;
-        if ((double)this.timer > 0.0)
+        if (this.timer > 0.0f)
             return;
         this.timer = this._time;
         this.DoInflict();
