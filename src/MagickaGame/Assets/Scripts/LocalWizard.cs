@@ -165,8 +165,8 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
         {
             return;
         }
-        bool flag = ((IEntity)this).LogicModifier.OnMoveHook(targetPosition, true);
-        if (!flag)
+        bool moveHandled = ((IEntity)this).LogicModifier.OnMoveHook(targetPosition, true);
+        if (!moveHandled)
         {
             this.pathFollower.MoveToPosition(targetPosition, this.moveable.MoveSpeed);
             this.graphics.PlayAnimation(BaseGraphics.AnimationType.Move, 0, null);
@@ -190,8 +190,8 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
         {
             return;
         }
-        bool flag = ((IEntity)this).LogicModifier.OnMoveHook(targetPosition, true);
-        if (!flag)
+        bool moveHandled = ((IEntity)this).LogicModifier.OnMoveHook(targetPosition, true);
+        if (!moveHandled)
         {
             this.pathFollower.MoveToPosition(targetPosition, this.moveable.RunSpeed);
             this.graphics.PlayAnimation(BaseGraphics.AnimationType.Move, 0, null);
@@ -241,10 +241,9 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
         set
         {
             this.collisionEnabled = value;
-            Collider[] array = this.colliders;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < this.colliders.Length; i++)
             {
-                Collider collider = array[i];
+                Collider collider = this.colliders[i];
                 collider.enabled = value;
             }
         }
@@ -475,21 +474,21 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
 
     private bool CheckWillGib(float deathPower, KillableBase.DeathInfo deathInfo)
     {
-        bool flag = deathInfo.gibMode == KillableBase.GibMode.ForceGib;
-        bool flag2 = deathPower >= this._data.HealthPercentForGib || flag;
+        bool forceGib = deathInfo.gibMode == KillableBase.GibMode.ForceGib;
+        bool willGib = deathPower >= this._data.HealthPercentForGib || forceGib;
         if (deathInfo.gibMode == KillableBase.GibMode.UnforceGib)
         {
-            flag2 = false;
+            willGib = false;
         }
-        return flag2 && this.graphics.HasDeathMode(BaseGraphics.DeathMode.Gib);
+        return willGib && this.graphics.HasDeathMode(BaseGraphics.DeathMode.Gib);
     }
 
     private void Die(float deathPower, Vector3 gibDirScale, KillableBase.DeathInfo deathInfo)
     {
-        int num = deathInfo.deathVariation;
+        int variation = deathInfo.deathVariation;
         if (this.statusable.HasStatus(StatusConditions.Frozen))
         {
-            num = 2;
+            variation = 2;
         }
         this.statusable.StopAllStatuses();
         if (this.onDie != null)
@@ -503,16 +502,16 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
         }
         else
         {
-            float num2 = this._data.HealthPercentGibMax - this._data.HealthPercentForGib;
-            if (num2 > 0f)
+            float gibPowerRange = this._data.HealthPercentGibMax - this._data.HealthPercentForGib;
+            if (gibPowerRange > 0f)
             {
-                deathPower = Mathf.Clamp((deathPower - this._data.HealthPercentForGib) / num2, 0f, 1f);
+                deathPower = Mathf.Clamp((deathPower - this._data.HealthPercentForGib) / gibPowerRange, 0f, 1f);
             }
             else
             {
                 deathPower = 1f;
             }
-            this.graphics.Kill(num, BaseGraphics.DeathMode.Gib, gibDirScale * deathPower);
+            this.graphics.Kill(variation, BaseGraphics.DeathMode.Gib, gibDirScale * deathPower);
             this.equipable.SendThrow(gibDirScale * deathPower);
         }
         Collider[] componentsInChildren = base.GetComponentsInChildren<Collider>();
@@ -672,8 +671,8 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
 
     public void UpdateEquips()
     {
-        List<EquipableItem> list = new List<EquipableItem>();
-        bool flag = !Services.NetworkManager.NetworkInUse;
+        List<EquipableItem> items = new List<EquipableItem>();
+        bool colorEquipped = !Services.NetworkManager.NetworkInUse;
         IPeerProfile peerProfile = Services.GetProfile(this.Index);
         if (peerProfile == null)
         {
@@ -682,21 +681,21 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
         LevelData levelData = Services.LevelManager.LevelData;
         foreach (ItemIdEquip itemIdEquip in peerProfile.GetActiveEquips())
         {
-            if (!flag && itemIdEquip.ItemPrefab.Type == EquipableItem.ItemType.Color)
+            if (!colorEquipped && itemIdEquip.ItemPrefab.Type == EquipableItem.ItemType.Color)
             {
-                list.Add(this._multiplayerColors[this.Index].ItemPrefab);
-                flag = true;
+                items.Add(this._multiplayerColors[this.Index].ItemPrefab);
+                colorEquipped = true;
             }
             else
             {
                 ItemIdEquip equipOverride = levelData.GetEquipOverride(itemIdEquip.ItemPrefab.Type);
                 if (equipOverride != null)
                 {
-                    list.Add(equipOverride.ItemPrefab);
+                    items.Add(equipOverride.ItemPrefab);
                 }
                 else if (!levelData.HasEquipOverride(itemIdEquip.ItemPrefab.Type))
                 {
-                    list.Add(itemIdEquip.ItemPrefab);
+                    items.Add(itemIdEquip.ItemPrefab);
                 }
             }
         }
@@ -707,7 +706,7 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
             {
                 if (equipableItem != null)
                 {
-                    list.Add(equipableItem);
+                    items.Add(equipableItem);
                 }
             }
         }
@@ -722,31 +721,31 @@ public sealed class LocalWizard : MonoBehaviour, ICaster, IEntity, IWizard
                 {
                     if (difficultyData.Equip != null)
                     {
-                        list.Add(difficultyData.Equip);
+                        items.Add(difficultyData.Equip);
                     }
                     break;
                 }
             }
         }
-        if (!flag)
+        if (!colorEquipped)
         {
             EquipableItem itemPrefab = this._multiplayerColors[this.Index].ItemPrefab;
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < items.Count; k++)
             {
-                if (itemPrefab.Priority < list[k].Priority)
+                if (itemPrefab.Priority < items[k].Priority)
                 {
-                    list.Insert(k, itemPrefab);
-                    flag = true;
+                    items.Insert(k, itemPrefab);
+                    colorEquipped = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!colorEquipped)
             {
-                list.Add(itemPrefab);
+                items.Add(itemPrefab);
             }
         }
-        list.Sort((EquipableItem a, EquipableItem b) => a.Priority - b.Priority);
-        this.equipable.SetItems(list);
+        items.Sort((EquipableItem a, EquipableItem b) => a.Priority - b.Priority);
+        this.equipable.SetItems(items);
     }
 
     private void Start()
