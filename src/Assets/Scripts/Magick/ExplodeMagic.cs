@@ -176,18 +176,17 @@ public class ExplodeMagic : IMagic
 		this.hitOptions.gibDirScale = info.GibDirScale;
 		this.hitOptions.attackId = magicInfo.AttackId;
 		ExplodeMagic.AttackData[] attackData = info.GetAttackData();
-		List<Element> list = new List<Element>(attackData.Length);
-		List<float> list2 = new List<float>(attackData.Length);
+		List<Element> elementList = new List<Element>(attackData.Length);
+		List<float> strengths = new List<float>(attackData.Length);
 		ElementOwner elements = Services.LogicData.Elements;
-		ExplodeMagic.AttackData[] array = attackData;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < attackData.Length; i++)
 		{
-			ExplodeMagic.AttackData attackData2 = array[i];
-			Element elementForType = elements.GetElementForType(attackData2.DamageType);
-			list.Add(elementForType);
-			list2.Add(attackData2.BaseDamage / elementForType.BaseDamage);
+			ExplodeMagic.AttackData data = attackData[i];
+			Element elementForType = elements.GetElementForType(data.DamageType);
+			elementList.Add(elementForType);
+			strengths.Add(data.BaseDamage / elementForType.BaseDamage);
 		}
-		this.damage = Element.Combine(list2, list, DefaultLogicModifier.Global);
+		this.damage = Element.Combine(strengths, elementList, DefaultLogicModifier.Global);
 	}
 
 	private bool HitOnlyCaster(IEntity entity, HitData hit)
@@ -199,11 +198,11 @@ public class ExplodeMagic : IMagic
 	{
 		if (entity != this.checkEntity && entity.Type != EntityType.None)
 		{
-			float num = entity.VariableForMagic(MagicVariables.Explode);
-			if (num >= this.targetingValue)
+			float value = entity.VariableForMagic(MagicVariables.Explode);
+			if (value >= this.targetingValue)
 			{
 				this.closestEntity = entity;
-				this.targetingValue = num;
+				this.targetingValue = value;
 				return true;
 			}
 		}
@@ -221,10 +220,10 @@ public class ExplodeMagic : IMagic
 		else
 		{
 			this.closestEntity = null;
-			Vector3 vector = (caster != null) ? ((Vector3)caster.Position) : this.castPosition;
-			if (!MagicUtility.TraceArea(this.info.MaxEffectRadius, vector, hit, new MagicUtility.OnHitEntityFunc(this.HitNotCaster)))
+			Vector3 center = (caster != null) ? ((Vector3)caster.Position) : this.castPosition;
+			if (!MagicUtility.TraceArea(this.info.MaxEffectRadius, center, hit, new MagicUtility.OnHitEntityFunc(this.HitNotCaster)))
 			{
-				int num = 20;
+				int tries = 20;
 				do
 				{
 					result.x = UnityEngine.Random.Range(-1f, 1f);
@@ -233,13 +232,13 @@ public class ExplodeMagic : IMagic
 					result.Normalize();
 					result.y *= 0.3f;
 					result *= UnityEngine.Random.Range(0f, this.info.MaxEffectRadius);
-					result += vector;
+					result += center;
 					if (!LevelHole.IsInHole(result))
 					{
 						break;
 					}
 				}
-				while (num-- > 0);
+				while (tries-- > 0);
 			}
 			else
 			{
@@ -251,24 +250,24 @@ public class ExplodeMagic : IMagic
 
 	private Vector3 GetAlternateTargetPosition(IEntity caster, Vector3 castPos)
 	{
-		float num = 0f;
-		IEntity entity = null;
+		float bestValue = 0f;
+		IEntity target = null;
 		foreach (BaseEntity current in BaseEntity.AllEntities())
 		{
-			IEntity entity2 = current.Entity;
-			if (entity2 != this.checkEntity)
+			IEntity other = current.Entity;
+			if (other != this.checkEntity)
 			{
-				float num2 = entity2.VariableForMagic(MagicVariables.Indignation);
-				if (num2 >= num)
+				float value = other.VariableForMagic(MagicVariables.Indignation);
+				if (value >= bestValue)
 				{
-					entity = entity2;
-					num = num2;
+					target = other;
+					bestValue = value;
 				}
 			}
 		}
-		if (entity != null)
+		if (target != null)
 		{
-			return (Vector3)entity.Position;
+			return (Vector3)target.Position;
 		}
 		return this.GetTargetPosition(caster, castPos);
 	}
@@ -282,29 +281,29 @@ public class ExplodeMagic : IMagic
 
 	private void Fire(IEntity caster, bool getPos = true)
 	{
-		Vector3 vector = this.castPosition;
+		Vector3 target = this.castPosition;
 		if (getPos)
 		{
 			this.checkEntity = caster;
 			this.targetingValue = 0f;
 			if (!this.info.UseAlternateTargeting)
 			{
-				vector = this.GetTargetPosition(caster, vector);
+				target = this.GetTargetPosition(caster, target);
 			}
 			else
 			{
-				vector = this.GetAlternateTargetPosition(caster, vector);
+				target = this.GetAlternateTargetPosition(caster, target);
 			}
 		}
-		byte[] array = new byte[8];
-		float[] src = new float[]
+		byte[] sentData = new byte[8];
+		float[] values = new float[]
 		{
-			vector.x,
-			vector.y
+			target.x,
+			target.y
 		};
-		Buffer.BlockCopy(src, 0, array, 0, 8);
-		this.SendEvent(0, 0, array);
-		this.CreateExplosion((caster == null) ? DefaultLogicModifier.Global : caster.LogicModifier, caster, vector, true);
+		Buffer.BlockCopy(values, 0, sentData, 0, 8);
+		this.SendEvent(0, 0, sentData);
+		this.CreateExplosion((caster == null) ? DefaultLogicModifier.Global : caster.LogicModifier, caster, target, true);
 	}
 
 	public override IMagic.InvokationData DoInvoke(IEntity caster, Vector3 position, List<Element> elements, bool network, int magicId)
@@ -313,15 +312,15 @@ public class ExplodeMagic : IMagic
 		this.castPosition = position;
 		caster.Caster.StartCast(this.info.CastMode);
 		state.timer = this.info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(this.SpawnerObject, MagicModifierType.Chargetime, elements));
-		int num = magicId;
+		int stateId = magicId;
 		if (!network)
 		{
-			num = MagicUtility.GetFreeStateId<ExplodeMagic.State>(this.currentStates);
+			stateId = MagicUtility.GetFreeStateId<ExplodeMagic.State>(this.currentStates);
 		}
-		this.currentStates.Add(num, state);
+		this.currentStates.Add(stateId, state);
 		return new IMagic.InvokationData
 		{
-			magicId = num,
+			magicId = stateId,
 			network = network,
 			mode = MagicContinueMode.AlwaysContinue
 		};
