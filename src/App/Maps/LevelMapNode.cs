@@ -48,10 +48,10 @@ public class LevelMapNode : MapNode
     {
         if (this._level.EnableFor == SceneId.EnableMode.Any || (this._level.EnableFor == SceneId.EnableMode.Single && !Services.NetworkManager.NetworkInUse) || (this._level.EnableFor == SceneId.EnableMode.Multi && Services.NetworkManager.NetworkInUse))
         {
-            int num = Mathf.Min(this._clearedDots.Length, (int)this._level.Size);
+            int dotIndex = Mathf.Min(this._clearedDots.Length, (int)this._level.Size);
             if (this._level.Size == LevelSize.Survival)
             {
-                num = 1;
+                dotIndex = 1;
             }
             if (this._proximityEffect != null)
             {
@@ -64,28 +64,28 @@ public class LevelMapNode : MapNode
             SceneId.ItemState levelState = Services.ServerProfile.GetLevelState(this._level);
             if ((levelState & SceneId.ItemState.Clear) != 0)
             {
-                this.CreateDot(ref this.dot, this._clearedDots[num]);
-                int num2 = SceneId.StarNumberForState(levelState, false);
-                int num3 = SceneId.StarNumberForState(levelState, true);
-                if (num2 != 0 || num3 != 0)
+                this.CreateDot(ref this.dot, this._clearedDots[dotIndex]);
+                int stars = SceneId.StarNumberForState(levelState, false);
+                int hardStars = SceneId.StarNumberForState(levelState, true);
+                if (stars != 0 || hardStars != 0)
                 {
-                    if (num2 > num3)
+                    if (stars > hardStars)
                     {
-                        this.CreateStar(this._stars[num2 - 1]);
+                        this.CreateStar(this._stars[stars - 1]);
                     }
                     else
                     {
-                        this.CreateStar(this._stars[3 + (num3 - 1)]);
+                        this.CreateStar(this._stars[3 + (hardStars - 1)]);
                     }
                 }
             }
             else if ((levelState & SceneId.ItemState.Old) != 0)
             {
-                this.CreateDot(ref this.dot, this._visitedDots[num]);
+                this.CreateDot(ref this.dot, this._visitedDots[dotIndex]);
             }
             else
             {
-                this.CreateDot(ref this.dot, this._notVisitedDots[num]);
+                this.CreateDot(ref this.dot, this._notVisitedDots[dotIndex]);
             }
             if ((levelState & SceneId.ItemState.NotRecent) == 0 && Services.NetworkManager.IsServerOrSingle)
             {
@@ -157,9 +157,9 @@ public class LevelMapNode : MapNode
     {
         if (this.trackingTarget != null && this.dot != null)
         {
-            Vector3 vector = this.trackingTarget.position - this.dot.transform.position;
-            vector.z = 0f;
-            float sqrMagnitude = vector.sqrMagnitude;
+            Vector3 toTarget = this.trackingTarget.position - this.dot.transform.position;
+            toTarget.z = 0f;
+            float sqrMagnitude = toTarget.sqrMagnitude;
             if (this.proxParts != null)
             {
                 if (sqrMagnitude < 0.25f && !this.proxParts.isPlaying)
