@@ -49,21 +49,21 @@ public class ReusingResourcePool<TPooledType> : IResourcePool<TPooledType> where
 		if (freeItems.Count == 0)
 		{
 			Debug.LogWarning("No more items left in the pool, reusing oldest with lower priority.");
-			int num = priority;
-			int num2 = -1;
+			int lowestPriority = priority;
+			int reuseIndex = -1;
 			for (int i = 0; i < itemsInUse.Count; i++)
 			{
-				TPooledType val2 = itemsInUse[i];
-				if (num < val2.CurrentPriority)
+				TPooledType inUse = itemsInUse[i];
+				if (lowestPriority < inUse.CurrentPriority)
 				{
-					num2 = i;
-					num = val2.CurrentPriority;
+					reuseIndex = i;
+					lowestPriority = inUse.CurrentPriority;
 				}
 			}
-			if (num2 >= 0)
+			if (reuseIndex >= 0)
 			{
-				val = itemsInUse[num2];
-				itemsInUse.RemoveAt(num2);
+				val = itemsInUse[reuseIndex];
+				itemsInUse.RemoveAt(reuseIndex);
 				val.Reuse();
 			}
 			else
