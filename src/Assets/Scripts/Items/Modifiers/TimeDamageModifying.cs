@@ -51,23 +51,23 @@ public class TimeDamageModifying : ModifyingBase
             this.timer = 1f / this._damagePerSecond;
             this.entity = entity;
             ElementOwner elements = Services.LogicData.Elements;
-            List<QuickElement> elements1;
+            List<QuickElement> damage;
             if (this._data.Length > 0)
             {
-                List<Element> list1 = new List<Element>(this._data.Length);
-                List<float> list2 = new List<float>(this._data.Length);
+                List<Element> elementList = new List<Element>(this._data.Length);
+                List<float> strengths = new List<float>(this._data.Length);
                 foreach (TimeDamageModifying.Data data in this._data)
                 {
                     Element elementForType = elements.GetElementForType(data.Element);
-                    list1.Add(elementForType);
-                    list2.Add(multiplier * data.Damage / elementForType.BaseDamage);
+                    elementList.Add(elementForType);
+                    strengths.Add(multiplier * data.Damage / elementForType.BaseDamage);
                 }
-                elements1 = Element.Combine(list2, list1, (ILogicModifier)DefaultLogicModifier.Global);
+                damage = Element.Combine(strengths, elementList, DefaultLogicModifier.Global);
             }
             else
             {
                 Element elementForType = Services.LogicData.Elements.GetElementForType(Elements.Piercing);
-                elements1 = Element.Combine(0.0f, elementForType, (ILogicModifier)DefaultLogicModifier.Global);
+                damage = Element.Combine(0.0f, elementForType, DefaultLogicModifier.Global);
             }
             HitData.HitOptions options = new HitData.HitOptions(false, 0, false);
             options.noKill = !this._canKill;
@@ -75,7 +75,7 @@ public class TimeDamageModifying : ModifyingBase
             foreach (StatusConditions additionalStatu in this._additionalStatus)
                 statusConditions |= additionalStatu;
             options.additionalStatus = statusConditions;
-            this.hitData = new HitData(DefaultLogicModifier.Global, (Vector3)entity.Position, elements1, HitData.HitMode.Status, 0.0f, options);
+            this.hitData = new HitData(DefaultLogicModifier.Global, (Vector3)entity.Position, damage, HitData.HitMode.Status, 0.0f, options);
             base.enabled = true;
         }
         return 0.0f;
@@ -90,12 +90,12 @@ public class TimeDamageModifying : ModifyingBase
     protected override void DoFixedUpdate()
     {
         this.timer -= Time.deltaTime;
-        if ((double)this.timer > 0.0)
+        if (this.timer > 0.0f)
             return;
         this.hitData.Position = base.transform.position;
-        bool flag = this.entity.DoHit((IEntity)null, this.hitData).Mode != HitResult.HitMode.Ignored;
+        bool hit = this.entity.DoHit(null, this.hitData).Mode != HitResult.HitMode.Ignored;
         this.timer = 1f / this._damagePerSecond;
-        if (!flag || this._castRepeat)
+        if (!hit || this._castRepeat)
             return;
         base.enabled = false;
     }
