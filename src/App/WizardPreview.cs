@@ -38,24 +38,24 @@ public class WizardPreview : MonoBehaviour
         {
             this.items[i].ResetGraphics();
         }
-        bool flag = false;
+        bool hasType = false;
         foreach (EquipableItem item in this.items)
         {
             if (item.Type == itemType)
             {
-                flag = true;
+                hasType = true;
                 break;
             }
         }
-        if (flag)
+        if (hasType)
         {
             for (int j = 0; j < this.items.Count; j++)
             {
                 if (this.items[j].Type == itemType)
                 {
                     Destroy(this.items[j].gameObject);
-                    EquipableItem item2 = Instantiate(itemPrefab) as EquipableItem;
-                    this.items[j] = item2;
+                    EquipableItem replacement = Instantiate(itemPrefab) as EquipableItem;
+                    this.items[j] = replacement;
                     this.itemPrefabs[j] = itemPrefab;
                 }
                 this.items[j].EnableGraphics(this.graphics);
@@ -67,15 +67,15 @@ public class WizardPreview : MonoBehaviour
         }
         else
         {
-            bool flag2 = false;
+            bool inserted = false;
             for (int k = 0; k < this.items.Count; k++)
             {
-                if (!flag2 && this.items[k].Priority >= itemPrefab.Priority)
+                if (!inserted && this.items[k].Priority >= itemPrefab.Priority)
                 {
-                    EquipableItem item3 = Instantiate(itemPrefab) as EquipableItem;
-                    this.items.Insert(k, item3);
+                    EquipableItem insertedItem = Instantiate(itemPrefab) as EquipableItem;
+                    this.items.Insert(k, insertedItem);
                     this.itemPrefabs.Insert(k, itemPrefab);
-                    flag2 = true;
+                    inserted = true;
                 }
                 this.items[k].EnableGraphics(this.graphics);
                 if (this.hideTypes.Contains(this.items[k].Type))
@@ -83,7 +83,7 @@ public class WizardPreview : MonoBehaviour
                     this.items[k].ShowGraphics(false);
                 }
             }
-            if (!flag2)
+            if (!inserted)
             {
                 this.AddItem(itemPrefab);
             }
@@ -131,7 +131,7 @@ public class WizardPreview : MonoBehaviour
         }
         this.items.Clear();
         this.itemPrefabs.Clear();
-        List<EquipableItem> list = new List<EquipableItem>();
+        List<EquipableItem> prefabs = new List<EquipableItem>();
         foreach (ItemIdEquip equip in activeEquips)
         {
             if (ignoreFamiliar && equip.ItemPrefab.Type == EquipableItem.ItemType.Familiar)
@@ -140,15 +140,15 @@ public class WizardPreview : MonoBehaviour
             }
             if (colorReplace >= 0 && Services.NetworkManager.NetworkInUse && equip.ItemPrefab.Type == EquipableItem.ItemType.Color)
             {
-                list.Add(this._localWizardPrefab.GetMultiplayerColor(colorReplace).ItemPrefab);
+                prefabs.Add(this._localWizardPrefab.GetMultiplayerColor(colorReplace).ItemPrefab);
             }
             else
             {
-                list.Add(equip.ItemPrefab);
+                prefabs.Add(equip.ItemPrefab);
             }
         }
-        list.Sort((EquipableItem a, EquipableItem b) => a.Priority - b.Priority);
-        foreach (EquipableItem itemPrefab in list)
+        prefabs.Sort((EquipableItem a, EquipableItem b) => a.Priority - b.Priority);
+        foreach (EquipableItem itemPrefab in prefabs)
         {
             this.AddItem(itemPrefab);
         }
