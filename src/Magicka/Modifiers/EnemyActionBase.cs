@@ -204,10 +204,10 @@ public abstract class EnemyActionBase : MonoBehaviour
             MonsterTarget monsterTarget = MonsterTarget.GetClosestTarget(P);
             if (monsterTarget != null)
             {
-                Vector3 vector = closestTarget.Position - P;
-                Vector3 vector2 = monsterTarget.Entity.Position - P;
-                float num2 = Vector3.Dot(vector, vector2);
-                if (num2 > 0f && vector.sqrMagnitude > vector2.sqrMagnitude)
+                Vector3 toWizard = closestTarget.Position - P;
+                Vector3 toMonsterTarget = monsterTarget.Entity.Position - P;
+                float alignment = Vector3.Dot(toWizard, toMonsterTarget);
+                if (alignment > 0f && toWizard.sqrMagnitude > toMonsterTarget.sqrMagnitude)
                 {
                     return monsterTarget.Entity;
                 }
