@@ -143,38 +143,38 @@ public class MagicBall : MagicObject
 
 	private static List<BaseEffect> GetEffects(List<Elements> elements, MagicBall.GetEffectFunc func)
 	{
-		List<BaseEffect> list = new List<BaseEffect>();
+		List<BaseEffect> effects = new List<BaseEffect>();
 		using (List<Elements>.Enumerator enumerator = elements.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				Elements element = enumerator.Current;
-				BaseEffect item = func(element);
-				if (item != null)
+				BaseEffect effect = func(element);
+				if (effect != null)
 				{
-					list.Add(item);
+					effects.Add(effect);
 				}
 			}
 		}
-		return list;
+		return effects;
 	}
 
 	private static List<BaseEffect> GetEffects(List<QuickElement> elements, MagicBall.GetEffectFunc func)
 	{
-		List<BaseEffect> list = new List<BaseEffect>();
+		List<BaseEffect> effects = new List<BaseEffect>();
 		using (List<QuickElement>.Enumerator enumerator = elements.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				QuickElement current = enumerator.Current;
-				BaseEffect item = func(current.ElementType);
-				if (item != null)
+				BaseEffect effect = func(current.ElementType);
+				if (effect != null)
 				{
-					list.Add(item);
+					effects.Add(effect);
 				}
 			}
 		}
-		return list;
+		return effects;
 	}
 
 	public static MagicBall MakeBall(MagicBall prefab, ILogicModifier modifier, Vector3 position, List<QuickElement> elements, Vector3 target, float speedFactor, bool multi = false)
@@ -267,12 +267,12 @@ public class MagicBall : MagicObject
 				HitResult hitResult = ent.DoHit(this.IgnoreEntity, hit);
 				if (hitResult.Mode != HitResult.HitMode.Ignored)
 				{
-					float num = hitResult.Overkill;
-					if (num > 0f)
+					float damageLeft = hitResult.Overkill;
+					if (damageLeft > 0f)
 					{
-						num = Mathf.Max(0f, this.hitData[0].Damage - hitResult.Overkill);
+						damageLeft = Mathf.Max(0f, this.hitData[0].Damage - hitResult.Overkill);
 					}
-					this.hitData[0] = new QuickElement(this.hitData[0], num);
+					this.hitData[0] = new QuickElement(this.hitData[0], damageLeft);
 					return true;
 				}
 			}
@@ -405,20 +405,19 @@ public class MagicBall : MagicObject
 	{
 		if (this._spinSpeed != 0f)
 		{
-			base.transform.Rotate(new Vector3(0f, 0f, this._spinSpeed * 0.0174532924f), Space.Self);
+			base.transform.Rotate(new Vector3(0f, 0f, this._spinSpeed * Mathf.Deg2Rad), Space.Self);
 		}
 		if (this.moveTimer != null)
 		{
 			this.moveTimer.Update(Time.deltaTime);
-			Vector3 vector = base.transform.position;
-			vector.y -= this._flyHeight;
-			Vector3 vector2 = this.startPoint + this.moveDist * this.moveTimer.Percent;
-			Vector3 tP = vector2;
-			if (!this.isHarmless && this.TraceDamage(vector, tP))
+			Vector3 groundPos = base.transform.position;
+			groundPos.y -= this._flyHeight;
+			Vector3 nextGroundPos = this.startPoint + this.moveDist * this.moveTimer.Percent;
+			if (!this.isHarmless && this.TraceDamage(groundPos, nextGroundPos))
 			{
 				return;
 			}
-			Vector3 position = vector2;
+			Vector3 position = nextGroundPos;
 			position.y += this._flyHeight;
 			base.transform.position = position;
 			if (!this.isHarmless && this.moveTimer.Done)
