@@ -86,7 +86,7 @@ public class MineSpell : IMagic
             Vector3 f = new Vector3(dir.y, -dir.x, 0f);
             dir.y *= 0.5f;
             f.y *= 0.5f;
-            float spreadAngle = 0.0174532924f * this.spellInfo.SpreadAngle;
+            float spreadAngle = Mathf.Deg2Rad * this.spellInfo.SpreadAngle;
             float mineAngleOff = 1f / (this.spellInfo.NumMines - 1);
             for (int i = 0; i < this.spellInfo.NumMines; i++)
             {
