@@ -182,10 +182,10 @@ public class Iconable : MonoBehaviour
 			{
 				x = levelIconBounds.xMin;
 			}
-			float num = levelIconBounds.yMin + levelIconBounds.height * screenPosition.Y;
+			float y = levelIconBounds.yMin + levelIconBounds.height * screenPosition.Y;
 			Vector3 localPosition = this.iconBase.transform.localPosition;
 			localPosition.x = x;
-			localPosition.y = num;
+			localPosition.y = y;
 			this.iconBase.transform.localPosition = localPosition;
 			if (this.healthBar != null)
 			{
@@ -200,8 +200,8 @@ public class Iconable : MonoBehaviour
 			if (this.isHitScaling)
 			{
 				this.hitScaleTimer -= Time.deltaTime;
-				float num2 = Mathf.Max(0f, this.hitScaleTimer / this._hitScaleTime);
-				this.icon.transform.localScale = this.baseScale * (1f + (this._hitScale - 1f) * num2);
+				float hitScaleLeft = Mathf.Max(0f, this.hitScaleTimer / this._hitScaleTime);
+				this.icon.transform.localScale = this.baseScale * (1f + (this._hitScale - 1f) * hitScaleLeft);
 				if (this.hitScaleTimer <= 0f)
 				{
 					this.isHitScaling = false;
