@@ -41,30 +41,29 @@ public class DetectLeaks : MonoBehaviour
 
 	public static void Sample()
 	{
-		UnityEngine.Object[] array = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.Object));
-		Dictionary<Entry, HashSet<int>> dictionary = new Dictionary<Entry, HashSet<int>>();
-		UnityEngine.Object[] array2 = array;
-		foreach (UnityEngine.Object @object in array2)
+		UnityEngine.Object[] allObjects = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.Object));
+		Dictionary<Entry, HashSet<int>> sample = new Dictionary<Entry, HashSet<int>>();
+		foreach (UnityEngine.Object @object in allObjects)
 		{
 			Entry key = default(Entry);
 			key.name = @object.name;
 			key.type = @object.GetType();
-			if (dictionary.ContainsKey(key))
+			if (sample.ContainsKey(key))
 			{
-				dictionary[key].Add(@object.GetInstanceID());
+				sample[key].Add(@object.GetInstanceID());
 				continue;
 			}
-			HashSet<int> hashSet = new HashSet<int>();
-			hashSet.Add(@object.GetInstanceID());
-			dictionary[key] = hashSet;
+			HashSet<int> ids = new HashSet<int>();
+			ids.Add(@object.GetInstanceID());
+			sample[key] = ids;
 		}
 		if (first == null)
 		{
-			first = dictionary;
+			first = sample;
 		}
 		else
 		{
-			last = dictionary;
+			last = sample;
 		}
 	}
 
@@ -74,53 +73,53 @@ public class DetectLeaks : MonoBehaviour
 		{
 			return;
 		}
-		List<Type> list = new List<Type>();
-		list.Add(typeof(Material));
-		list.Add(typeof(Texture2D));
-		list.Add(typeof(Animation));
-		list.Add(typeof(AnimationClip));
-		list.Add(typeof(Mesh));
+		List<Type> leakTypes = new List<Type>();
+		leakTypes.Add(typeof(Material));
+		leakTypes.Add(typeof(Texture2D));
+		leakTypes.Add(typeof(Animation));
+		leakTypes.Add(typeof(AnimationClip));
+		leakTypes.Add(typeof(Mesh));
 		StringBuilder stringBuilder = new StringBuilder();
 		foreach (KeyValuePair<Entry, HashSet<int>> item in last)
 		{
-			if (!list.Contains(item.Key.type))
+			if (!leakTypes.Contains(item.Key.type))
 			{
 				continue;
 			}
 			if (first.ContainsKey(item.Key))
 			{
-				int num = item.Value.Count - first[item.Key].Count;
-				if (num != 0)
+				int countChange = item.Value.Count - first[item.Key].Count;
+				if (countChange != 0)
 				{
-					stringBuilder.AppendLine($"{item.Key.name} {item.Key.type} {num}");
-					HashSet<int> hashSet;
-					HashSet<int> hashSet2;
-					if (num > 0)
+					stringBuilder.AppendLine($"{item.Key.name} {item.Key.type} {countChange}");
+					HashSet<int> more;
+					HashSet<int> fewer;
+					if (countChange > 0)
 					{
-						hashSet = item.Value;
-						hashSet2 = first[item.Key];
+						more = item.Value;
+						fewer = first[item.Key];
 					}
 					else
 					{
-						hashSet = first[item.Key];
-						hashSet2 = item.Value;
+						more = first[item.Key];
+						fewer = item.Value;
 					}
-					foreach (int item2 in hashSet)
+					foreach (int id in more)
 					{
-						if (!hashSet2.Contains(item2))
+						if (!fewer.Contains(id))
 						{
 							stringBuilder.Append("  ");
-							stringBuilder.AppendLine(item2.ToString());
+							stringBuilder.AppendLine(id.ToString());
 						}
 					}
 				}
 				continue;
 			}
 			stringBuilder.AppendLine(string.Format("{0} {1} {2}", item.Key.name, item.Key.type, item.Value.Count));
-			foreach (int item3 in item.Value)
+			foreach (int id in item.Value)
 			{
 				stringBuilder.Append("  ");
-				stringBuilder.AppendLine(item3.ToString());
+				stringBuilder.AppendLine(id.ToString());
 			}
 		}
 		Debug.Log(stringBuilder.ToString());
