@@ -170,8 +170,8 @@ public class ThunderboltMagic : IMagic
                     Rect ignore = new Rect(casterX - info.IgnoreX / 2.0f, casterY + info.IgnoreBottomY, info.IgnoreX,
                                             info.IgnoreTopY - info.IgnoreBottomY);
                     WorldPosition randomPos = random.GetRandomPoint(ignore);
-                    int num = TRIES;
-                    while (LevelHole.IsInHole(randomPos) && num-- > 0)
+                    int triesLeft = TRIES;
+                    while (LevelHole.IsInHole(randomPos) && triesLeft-- > 0)
                         randomPos = random.GetRandomPoint(ignore);
                     finalPosition = randomPos;
                 }
