@@ -12,14 +12,14 @@ public class LevelConditionDead : LevelEventConditionBase
 	{
 		get
 		{
-			int num = 0;
+			int deadCount = 0;
 			foreach (BaseEntity entity in BaseEntity.AllEntities())
 			{
-				IEntity entity2 = entity.Entity;
-				if (this._entity.Match(entity2) && entity2.IsDead)
+				IEntity candidate = entity.Entity;
+				if (this._entity.Match(candidate) && candidate.IsDead)
 				{
-					num++;
-					if (num >= this._minMatches)
+					deadCount++;
+					if (deadCount >= this._minMatches)
 					{
 						return true;
 					}
