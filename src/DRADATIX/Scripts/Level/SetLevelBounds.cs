@@ -58,13 +58,13 @@ public class SetLevelBoundsAction : MonoBehaviour
 		Color green = Color.green;
 		green.a = 0.25f;
 		Gizmos.color = green;
-		Vector3 zero = Vector3.zero;
-		float num = this._maxX - this._minX;
-		zero.x = (this._maxX + this._minX) * 0.5f;
-		zero.y = 3.5f;
-		Vector3 zero2 = Vector3.zero;
-		zero2.x = num;
-		zero2.y = 3.5f;
-		Gizmos.DrawCube(zero, zero2);
+		Vector3 center = Vector3.zero;
+		float width = this._maxX - this._minX;
+		center.x = (this._maxX + this._minX) * 0.5f;
+		center.y = 3.5f;
+		Vector3 size = Vector3.zero;
+		size.x = width;
+		size.y = 3.5f;
+		Gizmos.DrawCube(center, size);
 	}
 }
