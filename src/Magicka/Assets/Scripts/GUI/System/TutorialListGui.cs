@@ -280,7 +280,7 @@ public class TutorialListGui : MonoBehaviour
         if (checkTimer <= 0f)
         {
             ProfileBoolData data = Services.LocalProfile.GetAdditionalData();
-            bool flag = false;
+            bool newlyChecked = false;
 
             foreach (int key in itemsToActivate)
             {
@@ -288,7 +288,7 @@ public class TutorialListGui : MonoBehaviour
                 if (allListItems.TryGetValue(key, out obj))
                 {
                     UICheckbox val = obj.GetComponentInChildren<UICheckbox>();
-                    flag |= !val.isChecked;
+                    newlyChecked |= !val.isChecked;
                     val.isChecked = true;
 
                     if(!data.GetTutorialProgress(key))
@@ -305,7 +305,7 @@ public class TutorialListGui : MonoBehaviour
                 }
             }
 
-            if (flag && _clearSnd != null)
+            if (newlyChecked && _clearSnd != null)
             {
                 Services.SoundManager.CreateSound(_clearSnd, true);
             }
