@@ -131,7 +131,7 @@ public class EncounterArea : PauseableUpdateBehaviour, ICameraMovementTarget
     {
         get
         {
-            int num = 0;
+            int alive = 0;
             for (int i = allEntities.Count - 1; i >= 0; i--)
             {
                 if (allEntities[i] == null)
@@ -140,11 +140,11 @@ public class EncounterArea : PauseableUpdateBehaviour, ICameraMovementTarget
                 }
                 else if (!allEntities[i].Entity.IsDead)
                 {
-                    num++;
+                    alive++;
                 }
             }
 
-            return num;
+            return alive;
         }
     }
 
