@@ -41,8 +41,8 @@ public class Droppable : MonoBehaviour
         {
             if (UnityEngine.Random.value <= itemSet.Chance)
             {
-                int num = UnityEngine.Random.Range(itemSet.MinNum, itemSet.MaxNum + 1);
-                while (num-- > 0)
+                int count = UnityEngine.Random.Range(itemSet.MinNum, itemSet.MaxNum + 1);
+                while (count-- > 0)
                     CreateItem(itemSet.Item);
                 return;
             }
