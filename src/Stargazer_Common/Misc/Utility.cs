@@ -229,7 +229,7 @@ public class Utility : BaseUtility {
 			count = ReadLength(reader);
 		}
 
-		bool[] array = new bool[count];
+		bool[] bits = new bool[count];
 
 		int numPackets = count / 8 + (count % 8 != 0 ? 1 : 0);
 
@@ -238,12 +238,12 @@ public class Utility : BaseUtility {
 
 			int offset = i * 8;
 
-			for (int j = 0; j < 8 && (offset + j) < array.Length; j++) {
-				array[offset + j] = (data & (1 << j)) != 0;
+			for (int j = 0; j < 8 && (offset + j) < bits.Length; j++) {
+				bits[offset + j] = (data & (1 << j)) != 0;
 			}
 		}
 
-		return array;
+		return bits;
 	}
 
 	private static int ByteAndShift(bool f, int shift) {
