@@ -100,19 +100,19 @@ public class ThunderWeather : MagicWeatherObject
 		boltTimer -= Time.deltaTime;
 		if (!harmless && boltTimer <= 0f)
 		{
-			Vector3 vector = new WorldPosition
+			Vector3 boltPos = new WorldPosition
 			{
 				X = UnityEngine.Random.Range(Services.LevelManager.LevelBounds.xMin, Services.LevelManager.LevelBounds.xMax),
 				Y = UnityEngine.Random.Range(Services.LevelManager.LevelBounds.yMin, Services.LevelManager.LevelBounds.yMax)
 			};
-			MagicUtility.TraceAreaLevelCollider(_damageRadius, vector, hitData, hitFunc);
+			MagicUtility.TraceAreaLevelCollider(_damageRadius, boltPos, hitData, hitFunc);
 			if (createEffectRpc == null)
 			{
-				Services.Factory.CreateQuickEffect(_boltEffect, vector, 1f);
+				Services.Factory.CreateQuickEffect(_boltEffect, boltPos, 1f);
 			}
 			else
 			{
-				createEffectRpc.Call(RPCMode.All, vector);
+				createEffectRpc.Call(RPCMode.All, boltPos);
 			}
 			boltTimer = UnityEngine.Random.Range(_minTimePerBolt, _maxTimePerBolt);
 		}
