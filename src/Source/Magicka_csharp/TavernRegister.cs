@@ -67,20 +67,17 @@ public class TavernRegister : TavernScreen
 	{
 		if (string.IsNullOrEmpty(_username.text) || string.IsNullOrEmpty(_password.text))
 		{
-			string text = Services.TextFetcher.Fetch("Tavern_Login_RequiresUserAndPass");
-			Services.MessageHandler.ShowMessage(text);
+			Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Tavern_Login_RequiresUserAndPass"));
 			return;
 		}
 		if (!IsValidEmail(_username.text))
 		{
-			string text2 = Services.TextFetcher.Fetch("Tavern_Login_ValidEmailRequired");
-			Services.MessageHandler.ShowMessage(text2);
+			Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Tavern_Login_ValidEmailRequired"));
 			return;
 		}
 		if (!IsValidPassword(_password.text))
 		{
-			string text3 = Services.TextFetcher.Fetch("Tavern_Login_ValidPasswordRequired");
-			Services.MessageHandler.ShowMessage(text3);
+			Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("Tavern_Login_ValidPasswordRequired"));
 			return;
 		}
 		Debug.Log("Email validated");
