@@ -30,15 +30,15 @@ public class MapObject : MonoBehaviour
     public void UnlockNodes()
     {
         MapNode[] mapNodes = this.GetMapNodes();
-        bool flag = false;
+        bool anyUnlocked = false;
         foreach (MapNode mapNode in mapNodes)
         {
             if (Services.ServerProfile.IsUnlocked(mapNode.SceneId) || Services.ServerProfile.IsUnlocked(mapNode.TownId))
             {
-                flag |= mapNode.Unlock();
+                anyUnlocked |= mapNode.Unlock();
             }
         }
-        if (flag)
+        if (anyUnlocked)
         {
             Services.LocalProfile.Save();
         }
