@@ -201,12 +201,12 @@ public class GrabSpell : IMagic
 		if (this.grabbable.IsOnGround)
 		{
 			float magnitude = this.grabbable.Velocity.magnitude;
-			float num = this.spellInfo.DamageDurve.Evaluate(magnitude);
-			if (num > 0f)
+			float damage = this.spellInfo.DamageDurve.Evaluate(magnitude);
+			if (damage > 0f)
 			{
 				HitData.HitOptions options = new HitData.HitOptions(false, 0);
 				options.knockdown = this.spellData.SlamKnockdown;
-				HitData hit = new HitData(caster.LogicModifier, position, Element.Combine(num, this.elements, caster.LogicModifier), HitData.HitMode.Normal, 0f, options);
+				HitData hit = new HitData(caster.LogicModifier, position, Element.Combine(damage, this.elements, caster.LogicModifier), HitData.HitMode.Normal, 0f, options);
 				if (magnitude >= this.spellInfo.ExplosionSpeed)
 				{
 					this.explosion.Invoke(this.grabEnt, (Vector3)this.grabbable.WorldPosition, this.elements);
