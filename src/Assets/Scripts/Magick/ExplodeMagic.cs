@@ -337,14 +337,14 @@ public class ExplodeMagic : IMagic
 
 	public override bool DoUpdate(IEntity caster, Vector3 position, IMagic.InvokationData data)
 	{
-		ExplodeMagic.State value = this.currentStates[data.magicId];
-		value.timer -= data.dt;
-		if (value.timer <= 0f && !data.network)
+		ExplodeMagic.State state = this.currentStates[data.magicId];
+		state.timer -= data.dt;
+		if (state.timer <= 0f && !data.network)
 		{
 			this.Fire(caster, true);
 			return false;
 		}
-		this.currentStates[data.magicId] = value;
+		this.currentStates[data.magicId] = state;
 		return true;
 	}
 

@@ -63,10 +63,10 @@ public class HelbiteMagic : IMagic
 
 	private void CreateAndSendExplosion(Vector3 pos)
 	{
-		byte[] array = new byte[9];
-		float[] src = new float[]{ pos.x , pos.y };
-		Buffer.BlockCopy(src, 0, array, 1, 8);
-        this.SendRawEvent(array);
+		byte[] sentData = new byte[9];
+		float[] values = new float[]{ pos.x , pos.y };
+		Buffer.BlockCopy(values, 0, sentData, 1, 8);
+        this.SendRawEvent(sentData);
         this.CreateExplosion(pos);
 	}
 
@@ -89,15 +89,15 @@ public class HelbiteMagic : IMagic
 		HelbiteMagic.State state = default(HelbiteMagic.State);
 		caster.Caster.StartCast(this.info.CastMode);
 		state.timer = this.info.CastingTime * Mathf.Max(0f, (float)caster.LogicModifier.MagicModifier(this.SpawnerObject, MagicModifierType.Chargetime, elements));
-		int num = magicId;
+		int stateId = magicId;
 		if (!network)
 		{
-			num = MagicUtility.GetFreeStateId<HelbiteMagic.State>(this.currentStates);
+			stateId = MagicUtility.GetFreeStateId<HelbiteMagic.State>(this.currentStates);
 		}
-		this.currentStates.Add(num, state);
+		this.currentStates.Add(stateId, state);
 		return new IMagic.InvokationData
 		{
-			magicId = num,
+			magicId = stateId,
 			network = network,
 			mode = MagicContinueMode.AlwaysContinue
 		};
@@ -105,14 +105,14 @@ public class HelbiteMagic : IMagic
 
 	public override bool DoUpdate(IEntity caster, Vector3 position, IMagic.InvokationData data)
 	{
-		HelbiteMagic.State value = this.currentStates[data.magicId];
-		value.timer -= data.dt;
-		if (value.timer <= 0f && !data.network)
+		HelbiteMagic.State state = this.currentStates[data.magicId];
+		state.timer -= data.dt;
+		if (state.timer <= 0f && !data.network)
 		{
 			this.Fire(caster, (Vector3)caster.Position);
 			return false;
 		}
-		this.currentStates[data.magicId] = value;
+		this.currentStates[data.magicId] = state;
 		return true;
 	}
 
