@@ -60,16 +60,16 @@ public class MagicModifying : ModifyingBase
             }
             foreach (Elements element in this._elements)
             {
-                bool flag = false;
-                foreach (Element element2 in elements)
+                bool found = false;
+                foreach (Element given in elements)
                 {
-                    if (element2.ElementType == element)
+                    if (given.ElementType == element)
                     {
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!found)
                     return false;
             }
             return true;
