@@ -290,15 +290,15 @@ public class NetworkManager : MonoBehaviour, INetworkManager
 	{
 		get
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 1; i < activeUsers.Length; i++)
 			{
 				if (activeUsers[i] != null)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -694,16 +694,16 @@ public class NetworkManager : MonoBehaviour, INetworkManager
 		else
 		{
 			loadedNextScene[0] = true;
-			bool flag = true;
+			bool allLoaded = true;
 			for (int k = 0; k < loadedNextScene.Length; k++)
 			{
 				if (activeUsers[k] != null && !loadedNextScene[k])
 				{
-					flag = false;
+					allLoaded = false;
 					break;
 				}
 			}
-			if (flag)
+			if (allLoaded)
 			{
 				sceneLoadedOnAll.Call(RPCMode.All);
 			}
@@ -762,16 +762,16 @@ public class NetworkManager : MonoBehaviour, INetworkManager
 		Debug.Log("client scene loaded " + info.sender);
 		int index = GetUserId(info.sender).Index;
 		loadedNextScene[index] = true;
-		bool flag = true;
+		bool allLoaded = true;
 		for (int i = 0; i < loadedNextScene.Length; i++)
 		{
 			if (activeUsers[i] != null && !loadedNextScene[i])
 			{
-				flag = false;
+				allLoaded = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allLoaded)
 		{
 			sceneLoadedOnAll.Call(RPCMode.All);
 		}
@@ -946,16 +946,16 @@ public class NetworkManager : MonoBehaviour, INetworkManager
 		{
 			return;
 		}
-		bool flag = true;
+		bool allLoaded = true;
 		for (int i = 0; i < loadedNextScene.Length; i++)
 		{
 			if (activeUsers[i] != null && !loadedNextScene[i])
 			{
-				flag = false;
+				allLoaded = false;
 				break;
 			}
 		}
-		if (flag)
+		if (allLoaded)
 		{
 			sceneLoadedOnAll.Call(RPCMode.All);
 		}
