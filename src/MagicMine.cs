@@ -182,10 +182,10 @@ public class MagicMine : MagicObject
 			this.timer.Update(Time.deltaTime);
 			if (!this.hasChangedTex)
 			{
-				float num = 1f - Mathf.Clamp((this.timer.Time - this._floatTime) / this._fallTime, 0f, 1f);
-				float height = this.floatHeight * num * num;
+				float floatLeft = 1f - Mathf.Clamp((this.timer.Time - this._floatTime) / this._fallTime, 0f, 1f);
+				float height = this.floatHeight * floatLeft * floatLeft;
 				base.transform.position = this.pos.ToHeight(height);
-				if (num <= 0f)
+				if (floatLeft <= 0f)
 				{
 					if (this._buriedTex != null)
 					{
@@ -198,7 +198,7 @@ public class MagicMine : MagicObject
 			if (this.timer.Done && !this.isHarmless)
 			{
 				this.timer = null;
-				bool flag = false;
+				bool explodedOther = false;
 				using (List<MagicMine>.Enumerator enumerator = MagicMine.AllMines.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -207,11 +207,11 @@ public class MagicMine : MagicObject
 						if (current != this && Vector3.Distance(current.transform.position, base.transform.position) < this._minAllowedProximity)
 						{
 							current.DoExplode();
-							flag = true;
+							explodedOther = true;
 						}
 					}
 				}
-				if (flag)
+				if (explodedOther)
 				{
 					this.DoExplode();
 				}
