@@ -12,10 +12,10 @@ public class LevelConditionGrab : LevelEventConditionBase
 		{
 			foreach (BaseEntity entity in BaseEntity.AllEntities())
 			{
-				IEntity entity2 = entity.Entity;
-				if (this._entity.Match(entity2))
+				IEntity candidate = entity.Entity;
+				if (this._entity.Match(candidate))
 				{
-					IGrabbable grabbable = entity2.Grabbable;
+					IGrabbable grabbable = candidate.Grabbable;
 					if (grabbable != null && grabbable.IsGrabbed)
 					{
 						return true;
