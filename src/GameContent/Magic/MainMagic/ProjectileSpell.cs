@@ -41,6 +41,7 @@ public class ProjectileSpell : IMagic
     private struct State
     {
         public float chargeTimer;
+        public float chargeTotal;
         public Vector3 lastPos;
         public Vector3 startPos;
         public List<Element> elements;
@@ -114,7 +115,8 @@ public class ProjectileSpell : IMagic
         caster.Caster.StartCast(spellInfo.CastMode);
         state.elements = elements;
         state.lastPos = position;
-        state.chargeTimer = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTotal = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, elements));
+        state.chargeTimer = state.chargeTotal;
 
         List<QuickElement> qckElements = Element.Combine(1f, elements, DefaultLogicModifier.Global);
         state.chargeEffect = CreateChargeEffect(qckElements, caster);
@@ -159,8 +161,7 @@ public class ProjectileSpell : IMagic
         if (!data.network)
         {
             ILogicModifier logicModifier = caster.LogicModifier;
-            float chargeTime = spellInfo.ChargeTime * Mathf.Max(0f, (float)logicModifier.MagicModifier(SpawnerObject, MagicModifierType.Chargetime, state.elements));
-            float mu = chargeTime > 0f ? Mathf.Clamp01((chargeTime - state.chargeTimer) / chargeTime) : 1f;
+            float mu = state.chargeTotal > 0f ? Mathf.Clamp01((state.chargeTotal - state.chargeTimer) / state.chargeTotal) : 1f;
             float power = Mathf.Clamp(spellInfo.StartPower + (spellInfo.MaxPower - spellInfo.StartPower) * mu,
                 spellInfo.StartPower, spellInfo.MaxPower);
 
