@@ -27,6 +27,6 @@ public class RpcWrapper : RpcWrapperBase
 	}
 	public void CallLocalOnly()
 	{
-		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<NetworkMessageInfo> ? new object[] { default(NetworkMessageInfo) } : new object[0]);
+		base.InvokeLocal(new object[0]);
 	}
 }

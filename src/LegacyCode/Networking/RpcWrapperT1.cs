@@ -33,11 +33,7 @@ public class RpcWrapper<T1> : RpcWrapperBase
 	}
 	public void CallLocalOnly(T1 arg1)
 	{
-		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<T1, NetworkMessageInfo> ? new object[]
-		{
-			arg1,
-			default(NetworkMessageInfo)
-		} : new object[]
+		base.InvokeLocal(new object[]
 		{
 			arg1
 		});

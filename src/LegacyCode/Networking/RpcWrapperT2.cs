@@ -35,12 +35,7 @@ public class RpcWrapper<T1, T2> : RpcWrapperBase
 	}
 	public void CallLocalOnly(T1 arg1, T2 arg2)
 	{
-		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<T1, T2, NetworkMessageInfo> ? new object[]
-		{
-			arg1,
-			arg2,
-			default(NetworkMessageInfo)
-		} : new object[]
+		base.InvokeLocal(new object[]
 		{
 			arg1,
 			arg2

@@ -39,14 +39,7 @@ public class RpcWrapper<T1, T2, T3, T4> : RpcWrapperBase
 	}
 	public void CallLocalOnly(T1 arg1, T2 arg2, T3 arg3, T4 arg4)
 	{
-		base.TargetMethod.DynamicInvoke(base.TargetMethod is Action<T1, T2, T3, T4, NetworkMessageInfo> ? new object[]
-		{
-			arg1,
-			arg2,
-			arg3,
-			arg4,
-			default(NetworkMessageInfo)
-		} : new object[]
+		base.InvokeLocal(new object[]
 		{
 			arg1,
 			arg2,
