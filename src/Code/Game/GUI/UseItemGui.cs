@@ -356,15 +356,13 @@ public class UseItemGui : MonoBehaviour
                 {
                     _count.RealString = onlyItem.ConsumeCount.ToString(Services.PresentationCulture);
                     NGUITools.SetActive(_count.gameObject, true);
-                    itemLookup.Clear();
-                    itemLookup.Add(_image.gameObject, onlyItem);
                 }
                 else
                 {
                     NGUITools.SetActive(_count.gameObject, false);
-                    itemLookup.Clear();
-                    itemLookup.Add(_image.gameObject, onlyItem);
                 }
+                itemLookup.Clear();
+                itemLookup.Add(_image.gameObject, onlyItem);
             }
             else
             {
