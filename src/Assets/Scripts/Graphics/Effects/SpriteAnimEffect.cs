@@ -62,6 +62,18 @@ public class SpriteAnimEffect : BaseEffect
         return new Vector2((x % _cols) * texScaleX, yFix - (x / _cols) * texScaleY);
     }
 
+    private void SetFrameUV(Vector2[] uv, int frame)
+    {
+        Vector2 offset = GetOffset(frame);
+        float ux = texScaleX;
+        float uy = texScaleY;
+
+        uv[0] = new Vector2(offset.x, offset.y + uy);
+        uv[1] = new Vector2(offset.x + ux, offset.y + uy);
+        uv[2] = new Vector2(offset.x, offset.y);
+        uv[3] = new Vector2(offset.x + ux, offset.y);
+    }
+
     private void SetupMesh()
     {
         meshRenderer = GetComponentInChildren<MeshRenderer>();
@@ -144,11 +156,7 @@ public class SpriteAnimEffect : BaseEffect
 
         Vector2[] uv = new Vector2[4];
 
-        Vector2 startOffset = GetOffset(currFrame);
-        uv[0] = new Vector2(startOffset.x, startOffset.y + texScaleY);
-        uv[1] = new Vector2(startOffset.x + texScaleX, startOffset.y + texScaleY);
-        uv[2] = new Vector2(startOffset.x, startOffset.y);
-        uv[3] = new Vector2(startOffset.x + texScaleX, startOffset.y);
+        SetFrameUV(uv, currFrame);
 
         int[] triangles = new int[6];
 
@@ -205,14 +213,7 @@ public class SpriteAnimEffect : BaseEffect
                 // new UV
                 Vector2[] uv = mesh.uv;
 
-                Vector2 offset = GetOffset(currFrame);
-                float ux = texScaleX;
-                float uy = texScaleY;
-
-                uv[0] = new Vector2(offset.x, offset.y + uy);
-                uv[1] = new Vector2(offset.x + ux, offset.y + uy);
-                uv[2] = new Vector2(offset.x, offset.y);
-                uv[3] = new Vector2(offset.x + ux, offset.y);
+                SetFrameUV(uv, currFrame);
 
                 mesh.uv = uv;
             }
