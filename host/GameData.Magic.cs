@@ -13,7 +13,7 @@ public static partial class GameData
 	public static ExplosionSpellInfo ExplosionSpell, MineExplosionSpell, MeteorExplosionSpell;
 	public static MineSpellInfo MineSpell;
 	public static WallSpellInfo WallSpell;
-	public static SelfCastSpellinfo SelfCastSpell;
+	public static SelfCastSpellInfo SelfCastSpell;
 	public static WizardSpellData WizardSpellData;
 
 	public static ItemIdMagic Thunderbolt, Explode, Helbite, Scourge, Heal, HelsTouch, Meteor, Rain,
@@ -50,7 +50,7 @@ public static partial class GameData
 		Set(Get(MineSpell, "_data"), "_explosion", MineExplosionSpell, "_mineObject", mine, "_castDist", 2.5f, "_triggerRadius", 0.5f);
 		WallSpell = Spell<WallSpellInfo>("WallSpell", new[] { global::Elements.Shield });
 		Set(Get(WallSpell, "_data"), "_baseDamage", 5f, "_baseWall", Wall("MagicWall"), "_solidWall", Wall("SolidWall"));
-		SelfCastSpell = Spell<SelfCastSpellinfo>("SelfCastSpell");
+		SelfCastSpell = Spell<SelfCastSpellInfo>("SelfCastSpell");
 		Set(Get(SelfCastSpell, "_data"), "_baseDamage", 30f);
 
 		WizardSpellData = Prefab<WizardSpellData>("WizardSpellData", "_slamDamage", 20f, "_slamExplosionDamage", 40f, "_slamKnockdown", true);

@@ -167,15 +167,15 @@ public class FacebookIntegration : MonoBehaviour
 
             Byte[] data = UTF8Encoding.UTF8.GetBytes(postData);
 
-            using (Stream s = webRequest.GetRequestStream())
-            {
-                s.Write(data, 0, data.Length);
-            }
-
             string[] resultList = null;
 
             try
             {
+                using (Stream s = webRequest.GetRequestStream())
+                {
+                    s.Write(data, 0, data.Length);
+                }
+
                 HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
                 StreamReader sr = new StreamReader(webResponse.GetResponseStream());
 
@@ -286,13 +286,13 @@ public class FacebookIntegration : MonoBehaviour
 
         Byte[] data = UTF8Encoding.UTF8.GetBytes(postData);
 
-        using (Stream s = webRequest.GetRequestStream())
-        {
-            s.Write(data, 0, data.Length);
-        }
-
         try
         {
+            using (Stream s = webRequest.GetRequestStream())
+            {
+                s.Write(data, 0, data.Length);
+            }
+
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
             StreamReader sr = new StreamReader(webResponse.GetResponseStream());
 

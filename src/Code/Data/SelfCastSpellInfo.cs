@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [PersistentScriptableObject]
-public class SelfCastSpellinfo : ISpellInfo
+public class SelfCastSpellInfo : ISpellInfo
 {
     public SelfCastSpell.SpellInfo Data
     {

@@ -41,7 +41,7 @@ public class MagicOwner
     private WizardSpellData _wizardSpellData;
 
     [SerializeField]
-    private SelfCastSpellinfo _selfCastSpell;
+    private SelfCastSpellInfo _selfCastSpell;
 
     /// <summary>
     /// Spells cast by the elements they need, first match first.
